@@ -1,0 +1,14 @@
+using System;
+using System.Waf.Applications;
+
+namespace Draviza.Piro.ViewModels.Views.Dialogs
+{
+    public interface IRestoreMainboardParametersEnterSerialNumberView : IView
+    {
+        /// <summary>
+        /// The nullable result reports confirm or cancel.
+        /// </summary>
+        Boolean? ShowDialog(object owner);
+        void Close();
+    }
+}

@@ -1,0 +1,13 @@
+using System.Waf.Applications;
+
+namespace Draviza.Piro.ViewModels.Views
+{
+    /// <summary>
+    /// Modal warning, closed by the caller.
+    /// </summary>
+    public interface IWarningMessageDialogWithThreeButtonsView : IView
+    {
+        void ShowDialog(object owner);
+        void Close();
+    }
+}
