@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+
+namespace Draviza.Common.Texts
+{
+    /// <summary>
+    /// Holds the texts of the translation files that were added, per application, language,
+    /// module and key. A translation file has the form
+    /// &lt;Languages&gt;&lt;Language ID="1"&gt;&lt;Module Name="MainWindow"&gt;&lt;Text Key="File"&gt;Datei&lt;/Text&gt;...
+    /// </summary>
+    public class TextManager
+    {
+        private static TextManager _instance;
+
+        private readonly Dictionary<string, string> _texts = new Dictionary<string, string>();
+
+        public static TextManager GetInstance()
+        {
+            if (_instance == null)
+            {
+                _instance = new TextManager();
+            }
+            return _instance;
+        }
+
+        public int CurrentLanguageID { get; set; }
+
+        public void AddTranslationFile(string path, string application)
+        {
+            var document = new XmlDocument();
+            document.Load(path);
+            foreach (XmlElement language in document.SelectNodes("/Languages/Language"))
+            {
+                foreach (XmlElement module in language.SelectNodes("Module"))
+                {
+                    foreach (XmlElement text in module.SelectNodes("Text"))
+                    {
+                        _texts[MakeKey(application, int.Parse(language.GetAttribute("ID")), module.GetAttribute("Name"), text.GetAttribute("Key"))] = text.InnerText;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The text for the current language, or null where no translation file holds one.
+        /// </summary>
+        internal string FindText(string application, string module, string key)
+        {
+            string text;
+            return _texts.TryGetValue(MakeKey(application, CurrentLanguageID, module, key), out text) ? text : null;
+        }
+
+        private static string MakeKey(string application, int languageID, string module, string key)
+        {
+            return String.Join("\u0001", application, languageID.ToString(), module, key);
+        }
+    }
+}

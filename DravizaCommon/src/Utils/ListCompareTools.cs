@@ -1,0 +1,38 @@
+using System;
+using System.Collections;
+using System.Linq;
+
+namespace Draviza.Common.Utils
+{
+    /// <summary>
+    /// Asks of a list which types its items have. "Exact" compares the runtime type; otherwise an
+    /// item of a subclass counts too.
+    /// </summary>
+    public static class ListCompareTools
+    {
+        public static bool Contains(IEnumerable list, Type type)
+        {
+            return CountContains(list, type) > 0;
+        }
+
+        public static int CountContains(IEnumerable list, Type type)
+        {
+            return list.Cast<object>().Count(type.IsInstanceOfType);
+        }
+
+        public static bool ContainsExactly(IEnumerable list, Type type)
+        {
+            return list.Cast<object>().Any(item => item != null && item.GetType() == type);
+        }
+
+        public static bool ContainsOnly(IEnumerable list, params Type[] types)
+        {
+            return list.Cast<object>().All(item => types.Any(type => type.IsInstanceOfType(item)));
+        }
+
+        public static bool ContainsOnlyExactType(IEnumerable list, Type type)
+        {
+            return list.Cast<object>().All(item => item != null && item.GetType() == type);
+        }
+    }
+}
