@@ -522,7 +522,7 @@ namespace Draviza.Piro.Domain
                         if (incomingTarget.Source is Mix
                             && incomingTarget.Source == this
                             && incomingTarget.Target is Mix
-                            && (incomingTarget.Target as Mix).VolumeDetection == MixVolumeDetection.UsingIncomingAsComparison)
+                            && (incomingTarget.Target as Mix).VolumeDetection == MixVolumeDetection.Predefined)
                         {
                             var composition = (transport.Target as Mix).Composition;
                             measuringVolume += composition.Select(info => info.TotalTransportedVolume).Sum();
@@ -532,7 +532,7 @@ namespace Draviza.Piro.Domain
                                  && incomingTarget.Source == this 
                                  && incomingTarget.Target is Mix 
                                  && (incomingTarget.Target as Mix).VolumeDetection == MixVolumeDetection.Calculated
-                                 && (incomingTarget.Target as Mix).ReactionCountDetection == MixReactionCountDetection.Fixed)
+                                 && (incomingTarget.Target as Mix).ReactionCountDetection == MixReactionCountDetection.Predefined)
                         {
                             // A fixed reaction count gives count × volume per reaction plus the
                             // mix well's dead volume. Example: 10 reactions × 5 plus 15 gives 65.

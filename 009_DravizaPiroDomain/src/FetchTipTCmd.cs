@@ -112,7 +112,7 @@ namespace Draviza.Piro.Domain
         /// <returns></returns>
         public override Int32 GetExecutionTimeMs(
             Boolean isGlobalLlsEnabled,
-            Common.Utils.SerializableDictionary<string, Common.Utils.SerializableDictionary<string, List<int>>> runTimeInfo)
+            Draviza.Common.Utils.SerializableDictionary<string, Draviza.Common.Utils.SerializableDictionary<string, List<int>>> runTimeInfo)
         {
             //Init with default execution time
             string listKey = GetRunTimeEstimationKey(isGlobalLlsEnabled);

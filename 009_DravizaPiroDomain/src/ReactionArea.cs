@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using Draviza.Common;
 using Draviza.Piro.Domain.FunctionalAreas;
+using Draviza.Piro.Services;
 
 namespace Draviza.Piro.Domain
 {

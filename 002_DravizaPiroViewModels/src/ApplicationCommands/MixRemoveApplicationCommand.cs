@@ -35,7 +35,7 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
                 // Can only delete Mix, if it has no FluidTransport as "Destination" left, because otherwise it
                 // would not be referenced anymore in INcontainer-collection
                 System.Collections.ObjectModel.ReadOnlyCollection<FluidTransport> fluidTransports =
-                    mix.FunctionalArea.Project.FindFluidTransportsForContent(mix, FluidTransportDirection.Destination);
+                    mix.FunctionalArea.Project.FindFluidTransportsForContent(mix, FluidTransportDirection.Outgoing);
                 // Removal is allowed only when no FluidTransport uses this mix as its destination;
                 // one such transport is enough to block it.
                 if (fluidTransports.Count < 1)

@@ -195,8 +195,8 @@ namespace Draviza.Piro.ViewModels.LogicExecutor
                 if (plate != null)
                 {
                     VisualPlateRenderer plateRenderer = this.Renderer.GetObjectRenderer(plate) as VisualPlateRenderer;
-                    ReadOnlyCollection<FluidTransport> souceFluidTransports = this._applicationController.GetCurrentProject().FindFluidTransportsForPlate(plate, FluidTransportDirection.Sources);
-                    ReadOnlyCollection<FluidTransport> targetFluidTransports = this._applicationController.GetCurrentProject().FindFluidTransportsForPlate(plate, FluidTransportDirection.Targets);
+                    ReadOnlyCollection<FluidTransport> souceFluidTransports = this._applicationController.GetCurrentProject().FindFluidTransportsForPlate(plate, FluidTransportDirection.Outgoing);
+                    ReadOnlyCollection<FluidTransport> targetFluidTransports = this._applicationController.GetCurrentProject().FindFluidTransportsForPlate(plate, FluidTransportDirection.Incoming);
                     foreach (IObjectRenderer iobjectRenderer in this.Renderer.GetFluidTransportRenderers())
                     {
                         // A transport whose source is the moved plate gets its target end shifted,

@@ -39,7 +39,7 @@ namespace Draviza.Piro.ViewModels.Renderer
             _snapPointArrestorRadius = 1000;
             if (arrestor.Diameter > 0)
             {
-                if (arrestor.ArrestorType == ArrestorType.ReferenceArrestor)
+                if (arrestor.ArrestorType == ArrestorType.ReferencePoint)
                 {
                     _referenceArrestorRadius = arrestor.Diameter / 2;
                 }
@@ -87,7 +87,7 @@ namespace Draviza.Piro.ViewModels.Renderer
 
             using (DrawingContext dc = arrestorVisual.RenderOpen())
             {
-                if (_arrestorToRender.ArrestorType == ArrestorType.ReferenceArrestor)
+                if (_arrestorToRender.ArrestorType == ArrestorType.ReferencePoint)
                 {
                     double arrestorShapeRadius = _referenceArrestorRadius;
                     // The invisible rectangle widens the hit-test area to six radii in each

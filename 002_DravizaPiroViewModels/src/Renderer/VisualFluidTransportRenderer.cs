@@ -78,9 +78,9 @@ namespace Draviza.Piro.ViewModels.Renderer
 					targetType = FluidTransportType.GroupTransport;
 				else
 					targetType = FluidTransportType.SingleTransport;
-				_transportDirection = FluidTransportDirection.SelectedBaseObjectIsSourceAndTarget;
+				_transportDirection = FluidTransportDirection.Both;
 				DrawFluidTransport(sourceType, targetType, null,
-					FluidTransportDirection.SelectedBaseObjectIsSourceAndTarget);
+					FluidTransportDirection.Both);
 			}
 			else
 			{
@@ -88,7 +88,7 @@ namespace Draviza.Piro.ViewModels.Renderer
 					Renderer.Project.GetFluidTransportDirectionForBaseObject(_fluidTransport, selectedItem);
 				_transportDirection = direction;
 				if (direction ==
-					FluidTransportDirection.SelectedBaseObjectIsTarget)
+					FluidTransportDirection.Incoming)
 				{
 					if (_fluidTransport.Source is PositionGroup
 						&& selectedItem is PositionGroup)
@@ -122,7 +122,7 @@ namespace Draviza.Piro.ViewModels.Renderer
 					}
 				}
 				else if (direction ==
-					FluidTransportDirection.SelectedBaseObjectIsSource)
+					FluidTransportDirection.Outgoing)
 				{
 					if (selectedItem is PositionGroup)
 					{
@@ -182,7 +182,7 @@ namespace Draviza.Piro.ViewModels.Renderer
 			Position targetPosition = null;
 			bool shouldMarkPosition = false;
 			bool drawDottedLine = false;
-			if (direction == FluidTransportDirection.SelectedBaseObjectIsSource)
+			if (direction == FluidTransportDirection.Outgoing)
 			{
 				if (sourceType == FluidTransportType.SingleTransport)
 				{
@@ -223,7 +223,7 @@ namespace Draviza.Piro.ViewModels.Renderer
 					targetPosition = results.Positions[1];
 				}
 			}
-			else if (direction == FluidTransportDirection.SelectedBaseObjectIsTarget)
+			else if (direction == FluidTransportDirection.Incoming)
 			{
 				if (targetType == FluidTransportType.SingleTransport)
 				{
@@ -291,7 +291,7 @@ namespace Draviza.Piro.ViewModels.Renderer
 					}
 				}
 			}
-			else if (direction == FluidTransportDirection.SelectedBaseObjectIsSourceAndTarget)
+			else if (direction == FluidTransportDirection.Both)
 			{
 				if (_fluidTransport.Source is PositionGroup
 					&& _fluidTransport.Target is PositionGroup)
@@ -633,7 +633,7 @@ namespace Draviza.Piro.ViewModels.Renderer
 			// The caches are refreshed first so that later clears can still reach the old wells
 			// after the transport's ends are cleared.
 			SyncFluidTransportSourceAndTarget();
-			if (_transportDirection == FluidTransportDirection.SelectedBaseObjectIsSource)
+			if (_transportDirection == FluidTransportDirection.Outgoing)
 			{
 				if (_targetTransportType == FluidTransportType.SingleTransport)
 				{
@@ -694,7 +694,7 @@ namespace Draviza.Piro.ViewModels.Renderer
 					}
 				}
 			}
-			else if (_transportDirection == FluidTransportDirection.SelectedBaseObjectIsTarget)
+			else if (_transportDirection == FluidTransportDirection.Incoming)
 			{
 				if (_sourceTransportType == FluidTransportType.SingleTransport)
 				{

@@ -53,7 +53,7 @@ namespace Draviza.Piro.ViewModels.Renderer
 
             DrawFunctionalArea();
 
-            if (_positionToRender.Plate.PlateLabelingStrategy == PlateLabelingStrategy.Manual)
+            if (_positionToRender.Plate.PlateLabelingStrategy == PlateLabelingStrategy.PositionLabeling)
                 DrawPositionLabel();
 
             DrawPosition();
@@ -252,8 +252,8 @@ namespace Draviza.Piro.ViewModels.Renderer
 
                 Position left = plate.FindNearestPosition(_positionToRender, Orientation.Left);
                 Position right = plate.FindNearestPosition(_positionToRender, Orientation.Right);
-                Position top = plate.FindNearestPosition(_positionToRender, Orientation.Top);
-                Position bottom = plate.FindNearestPosition(_positionToRender, Orientation.Bottom);
+                Position top = plate.FindNearestPosition(_positionToRender, Orientation.Up);
+                Position bottom = plate.FindNearestPosition(_positionToRender, Orientation.Down);
 
                 // A missing neighbour on one side is mirrored from the opposite side, so edge
                 // positions get a symmetric area. Only a position with no neighbour on an axis

@@ -84,7 +84,7 @@ namespace Draviza.Piro.AppController.DeleteItemCommands
             foreach (PositionGroup group in _groupSampleMapping.Keys)
             {
                 ReadOnlyCollection<FluidTransport> ftList = ApplicationController.GetCurrentProject().
-                    FindFluidTransportsForPositionGroup(group, FluidTransportDirection.Source);
+                    FindFluidTransportsForPositionGroup(group, FluidTransportDirection.Outgoing);
                 bool anyAliquot = ftList.Where(t => !(t.Target is ReactionDefinition)).Any();
 
                 // Deleting every member of a group that still has a source transport to something

@@ -36,7 +36,7 @@ namespace Draviza.Piro.AppController.DeleteItemCommands
                 if (selectedItem.GetType() == typeof(SampleGroup) || selectedItem.GetType() == typeof(NormalizationDefinition))
                 {
                     SampleGroup groupToDelete = selectedItem as SampleGroup;
-                    var positionGroupSources = ApplicationController.GetCurrentProject().FindFluidTransportsForPositionGroup(groupToDelete, FluidTransportDirection.Source);
+                    var positionGroupSources = ApplicationController.GetCurrentProject().FindFluidTransportsForPositionGroup(groupToDelete, FluidTransportDirection.Outgoing);
                     bool hasReaction = false;
                     // hasReaction becomes true for any source transport whose target is not a
                     // ReactionDefinition; transports to ReactionDefinition targets do not block

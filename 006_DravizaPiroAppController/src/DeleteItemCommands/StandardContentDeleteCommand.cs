@@ -74,7 +74,7 @@ namespace Draviza.Piro.AppController.DeleteItemCommands
                 // must keep one content, so the last collected one is dropped again.
                 if(workingGroup.Positions.Count == _groupStandardContentMapping[workingGroup].Count && 
                     workingGroup.Positions.Count > 0 &&
-                    ApplicationController.GetCurrentProject().FindFluidTransportsForPositionGroup(workingGroup, FluidTransportDirection.Forward).Count > 0)
+                    ApplicationController.GetCurrentProject().FindFluidTransportsForPositionGroup(workingGroup, FluidTransportDirection.Outgoing).Count > 0)
                 {
                     // The mapping holds contents in reverse order, so its last entry is the first
                     // content of the group.
@@ -114,7 +114,7 @@ namespace Draviza.Piro.AppController.DeleteItemCommands
                 IList<StandardGroup> stGroups = stArea.StandardGroups;
                 foreach(StandardGroup stGroup in stGroups)
                 {
-                    if(ApplicationController.GetCurrentProject().FindFluidTransportsForPositionGroup(stGroup, FluidTransportDirection.Forward).Count >= 1)
+                    if(ApplicationController.GetCurrentProject().FindFluidTransportsForPositionGroup(stGroup, FluidTransportDirection.Outgoing).Count >= 1)
                     {
                         bool allInGroupFoundToDel = true;
                         foreach(StandardContent stCont in stGroup.ContentList)

@@ -599,7 +599,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands
             {
                 var posGroups = (item as Position).PositionGroups;
                 if (posGroups.Count>0)
-                    fluidTransports = _applicationController.GetCurrentProject().FindFluidTransportsForPositionGroup(posGroups[0], FluidTransportDirection.Outbound);
+                    fluidTransports = _applicationController.GetCurrentProject().FindFluidTransportsForPositionGroup(posGroups[0], FluidTransportDirection.Outgoing);
             }
 
             foreach (FluidTransport fluidTransport in fluidTransports)

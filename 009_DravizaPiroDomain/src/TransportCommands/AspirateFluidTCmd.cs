@@ -1,4 +1,3 @@
-using Draviza.Piro.Common.Area;
 using Draviza.Common.Configuration;
 using Draviza.Piro.Domain.ExecutedEvents;
 using System.Collections.Generic;

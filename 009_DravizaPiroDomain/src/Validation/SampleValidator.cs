@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Draviza.Common;
 using Draviza.Common.Texts;
 using Draviza.Common.Utils;
-using Draviza.Piro.Domain.Messages;
 using Draviza.Piro.Domain.Validation;
 
 namespace Draviza.Piro.Domain.Validation

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Draviza.Piro.Common.Area;
 using Draviza.Common.Utils;
 using Draviza.Piro.Domain.Exceptions;
 using System;

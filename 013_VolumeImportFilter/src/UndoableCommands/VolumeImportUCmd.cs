@@ -53,7 +53,7 @@ namespace VolumeImportFilter.UndoableCommands
                     // Mix aktualisieren => VolumePerReaction setzen
                     Mix updateMix = ((Mix)content).Clone() as Mix;
 
-                    (content as Mix).VolumeDetection = MixVolumeDetection.Components;
+                    (content as Mix).VolumeDetection = MixVolumeDetection.Calculated;
 
                     (content as Mix).VolumePerReaction = 15000;
                     MixUpdateCommand mixUpdateCmd =
@@ -73,7 +73,7 @@ namespace VolumeImportFilter.UndoableCommands
                     content = (position.Allocation as Well).Content;
 
                     Mix updateMix = ((Mix)content).Clone() as Mix;
-                    (content as Mix).VolumeDetection = MixVolumeDetection.Components;
+                    (content as Mix).VolumeDetection = MixVolumeDetection.Calculated;
                     (content as Mix).VolumePerReaction = 15000;
                     MixUpdateCommand mixUpdateCmd =
                         new MixUpdateCommand(updateMix, content as Mix, _applicationController);

@@ -204,21 +204,21 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands.General
                         {
                             try
                             {
-                                _robotApi.DispenseVolumeNoPumpReset(30000, Viscosity.Low);
+                                _robotApi.DispenseVolumeNoPumpReset(30000, Viscosity.Normal);
                             }                                
                             catch (Exception)
                             {
-                                _robotApi.CleanTip(Viscosity.Low);
+                                _robotApi.CleanTip(Viscosity.Normal);
                             }                                
 
-                            _robotApi.AspirateVolume(30000, pumpHeadNextPosition.Z, pumpHeadNextPosition.Z,false, Viscosity.Low);
+                            _robotApi.AspirateVolume(30000, pumpHeadNextPosition.Z, pumpHeadNextPosition.Z,false, Viscosity.Normal);
                             _robotApi.DispenseAll();
-                            _robotApi.CleanTip(Viscosity.Low);
+                            _robotApi.CleanTip(Viscosity.Normal);
                         }
                         else
                         {
                             _robotApi.DispenseAll();
-                            _robotApi.CleanTip(Viscosity.Low);
+                            _robotApi.CleanTip(Viscosity.Normal);
                         }
 
                         var wellBottomEdgePositionAbsolute = well.HeightTopEdge - well.Length;
@@ -368,7 +368,7 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands.General
             finally
             {
                 // In finally, so the rack image is redrawn even when the fetch fails.
-                tip.TipState = TipState.Unused;
+                tip.TipState = TipState.Unavailable;
 
                 WorkspaceFrameworkElement workspaceElement = ApplicationContext.Context().GetInstance<WorkspaceFrameworkElement>();
                 IObjectRenderer renderer = workspaceElement.Renderer.GetObjectRenderer(tip.Position);

@@ -64,7 +64,7 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands.Standard {
                         // transport and every content in it is selected for removal.
                         bool isLastContent = true;
                         if (_applicationController.GetCurrentProject().FindFluidTransportsForPositionGroup(standardGroup,
-                                FluidTransportDirection.Forward).Count > 0) {
+                                FluidTransportDirection.Outgoing).Count > 0) {
                             foreach (StandardContent standardContent in standardGroup.ContentList) {
                                 if (! standardContentsToRemoveFromGroup.Contains(standardContent)) {
                                     isLastContent = false;

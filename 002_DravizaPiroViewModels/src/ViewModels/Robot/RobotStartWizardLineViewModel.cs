@@ -154,11 +154,11 @@ namespace Draviza.Piro.ViewModels.ViewModels.Robot
                     string value = _moduleTexts.GetText(_validationMessage.NotificationToken.ToString(), _validationMessage.NotificationToken.ToString());
 
                     // Check if message is about tip size
-                    if (_validationMessage.NotificationToken == NotificationToken.DefaultTipMoveSizeBeyondTipRange
-                        || _validationMessage.NotificationToken == NotificationToken.DefaultTipMoveSpeedBeyondTipRange
-                        || _validationMessage.NotificationToken == NotificationToken.DefaultTipAspirateSpeedBeyondTipRange
-                        || _validationMessage.NotificationToken == NotificationToken.DefaultTipDispenseSpeedBeyondTipRange
-                        || _validationMessage.NotificationToken == NotificationToken.DefaultTipInsideWashCyclesBeyondTipRange)
+                    if (_validationMessage.NotificationToken == Notification.DefaultTipMoveSizeBeyondTipRange
+                        || _validationMessage.NotificationToken == Notification.DefaultTipMoveSpeedBeyondTipRange
+                        || _validationMessage.NotificationToken == Notification.DefaultTipAspirateSpeedBeyondTipRange
+                        || _validationMessage.NotificationToken == Notification.DefaultTipDispenseSpeedBeyondTipRange
+                        || _validationMessage.NotificationToken == Notification.DefaultTipInsideWashCyclesBeyondTipRange)
                     {
                         string tokenString = _validationMessage.NotificationToken.ToString();
                         // Takes the first run of digits in the token's enum name and puts it in

@@ -445,7 +445,7 @@ namespace Draviza.Piro.StandardImportFilters.Common.ViewModel
                     ValidationMessage validationResult = smpVal.ValidateProperty("displayname", sampleToImport.DisplayName, sample);
                     if (validationResult != null)
                     {
-                        if (validationResult.NotificationToken == NotificationToken.NameAndIdMustNotBeEmpty)
+                        if (validationResult.NotificationToken == Notification.NameAndIdMustNotBeEmpty)
                             AddErrorToken("NameAndIdMustNotBeEmpty");
                         else
                         {

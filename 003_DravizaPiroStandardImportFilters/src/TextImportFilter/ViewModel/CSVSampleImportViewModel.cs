@@ -2594,7 +2594,7 @@ namespace Draviza.Piro.StandardImportFilters.TextImportFilter.ViewModel
                         ValidationMessage message = validator.ValidateProperty("displayname", sample.DisplayName, validationSample);
                         if (message != null)
                         {
-                            if (message.NotificationToken == NotificationToken.PropertyCannotBeEmpty)
+                            if (message.NotificationToken == Notification.PropertyCannotBeEmpty)
                             {
                                 AddErrorToken("NameAndIdMustNotBeEmpty");
                             }

@@ -154,7 +154,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService
                 {
                     name = child.Attributes["name"].Value;
                     objId = new Guid(child.Attributes["guid"].Value);
-                    viscosity = Viscosity.NonViscous;
+                    viscosity = Viscosity.Normal;
 
                     // An absent id leaves an empty string here, while diluents use null for the
                     // same case.
@@ -171,7 +171,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService
                     {
                         if (child.Attributes["viscosity"].Value == "Viscous")
                         {
-                            viscosity = Viscosity.NonViscous;
+                            viscosity = Viscosity.Normal;
                         }
                         else
                         {

@@ -29,8 +29,8 @@ namespace Draviza.Piro.AppController.Services.ProjectService
             }
 
             AreaOrientation areaOrientation = AreaOrientation.Horizontal;
-            HorizontalOrientation horizontalOrientationValue = HorizontalOrientation.LeftToRight;
-            VerticalOrientation verticalOrientationValue = VerticalOrientation.BottomToTop;
+            HorizontalOrientation horizontalOrientationValue = HorizontalOrientation.Left;
+            VerticalOrientation verticalOrientationValue = VerticalOrientation.Bottom;
             // BeginUpdateArea is matched by EndUpdateArea in the finally block, even if parsing
             // throws. The orientation defaults set above are what EndUpdateArea gets when an
             // attribute fails to parse.
@@ -318,8 +318,8 @@ namespace Draviza.Piro.AppController.Services.ProjectService
 			}
 
             AreaOrientation areaOrientation = AreaOrientation.Horizontal;
-            HorizontalOrientation horizontalOrientationValue = HorizontalOrientation.LeftToRight;
-            VerticalOrientation verticalOrientationValue = VerticalOrientation.BottomToTop;
+            HorizontalOrientation horizontalOrientationValue = HorizontalOrientation.Left;
+            VerticalOrientation verticalOrientationValue = VerticalOrientation.Bottom;
             // The same Begin/EndUpdateArea pairing as for standards. The defaults above are used
             // if parsing the orientation attributes throws.
             try

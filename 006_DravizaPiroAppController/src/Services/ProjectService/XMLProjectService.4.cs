@@ -33,7 +33,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService
 
             // Defaults stay in effect only when an attribute below fails to parse, because
             // EndUpdateArea in the finally block still needs values.
-            AreaOrientation areaOrientation = AreaOrientation.UpperLeft;
+            AreaOrientation areaOrientation = AreaOrientation.Horizontal;
             HorizontalOrientation horizontalOrientation = HorizontalOrientation.Left;
             VerticalOrientation verticalOrientation = VerticalOrientation.Top;
             try
@@ -195,7 +195,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService
 
             // Defaults stay in effect only when an attribute below fails to parse, because
             // EndUpdateArea in the finally block still needs values.
-            AreaOrientation areaOrientation = AreaOrientation.UpperLeft;
+            AreaOrientation areaOrientation = AreaOrientation.Horizontal;
             HorizontalOrientation horizontalOrientation = HorizontalOrientation.Left;
             VerticalOrientation verticalOrientation = VerticalOrientation.Top;
             try
@@ -409,7 +409,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService
                     // Only reference arrestors match, compared by their display coordinate text
                     // against the saved number.
                     Arrestor arrestorForPlate = basePlate.Arrestors.Where(o => o.DisplayCoordinate == parentArrestorId.ToString()
-                        && o.ArrestorType == ArrestorType.ReferenceArrestor).FirstOrDefault<Arrestor>();
+                        && o.ArrestorType == ArrestorType.ReferencePoint).FirstOrDefault<Arrestor>();
                     if (arrestorForPlate == null)
                         throw new NullReferenceException("Parent arrestor not found on base plate.");
 

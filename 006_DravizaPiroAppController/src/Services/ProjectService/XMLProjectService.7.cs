@@ -56,7 +56,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService {
                     // Only plates using the Piro0_6 labeling strategy store a plate-wide label
                     // size here; Piro1_0 plates store label size per position further down
                     // instead.
-                    if (plate.PlateLabelingStrategy == PlateLabelingStrategy.Piro0_6) {
+                    if (plate.PlateLabelingStrategy == PlateLabelingStrategy.PlateLabeling) {
                         xmlNodePlateDefinition.Attributes.Append(GetXmlAttribute(doc, "labelSize", plate.PlateLabelingInfo.LabelSize));
                     }
                     if (plate is FluidPlate) {
@@ -132,7 +132,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService {
                     }
 
                     //Legacy labels Piro 0.6
-                    if (plate.PlateLabelingStrategy == PlateLabelingStrategy.Piro0_6) {
+                    if (plate.PlateLabelingStrategy == PlateLabelingStrategy.PlateLabeling) {
                         XmlNode xmlNodePlateDefinitionLabels = GetXmlNode(doc, "Labels");
                         xmlNodePlateDefinition.AppendChild(xmlNodePlateDefinitionLabels);
                         XmlAttribute xmlAttributeLabelingPosition = GetXmlAttribute(doc, "plateLabelingPosition", plate.PlateLabelingInfo.PlateLabelingPosition);
@@ -184,7 +184,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService {
                         }
                         // Per-position labeling data is read only for Piro1_0 plates, so
                         // PositionLabelingInfo is used only under that strategy.
-                        if (plate.PlateLabelingStrategy == PlateLabelingStrategy.Piro1_0) {
+                        if (plate.PlateLabelingStrategy == PlateLabelingStrategy.PositionLabeling) {
                             xmlNodePlateDefinitionPosition.Attributes.Append(GetXmlAttribute(doc, "offsetX", position.PositionLabelingInfo.Offset.X));
                             xmlNodePlateDefinitionPosition.Attributes.Append(GetXmlAttribute(doc, "offsetY", position.PositionLabelingInfo.Offset.Y));
                             xmlNodePlateDefinitionPosition.Attributes.Append(GetXmlAttribute(doc, "labelSize", position.PositionLabelingInfo.LabelSize));

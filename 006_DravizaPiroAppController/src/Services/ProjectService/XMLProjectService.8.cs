@@ -191,13 +191,13 @@ namespace Draviza.Piro.AppController.Services.ProjectService
                 }
                 else
                 {
-                    type = ArrestorType.Arrestor;
+                    type = ArrestorType.SnapPoint;
                 }
                 plateToCreate.CreateArrestor(x, y, type);
             }
             // Only the SingleLabels strategy reads row and column labels. The labeling info is
             // sized from the counts of Row and Column nodes, and the offsets passed are zero.
-            if (plateLabelingStrategy == PlateLabelingStrategy.SingleLabels)
+            if (plateLabelingStrategy == PlateLabelingStrategy.PlateLabeling)
             {
                 XmlNodeList rowNodes = plateNode.SelectNodes("Labels/Rows/Row");
                 XmlNodeList columnNodes = plateNode.SelectNodes("Labels/Columns/Column");
@@ -262,7 +262,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService
 
                 // With SinglePositionLabels, every position must carry offsetX, offsetY and
                 // labelSize; showLabel defaults to true when absent.
-                if (plateToCreate.PlateLabelingStrategy == PlateLabelingStrategy.SinglePositionLabels)
+                if (plateToCreate.PlateLabelingStrategy == PlateLabelingStrategy.PositionLabeling)
                 {
                     int offsetX = int.Parse(positionNode.Attributes["offsetX"].Value);
                     int offsetY = int.Parse(positionNode.Attributes["offsetY"].Value);
@@ -570,7 +570,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService
         private Tip GetTipForIds(byte manufacturerId, byte tipId)
         {            
             //at this initial stage we only have access to the plates that have been already defined and loaded.
-            ReadOnlyCollection<Plate> tipPlates = _plateRepository.GetPlatesForCategory(PlateCategory.TipPlate);
+            ReadOnlyCollection<Plate> tipPlates = _plateRepository.GetPlatesForCategory(PlateCategory.TipRacks);
             foreach (Plate plate in tipPlates)
             {
                 if (plate is TipPlate)
@@ -689,7 +689,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService
                 }
                 else
                 {
-                    type = ArrestorType.Arrestor;
+                    type = ArrestorType.SnapPoint;
                 }
                 int x = int.Parse(node.Attributes["x"].Value);
                 int y = int.Parse(node.Attributes["y"].Value);

@@ -59,7 +59,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.BasePlateUndoableComman
                 Position newPosition = null;
                 // Regular plates are matched by internal well id. Non-regular plates are matched
                 // by row and column instead.
-                if(_newPlate.Regularity != RegularityType.NonRegular)
+                if(_newPlate.Regularity != RegularityType.Asymetrical)
                 {
                     newPosition = _newPlate.GetPositionForInternalId(oldPosition.InternalId);
                 }
@@ -148,7 +148,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.BasePlateUndoableComman
                 Position newPosition = null;
                 // The branch tests _newPlate's regularity in both directions, so both plates are
                 // assumed to share the same layout kind.
-                if (_newPlate.Regularity != RegularityType.NonRegular)
+                if (_newPlate.Regularity != RegularityType.Asymetrical)
                 {
                     newPosition = _plateToReplace.GetPositionForInternalId(oldPosition.InternalId);
                 }

@@ -166,7 +166,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.FunctionalAreas
         void HandleContentArea(Position position)
         {
             // Position may not be part of a transport.
-            if (_applicationController.GetCurrentProject().FindFluidTransportsForPosition(position, FluidTransportDirection.Any).Count > 0)
+            if (_applicationController.GetCurrentProject().FindFluidTransportsForPosition(position, FluidTransportDirection.Both).Count > 0)
             {
                 _invalidPositions.Add(position);
                 return;

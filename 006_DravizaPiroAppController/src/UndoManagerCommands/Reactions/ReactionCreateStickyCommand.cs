@@ -44,7 +44,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Reactions
         {
             foreach (Position p in _positions)
             {
-                if (_appController.GetCurrentProject().FindFluidTransportsForPosition(p, FluidTransportDirection.Any).Count > 0)
+                if (_appController.GetCurrentProject().FindFluidTransportsForPosition(p, FluidTransportDirection.Both).Count > 0)
                 {
                     throw new PositionAlreadyUsedException("fluidTransportAlreadyExistsForPosition");
                 }

@@ -61,7 +61,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Standards
             // is the target of a fluid transport throws before anything has changed.
             if (!AllowEmptyStandardDefinition)
             {
-                bool hasSampleSource = _appController.GetCurrentProject().FindFluidTransportsForPositionGroup(_definitionToRemove, FluidTransportDirection.Target).Count() > 0;
+                bool hasSampleSource = _appController.GetCurrentProject().FindFluidTransportsForPositionGroup(_definitionToRemove, FluidTransportDirection.Incoming).Count() > 0;
                 if (hasSampleSource && _definitionToRemove.Positions.Count == 1)
                 {
                     throw new PositionGroupMustNotBeEmptyException();

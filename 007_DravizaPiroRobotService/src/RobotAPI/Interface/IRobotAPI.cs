@@ -150,26 +150,26 @@ namespace Draviza.Piro.RobotService.RobotAPI.Interface
         /// zReachWhileAspirating is the Z the tip moves to during aspiration, and
         /// zResetPumpCylinder the Z used for resetting the pump.
         /// </summary>
-        void AspirateVolume(int volume, int zReachWhileAspirating, int zResetPumpCylinder, bool fluidMonitoring = false, Viscosity viscosity = Viscosity.Standard);
+        void AspirateVolume(int volume, int zReachWhileAspirating, int zResetPumpCylinder, bool fluidMonitoring = false, Viscosity viscosity = Viscosity.Normal);
 
         /// <summary>
         /// Dispenses without resetting the pump, so later dispenses continue from the remaining
         /// volume.
         /// </summary>
-        void DispenseVolumeNoPumpReset(int volume, Viscosity viscosity = Viscosity.Standard);
+        void DispenseVolumeNoPumpReset(int volume, Viscosity viscosity = Viscosity.Normal);
 
-        void DispenseVolume(int volume, int zPositionToMove, Viscosity viscosity = Viscosity.Standard);
+        void DispenseVolume(int volume, int zPositionToMove, Viscosity viscosity = Viscosity.Normal);
 
         void DispenseAll();
 
         void DispenseAll(PositionXYZ positionToResetPump);
 
-        void CleanTip(Viscosity viscosity = Viscosity.Standard);
+        void CleanTip(Viscosity viscosity = Viscosity.Normal);
 
         /// <summary>
         /// Aspirates and dispenses volumeToMix mixCount times, resetting the pump at zPumpReset.
         /// </summary>
-        void Mix(int mixCount, int volumeToMix, int zPumpReset, Viscosity viscosity = Viscosity.Standard);
+        void Mix(int mixCount, int volumeToMix, int zPumpReset, Viscosity viscosity = Viscosity.Normal);
 
         bool IsTipLoaded();
 

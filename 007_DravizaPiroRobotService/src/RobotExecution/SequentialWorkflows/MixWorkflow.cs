@@ -507,7 +507,7 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
             try
             {
                 MoveToJob.MoveTo(new PositionXYZ(RobotApi.GetCurrentCoordinates().to2D(), zDestPos));
-                RobotApi.CleanTip(Viscosity.High);
+                RobotApi.CleanTip(Viscosity.Viscous);
             }
             catch (Exception e)
             {

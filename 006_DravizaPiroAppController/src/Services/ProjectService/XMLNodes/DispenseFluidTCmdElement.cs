@@ -55,7 +55,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService.XMLNodes
             else if (bool.Parse(element.Attributes["isViscous"].Value)) 
             {
                 // earlier project versions
-                dispTcmd.Viscosity = Viscosity.NotSpecified;
+                dispTcmd.Viscosity = Viscosity.Viscous;
             }
 
             dispTcmd.CountMixingAtDispension = int.Parse(element.Attributes["countMixingAtDispension"].Value);

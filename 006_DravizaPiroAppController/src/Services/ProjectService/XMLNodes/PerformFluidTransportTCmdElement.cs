@@ -77,7 +77,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService.XMLNodes
             {
                 // BEGIN Compatibility
                 if (bool.Parse(element.Attributes["isViscous"].Value))
-                    cmd.Viscosity = Viscosity.Water;
+                    cmd.Viscosity = Viscosity.Viscous;
                 // END Compatibility
             }
             

@@ -76,7 +76,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService.XMLNodes
             if (node.Attributes["viscosity"] != null)
                 _viscosity = (Viscosity)Enum.Parse(typeof(Viscosity), node.Attributes["viscosity"].Value);
             else if (bool.Parse(node.Attributes["isViscous"].Value))
-                _viscosity = Viscosity.Unknow;
+                _viscosity = Viscosity.Viscous;
 
             // A missing id makes the indexer throw; an object of the wrong type becomes null
             // instead.

@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Draviza.Piro.Domain.Tests
+{
+    /// <summary>
+    /// Builds a PCR set-up the way the project loader does: a robot with its base plate and
+    /// arrestors, and fluid plates of wells put on them.
+    /// </summary>
+    internal static class TestDeck
+    {
+        public static PCRSetup CreateProject()
+        {
+            var project = new PCRSetup();
+            Robot robot = project.CreateRobot(Corners(557000, 354000));
+            robot.BasePlate.CreateArrestor(14000, 53000, ArrestorType.ReferencePoint);
+            robot.BasePlate.CreateArrestor(132500, 53000, ArrestorType.SnapPoint);
+            robot.BasePlate.CreateArrestor(151500, 53000, ArrestorType.ReferencePoint);
+            robot.BasePlate.CreateArrestor(270000, 53000, ArrestorType.SnapPoint);
+            return project;
+        }
+
+        /// <summary>
+        /// A plate of rows x columns wells of 200 µl, 9 mm apart.
+        /// </summary>
+        public static FluidPlate CreateFluidPlate(int rows, int columns)
+        {
+            var plate = new FluidPlate(Corners(127000, 85000));
+            plate.CreateArrestor(0, 0, ArrestorType.ReferencePoint);
+            plate.CreateArrestor(118500, 0, ArrestorType.SnapPoint);
+            for (int row = 0; row < rows; row++)
+            {
+                for (int column = 0; column < columns; column++)
+                {
+                    var well = new Well(5000) { TotalCapacity = 200000, Length = 10000, HeightTopEdge = 15000 };
+                    plate.CreatePosition(14000 + column * 9000, 11000 + row * 9000, well);
+                }
+            }
+            return plate;
+        }
+
+        /// <summary>
+        /// A new project with one fluid plate on the first reference arrestor.
+        /// </summary>
+        public static PCRSetup CreateProjectWithPlate(out FluidPlate plate, int rows = 8, int columns = 12)
+        {
+            PCRSetup project = CreateProject();
+            plate = CreateFluidPlate(rows, columns);
+            project.Robot.BasePlate.AddPlate(plate, project.Robot.BasePlate.Arrestors.First());
+            return project;
+        }
+
+        private static List<Coordinates> Corners(int width, int height)
+        {
+            return new List<Coordinates>
+            {
+                new Coordinates(0, 0), new Coordinates(width, 0), new Coordinates(width, height), new Coordinates(0, height)
+            };
+        }
+    }
+}
