@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 
+// The model keeps shared state (the validation engine's project, ApplicationContext): one test at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Draviza.Piro.Domain.Tests
 {
     /// <summary>
