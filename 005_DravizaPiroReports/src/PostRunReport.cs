@@ -55,7 +55,7 @@ namespace Draviza.Piro.Reports
 			xmlDocument.Load(sFileName);
 			_report.Load(xmlDocument, "MainReport");
 
-			if (reportType == ProjectService.PostRunReportType.TransportErrors)
+			if (reportType == ProjectService.PostRunReportType.OnlyErrorsAndWarnings)
 					_report.Fields["PostRunReportLbl"].Text = _moduleTexts.GetText("PostRunReportErrorLbl", _report.Fields["PostRunReportLbl"].Text).Replace("{$ROBOT_NAME}", BrandingService.Branding.ProductName);
 			else
 				_report.Fields["PostRunReportLbl"].Text = _moduleTexts.GetText("PostRunReportLbl", _report.Fields["PostRunReportLbl"].Text).Replace("{$ROBOT_NAME}", BrandingService.Branding.ProductName);
@@ -283,7 +283,7 @@ namespace Draviza.Piro.Reports
 			int ct = 0;
 			foreach (RobotExecutionBase reb in robotEvents)
 			{
-				if (reportType == ProjectService.PostRunReportType.TransportErrors)
+				if (reportType == ProjectService.PostRunReportType.OnlyErrorsAndWarnings)
 				{
 					//For the 'errors only' version, skip the RobotExecutionEvents if 
 					// - It is not an error AND not a notification

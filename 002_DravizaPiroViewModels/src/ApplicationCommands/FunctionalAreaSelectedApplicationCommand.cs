@@ -64,7 +64,7 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
 
           _applicationController.ShowWarningMessageDialogWithTwoButtons(infos);
           // The right button carries the "No" label, yet it is the one that returns true here.
-          if (infos.ButtonClicked == ButtonClicked.Right) return true;
+          if (infos.ButtonClicked == ButtonClicked.Button2) return true;
           return false;
 
         }

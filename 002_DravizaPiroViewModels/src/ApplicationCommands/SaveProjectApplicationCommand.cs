@@ -280,7 +280,7 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
                                     reportFilename =
                                         CreatePostRunReportPdf(ProjectService.PostRunReportType.Normal);
                                     configReportFilename =
-                                        CreatePostRunReportPdf(ProjectService.PostRunReportType.Configs);
+                                        CreatePostRunReportPdf(ProjectService.PostRunReportType.OnlyErrorsAndWarnings);
 
                                     //// Save the project.
                                     projectService.SaveProjectAndPostRunReport(
@@ -469,7 +469,7 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
                                         ShowWarningMessageDialogWithTwoButtons(info);
 
                                     if (info.ButtonClicked ==
-                                        ButtonClicked.SecondaryButtonClicked)
+                                        ButtonClicked.Button2)
                                     {
                                         return;
                                     }

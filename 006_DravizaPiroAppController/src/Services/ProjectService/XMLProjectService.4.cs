@@ -8,8 +8,6 @@ using System.ComponentModel.Composition;
 using Draviza.Piro.Domain.Services;
 using Draviza.Piro.AppController.Exceptions;
 using Draviza.Piro.AppController.Interfaces;
-using Draviza.Piro.AppController.Events;
-using CSUndoManager;
 using System.Xml.Serialization;
 
 namespace Draviza.Piro.AppController.Services.ProjectService

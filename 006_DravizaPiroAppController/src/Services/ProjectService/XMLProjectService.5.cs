@@ -7,13 +7,8 @@ using Draviza.Piro.AppController.Services.BrandingService;
 using Draviza.Piro.Domain;
 using Draviza.Piro.Domain.FunctionalAreas;
 using Draviza.Piro.Domain.Services;
-using Draviza.Common.Logging;
 using System.ComponentModel.Composition;
 using Draviza.Common;
-using Draviza.Piro.AppController.Infrastructure;
-using Draviza.Piro.AppController.Services.ExportService;
-using Draviza.Piro.AppController.Services.ReportingService;
-using Draviza.Piro.Domain.Services.ReportingService;
 using System.Xml.Linq;
 using System.Xml.XPath;
 

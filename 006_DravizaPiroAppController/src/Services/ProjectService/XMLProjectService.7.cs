@@ -8,13 +8,7 @@ using System.ComponentModel.Composition;
 using Draviza.Piro.Domain;
 using Draviza.Piro.Domain.Exceptions;
 using Draviza.Piro.Domain.Services;
-using Draviza.Common.Utils.Command;
-using Draviza.Common.Utils.Enum;
-using Draviza.Common.Utils.Logging;
-using Draviza.Common.Utils.Configuration;
-using Draviza.Common.Utils.Assertion;
 using WW.Math.Geometry;
-using CSUndo;
 
 namespace Draviza.Piro.AppController.Services.ProjectService {
     public partial class XMLProjectService : IXMLProjectService {

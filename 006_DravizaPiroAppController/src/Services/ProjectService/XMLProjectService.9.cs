@@ -5,14 +5,9 @@ using Draviza.Piro.Domain.Services;
 using Draviza.Piro.Domain;
 using Draviza.Piro.AppController.Services.Interfaces.XMLProjectTransformationService;
 using System.Globalization;
-using Draviza.Piro.AppController.Services.XmlSchemaService;
 using Draviza.Piro.AppController.Exceptions;
 using Draviza.Piro.AppController.Services.Interfaces.SigningService;
 using Draviza.Piro.AppController.Services.SigningService;
-using Draviza.Common.Exceptions;
-using Draviza.Microcf.Domain.Calibration;
-using Draviza.Microcf.Domain.Calibration.JointCalibration;
-using Draviza.Common.XmlSigning.Exceptions;
 using Draviza.Piro.AppController.Services.BrandingService;
 using Draviza.Piro.AppController.Interfaces;
 

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Xml;
 using Draviza.Piro.AppController.Services;
 using Draviza.Piro.AppController.StatusEvents;
-using Draviza.Piro.AppController.Utils;
 using Draviza.Piro.Domain;
-using Draviza.Piro.Domain.ParameterClass;
 
 
 namespace Draviza.Piro.AppController.Services.ProjectService.XMLNodes

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using Draviza.Common;
-using Draviza.Piro.AppController.Utils;
 using Draviza.Piro.Domain;
-using Draviza.Piro.Domain.Devices;
 using Draviza.Piro.AppController.Services;
 
 

@@ -37,7 +37,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService.XMLNodes
 			// The fluid transport element has to be built before the command, since the command is
 			// constructed from its FluidTransport.
 			this.FluidTransportElement = new SpecialFluidTransportResetReactionContentCommandElement(element.FirstChild, guidToObject);
-			this.TransportCommand = new SpecialCommandResetReactionContentTCmd(FluidTransportElement.FluidTransport);
+			this.TransportCommand = new SpecialCommandResetReactionContentTCmd(FluidTransportElement.FluidTransport as FluidTransportCommandBase);
 		}
 		#endregion
 	}

@@ -1,0 +1,57 @@
+namespace Draviza.Piro.AppController.StatusEvents
+{
+    /// <summary>
+    /// Names the status message that the controller's NotifyStatusEvent reports; None is the default.
+    /// </summary>
+    public enum StatusNotification
+    {
+        None,
+        NoNotification,
+        Ok,
+        General,
+        Reset,
+        Cleared,
+        Stop,
+        ButtonStatus,
+        ChangeProgressState,
+        CloseFluidTransportMode,
+        ContinuousRunPauseRobot,
+        DrawSkippedPlates,
+        FluidTransportAreaSelectionGuide,
+        Green,
+        IdleDetected,
+        NotifyUVRadiationWarnings,
+        PAUSE_FULL,
+        PasswordProtectedTemplateRemoved,
+        ProjectFinishedAndDeckViewRefreshNeeded,
+        ProjectFinishedDuringContinuousRunNotification,
+        ProjectLoadingFinishedAndDeckViewRefreshNeeded,
+        ReloadOptions,
+        RobotDisconnected,
+        RobotIdle,
+        RobotInErrorState,
+        RobotProgramPreStartWindowOnClosing,
+        RobotReferencingCompleted,
+        RobotReferencingStarted,
+        RobotRemoveEndHandledEvents,
+        RobotStartCancelled,
+        RobotStateChanged,
+        RunFinished,
+        RunningUvProgram,
+        SHOW_NOT_ENOUGH_FLUID_WARNING,
+        SaveTransportEstimationForAllTransportsOnRunStop,
+        SaveUIParameters,
+        ShuttingDown,
+        Timer,
+        TransportCreationFinished,
+        TransportStepRegistered,
+        UVRadiationRunNotificationClosed,
+        UvDeactivation,
+        ValidationMessageCheckboxIsCheckedChanged,
+        WaitCommand,
+        WaitingForManualConfiramation,
+        WriteStatus,
+        WriteText,
+        WriteTextToStatusbar
+    }
+}
