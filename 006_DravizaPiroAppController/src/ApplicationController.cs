@@ -22,7 +22,7 @@ namespace Draviza.Piro.AppController
     /// written to the log and a question cannot be asked.
     /// </summary>
     [Export(typeof(IApplicationController))]
-    public partial class ApplicationController : IApplicationController
+    public partial class ApplicationController : IApplicationController, IPartImportsSatisfiedNotification
     {
         #region fields
 
@@ -46,7 +46,10 @@ namespace Draviza.Piro.AppController
             DataChangedEvents.LightweightDataChanged
         };
 
-        private readonly IProjectService _projectService;
+        // A field import, not a constructor one: the project service's XML service imports this
+        // controller, and MEF can close that cycle only through non-constructor imports.
+        [Import]
+        private IProjectService _projectService;
         private readonly Dispatcher _dispatcher;
         private readonly Logger _logger;
 
@@ -67,14 +70,19 @@ namespace Draviza.Piro.AppController
 
         #region construction
 
-        [ImportingConstructor]
-        public ApplicationController(IProjectService projectService)
+        public ApplicationController()
         {
-            _projectService = projectService;
             _logger = new Logger(this, "ApplicationController");
             // The controller is composed on the user interface thread; its dispatcher is kept so
             // that other threads can reach that thread.
             _dispatcher = Dispatcher.CurrentDispatcher;
+        }
+
+        /// <summary>
+        /// Starts with a new project once the project service has been imported.
+        /// </summary>
+        public void OnImportsSatisfied()
+        {
             CUndoManager.GetInstance().StateChanged += UndoManagerStateChanged;
             SetProject(_projectService.CreateNewProject(), Branding.ProductName);
         }

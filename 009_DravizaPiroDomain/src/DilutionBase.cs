@@ -244,6 +244,23 @@ namespace Draviza.Piro.Domain
         #region Fluid transports
 
         /// <summary>
+        /// A definition registers its fluid transports when it joins its area (the loader and the
+        /// create commands rearrange it right after that, which needs the transports).
+        /// </summary>
+        public override ContentArea ContentArea
+        {
+            get { return base.ContentArea; }
+            set
+            {
+                base.ContentArea = value;
+                if (value != null && !IsClone)
+                {
+                    RegisterFluidTransports();
+                }
+            }
+        }
+
+        /// <summary>
         /// Creates and registers the transports sample group -> definition and diluent -> definition.
         /// </summary>
         public abstract void RegisterFluidTransports();

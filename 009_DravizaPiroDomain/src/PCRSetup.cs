@@ -72,7 +72,8 @@ namespace Draviza.Piro.Domain
                     new NormalizationArea(),
                     new DilutionArea(),
                     new StandardArea(),
-                    new ReservedArea()
+                    new ReservedArea(),
+                    new StorageArea()
                 };
 
                 return result.AsReadOnly();

@@ -62,13 +62,14 @@ namespace Draviza.Piro.Domain
 
         /// <summary>
         /// Gets the coordinates on the base plate: the coordinates of the plate's parent arrestor
-        /// plus the position's own coordinates.
+        /// plus the position's own coordinates. A plate not (yet) on the base plate, such as a
+        /// repository plate sorted before it is placed, counts as lying at the origin.
         /// </summary>
         public Coordinates GlobalCoordinates
         {
             get
             {
-                Coordinates plateCoordinates = _plate.GlobalCoordinates;
+                Coordinates plateCoordinates = _plate.ParentArrestor != null ? _plate.GlobalCoordinates : new Coordinates(0, 0);
                 return new Coordinates(plateCoordinates.X + _coordinates.X, plateCoordinates.Y + _coordinates.Y);
             }
         }

@@ -29,7 +29,7 @@ namespace Draviza.Piro.Domain
         /// <summary>
         /// Gets or sets the content area that holds this group.
         /// </summary>
-        public ContentArea ContentArea
+        public virtual ContentArea ContentArea
         {
             get { return _area; }
             set { _area = value; }

@@ -171,7 +171,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService
                     {
                         if (child.Attributes["viscosity"].Value == "Viscous")
                         {
-                            viscosity = Viscosity.Normal;
+                            viscosity = Viscosity.Viscous;
                         }
                         else
                         {

@@ -225,14 +225,12 @@ namespace Draviza.Piro.AppController.Services.ProjectService
                 String name = sampleGroupNode.Attributes["name"].Value;
                 Guid objectId = new Guid(sampleGroupNode.Attributes["guid"].Value);
                 Viscosity viscosity = Viscosity.Normal;
-                // A "viscosity" attribute takes priority over the boolean "isViscous". A stored
-                // "Viscous" value is read as Normal. Only isViscous="true" without a viscosity
-                // attribute gives Viscous.
+                // A "viscosity" attribute takes priority over the boolean "isViscous".
                 if (sampleGroupNode.Attributes["viscosity"] != null)
                 {
                     if (sampleGroupNode.Attributes["viscosity"].Value == "Viscous")
                     {
-                        viscosity = Viscosity.Normal;
+                        viscosity = Viscosity.Viscous;
                     }
                     else
                     {
@@ -346,14 +344,13 @@ namespace Draviza.Piro.AppController.Services.ProjectService
 
                     bool shouldContinueProjectIfNotEnoughFluid = false;
                     Viscosity viscosity = Viscosity.Normal;
-                    // A stored "Viscous" value is read as Normal. Any other value must be a
-                    // Viscosity name, or Enum.Parse throws. With no attribute the mix stays
-                    // Normal.
+                    // Any value other than "Viscous" must be a Viscosity name, or Enum.Parse
+                    // throws. With no attribute the mix stays Normal.
                     if (node.Attributes["viscosity"] != null)
                     {
                         if (node.Attributes["viscosity"].Value == "Viscous")
                         {
-                            viscosity = Viscosity.Normal;
+                            viscosity = Viscosity.Viscous;
                         }
                         else
                         {

@@ -16,6 +16,16 @@ namespace Draviza.Piro.AppController.Services.ProjectService
     public partial class XMLProjectService : IXMLProjectService
     {
         /// <summary>
+        /// Shows an exception to the user. Kept out of CreatePlateFromXml so that reading plates
+        /// does not need the WPF assemblies until a message is really shown.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void ShowException(Exception exception)
+        {
+            MessageBox.Show(exception.Message + "\n" + exception.StackTrace);
+        }
+
+        /// <summary>
         /// Shall create a new Plate if no Plate for the Guid which has been defined in the XML has been defined yet. Also a
         /// new Coordinate object shall be created for every new Plate as their content is based upon the XML.
         /// </summary>
@@ -171,7 +181,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService
             {
                 //we need this because for some reason for some plates GetPlateForGuid throws ExceptionSqlIoError AND Rollback 
                 //error, dont know why
-                MessageBox.Show(exception.Message + "\n" + exception.StackTrace);
+                ShowException(exception);
             }
 
             // The plate is registered before its positions are read, so it is in the mapping even
@@ -556,6 +566,23 @@ namespace Draviza.Piro.AppController.Services.ProjectService
                 }
             }
             return plates;
+        }
+
+        /// <summary>
+        /// Reads the PlateDefinitions/PlateDefinition nodes below the given node into plates, as a
+        /// project load does. The plate repository reads its files through this.
+        /// </summary>
+        internal List<Plate> ReadPlateDefinitions(XmlNode node)
+        {
+            _guidToModelBaseObjectMapping = new Dictionary<Guid, ModelBase>();
+            try
+            {
+                return CreatePlatesFromProjectXml(node);
+            }
+            finally
+            {
+                _guidToModelBaseObjectMapping.Clear();
+            }
         }
 
         /// <summary>

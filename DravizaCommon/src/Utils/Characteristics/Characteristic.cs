@@ -5,6 +5,7 @@ namespace Draviza.Common.Utils.Characteristics
     /// <summary>
     /// The fluid level to volume curve of a well, through its measured points.
     /// </summary>
+    [System.Serializable]
     public class Characteristic
     {
         private readonly List<CharacteristicPoint> _characteristicPoints = new List<CharacteristicPoint>();

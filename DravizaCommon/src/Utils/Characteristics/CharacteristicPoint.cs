@@ -3,6 +3,7 @@ namespace Draviza.Common.Utils.Characteristics
     /// <summary>
     /// One measured point of a well: the volume (nl) that fills it to a fluid level (µm).
     /// </summary>
+    [System.Serializable]
     public class CharacteristicPoint
     {
         public CharacteristicPoint(int fluidLevel, int volume)

@@ -17,13 +17,13 @@ namespace Draviza.Piro.AppController.Services.ProjectService.XMLNodes
         {
             // The order matters wherever one of these types derives from another: a base type
             // tested first would catch its subtypes and write them with the wrong element.
-            if (execBase is RobotExecutionEvent)
-            {
-                return new RobotExecutionEventElement(execBase as RobotExecutionEvent, xdoc);
-            }
-            else if (execBase is RobotExecutionStartEvent)
+            if (execBase is RobotExecutionStartEvent)
             {
                 return new RobotExecutionStartEventElement(execBase as RobotExecutionStartEvent, xdoc);
+            }
+            else if (execBase is RobotExecutionEvent)
+            {
+                return new RobotExecutionEventElement(execBase as RobotExecutionEvent, xdoc);
             }
             else if (execBase is RobotExecutionPauseEvent)
             {
