@@ -122,6 +122,47 @@ namespace Draviza.Piro.Domain
             }
         }
 
+        #region Transport source members shared by the groups that are sources
+
+        public string SourceName
+        {
+            get { return DisplayName; }
+        }
+
+        /// <summary>
+        /// A group as transport source offers no default volume.
+        /// </summary>
+        public int DefaultVolume
+        {
+            get { return 0; }
+        }
+
+        /// <summary>
+        /// The full display coordinate of the group's first position; empty for an empty group.
+        /// </summary>
+        public string StartDisplayCoordinate
+        {
+            get
+            {
+                if (Positions.Count < 1)
+                {
+                    return string.Empty;
+                }
+                return Positions[0].FullDisplayCoordinate;
+            }
+        }
+
+        public ReadOnlyCollection<FluidTransport> FindFluidTransports(FluidTransportDirection direction)
+        {
+            if (_area == null)
+            {
+                return new List<FluidTransport>().AsReadOnly();
+            }
+            return _area.Project.FindFluidTransportsForPositionGroup(this, direction);
+        }
+
+        #endregion
+
         #region ICloneable Members
 
         public override object Clone()

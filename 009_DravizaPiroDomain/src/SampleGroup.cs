@@ -77,47 +77,11 @@ namespace Draviza.Piro.Domain
             }
         }
 
-        public string SourceName
-        {
-            get { return DisplayName; }
-        }
-
         public string FunctionName
         {
             get { return ContentArea.DisplayName; }
         }
 
-        /// <summary>
-        /// The full display coordinate of the group's first position; empty for an empty group.
-        /// </summary>
-        public string StartDisplayCoordinate
-        {
-            get
-            {
-                if (Positions.Count < 1)
-                {
-                    return string.Empty;
-                }
-                return Positions[0].FullDisplayCoordinate;
-            }
-        }
-
-        /// <summary>
-        /// A sample group as transport source offers no default volume.
-        /// </summary>
-        public int DefaultVolume
-        {
-            get { return 0; }
-        }
-
-        public ReadOnlyCollection<FluidTransport> FindFluidTransports(FluidTransportDirection direction)
-        {
-            if (_area == null)
-            {
-                return new List<FluidTransport>().AsReadOnly();
-            }
-            return _area.Project.FindFluidTransportsForPositionGroup(this, direction);
-        }
 
         #endregion
 

@@ -223,41 +223,11 @@ namespace Draviza.Piro.Domain
             }
         }
 
-        public string SourceName
-        {
-            get { return DisplayName; }
-        }
-
         public string FunctionName
         {
             get { return ContentArea == null ? string.Empty : ContentArea.DisplayName; }
         }
 
-        public string StartDisplayCoordinate
-        {
-            get
-            {
-                if (Positions.Count < 1)
-                {
-                    return string.Empty;
-                }
-                return Positions[0].FullDisplayCoordinate;
-            }
-        }
-
-        public int DefaultVolume
-        {
-            get { return 0; }
-        }
-
-        public ReadOnlyCollection<FluidTransport> FindFluidTransports(FluidTransportDirection direction)
-        {
-            if (_area == null)
-            {
-                return new List<FluidTransport>().AsReadOnly();
-            }
-            return _area.Project.FindFluidTransportsForPositionGroup(this, direction);
-        }
 
         #endregion
 
