@@ -12,7 +12,7 @@ namespace Draviza.Piro.Domain
         /// </summary>
         /// <param name="mb">Object ModelBase</param>
         /// <returns>List of ModelBase</returns>
-        public static List<ModelBase> GetList(ModelBase mb)
+        public static List<ModelBase> GetList(this ModelBase mb)
         {
             return new List<ModelBase> { mb };
         }
@@ -26,7 +26,7 @@ namespace Draviza.Piro.Domain
         /// <param name="listToCopyFrom"></param>
         /// <param name="listToCopyTo"></param>
         /// <returns></returns>
-        public static List<T_TO> CastList<T_FROM, T_TO>(List<T_FROM> listToCopyFrom, List<T_TO> listToCopyTo)
+        public static List<T_TO> CastList<T_FROM, T_TO>(this List<T_FROM> listToCopyFrom, List<T_TO> listToCopyTo)
             where T_FROM : T_TO
         {
             foreach (T_FROM realizedType in listToCopyFrom)
@@ -57,7 +57,7 @@ namespace Draviza.Piro.Domain
         /// Returns the next item, or the previous one when the selected item is last. Returns null
         /// for a single-item list. The list must not be empty.
         /// </summary>
-        public static T SelectedIndexOfNextItemInList<T>(List<T> listOfObjects, T selectedObject) where T : ModelBase
+        public static T SelectedIndexOfNextItemInList<T>(this List<T> listOfObjects, T selectedObject) where T : ModelBase
         {
             if (listOfObjects.Count == 1) return null;
 

@@ -21,6 +21,8 @@ namespace Draviza.Piro.Domain
         /// </summary>
         protected ContentArea _area;
 
+        private Viscosity _viscosity = Viscosity.Normal;
+
         public PositionGroup()
         {
             ObjectId = Guid.NewGuid();
@@ -33,6 +35,15 @@ namespace Draviza.Piro.Domain
         {
             get { return _area; }
             set { _area = value; }
+        }
+
+        /// <summary>
+        /// Gets or sets the viscosity of the group's contents.
+        /// </summary>
+        public Viscosity Viscosity
+        {
+            get { return _viscosity; }
+            set { _viscosity = value; }
         }
 
         /// <summary>

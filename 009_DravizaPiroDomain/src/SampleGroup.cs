@@ -11,7 +11,6 @@ namespace Draviza.Piro.Domain
     [Serializable]
     public class SampleGroup : PositionGroup, ITransportSource
     {
-        private Viscosity _viscosity = Viscosity.Normal;
         private bool _doChangeTipsOnDilutions = true;
         private bool _shouldReturnRemainingSampleQuantity = true;
 
@@ -21,15 +20,6 @@ namespace Draviza.Piro.Domain
         }
 
         #region Properties
-
-        /// <summary>
-        /// Gets or sets the viscosity of the group's samples.
-        /// </summary>
-        public Viscosity Viscosity
-        {
-            get { return _viscosity; }
-            set { _viscosity = value; }
-        }
 
         /// <summary>
         /// Gets or sets whether the tip is changed between the transports of a dilution.
@@ -50,6 +40,19 @@ namespace Draviza.Piro.Domain
         }
 
         #endregion
+
+        /// <summary>
+        /// Sorts the group's positions in the order of its sample area (the area's orientation and
+        /// directions).
+        /// </summary>
+        public void PerformPositionSorting()
+        {
+            var comparer = new PositionComparer(ContentArea.Orientation, ContentArea.VerticalDirection, ContentArea.HorizontalDirection);
+            lock (_positions)
+            {
+                _positions.Sort(comparer);
+            }
+        }
 
         #region ITransportSource Members
 

@@ -77,6 +77,19 @@ namespace Draviza.Piro.Domain
             ((StandardContent)target).DilutionRatio = DilutionRatio;
         }
 
+        /// <summary>
+        /// Copies only the standard's own values (name, concentration, id, dilution ratio) to the
+        /// target, leaving its well, area and alternative wells as they are.
+        /// </summary>
+        public void CopyLocal(Content target)
+        {
+            var standard = (StandardContent)target;
+            standard.DisplayName = DisplayName;
+            standard.Concentration = Concentration;
+            standard.Id = Id;
+            standard.DilutionRatio = DilutionRatio;
+        }
+
         public override object Clone()
         {
             var clone = new StandardContent();

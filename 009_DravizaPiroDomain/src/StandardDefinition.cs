@@ -83,6 +83,21 @@ namespace Draviza.Piro.Domain
             set { _concentrationUnits = value; }
         }
 
+        /// <summary>
+        /// Gets the standard groups (other than this one) that hold a standard of this definition.
+        /// </summary>
+        public ReadOnlyCollection<StandardGroup> StandardGroups
+        {
+            get
+            {
+                return Positions.SelectMany(position => position.PositionGroups.OfType<StandardGroup>())
+                    .Where(group => group != this)
+                    .Distinct()
+                    .ToList()
+                    .AsReadOnly();
+            }
+        }
+
         #endregion
 
         #region Standard creation

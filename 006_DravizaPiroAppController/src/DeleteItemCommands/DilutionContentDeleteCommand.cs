@@ -4,7 +4,6 @@ using System.Linq;
 
 using Draviza.Common.UndoManager;
 using Draviza.Piro.AppController.Interfaces;
-using Draviza.Piro.AppController.UndoManagerCommands.CompositeCommands;
 using Draviza.Piro.AppController.UndoManagerCommands.Dilutions;
 using Draviza.Piro.AppController.UndoManagerCommands.FunctionalAreas;
 using Draviza.Piro.Domain;

@@ -6,6 +6,7 @@ using System.Collections.ObjectModel;
 using Draviza.Piro.AppController.ExportFilters.Interfaces;
 using System.Windows;
 using Draviza.Piro.AppController.Services;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 
 namespace Draviza.Piro.AppController.ExportFilters
 {

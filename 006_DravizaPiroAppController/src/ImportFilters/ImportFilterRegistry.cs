@@ -5,6 +5,7 @@ using System.Linq;
 using Draviza.Piro.AppController.ImportFilters.Interfaces;
 using System.Management.Instrumentation;
 using Draviza.Piro.AppController.Services;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 using System;
 
 namespace Draviza.Piro.AppController.ImportFilters

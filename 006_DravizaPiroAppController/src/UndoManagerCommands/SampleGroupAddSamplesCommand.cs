@@ -166,7 +166,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands
             NormalizationArea normalizationArea = _applicationController.GetCurrentProject().FindFunctionalArea<NormalizationArea>();
             if (normalizationArea != null)
             {
-                (normalizationArea as DilutionArea).RearrangePositions();
+                normalizationArea.RearrangePositions();
             }
 
             Draviza.Piro.Domain.FunctionalAreas.StorageArea storageArea = _applicationController.GetCurrentProject().FindFunctionalArea<Draviza.Piro.Domain.FunctionalAreas.StorageArea>();

@@ -4,7 +4,6 @@ using Draviza.Piro.Domain;
 using Draviza.Piro.Domain.Exceptions;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.AppController.UndoManagerCommands.Mixes;
-using Draviza.Piro.Domain.ComponentModel;
 using Draviza.Piro.AppController.UndoManagerCommands.Reactions;
 
 namespace Draviza.Piro.AppController.UndoManagerCommands

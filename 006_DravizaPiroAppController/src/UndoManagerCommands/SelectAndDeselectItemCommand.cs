@@ -576,21 +576,21 @@ namespace Draviza.Piro.AppController.UndoManagerCommands
                 fluidTransports =
                     _applicationController.GetCurrentProject().FindFluidTransportsForPosition(item as Position,
                                                                                                FluidTransportDirection.
-                                                                                                   Outbound);
+                                                                                                   Outgoing);
             }
             else if (item is PositionGroup)
             {
                 fluidTransports =
                     _applicationController.GetCurrentProject().FindFluidTransportsForPositionGroup(item as PositionGroup,
                                                                                                    FluidTransportDirection
-                                                                                                       .Outbound);
+                                                                                                       .Outgoing);
             }
             else if (item is Content)
             {
                 fluidTransports =
                     _applicationController.GetCurrentProject().FindFluidTransportsForContent(item as Content,
                                                                                              FluidTransportDirection.
-                                                                                                 Outbound);
+                                                                                                 Outgoing);
             }
 
             // fluidTransports stays null for item types other than the three handled, and this

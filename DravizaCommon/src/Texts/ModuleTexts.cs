@@ -8,6 +8,11 @@ namespace Draviza.Common.Texts
         private readonly string _application;
         private readonly string _module;
 
+        /// <summary>
+        /// The text manager the texts come from.
+        /// </summary>
+        public TextManager m_oTM = TextManager.GetInstance();
+
         public ModuleTexts(string application, string module)
         {
             _application = application;
@@ -16,7 +21,7 @@ namespace Draviza.Common.Texts
 
         public virtual string GetText(string key, string defaultText)
         {
-            return TextManager.GetInstance().FindText(_application, _module, key) ?? defaultText;
+            return m_oTM.FindText(_application, _module, key) ?? defaultText;
         }
     }
 }

@@ -43,6 +43,14 @@ namespace Draviza.Common.Texts
         }
 
         /// <summary>
+        /// Lets go of the language-change handlers of text lookups. Texts are read for the current
+        /// language on every lookup and no lookup registers a handler, so there is none to let go.
+        /// </summary>
+        public void ReleaseWeakLanguageEventHandlers()
+        {
+        }
+
+        /// <summary>
         /// The text for the current language, or null where no translation file holds one.
         /// </summary>
         internal string FindText(string application, string module, string key)

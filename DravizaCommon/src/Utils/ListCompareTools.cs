@@ -10,27 +10,27 @@ namespace Draviza.Common.Utils
     /// </summary>
     public static class ListCompareTools
     {
-        public static bool Contains(IEnumerable list, Type type)
+        public static bool Contains(this IEnumerable list, Type type)
         {
             return CountContains(list, type) > 0;
         }
 
-        public static int CountContains(IEnumerable list, Type type)
+        public static int CountContains(this IEnumerable list, Type type)
         {
             return list.Cast<object>().Count(type.IsInstanceOfType);
         }
 
-        public static bool ContainsExactly(IEnumerable list, Type type)
+        public static bool ContainsExactly(this IEnumerable list, Type type)
         {
             return list.Cast<object>().Any(item => item != null && item.GetType() == type);
         }
 
-        public static bool ContainsOnly(IEnumerable list, params Type[] types)
+        public static bool ContainsOnly(this IEnumerable list, params Type[] types)
         {
             return list.Cast<object>().All(item => types.Any(type => type.IsInstanceOfType(item)));
         }
 
-        public static bool ContainsOnlyExactType(IEnumerable list, Type type)
+        public static bool ContainsOnlyExactType(this IEnumerable list, Type type)
         {
             return list.Cast<object>().All(item => item != null && item.GetType() == type);
         }

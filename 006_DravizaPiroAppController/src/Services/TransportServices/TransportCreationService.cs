@@ -7,13 +7,10 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using Draviza.Common.Utils;
-using Draviza.Piro.AppController.Commands;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.AppController.StatusEvents;
 using Draviza.Piro.Domain;
-using Draviza.Piro.Domain.PlateDomain;
 using Draviza.Piro.Domain.TransportCommands;
-using Draviza.Piro.Domain.TransportCommands.RobotCommands.MoveCommands;
 
 namespace Draviza.Piro.AppController.Services.TransportServices
 {

@@ -1,5 +1,4 @@
 using System;
-using CSUndoManager;
 using Draviza.Piro.Domain;
 using Draviza.Common.UndoManager;
 using Draviza.Common.Texts;

@@ -12,7 +12,6 @@ using Draviza.Piro.AppController.UndoManagerCommands.Helpers;
 using Draviza.Piro.AppController.UndoManagerCommands.Mixes;
 using Draviza.Piro.Domain;
 using System.Text.RegularExpressions;
-using Draviza.Piro.Domain.ComponentModel;
 
 namespace Draviza.Piro.AppController.UndoManagerCommands.Clipboard
 {

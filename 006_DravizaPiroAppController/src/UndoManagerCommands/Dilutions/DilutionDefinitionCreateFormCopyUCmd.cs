@@ -6,7 +6,6 @@ using System.Windows;
 using Draviza.Common.Texts;
 using Draviza.Common.UndoManager;
 using Draviza.Piro.AppController.Interfaces;
-using Draviza.Piro.AppController.Interfaces.Services.PrintingService;
 using Draviza.Piro.AppController.UndoManagerCommands.FunctionalAreas;
 using Draviza.Piro.AppController.UndoManagerCommands.Helpers;
 using Draviza.Piro.Domain;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Draviza.Common.BaseTypeExtensions;
 using Draviza.Common.UndoManager;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.AppController.UndoManagerCommands.Helpers;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Draviza.Common.UndoManager;
-using Draviza.Piro.AppController.Extensions;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.AppController.UndoManagerCommands.FunctionalAreas;
 using Draviza.Piro.AppController.UndoManagerCommands.Helpers;

@@ -4,7 +4,6 @@ using System.Linq;
 using Draviza.Common.Texts;
 using Draviza.Common.UndoManager;
 using Draviza.Piro.AppController.Interfaces;
-using Draviza.Piro.AppController.UndoManagerCommands.CompositeCommands;
 using Draviza.Piro.AppController.UndoManagerCommands.FunctionalAreas;
 using Draviza.Piro.AppController.UndoManagerCommands.Reactions;
 using Draviza.Piro.Domain;

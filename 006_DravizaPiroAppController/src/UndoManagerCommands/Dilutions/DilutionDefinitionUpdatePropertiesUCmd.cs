@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Draviza.Common.UndoManager;
 using Draviza.Piro.Domain;
-using Draviza.Piro.AppController.Service.Statistics;
-using Draviza.Piro.AppController.Service;
 using Draviza.Piro.AppController.UndoManagerCommands.Reactions;
 using Draviza.Piro.AppController.Interfaces;
 

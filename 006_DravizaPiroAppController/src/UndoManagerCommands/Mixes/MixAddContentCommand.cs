@@ -96,7 +96,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Mixes
                 // Each source content becomes one new component of the target mix, and the
                 // components are recorded so undo and redo act on these same instances.
                 var component = ((Mix)((Well)_targetPosition.Allocation).Content).CreateComponent();
-                component.Source = c;
+                component.Source = (ITransportSource)c;
                 _addedComponentsList.Add(component);
             }
 

@@ -8,7 +8,6 @@ using Draviza.Piro.Domain;
 using Draviza.Piro.Domain.FunctionalAreas;
 using Draviza.Piro.AppController.UndoManagerCommands.FunctionalAreas;
 using Draviza.Piro.AppController.Exceptions;
-using Draviza.Piro.Domain.Miscellaneous;
 
 namespace Draviza.Piro.AppController.UndoManagerCommands.Reactions
 {

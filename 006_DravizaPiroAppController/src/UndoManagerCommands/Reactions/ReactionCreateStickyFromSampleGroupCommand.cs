@@ -14,7 +14,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Reactions
     {
         #region privates
         private IApplicationController _appController;
-        private SampleGroup _sampleGroup;
+        private PositionGroup _sampleGroup;
         private Position _targetPosition;
         private ReactionCreateStickyCommand _createStickyCommand;
         private ReactionComponentCreateCommand _createComponentCommand;
@@ -30,7 +30,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Reactions
         /// <param name="appController">The app controller.</param>
         /// <param name="sampleGroup">The sample group.</param>
         /// <param name="targetPosition">The target position.</param>
-        public ReactionCreateStickyFromSampleGroupCommand(IApplicationController appController, SampleGroup sampleGroup, Position targetPosition, bool doNotify=true)
+        public ReactionCreateStickyFromSampleGroupCommand(IApplicationController appController, PositionGroup sampleGroup, Position targetPosition, bool doNotify=true)
         {
             _appController = appController;
             _sampleGroup = sampleGroup;
@@ -117,7 +117,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Reactions
             _createStickyCommand.Execute();
             ReactionDefinition createdReaction = _createStickyCommand.CreatedReaction;
             _createdReaction = createdReaction;
-            _createComponentCommand = new ReactionComponentCreateCommand(_appController, createdReaction, false, _sampleGroup);
+            _createComponentCommand = new ReactionComponentCreateCommand(_appController, createdReaction, false, _sampleGroup as ITransportSource);
             _createComponentCommand.Execute();
             if(_doNotify)
             {

@@ -7,7 +7,6 @@ using Draviza.Piro.AppController.UndoManagerCommands.Storages;
 using Draviza.Piro.AppController.UndoManagerCommands.FunctionalAreas;
 using Draviza.Piro.Domain.FunctionalAreas;
 using Draviza.Piro.AppController.UndoManagerCommands.Reactions;
-using Draviza.Piro.AppController.BindingRuleCommands;
 
 namespace Draviza.Piro.AppController.UndoManagerCommands.Reactions {
 	/// <summary>

@@ -4,7 +4,6 @@ using System.Linq;
 using Draviza.Piro.Domain;
 using Draviza.Common.UndoManager;
 using System.Collections.ObjectModel;
-using Draviza.Piro.AppController.UndoManagerCommands.Positions;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Common.Texts;
 using Draviza.Piro.AppController.Exceptions;

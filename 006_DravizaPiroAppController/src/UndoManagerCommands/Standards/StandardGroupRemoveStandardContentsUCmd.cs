@@ -4,7 +4,6 @@ using System.Linq;
 using Draviza.Common.UndoManager;
 using Draviza.Piro.Domain;
 using Draviza.Piro.AppController.Interfaces;
-using Draviza.Piro.AppController.ReactionsHandling;
 using Draviza.Piro.AppController.UndoManagerCommands.Helpers;
 using Draviza.Piro.AppController.UndoManagerCommands.Reactions;
 
@@ -76,7 +75,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Standards
 
             // A null argument rearranges all positions.
             if (reactionArea != null)
-                reactionArea.RearrangePositions(positionToRearrange: null);
+                reactionArea.RearrangePositions(targetPos: null);
 
             // select deselect elements
             if (_removeStandardGroupCmd == null) // group items only deselected if group is still there
@@ -101,7 +100,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Standards
             {
                 // Contents are added back after the group is restored, since they need the group
                 // to exist. Position -1 is passed for each.
-                this._standardGroup.AddPosition((scon.Well as Allocation).Position, position: -1);
+                this._standardGroup.AddPosition((scon.Well as Allocation).Position, insertAt: -1);
             }
 
             // Restores the selection before the reactions are undone.
@@ -135,7 +134,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Standards
             {
                 var reactionArea = this._applicationController.GetCurrentProject().FindFunctionalArea<Piro.Domain.ReactionArea>();
                 if (reactionArea != null)
-                    reactionArea.RearrangePositions(positionToRearrange: null);
+                    reactionArea.RearrangePositions(targetPos: null);
             }
 
             // select deselect source items

@@ -8,10 +8,7 @@ using Draviza.Common.UndoManager;
 using Draviza.Piro.Domain.Exceptions;
 using Draviza.Common.Utils;
 using Draviza.Piro.AppController.UndoManagerCommands.Storages;
-using Draviza.Piro.AppController.UndoManagerCommands.Storages.Helper;
-using Draviza.Piro.AppController.UndoManagerCommands.Ladders;
 using Draviza.Piro.AppController.UndoManagerCommands.FunctionalAreas;
-using Draviza.Piro.AppController.Helpers;
 
 namespace Draviza.Piro.AppController.UndoManagerCommands.Storages
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CSUndoManager;
 using Draviza.Piro.Domain;
 using Draviza.Common.UndoManager;
 using Draviza.Common.Texts;

@@ -6,7 +6,6 @@ using Draviza.Piro.Domain;
 using Draviza.Piro.Domain.Exceptions;
 using Draviza.Piro.Domain.FunctionalAreas;
 using Draviza.Common.Texts;
-using Draviza.Piro.Domain.Miscellaneous;
 
 namespace Draviza.Piro.AppController.UndoManagerCommands.Storages
 {
