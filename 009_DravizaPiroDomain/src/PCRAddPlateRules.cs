@@ -1,22 +1,32 @@
 using System;
+using System.Linq;
 
 namespace Draviza.Piro.Domain
 {
     /// <summary>
-    /// A plate may be put on a free reference point; the positions of tip racks and waste plates
-    /// join the tip area and the waste area of the project.
+    /// A plate may be put on a reference point that it fits; the positions of tip racks and waste
+    /// plates join the tip area and the waste area of the project.
     /// </summary>
     public class PCRAddPlateRules : IAddPlateRules
     {
         /// <summary>
-        /// Possible when no other plate stands on the arrestor; a plate that is moved may stay on
-        /// its own arrestor.
+        /// Possible when the plate fits the holder: each of the plate's arrestors, placed relative
+        /// to the plate's reference point, meets an arrestor of the same type on the base plate.
+        /// Whether another plate already stands there is the caller's question (a plate replacing
+        /// another one goes on an occupied holder).
         /// </summary>
         public virtual bool IsAddPlatePossible(BasePlate basePlate, Plate plate, Arrestor parentArrestor)
         {
-            var plateOnArrestor = basePlate.GetPlateOnArrestor(parentArrestor);
+            Arrestor plateReference = plate.Arrestors.FirstOrDefault(a => a.ArrestorType == ArrestorType.ReferencePoint);
+            if (plateReference == null)
+            {
+                return false;
+            }
 
-            return plateOnArrestor == null || plateOnArrestor == plate;
+            return plate.Arrestors.All(plateArrestor => basePlate.Arrestors.Any(baseArrestor =>
+                baseArrestor.ArrestorType == plateArrestor.ArrestorType
+                && baseArrestor.Coordinates.X == parentArrestor.Coordinates.X + plateArrestor.Coordinates.X - plateReference.Coordinates.X
+                && baseArrestor.Coordinates.Y == parentArrestor.Coordinates.Y + plateArrestor.Coordinates.Y - plateReference.Coordinates.Y));
         }
 
         /// <summary>

@@ -128,6 +128,22 @@ namespace Draviza.Piro.Domain
         }
 
         /// <summary>
+        /// A standard leaving or rejoining the series (deleted, or put back by undo) changes what
+        /// the series is made of, so its transports follow.
+        /// </summary>
+        public override void AddPosition(Position position, int insertAt = -1)
+        {
+            base.AddPosition(position, insertAt);
+            ReacalculateContent();
+        }
+
+        public override void RemovePosition(Position position)
+        {
+            base.RemovePosition(position);
+            ReacalculateContent();
+        }
+
+        /// <summary>
         /// Builds and registers the transports that create the series, with their volumes.
         /// </summary>
         public virtual void RegisterStandardCreationTransports()

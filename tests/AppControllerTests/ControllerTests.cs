@@ -26,6 +26,11 @@ namespace Draviza.Piro.AppController.Tests
         private readonly IProjectService _projectService;
         private readonly string _folder;
 
+        static ControllerTests()
+        {
+            TestEnvironment.Init();
+        }
+
         public ControllerTests()
         {
             var catalog = new AggregateCatalog();

@@ -28,6 +28,11 @@ namespace Draviza.Piro.AppController.Tests
         private readonly IProjectService _projectService;
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "ProjectFileTests-" + Guid.NewGuid().ToString("N"));
 
+        static ProjectFileTests()
+        {
+            TestEnvironment.Init();
+        }
+
         public ProjectFileTests()
         {
             _container = new CompositionContainer(new AggregateCatalog(

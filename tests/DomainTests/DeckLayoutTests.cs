@@ -26,8 +26,14 @@ namespace Draviza.Piro.Domain.Tests
             basePlate.AddPlate(plate, first);
             Assert.Same(plate, basePlate.GetPlateOnArrestor(first));
 
-            // An occupied arrestor and a snap point take no plate.
-            Assert.False(basePlate.IsAddPlatePossible(other, first));
+            // A plate whose snap point meets no snap point of the base plate does not fit, and a
+            // snap point takes no plate.
+            FluidPlate misfit = TestDeck.CreateFluidPlate(2, 2);
+            misfit.ClearArrestors();
+            misfit.CreateArrestor(0, 0, ArrestorType.ReferencePoint);
+            misfit.CreateArrestor(100000, 0, ArrestorType.SnapPoint);
+            Assert.False(basePlate.IsAddPlatePossible(misfit, second));
+            Assert.True(basePlate.IsAddPlatePossible(other, second));
             Assert.False(basePlate.IsAddPlatePossible(other, firstSnap));
             Assert.Throws<ArgumentException>(() => basePlate.AddPlate(other, firstSnap));
 
@@ -37,8 +43,10 @@ namespace Draviza.Piro.Domain.Tests
             Assert.Equal("2", plate.DisplayCoordinate);
 
             basePlate.AddPlate(other, first);
-            Assert.Throws<PlateValidationException>(() => basePlate.MovePlate(other, second));
-            Assert.Same(other, basePlate.GetPlateOnArrestor(first));
+            basePlate.AddPlate(misfit, first, null);
+            Assert.Throws<PlateValidationException>(() => basePlate.MovePlate(misfit, second));
+            Assert.Same(first, misfit.ParentArrestor);
+            basePlate.RemovePlate(misfit, null);
 
             // A plate whose position is in a functional area stays until the position leaves it.
             SampleArea samples = project.CreateFunctionalArea<SampleArea>();

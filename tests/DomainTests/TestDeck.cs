@@ -24,7 +24,8 @@ namespace Draviza.Piro.Domain.Tests
         }
 
         /// <summary>
-        /// A plate of rows x columns wells of 200 µl, 9 mm apart.
+        /// A plate of rows x columns wells of 200 µl, 9 mm apart, numbered from 1 and
+        /// marked regular as the loader does.
         /// </summary>
         public static FluidPlate CreateFluidPlate(int rows, int columns)
         {
@@ -36,9 +37,10 @@ namespace Draviza.Piro.Domain.Tests
                 for (int column = 0; column < columns; column++)
                 {
                     var well = new Well(5000) { TotalCapacity = 200000, Length = 10000, HeightTopEdge = 15000 };
-                    plate.CreatePosition(14000 + column * 9000, 11000 + row * 9000, well);
+                    plate.CreatePosition(14000 + column * 9000, 11000 + row * 9000, well).InternalId = plate.Positions.Count;
                 }
             }
+            plate.Regularity = RegularityType.Regular;
             return plate;
         }
 

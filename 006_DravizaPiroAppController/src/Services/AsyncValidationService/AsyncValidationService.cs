@@ -50,7 +50,7 @@ namespace Draviza.Piro.AppController.Services.AsyncValidationService
                 return;
             }
             _isValidationPending = true;
-            _dispatcher.BeginInvoke(new Action(ValidateCurrentProject), DispatcherPriority.Background);
+            _dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(ValidateCurrentProject));
         }
 
         private void ValidateCurrentProject()

@@ -37,6 +37,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Standards
         private ReactionDefinitionsStoreCommand _currentReactionDefinitionsCommand;
         private StandardRemoveCommand _standardRemoveUndoableCommand;
         private bool _removeStandardIfEmpty;
+        private int _indexInDefinitionToRemove = -1;
         private SelectedElementsHelper _selectionHelper;
 
         public StandardUpdateDefinitionsAssignmentCommand(StandardContent standardContent, PositionGroup definitionToAdd, PositionGroup definitionToRemove, IApplicationController appController)
@@ -110,6 +111,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Standards
                 }
                 // The position leaves the definition only after the groups have been cleaned up;
                 // undo reverses this order.
+                _indexInDefinitionToRemove = _definitionToRemove.Positions.IndexOf(_standardContent.Well.Position);
                 _definitionToRemove.RemovePosition(_standardContent.Well.Position);
                 RearrangeReactions("execute");
                 // Removing the whole definition happens only when the flag is set and no positions
@@ -227,7 +229,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Standards
                     _standardRemoveUndoableCommand.UndoExecute();
 
                 _definitionsThisStandardIsIn.Add(_definitionToRemove);
-                _definitionToRemove.AddPosition(_standardContent.Well.Position, -1);
+                _definitionToRemove.AddPosition(_standardContent.Well.Position, _indexInDefinitionToRemove);
                 RearrangeReactions("undo");
 
                 if (_removeStandardContentFromGroupUColl.Commands.Count > 0)

@@ -1,0 +1,230 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition.Hosting;
+using System.Linq;
+using Draviza.Common.UndoManager;
+using Draviza.Piro.AppController.DeleteItemCommands;
+using Draviza.Piro.AppController.Interfaces;
+using Draviza.Piro.AppController.UndoManagerCommands.DeleteItemUndoableCommands;
+using Draviza.Piro.Domain;
+using Draviza.Piro.Domain.FunctionalAreas;
+using Draviza.Piro.Domain.Services;
+using Draviza.Piro.Domain.Tests;
+using Xunit;
+
+namespace Draviza.Piro.AppController.Tests
+{
+    /// <summary>
+    /// Deleting the selected items: each kind's delete command says in CanDelete what may go (or
+    /// why nothing may), its undoable command removes that through the undo manager, and undo
+    /// brings it back.
+    /// </summary>
+    public class DeleteItemCommandTests : IDisposable
+    {
+        private readonly CompositionContainer _container;
+        private readonly IApplicationController _applicationController;
+        private readonly Project _project;
+        private readonly FluidPlate _plate;
+        private readonly SampleArea _sampleArea;
+        private readonly SampleGroup _samples;
+        private readonly Sample _looseSample;
+        private readonly StandardDefinition _standard;
+        private readonly Mix _mix;
+        private readonly ReactionDefinition _reaction;
+        private readonly StorageDefinition _storage;
+
+        static DeleteItemCommandTests()
+        {
+            TestEnvironment.Init();
+        }
+
+        public DeleteItemCommandTests()
+        {
+            var catalog = new AggregateCatalog();
+            catalog.Catalogs.Add(new AssemblyCatalog(typeof(ApplicationController).Assembly));
+            catalog.Catalogs.Add(new AssemblyCatalog(typeof(Project).Assembly));
+            _container = new CompositionContainer(catalog, true);
+            ApplicationContext.Context().CompositionContainer = _container;
+            _applicationController = _container.GetExportedValue<IApplicationController>();
+            _applicationController.NewProject();
+            CUndoManager.GetInstance().Clear();
+            _project = _applicationController.GetCurrentProject();
+            _plate = TestDeck.CreateFluidPlate(8, 12);
+            _project.Robot.BasePlate.AddPlate(_plate, _project.Robot.BasePlate.Arrestors.First());
+
+            // Samples in A1..A4, A1..A3 grouped (SampleGroupAddCommand).
+            _sampleArea = CreateArea<SampleArea>(0, 1, 2, 3);
+            _samples = new SampleGroup { DisplayName = "Sample Group 1", ContentArea = _sampleArea };
+            _sampleArea.AddPositionGroup(_samples);
+            _samples.AddPositionRange(_plate.Positions.Take(3));
+            _looseSample = (Sample)Content(3);
+
+            // A standard series in A5..A7 (StandardCreateCommand).
+            Diluent diluent = (Diluent)CreateArea<DiluentArea>(11).ContentList[0];
+            StandardArea standardArea = CreateArea<StandardArea>(4, 5, 6);
+            _standard = new StandardDefinition { DisplayName = "Standard 1", Diluent = diluent };
+            standardArea.AddPositionGroup(_standard);
+            _standard.AddPositionRange(_plate.Positions.Skip(4).Take(3));
+            ((StandardContent)_standard.ContentList[0]).Concentration = 1000;
+            ((StandardContent)_standard.ContentList[1]).DilutionRatio = 10;
+            ((StandardContent)_standard.ContentList[2]).DilutionRatio = 10;
+            _standard.ReacalculateContent();
+
+            // A reaction in B1..B6 of the samples and a mix (ReactionCreateFromSampleGroupCommand).
+            Reagent reagent = (Reagent)CreateArea<ReagentsArea>(8).ContentList[0];
+            _mix = (Mix)CreateArea<MixArea>(9).ContentList[0];
+            ReactionArea reactionArea = CreateArea<ReactionArea>(12, 13, 14, 15, 16, 17);
+            _reaction = (ReactionDefinition)CreateDefinition(reactionArea, new ReactionDefinition(), "Reaction 1");
+            AddComponent(_reaction, new ReactionComponent(), _samples);
+            reactionArea.RearrangePositions(null);
+            AddComponent(_reaction, new ReactionComponent { Volume = 15000 }, _mix);
+            reactionArea.RearrangePositions(null);
+            MixComponent mixComponent = _mix.CreateComponent();
+            mixComponent.Source = reagent;
+            mixComponent.Volume = 15000;
+
+            // A storage in C1..C3 taking the samples (StorageComponentCreateUCmd).
+            StorageArea storageArea = CreateArea<StorageArea>(24, 25, 26);
+            _storage = CreateDefinition(storageArea, new StorageDefinition(), "Storage 1");
+            AddComponent(_storage, new StorageComponent { Volume = 5000 }, _samples);
+            storageArea.RearrangePositions(null);
+        }
+
+        public void Dispose()
+        {
+            _applicationController.NewProject();
+            CUndoManager.GetInstance().Clear();
+            _container.Dispose();
+        }
+
+        [Fact]
+        public void DeleteSelection_RemovesEachKindThroughTheUndoManager_AndUndoBringsItBack()
+        {
+            StandardContent lastStandard = (StandardContent)_standard.ContentList[2];
+            ReactionComponent mixIntoReaction = (ReactionComponent)_reaction.Components[1];
+            MixComponent mixComponent = _mix.Components.Single();
+            var selected = new List<ModelBase> { _looseSample, lastStandard, mixIntoReaction, mixComponent };
+
+            // The delete button's dispatch (DeleteButtonAppCmd, DeleteItemFactory) is not in the
+            // build, so Delete joins the commands. Each kind's command gets the selected items of
+            // its kind (a standard content is a Sample too). Group and definition kinds are left
+            // out: their undo selects the restored group, which reads the WPF keyboard.
+            CUndoableCommand deletion = Delete(selected,
+                new SampleContentDeleteCommand(_applicationController, new ModelBase[] { _looseSample }),
+                new StandardContentDeleteCommand(_applicationController, new ModelBase[] { lastStandard }),
+                new ReactionComponentDeleteCommand(_applicationController, new ModelBase[] { mixIntoReaction }),
+                new MixComponentDeleteCommand(_applicationController, new ModelBase[] { mixComponent }));
+            var events = new List<DataChangedEventArgs>();
+            _applicationController.NotifyDataChangedEvent += (sender, args) => events.Add(args);
+            CUndoManager.GetInstance().Execute(deletion);
+
+            Assert.DoesNotContain(_plate.Positions[3], _sampleArea.Positions);
+            Assert.Equal(2, _standard.ContentList.Count);
+            Assert.DoesNotContain(_plate.Positions[6], _standard.ContentArea.Positions);
+            Assert.DoesNotContain(lastStandard, _project.FluidTransports.Select(t => t.Target));
+            Assert.Equal(new[] { _reaction.Components[0] }, _reaction.Components);
+            Assert.Empty(_project.FindFluidTransportsForSource(_mix));
+            Assert.Empty(_mix.Components);
+            Assert.Contains(events, e => e.Hint == DataChangedHint.MultipleItemsDeleted);
+
+            _applicationController.ExecuteUndo();
+
+            Assert.Contains(_plate.Positions[3], _sampleArea.Positions);
+            Assert.Equal(3, _standard.ContentList.Count);
+            Assert.Same(lastStandard, _standard.ContentList[2]);
+            Assert.Equal(2, _project.FindFluidTransportsForContent(lastStandard, FluidTransportDirection.Incoming).Count);
+            Assert.Equal(2, _reaction.Components.Count);
+            Assert.Same(mixIntoReaction, _reaction.Components[1]);
+            Assert.Equal(new[] { mixComponent }, _mix.Components);
+            Assert.Equal(new FluidTransport[] { mixIntoReaction }, _project.FindFluidTransportsForSource(_mix));
+
+            CUndoManager.GetInstance().Redo();
+            Assert.DoesNotContain(_plate.Positions[3], _sampleArea.Positions);
+            Assert.Equal(2, _standard.ContentList.Count);
+            Assert.Single(_reaction.Components);
+        }
+
+        [Fact]
+        public void CanDelete_RefusesItemsStillInUse_WithTheFirstReason()
+        {
+            // A sample group feeding a storage.
+            var groupDelete = new SampleGroupDeleteCommand(_applicationController, new ModelBase[] { _samples });
+            Assert.False(groupDelete.CanDelete());
+            Assert.Empty(groupDelete.AllDeletableItems);
+            Assert.StartsWith("Unable to delete some of the selected sample groups", groupDelete.UnableToDeleteReason);
+
+            // All samples of that group: one stays behind.
+            var allSamples = _samples.ContentList.Cast<ModelBase>().ToList();
+            var samplesDelete = new SampleContentDeleteCommand(_applicationController, allSamples);
+            Assert.True(samplesDelete.CanDelete());
+            Assert.Equal(allSamples.Skip(1), samplesDelete.AllDeletableItems);
+            Assert.True(samplesDelete.HasPartlyErrors);
+            Assert.StartsWith("Unable to remove all samples from a sample group", samplesDelete.UnableToDeleteReason);
+
+            // A standard content that is not at the end of its series.
+            var standardDelete = new StandardContentDeleteCommand(_applicationController, new ModelBase[] { _standard.ContentList[1] });
+            Assert.False(standardDelete.CanDelete());
+            Assert.StartsWith("Unable to delete the selected standard contents. It is only possible", standardDelete.UnableToDeleteReason);
+
+            // A reaction a reset command refers to.
+            _project.ManualFluidTransportRepository.Add(new SpecialFluidTransportResetReactionContentCommand(_reaction));
+            var storageDelete = new StorageDefinitionDeleteCommand(_applicationController, new ModelBase[] { _reaction, _storage });
+            Assert.True(storageDelete.CanDelete());
+            Assert.Equal(new ModelBase[] { _storage }, storageDelete.AllDeletableItems);
+            Assert.StartsWith("One or more reactions are referenced", storageDelete.UnableToDeleteReason);
+        }
+
+        /// <summary>
+        /// Asks each delete command what it can delete and joins their removals, with the
+        /// notification of the deleted items last.
+        /// </summary>
+        private CUndoableCommand Delete(IEnumerable<ModelBase> selected, params DeleteItemBaseCommand[] commands)
+        {
+            var collection = new CUndoableCommandCollection();
+            var deleted = new List<ModelBase>();
+            foreach (DeleteItemBaseCommand command in commands)
+            {
+                Assert.True(command.CanDelete());
+                Assert.Equal(string.Empty, command.UnableToDeleteReason);
+                deleted.AddRange(command.AllDeletableItems);
+                collection.AddCommand(command.GetUndoableDeletionCommand());
+            }
+            Assert.Equal(selected, deleted);
+            collection.AddCommand(new MultipleItemsDeletedDataChangedCmd(_applicationController, deleted));
+            return collection;
+        }
+
+        private Content Content(int index)
+        {
+            return ((Well)_plate.Positions[index].Allocation).Content;
+        }
+
+        private T CreateArea<T>(params int[] positionIndexes) where T : ContentArea, new()
+        {
+            var area = _project.CreateFunctionalArea<T>();
+            foreach (int index in positionIndexes)
+            {
+                area.AddPosition(_plate.Positions[index]);
+            }
+            return area;
+        }
+
+        private static StorageDefinition CreateDefinition(ContentArea area, StorageDefinition definition, string name)
+        {
+            definition.Orientation = area.Orientation;
+            definition.HorizontalDirection = area.HorizontalDirection;
+            definition.VerticalDirection = area.VerticalDirection;
+            definition.DisplayName = name;
+            definition.PerformPositionSorting();
+            area.AddPositionGroup(definition);
+            return definition;
+        }
+
+        private static void AddComponent(StorageDefinition definition, StorageComponent component, ITransportSource source)
+        {
+            component.DisplayName = definition.DisplayName;
+            component.Source = source;
+            definition.AddComponent(component);
+        }
+    }
+}

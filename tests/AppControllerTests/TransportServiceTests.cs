@@ -1,0 +1,222 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition.Hosting;
+using System.Linq;
+using System.Threading;
+using Draviza.Piro.AppController.Interfaces;
+using Draviza.Piro.AppController.Services;
+using Draviza.Piro.AppController.Services.TransportServices;
+using Draviza.Piro.AppController.StatusEvents;
+using Draviza.Piro.Domain;
+using Draviza.Piro.Domain.Services;
+using Draviza.Piro.Domain.Tests;
+using Draviza.Piro.Domain.TransportCommands;
+using Xunit;
+
+namespace Draviza.Piro.AppController.Tests
+{
+    /// <summary>
+    /// The transport services as the program composes them (MEF over the controller's assembly),
+    /// on the controller's current project: a reaction in B1..B2 fed from a sample group (A1..A2)
+    /// and from a mix (A5) made of a reagent (A4), with a rack of 200 µl tips.
+    /// </summary>
+    public class TransportServiceTests : IDisposable
+    {
+        private readonly CompositionContainer _container;
+        private readonly IApplicationController _controller;
+        private readonly Project _project;
+        private readonly FluidPlate _plate;
+        private readonly SampleGroup _samples;
+        private readonly Reagent _reagent;
+        private readonly Mix _mix;
+        private readonly ReactionDefinition _reaction;
+
+        static TransportServiceTests()
+        {
+            TestEnvironment.Init();
+        }
+
+        public TransportServiceTests()
+        {
+            _container = new CompositionContainer(new AggregateCatalog(
+                new AssemblyCatalog(typeof(ApplicationController).Assembly),
+                new AssemblyCatalog(typeof(Project).Assembly)));
+            ApplicationContext.Context().CompositionContainer = _container;
+            _controller = _container.GetExportedValue<IApplicationController>();
+            _project = _controller.GetCurrentProject();
+
+            _plate = TestDeck.CreateFluidPlate(2, 6);
+            _project.Robot.BasePlate.AddPlate(_plate, _project.Robot.BasePlate.Arrestors[0]);
+            var tipRack = new TipPlate(_plate.Boundaries);
+            tipRack.CreateArrestor(0, 0, ArrestorType.ReferencePoint);
+            tipRack.CreateArrestor(118500, 0, ArrestorType.SnapPoint);
+            for (int i = 0; i < 8; i++)
+            {
+                tipRack.CreatePosition(14000 + i * 9000, 11000, new Tip(180000, 200000, 1, 1));
+            }
+            _project.Robot.BasePlate.AddPlate(tipRack, _project.Robot.BasePlate.Arrestors[2]);
+
+            // SampleGroupAddCommand.
+            SampleArea sampleArea = CreateArea<SampleArea>(0, 1);
+            _samples = new SampleGroup { ContentArea = sampleArea, DisplayName = "Sample Group 1" };
+            sampleArea.AddPositionGroup(_samples);
+            foreach (Position position in sampleArea.Positions)
+            {
+                _samples.AddPosition(position, -1);
+            }
+            _reagent = (Reagent)CreateArea<ReagentsArea>(3).ContentList[0];
+            _mix = (Mix)CreateArea<MixArea>(4).ContentList[0];
+
+            // StorageCreateUCommand and StorageComponentCreateUCmd, then MixComponentCreateCommand.
+            ReactionArea reactionArea = CreateArea<ReactionArea>(6, 7);
+            _reaction = new ReactionDefinition
+            {
+                Orientation = reactionArea.Orientation,
+                HorizontalDirection = reactionArea.HorizontalDirection,
+                VerticalDirection = reactionArea.VerticalDirection,
+                DisplayName = "Reaction 1"
+            };
+            _reaction.PerformPositionSorting();
+            reactionArea.AddPositionGroup(_reaction);
+            _reaction.AddComponent(new ReactionComponent { DisplayName = "Reaction 1", Source = _samples, Volume = 5000 });
+            reactionArea.RearrangePositions(null);
+            _reaction.AddComponent(new ReactionComponent { DisplayName = "Reaction 1", Source = _mix, Volume = 15000 });
+            reactionArea.RearrangePositions(null);
+            MixComponent mixComponent = _mix.CreateComponent();
+            mixComponent.Source = _reagent;
+            mixComponent.Volume = 15000;
+            _mix.CountMixingAtEnd = 3;
+        }
+
+        public void Dispose()
+        {
+            // As at the program's exit: the creation worker leaves its loop.
+            _controller.NotifyStatus(StatusNotification.ShuttingDown);
+            _container.Dispose();
+        }
+
+        [Fact]
+        public void CreationServiceBuildsTheRobotCommands_AndRebuildsThemWhenTheProjectChanges()
+        {
+            // Composed, the service starts its worker, which builds at once.
+            var service = _container.GetExportedValue<TransportCreationService>();
+            TransportCommandQueue queue = WaitForBuild(service, null);
+
+            // The samples go in with a new tip each; the tip that made the mix mixes it and,
+            // holding only the mix, carries it into both reaction wells.
+            Assert.Equal(new[]
+            {
+                "Fetch", "Aspirate Sample 1 5000", "Dispense Reaction 1 - Sample 1 5000", "Dispose",
+                "Fetch", "Aspirate Sample 2 5000", "Dispense Reaction 1 - Sample 2 5000", "Dispose",
+                "Fetch", "Aspirate Reagent 1 15000", "Dispense Mix 1 15000", "Mix Mix 1 x3",
+                "Aspirate Mix 1 15000", "Dispense Reaction 1 - Sample 1 15000",
+                "Aspirate Mix 1 15000", "Dispense Reaction 1 - Sample 2 15000", "Dispose", "Park"
+            }, service.TransportCommands.Select(Describe));
+            List<string> work = service.TransportCommands.Select(Describe).Where(c => c != "Fetch" && c != "Dispose").ToList();
+
+            // The setting forces a tip change: the same work, each aspiration and the mixing with a
+            // fresh tip, the used one disposed first.
+            _project.ShouldForceTipChange = true;
+            _controller.NotifyDataChanged(DataChangedEvents.DataChanged, DataChangedHint.ProjectSettingsUpdated,
+                                          new object[] { _project }, null, this);
+            queue = WaitForBuild(service, queue);
+            List<string> forced = service.TransportCommands.Select(Describe).ToList();
+            Assert.Equal(work, forced.Where(c => c != "Fetch" && c != "Dispose"));
+            for (int i = 0; i < forced.Count; i++)
+            {
+                if (forced[i].StartsWith("Aspirate") || forced[i].StartsWith("Mix "))
+                {
+                    Assert.Equal("Fetch", forced[i - 1]);
+                    Assert.True(i == 1 || forced[i - 2] == "Dispose", "No dispose before the fetch at " + i);
+                }
+            }
+
+            // A manually sorted list: only the user's transports, in the user's order, with a
+            // transport removed from the project since left out.
+            FluidTransport sampleIntoReaction = _project.FindFluidTransportsForSource(_samples).Single();
+            FluidTransport reagentIntoMix = _mix.Components.Single();
+            _mix.RemoveComponent((MixComponent)reagentIntoMix);
+            _project.IsTransportListManuallySorted = true;
+            _project.ManualFluidTransportRepository.Init(new[] { new SpecialFluidTransportWaitCommand(), reagentIntoMix, sampleIntoReaction });
+            _controller.NotifyDataChanged(DataChangedEvents.DataChanged, DataChangedHint.ProjectSettingsUpdated,
+                                          new object[] { _project }, null, this);
+            WaitForBuild(service, queue);
+            Assert.Equal(new[]
+            {
+                "SpecialCommandWaitTCmd",
+                "Fetch", "Aspirate Sample 1 5000", "Dispense Reaction 1 - Sample 1 5000", "Dispose",
+                "Fetch", "Aspirate Sample 2 5000", "Dispense Reaction 1 - Sample 2 5000", "Dispose", "Park"
+            }, service.TransportCommands.Select(Describe));
+        }
+
+        [Fact]
+        public void ValidationServiceGivesTheSourcesATargetTakes()
+        {
+            var service = _container.GetExportedValue<ITransportValidationService>();
+            // A second mix drawing from the first (A6).
+            _mix.FunctionalArea.AddPosition(_plate.Positions[5]);
+            var otherMix = (Mix)((ContentArea)_mix.FunctionalArea).ContentList[1];
+            MixComponent mixIntoOtherMix = otherMix.CreateComponent();
+            mixIntoOtherMix.Source = _mix;
+            mixIntoOtherMix.Volume = 5000;
+            var firstSample = (Sample)_samples.ContentList[0];
+
+            // The mix takes the reagent; not a sample, nor a mix that would feed it back.
+            Assert.Equal(new ModelBase[] { _reagent },
+                service.GetValidSourcesForTarget(_mix.Well.Position, new ModelBase[] { firstSample, _reagent, _samples, otherMix }));
+            // The reaction takes its sample group and the mixes.
+            Assert.Equal(new ModelBase[] { _samples, _mix, otherMix },
+                service.GetValidSourcesForTarget(_reaction, new ModelBase[] { _samples, _mix, otherMix }));
+        }
+
+        private static string Describe(TransportCommandBase command)
+        {
+            var aspiration = command as AspirateFluidTCmd;
+            if (aspiration != null)
+            {
+                return "Aspirate " + aspiration.SourceContent.DisplayName + " " + aspiration.WorkingVolume;
+            }
+            var dispension = command as DispenseFluidTCmd;
+            if (dispension != null)
+            {
+                return "Dispense " + dispension.TargetContent.DisplayName + " " + dispension.Volume;
+            }
+            var mixing = command as PerformMixingTCmd;
+            if (mixing != null)
+            {
+                return "Mix " + mixing.ContentToMix.DisplayName + " x" + mixing.CountMixing;
+            }
+            return command is FetchTipTCmd ? "Fetch"
+                : command is DisposeTipTCmd ? "Dispose"
+                : command is ParkTCmd ? "Park"
+                : command.GetType().Name;
+        }
+
+        /// <summary>
+        /// Waits until the creation worker has stored a new command queue. The program's listeners
+        /// wait for TransportCreationFinished instead, which the worker posts through the
+        /// dispatcher with BeginInvoke(Delegate, DispatcherPriority, object[]): Mono does not
+        /// implement that overload, so under Mono the worker logs the failure after storing.
+        /// </summary>
+        private static TransportCommandQueue WaitForBuild(TransportCreationService service, TransportCommandQueue previous)
+        {
+            DateTime deadline = DateTime.Now.AddSeconds(10);
+            while (service.RobotTransportCommandQueue == previous && DateTime.Now < deadline)
+            {
+                Thread.Sleep(10);
+            }
+            Assert.NotSame(previous, service.RobotTransportCommandQueue);
+            return service.RobotTransportCommandQueue;
+        }
+
+        private T CreateArea<T>(params int[] positionIndexes) where T : ContentArea, new()
+        {
+            var area = _project.CreateFunctionalArea<T>();
+            foreach (int index in positionIndexes)
+            {
+                area.AddPosition(_plate.Positions[index]);
+            }
+            return area;
+        }
+    }
+}
