@@ -245,13 +245,21 @@ namespace Draviza.Piro.Domain
 
         /// <summary>
         /// A definition registers its fluid transports when it joins its area (the loader and the
-        /// create commands rearrange it right after that, which needs the transports).
+        /// create commands rearrange it right after that, which needs the transports), and
+        /// unregisters them when it leaves its area.
         /// </summary>
         public override ContentArea ContentArea
         {
             get { return base.ContentArea; }
             set
             {
+                if (value == null && _area != null && !IsClone)
+                {
+                    if (_sampleComponent != null)
+                        _area.Project.UnregisterFluidTransport(_sampleComponent);
+                    if (_diluentComponent != null)
+                        _area.Project.UnregisterFluidTransport(_diluentComponent);
+                }
                 base.ContentArea = value;
                 if (value != null && !IsClone)
                 {

@@ -128,6 +128,23 @@ namespace Draviza.Piro.Domain
         }
 
         /// <summary>
+        /// The series takes its creation transports along when it leaves its area, and registers
+        /// them again when it joins one (undo and redo of its creation).
+        /// </summary>
+        public override ContentArea ContentArea
+        {
+            get { return base.ContentArea; }
+            set
+            {
+                if (value == null)
+                    UnregisterStandardCreationTransports();
+                base.ContentArea = value;
+                if (value != null && !IsPremade)
+                    RegisterStandardCreationTransports();
+            }
+        }
+
+        /// <summary>
         /// A standard leaving or rejoining the series (deleted, or put back by undo) changes what
         /// the series is made of, so its transports follow.
         /// </summary>

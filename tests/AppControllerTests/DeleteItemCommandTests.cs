@@ -6,6 +6,7 @@ using Draviza.Common.UndoManager;
 using Draviza.Piro.AppController.DeleteItemCommands;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.AppController.UndoManagerCommands.DeleteItemUndoableCommands;
+using Draviza.Piro.AppController.UndoManagerCommands.Standards;
 using Draviza.Piro.Domain;
 using Draviza.Piro.Domain.FunctionalAreas;
 using Draviza.Piro.Domain.Services;
@@ -103,17 +104,49 @@ namespace Draviza.Piro.AppController.Tests
             StandardContent lastStandard = (StandardContent)_standard.ContentList[2];
             ReactionComponent mixIntoReaction = (ReactionComponent)_reaction.Components[1];
             MixComponent mixComponent = _mix.Components.Single();
-            var selected = new List<ModelBase> { _looseSample, lastStandard, mixIntoReaction, mixComponent };
+            // A sample group of its own in A8 that the reaction takes too, a second standard series
+            // in B7..B8 with a standard group, and a dilution of the samples in B9..B11.
+            _sampleArea.AddPosition(_plate.Positions[7]);
+            var spareGroup = new SampleGroup { DisplayName = "Sample Group 2", ContentArea = _sampleArea };
+            _sampleArea.AddPositionGroup(spareGroup);
+            spareGroup.AddPositionRange(_plate.Positions.Skip(7).Take(1));
+            AddComponent(_reaction, new ReactionComponent(), spareGroup);
+            ((ReactionArea)_reaction.ContentArea).RearrangePositions(null);
+            List<Position> reactionPositions = _reaction.Positions.ToList();
+            _standard.ContentArea.AddPositionRange(_plate.Positions.Skip(18).Take(2));
+            var standard2 = new StandardDefinition { DisplayName = "Standard 2", Diluent = _standard.Diluent };
+            _standard.ContentArea.AddPositionGroup(standard2);
+            standard2.AddPositionRange(_plate.Positions.Skip(18).Take(2));
+            var groupCmd = new StandardGroupCreateFromStandardContentsCmd(_applicationController, new[] { (StandardContent)standard2.ContentList[1] });
+            groupCmd.Execute();
+            StandardGroup standardGroup = groupCmd.CreatedStandardGroup;
+            DilutionArea dilutionArea = CreateArea<DilutionArea>(20, 21, 22);
+            var dilution = new DilutionDefinition(_samples) { Diluent = _standard.Diluent, DisplayName = "Dilution 1" };
+            dilutionArea.AddPositionGroup(dilution);
+            dilution.AddPositionRange(_plate.Positions.Skip(20).Take(3));
+            dilution.RegisterFluidTransports();
+            Content lastDilution = Content(22);
+            // A standard series registers new creation transports when it comes back.
+            Func<List<Tuple<ITransportSource, ITransportTarget, int>>> transports = () =>
+                _project.FluidTransports.Select(t => Tuple.Create(t.Source, t.Target, t.Volume)).ToList();
+            var transportsBefore = transports();
+            var gone = new List<object> { _storage, lastDilution, standard2.ContentList[1] };
+            var selected = new List<ModelBase> { _looseSample, lastStandard, mixIntoReaction, mixComponent, spareGroup, _storage, standardGroup, standard2 };
 
             // The delete button's dispatch (DeleteButtonAppCmd, DeleteItemFactory) is not in the
             // build, so Delete joins the commands. Each kind's command gets the selected items of
-            // its kind (a standard content is a Sample too). Group and definition kinds are left
-            // out: their undo selects the restored group, which reads the WPF keyboard.
+            // its kind (a standard content is a Sample too). The standard definition's command takes
+            // its standard group along; the dilution content's command lists nothing (it notifies
+            // by itself).
             CUndoableCommand deletion = Delete(selected,
                 new SampleContentDeleteCommand(_applicationController, new ModelBase[] { _looseSample }),
                 new StandardContentDeleteCommand(_applicationController, new ModelBase[] { lastStandard }),
                 new ReactionComponentDeleteCommand(_applicationController, new ModelBase[] { mixIntoReaction }),
-                new MixComponentDeleteCommand(_applicationController, new ModelBase[] { mixComponent }));
+                new MixComponentDeleteCommand(_applicationController, new ModelBase[] { mixComponent }),
+                new SampleGroupDeleteCommand(_applicationController, new ModelBase[] { spareGroup }),
+                new StorageDefinitionDeleteCommand(_applicationController, new ModelBase[] { _storage }),
+                new StandardDefinitionDeleteCommand(_applicationController, new ModelBase[] { standard2 }),
+                new DilutionContentDeleteCommand(_applicationController, new ModelBase[] { lastDilution }));
             var events = new List<DataChangedEventArgs>();
             _applicationController.NotifyDataChangedEvent += (sender, args) => events.Add(args);
             CUndoManager.GetInstance().Execute(deletion);
@@ -125,7 +158,17 @@ namespace Draviza.Piro.AppController.Tests
             Assert.Equal(new[] { _reaction.Components[0] }, _reaction.Components);
             Assert.Empty(_project.FindFluidTransportsForSource(_mix));
             Assert.Empty(_mix.Components);
+            Assert.DoesNotContain(spareGroup, _sampleArea.PositionGroups);
+            Assert.DoesNotContain(_plate.Positions[7], _sampleArea.Positions);
+            Assert.Null(_project.FindFunctionalArea<StorageArea>());
+            Assert.DoesNotContain(standard2, _standard.ContentArea.PositionGroups);
+            Assert.Null(_plate.Positions[19].FunctionalArea);
+            Assert.Equal(_plate.Positions.Skip(20).Take(2), dilution.Positions);
+            Assert.Null(_plate.Positions[22].FunctionalArea);
+            Assert.DoesNotContain(_project.FluidTransports, t => gone.Contains(t.Target));
+            Assert.DoesNotContain(standardGroup, _standard.ContentArea.PositionGroups);
             Assert.Contains(events, e => e.Hint == DataChangedHint.MultipleItemsDeleted);
+            var transportsAfter = transports();
 
             _applicationController.ExecuteUndo();
 
@@ -133,15 +176,32 @@ namespace Draviza.Piro.AppController.Tests
             Assert.Equal(3, _standard.ContentList.Count);
             Assert.Same(lastStandard, _standard.ContentList[2]);
             Assert.Equal(2, _project.FindFluidTransportsForContent(lastStandard, FluidTransportDirection.Incoming).Count);
-            Assert.Equal(2, _reaction.Components.Count);
+            Assert.Equal(3, _reaction.Components.Count);
             Assert.Same(mixIntoReaction, _reaction.Components[1]);
+            Assert.Same(spareGroup, _reaction.Components[2].Source);
+            Assert.Equal(reactionPositions, _reaction.Positions);
             Assert.Equal(new[] { mixComponent }, _mix.Components);
             Assert.Equal(new FluidTransport[] { mixIntoReaction }, _project.FindFluidTransportsForSource(_mix));
+            Assert.Contains(spareGroup, _sampleArea.PositionGroups);
+            Assert.Same(_sampleArea, _plate.Positions[7].FunctionalArea);
+            Assert.Same(_storage, _project.FindFunctionalArea<StorageArea>().PositionGroups.Single());
+            Assert.Equal(_plate.Positions.Skip(24).Take(3), _storage.Positions);
+            Assert.Equal(new[] { _standard, standard2, standardGroup }, _standard.ContentArea.PositionGroups);
+            Assert.Equal(_plate.Positions.Skip(20).Take(3), dilution.Positions);
+            Assert.Same(lastDilution, Content(22));
+            Assert.Equal(transportsBefore.Count, transports().Count);
+            Assert.Empty(transportsBefore.Except(transports()));
 
             CUndoManager.GetInstance().Redo();
             Assert.DoesNotContain(_plate.Positions[3], _sampleArea.Positions);
             Assert.Equal(2, _standard.ContentList.Count);
             Assert.Single(_reaction.Components);
+            Assert.DoesNotContain(spareGroup, _sampleArea.PositionGroups);
+            Assert.Null(_project.FindFunctionalArea<StorageArea>());
+            Assert.Equal(new[] { _standard }, _standard.ContentArea.PositionGroups);
+            Assert.Equal(2, dilution.Positions.Count);
+            Assert.Equal(transportsAfter.Count, transports().Count);
+            Assert.Empty(transportsAfter.Except(transports()));
         }
 
         [Fact]

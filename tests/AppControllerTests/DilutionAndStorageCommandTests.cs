@@ -47,9 +47,9 @@ namespace Draviza.Piro.AppController.Tests
             _plate = TestDeck.CreateFluidPlate(8, 12);
             _project.Robot.BasePlate.AddPlate(_plate, _project.Robot.BasePlate.Arrestors.First());
 
-            // The commands that create these select what they made; under Mono that selection
-            // reads WPF's keyboard state, so the set-up is built with the domain calls they make.
-            // Three samples A1..A3 in a group (SampleGroupAddCommand), a diluent in H12.
+            // The set-up is built with the domain calls the create commands make (those commands
+            // are run by the creation tests). Three samples A1..A3 in a group
+            // (SampleGroupAddCommand), a diluent in H12.
             _samplePositions = Row(0, 3);
             _sampleGroup = CreateSampleGroup(_samplePositions, 100, 50, 20);
             _project.CreateFunctionalArea<DiluentArea>().AddPosition(_plate.Positions.Last());
@@ -134,13 +134,117 @@ namespace Draviza.Piro.AppController.Tests
             // Without its sample component the storage holds no positions: the component comes back.
             CUndoManager.GetInstance().Undo();
 
-            // Removing all contents would remove the storage too, whose undo selects it again:
-            // under Mono that reads WPF's keyboard state, so two of the three are removed.
+            // Two of the three contents are removed (removing all would remove the storage too).
             Run(() => new StorageRemoveStorageContentsUCmd(_applicationController, storage, targets.Take(2).Select(p => (StorageContent)Content(p))), () =>
             {
                 Assert.Equal(new[] { targets[2] }, storage.Positions);
                 Assert.Equal(new[] { targets[2] }, _project.FindFunctionalArea<StorageArea>().Positions);
                 Assert.Null(targets[0].FunctionalArea);
+            });
+        }
+
+        [Fact]
+        public void DilutionsAndNormalizationsCreatedFromAGroupFromSamplesAndOnPositions_PositionsAdded_EachUndone()
+        {
+            // A dilution copied from the sample group onto C1: the group's shape, samples and name,
+            // the project's diluent, a sample and a diluent transport into each well.
+            List<Position> targets = Row(2, 3);
+            DilutionDefinition dilution = null;
+            Run(() => new DilutionDefinitionCreateFormCopyUCmd(_applicationController, _sampleGroup, targets[0]), () =>
+            {
+                dilution = (DilutionDefinition)_project.FindFunctionalArea<DilutionArea>().PositionGroups.Single();
+                Assert.Same(_sampleGroup, dilution.SampleGroup);
+                Assert.Equal("Sample Group 1 - Dilution 1", dilution.DisplayName);
+                Assert.Equal(targets, dilution.Positions);
+                Assert.Equal(_sampleGroup.ContentList, targets.Select(p => ((DilutionContent)Content(p)).Sample));
+                Assert.Same(Diluent, dilution.Diluent);
+                Assert.Equal(3, _project.FindFluidTransportsForContent(Diluent, FluidTransportDirection.Outgoing).Count);
+            });
+
+            // A selected free position joins the dilution (as the add-position application command).
+            Position added = _plate.Positions[2 * 12 + 3];
+            Run(() => new DilutionDefinitionAddPositionUCmd(_applicationController, dilution, new[] { added }), () =>
+            {
+                Assert.Equal(targets.Concat(new[] { added }), dilution.Positions);
+                Assert.IsType<DilutionContent>(Content(added));
+            });
+
+            // Samples dropped on a selected column: a new sample group of them, diluted top down.
+            List<Position> column = Enumerable.Range(3, 3).Select(row => _plate.Positions[row * 12 + 5]).ToList();
+            Run(() => new DilutionDefinitionCreateOnPositionsUCmd(_applicationController, Content(_samplePositions).Cast<ModelBase>(), column, AreaOrientation.Vertical), () =>
+            {
+                var fromSamples = (DilutionDefinition)_project.FindFunctionalArea<DilutionArea>().PositionGroups.Last();
+                Assert.NotSame(_sampleGroup, fromSamples.SampleGroup);
+                Assert.Equal(_samplePositions, fromSamples.SampleGroup.Positions);
+                Assert.Equal(column, fromSamples.Positions);
+                Assert.Equal(Content(_samplePositions), column.Select(p => ((DilutionContent)Content(p)).Sample));
+            });
+
+            // Sample positions copied to E1 give a normalization; a position is added to it.
+            List<Position> normalizationTargets = Row(4, 3);
+            NormalizationDefinition normalization = null;
+            Run(() => new NormalizationDefinitionCreateFormCopyUCmd(_applicationController, _samplePositions.Cast<ModelBase>(), normalizationTargets[0]), () =>
+            {
+                normalization = (NormalizationDefinition)_project.FindFunctionalArea<NormalizationArea>().PositionGroups.Single();
+                Assert.Equal(normalizationTargets, normalization.Positions);
+                Assert.Equal(Content(_samplePositions), normalizationTargets.Select(p => ((NormalizationContent)Content(p)).Sample));
+            });
+            Position addedToNormalization = _plate.Positions[4 * 12 + 3];
+            Run(() => new NormalizationDefinitionAddPositionUCmd(_applicationController, normalization, new[] { addedToNormalization }), () =>
+            {
+                Assert.Contains(addedToNormalization, normalization.Positions);
+                Assert.IsType<NormalizationContent>(Content(addedToNormalization));
+            });
+        }
+
+        [Fact]
+        public void StoragesCreatedOnPositionsInTheTreeAndByDragAndDrop_FedAndEnlarged_EachUndone()
+        {
+            // A storage on G1..G6 (its area's; a storage holds the positions of its samples), fed
+            // from selected samples and positions: a new sample group of them is its sample
+            // component, whose samples take the area's first free positions.
+            List<Position> targets = Row(6, 6);
+            StorageDefinition storage = null;
+            Run(() => new StorageCreateOnPositionsUCmd(_applicationController, targets), () =>
+            {
+                storage = (StorageDefinition)_project.FindFunctionalArea<StorageArea>().PositionGroups.Single();
+                Assert.Equal("Storage 1", storage.DisplayName);
+                Assert.Equal(targets, _project.FindFunctionalArea<StorageArea>().Positions);
+                Assert.All(targets, p => Assert.IsType<StorageContent>(Content(p)));
+            });
+
+            Position freePosition = _plate.Positions[1 * 12];
+            Run(() => new StorageAddSourcesFromGuiUCmd(storage, new ModelBase[] { Content(_samplePositions[0]), _samplePositions[1], freePosition }, _applicationController), () =>
+            {
+                var group = (SampleGroup)storage.Components.Single().Source;
+                Assert.Equal(new[] { _samplePositions[0], _samplePositions[1], freePosition }, group.Positions);
+                Assert.Equal(targets.Take(3), storage.Positions);
+                Assert.Equal(group.ContentList, targets.Take(3).Select(p => ((StorageContent)Content(p)).SampleContent));
+            });
+
+            // A position added to the storage joins its area.
+            Position added = _plate.Positions[7 * 12];
+            Run(() => new StorageAddPositionsUCmd(new[] { added }, storage, _applicationController), () =>
+            {
+                Assert.Contains(added, _project.FindFunctionalArea<StorageArea>().Positions);
+                Assert.IsType<StorageContent>(Content(added));
+            });
+
+            // "Add storage" in the tree: an empty, selected storage in the area.
+            Run(() => new StorageCreateUCommand(_applicationController), () =>
+            {
+                StorageArea area = _project.FindFunctionalArea<StorageArea>();
+                Assert.Equal(new[] { "Storage 1", "Storage 2" }, area.PositionGroups.Select(g => g.DisplayName));
+                Assert.Same(area.PositionGroups[1], _applicationController.SelectedItems.Single());
+            });
+
+            // The sample group dropped on the storage area: a new storage taking it as its sample
+            // source, its samples on the area's next free positions.
+            Run(() => new StorageCreateViaDragAndDropUCmd(targets[4], new ModelBase[] { _sampleGroup }, _applicationController), () =>
+            {
+                var dropped = (StorageDefinition)_project.FindFunctionalArea<StorageArea>().PositionGroups.Last();
+                Assert.Same(_sampleGroup, dropped.Components.Single().Source);
+                Assert.Equal(new[] { targets[3], targets[4], targets[5] }, dropped.Positions);
             });
         }
 

@@ -52,7 +52,7 @@ namespace Draviza.Piro.AppController.Tests
         }
 
         [Fact]
-        public void MixComponents_AreCreatedUpdatedAndRemoved_AndUndoRestoresTheMix()
+        public void MixesAndComponents_AreCreatedUpdatedAndRemoved_AndUndoRestoresThem()
         {
             // Two reagents in A1, A2; a mix in A4.
             Reagent[] reagents = AddArea<ReagentsArea>(0, 1).ContentList.Cast<Reagent>().ToArray();
@@ -82,6 +82,16 @@ namespace Draviza.Piro.AppController.Tests
             Run(new MixComponentRemoveCommand(_controller, component, null));
             Assert.Equal(new[] { second.CreatedComponent }, mix.Components);
             Assert.Equal(new FluidTransport[] { second.CreatedComponent }, _controller.SelectedTransports);
+
+            // The reagents dropped onto the free A3 make a mix there, one component each.
+            Run(new MixAddContentCommand(new[] { _plate.Positions[0], _plate.Positions[1] }, _plate.Positions[2]));
+            Mix added = (Mix)((Well)_plate.Positions[2].Allocation).Content;
+            Assert.Equal(reagents, added.Components.Select(c => c.Source));
+
+            // Removed, it leaves the other mix, which is selected; undo brings it back.
+            Run(new MixRemoveCommand(added, _controller));
+            Assert.Equal(new[] { mix }, _project.FindFunctionalArea<MixArea>().ContentList);
+            Assert.Equal(new ModelBase[] { mix }, _controller.SelectedItems);
         }
 
         [Fact]
@@ -92,6 +102,7 @@ namespace Draviza.Piro.AppController.Tests
             var component = new MixComponentCreateCommand(_controller, mix, null);
             _undo.Execute(component);
             var clipboard = _container.GetExportedValue<Clipboard.Clipboard>();
+            string beforeCut = Describe();
 
             // Cutting removes the mix from the project (through MixesRemoveCommand); it keeps its
             // component for the paste.
@@ -111,10 +122,12 @@ namespace Draviza.Piro.AppController.Tests
             Assert.Equal(mix.DisplayName, pasted.DisplayName);
             Assert.Same(reagent, pasted.Components.Single().Source);
             Assert.Equal(new FluidTransport[] { pasted.Components.Single() }, _project.FluidTransports);
-            // (Redo, and undoing the cut, put the removed mixes back through MixRemoveCommand's
-            // undo, which selects the mix: that reads the keyboard, which Mono does not have.)
             _undo.Undo();
             Assert.Equal(cut, Describe());
+            // Undoing the cut (MixesRemoveCommand) puts the mix back.
+            _undo.Undo();
+            Assert.Equal(beforeCut, Describe());
+            Assert.Same(mix, _project.FindFunctionalArea<MixArea>().ContentList.Single());
 
             // A plate with no free position takes no mix.
             FluidPlate full = TestDeck.CreateFluidPlate(1, 2);
@@ -127,16 +140,19 @@ namespace Draviza.Piro.AppController.Tests
         }
 
         [Fact]
-        public void Standards_AreUpdatedGroupedUnassignedAndRemoved_AndUndoRestoresTheSeries()
+        public void Standards_AreCreatedUpdatedGroupedReassignedAndRemoved_AndUndoRestoresTheSeries()
         {
-            // A series of three standards in A1..A3 made with the diluent in B4, as
-            // StandardCreateCommand makes it.
-            var diluentArea = AddArea<DiluentArea>(7);
-            StandardArea area = AddArea<StandardArea>(0, 1, 2);
-            var definition = new StandardDefinition { DisplayName = "Standard 1", Diluent = (Diluent)diluentArea.ContentList[0] };
-            area.AddPositionGroup(definition);
-            definition.AddPositionRange(area.Positions);
+            // A series of three standards made from the selected A1..A3, as the plate's context
+            // menu makes it.
+            _controller.SetSelectedItems(_plate.Positions.Take(3));
+            var create = new StandardCreateCommand(_controller);
+            Run(create);
+            StandardDefinition definition = create.CreatedStandard;
+            StandardArea area = _project.FindFunctionalArea<StandardArea>();
+            Assert.Equal(new PositionGroup[] { definition }, area.PositionGroups);
+            Assert.Equal(new ModelBase[] { definition }, _controller.SelectedItems);
             StandardContent[] standards = definition.ContentList.Cast<StandardContent>().ToArray();
+            Assert.Equal(new double[] { 1, 1, 1 }, standards.Select(s => s.Concentration));
             standards[0].Concentration = 1000;
             definition.ReacalculateContent();
 
@@ -152,12 +168,22 @@ namespace Draviza.Piro.AppController.Tests
             var group = new StandardGroupCreateFromStandardContentsCmd(_controller, new[] { standards[1] });
             Run(group);
             Assert.Equal(new[] { standards[1].Well.Position }, group.CreatedStandardGroup.Positions);
+            var pair = new StandardGroupCreateFromStandardContentsCmd(_controller, new[] { standards[0] });
+            _undo.Execute(pair);
+            Run(new StandardGroupAddStandardContentsUCmd(_controller, new[] { standards[1] }, pair.CreatedStandardGroup));
+            Assert.Equal(_plate.Positions.Take(2), pair.CreatedStandardGroup.Positions);
 
-            // Taken out of its definition, the standard leaves its group too, and the emptied group
-            // goes.
+            // Taken out of its definition, the standard leaves its groups too, and the emptied one
+            // goes; assigned again, it joins the end of the series.
             Run(new StandardUpdateDefinitionsAssignmentCommand(standards[1], null, definition, _controller));
             Assert.Equal(new[] { standards[0], standards[2] }, definition.ContentList);
-            
+            Assert.Equal(new PositionGroup[] { definition, pair.CreatedStandardGroup }, area.PositionGroups);
+            Assert.Equal(new[] { _plate.Positions[0] }, pair.CreatedStandardGroup.Positions);
+            Run(new StandardUpdateDefinitionsAssignmentCommand(standards[1], definition, null, _controller));
+            Assert.Equal(new[] { standards[0], standards[2], standards[1] }, definition.ContentList);
+
+            // A series is removed after its groups.
+            _undo.Execute(new StandardGroupRemoveUCmd(_controller, pair.CreatedStandardGroup));
             Run(new StandardRemoveCommand(definition, _controller));
             Assert.Empty(area.PositionGroups);
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using System.Threading;
+using System.Windows.Threading;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.AppController.Services;
 using Draviza.Piro.AppController.Services.TransportServices;
@@ -167,6 +168,12 @@ namespace Draviza.Piro.AppController.Tests
             // The reaction takes its sample group and the mixes.
             Assert.Equal(new ModelBase[] { _samples, _mix, otherMix },
                 service.GetValidSourcesForTarget(_reaction, new ModelBase[] { _samples, _mix, otherMix }));
+
+            // Made a template and given a password (as the define-password dialog does), the
+            // project is locked: no target takes a source.
+            _project.ProjectLocation = "Protected.pirot";
+            _project.TemplatePassword = "locked";
+            Assert.Empty(service.GetValidSourcesForTarget(_reaction, new ModelBase[] { _samples, _mix, otherMix }));
         }
 
         private static string Describe(TransportCommandBase command)
@@ -193,19 +200,28 @@ namespace Draviza.Piro.AppController.Tests
         }
 
         /// <summary>
-        /// Waits until the creation worker has stored a new command queue. The program's listeners
-        /// wait for TransportCreationFinished instead, which the worker posts through the
-        /// dispatcher with BeginInvoke(Delegate, DispatcherPriority, object[]): Mono does not
-        /// implement that overload, so under Mono the worker logs the failure after storing.
+        /// Waits as the program's listeners do: runs this thread's dispatcher until the creation
+        /// worker, having stored a new command queue, posts TransportCreationFinished (10 s at most).
         /// </summary>
-        private static TransportCommandQueue WaitForBuild(TransportCreationService service, TransportCommandQueue previous)
+        private TransportCommandQueue WaitForBuild(TransportCreationService service, TransportCommandQueue previous)
         {
-            DateTime deadline = DateTime.Now.AddSeconds(10);
-            while (service.RobotTransportCommandQueue == previous && DateTime.Now < deadline)
+            var frame = new DispatcherFrame();
+            EventHandler<NotifyStatusEventArgs> finished = (sender, e) =>
             {
-                Thread.Sleep(10);
+                if (e.StatusNotification == StatusNotification.TransportCreationFinished && service.RobotTransportCommandQueue != previous)
+                {
+                    frame.Continue = false;
+                }
+            };
+            _controller.NotifyStatusEvent += finished;
+            Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
+            bool timedOut = false;
+            using (new Timer(_ => dispatcher.BeginInvoke(DispatcherPriority.Send, new Action(() => { timedOut = true; frame.Continue = false; })), null, 10000, Timeout.Infinite))
+            {
+                Dispatcher.PushFrame(frame);
             }
-            Assert.NotSame(previous, service.RobotTransportCommandQueue);
+            _controller.NotifyStatusEvent -= finished;
+            Assert.False(timedOut, "No TransportCreationFinished for a new build");
             return service.RobotTransportCommandQueue;
         }
 

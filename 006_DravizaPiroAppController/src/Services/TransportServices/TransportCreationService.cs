@@ -176,7 +176,7 @@ namespace Draviza.Piro.AppController.Services.TransportServices
 
                         // Background priority and BeginInvoke let the worker continue without
                         // waiting for listeners on the dispatcher thread.
-                        _staDispatcher.BeginInvoke(new DispatcherOperationCallback(param =>
+                        _staDispatcher.BeginInvoke(DispatcherPriority.Background, new DispatcherOperationCallback(param =>
                                                                                    {
                                                                                        _applicationController
                                                                                            .NotifyStatus(
@@ -184,7 +184,6 @@ namespace Draviza.Piro.AppController.Services.TransportServices
                                                                                                 TransportCreationFinished);
                                                                                        return true;
                                                                                    }), 
-                                                                                   DispatcherPriority.Background,
                                                                                    new object[1]);
                     }
                     // Cleared before waiting, so TransportCommands readers stop spinning once the
