@@ -26,18 +26,10 @@ namespace Draviza.Piro.AppController.Tests
         private readonly IProjectService _projectService;
         private readonly string _folder;
 
-        static ControllerTests()
-        {
-            TestEnvironment.Init();
-        }
 
         public ControllerTests()
         {
-            var catalog = new AggregateCatalog();
-            catalog.Catalogs.Add(new AssemblyCatalog(typeof(ApplicationController).Assembly));
-            catalog.Catalogs.Add(new AssemblyCatalog(typeof(Project).Assembly));
-            _container = new CompositionContainer(catalog, true);
-            ApplicationContext.Context().CompositionContainer = _container;
+            _container = TestEnvironment.Compose();
             _applicationController = _container.GetExportedValue<IApplicationController>();
             _projectService = _container.GetExportedValue<IProjectService>();
             _folder = Path.Combine(Path.GetTempPath(), "ControllerTests-" + Guid.NewGuid().ToString("N"));

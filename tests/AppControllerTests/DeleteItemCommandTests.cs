@@ -34,18 +34,10 @@ namespace Draviza.Piro.AppController.Tests
         private readonly ReactionDefinition _reaction;
         private readonly StorageDefinition _storage;
 
-        static DeleteItemCommandTests()
-        {
-            TestEnvironment.Init();
-        }
 
         public DeleteItemCommandTests()
         {
-            var catalog = new AggregateCatalog();
-            catalog.Catalogs.Add(new AssemblyCatalog(typeof(ApplicationController).Assembly));
-            catalog.Catalogs.Add(new AssemblyCatalog(typeof(Project).Assembly));
-            _container = new CompositionContainer(catalog, true);
-            ApplicationContext.Context().CompositionContainer = _container;
+            _container = TestEnvironment.Compose();
             _applicationController = _container.GetExportedValue<IApplicationController>();
             _applicationController.NewProject();
             CUndoManager.GetInstance().Clear();

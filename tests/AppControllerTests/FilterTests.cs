@@ -31,19 +31,10 @@ namespace Draviza.Piro.AppController.Tests
         private readonly CompositionContainer _container;
         private readonly IApplicationController _applicationController;
 
-        static FilterTests()
-        {
-            TestEnvironment.Init();
-        }
 
         public FilterTests()
         {
-            var catalog = new AggregateCatalog();
-            catalog.Catalogs.Add(new AssemblyCatalog(typeof(ApplicationController).Assembly));
-            catalog.Catalogs.Add(new AssemblyCatalog(typeof(Project).Assembly));
-            catalog.Catalogs.Add(new AssemblyCatalog(typeof(FilterTests).Assembly));
-            _container = new CompositionContainer(catalog, true);
-            ApplicationContext.Context().CompositionContainer = _container;
+            _container = TestEnvironment.Compose(typeof(FilterTests).Assembly);
             _applicationController = _container.GetExportedValue<IApplicationController>();
         }
 

@@ -27,17 +27,10 @@ namespace Draviza.Piro.AppController.Tests
         private readonly FluidPlate _plate;
         private readonly CUndoManager _undo = CUndoManager.GetInstance();
 
-        static MixAndStandardCommandTests()
-        {
-            TestEnvironment.Init();
-        }
 
         public MixAndStandardCommandTests()
         {
-            _container = new CompositionContainer(new AggregateCatalog(
-                new AssemblyCatalog(typeof(ApplicationController).Assembly),
-                new AssemblyCatalog(typeof(Project).Assembly)), true);
-            ApplicationContext.Context().CompositionContainer = _container;
+            _container = TestEnvironment.Compose();
             _controller = _container.GetExportedValue<IApplicationController>();
             _controller.NewProject();
             _project = _controller.GetCurrentProject();

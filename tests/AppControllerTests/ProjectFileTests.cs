@@ -28,17 +28,10 @@ namespace Draviza.Piro.AppController.Tests
         private readonly IProjectService _projectService;
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "ProjectFileTests-" + Guid.NewGuid().ToString("N"));
 
-        static ProjectFileTests()
-        {
-            TestEnvironment.Init();
-        }
 
         public ProjectFileTests()
         {
-            _container = new CompositionContainer(new AggregateCatalog(
-                new AssemblyCatalog(typeof(ApplicationController).Assembly),
-                new AssemblyCatalog(typeof(Project).Assembly)));
-            ApplicationContext.Context().CompositionContainer = _container;
+            _container = TestEnvironment.Compose();
             _controller = _container.GetExportedValue<IApplicationController>();
             _projectService = _container.GetExportedValue<IProjectService>();
             Directory.CreateDirectory(_folder);

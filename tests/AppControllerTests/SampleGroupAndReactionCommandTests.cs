@@ -27,18 +27,10 @@ namespace Draviza.Piro.AppController.Tests
         private readonly Project _project;
         private readonly FluidPlate _plate;
 
-        static SampleGroupAndReactionCommandTests()
-        {
-            TestEnvironment.Init();
-        }
 
         public SampleGroupAndReactionCommandTests()
         {
-            var catalog = new AggregateCatalog();
-            catalog.Catalogs.Add(new AssemblyCatalog(typeof(ApplicationController).Assembly));
-            catalog.Catalogs.Add(new AssemblyCatalog(typeof(Project).Assembly));
-            _container = new CompositionContainer(catalog, true);
-            ApplicationContext.Context().CompositionContainer = _container;
+            _container = TestEnvironment.Compose();
             _applicationController = _container.GetExportedValue<IApplicationController>();
             _applicationController.NewProject();
             _project = _applicationController.GetCurrentProject();

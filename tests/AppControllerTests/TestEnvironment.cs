@@ -1,13 +1,17 @@
 using System;
+using System.ComponentModel.Composition.Hosting;
+using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
+using Draviza.Piro.Domain;
 
 namespace Draviza.Piro.AppController.Tests
 {
     /// <summary>
-    /// What every test class of this assembly calls first: Mono has no PresentationCore, so WPF's
-    /// Keyboard.Modifiers is answered with "no key held", and the controller's IsCtrlPressed and
-    /// the like can be asked.
+    /// What every test class calls first: the program's parts composed by MEF as the program does
+    /// (part 006 and 009, and any assembly a test adds), held by ApplicationContext. And, Mono having
+    /// no PresentationCore, WPF's Keyboard.Modifiers is answered with "no key held", so that the
+    /// controller's IsCtrlPressed and the like can be asked.
     /// </summary>
     internal static class TestEnvironment
     {
@@ -16,8 +20,13 @@ namespace Draviza.Piro.AppController.Tests
             AppDomain.CurrentDomain.AssemblyResolve += ResolveKeyboard;
         }
 
-        public static void Init()
+        public static CompositionContainer Compose(params Assembly[] moreAssemblies)
         {
+            var catalog = new AggregateCatalog(new[] { typeof(ApplicationController).Assembly, typeof(Project).Assembly }
+                .Concat(moreAssemblies).Select(assembly => new AssemblyCatalog(assembly)));
+            var container = new CompositionContainer(catalog, true);
+            ApplicationContext.Context().CompositionContainer = container;
+            return container;
         }
 
         private static Assembly ResolveKeyboard(object sender, ResolveEventArgs args)

@@ -32,17 +32,10 @@ namespace Draviza.Piro.AppController.Tests
         private readonly Mix _mix;
         private readonly ReactionDefinition _reaction;
 
-        static TransportServiceTests()
-        {
-            TestEnvironment.Init();
-        }
 
         public TransportServiceTests()
         {
-            _container = new CompositionContainer(new AggregateCatalog(
-                new AssemblyCatalog(typeof(ApplicationController).Assembly),
-                new AssemblyCatalog(typeof(Project).Assembly)));
-            ApplicationContext.Context().CompositionContainer = _container;
+            _container = TestEnvironment.Compose();
             _controller = _container.GetExportedValue<IApplicationController>();
             _project = _controller.GetCurrentProject();
 

@@ -25,11 +25,7 @@ namespace Draviza.Piro.AppController.Tests
 
         public SampleErrorsToCsvTests()
         {
-            var catalog = new AggregateCatalog();
-            catalog.Catalogs.Add(new AssemblyCatalog(typeof(ApplicationController).Assembly));
-            catalog.Catalogs.Add(new AssemblyCatalog(typeof(Project).Assembly));
-            _container = new CompositionContainer(catalog, true);
-            ApplicationContext.Context().CompositionContainer = _container;
+            _container = TestEnvironment.Compose();
             _applicationController = _container.GetExportedValue<IApplicationController>();
             _projectService = _container.GetExportedValue<IProjectService>();
             _folder = Path.Combine(Path.GetTempPath(), "SampleErrorsToCsvTests-" + Guid.NewGuid().ToString("N"));
