@@ -34,7 +34,6 @@ namespace Draviza.Piro.AppController.Tests
         private readonly ReactionDefinition _reaction;
         private readonly StorageDefinition _storage;
 
-
         public DeleteItemCommandTests()
         {
             _container = TestEnvironment.Compose();
@@ -46,15 +45,15 @@ namespace Draviza.Piro.AppController.Tests
             _project.Robot.BasePlate.AddPlate(_plate, _project.Robot.BasePlate.Arrestors.First());
 
             // Samples in A1..A4, A1..A3 grouped (SampleGroupAddCommand).
-            _sampleArea = CreateArea<SampleArea>(0, 1, 2, 3);
+            _sampleArea = TestDeck.CreateArea<SampleArea>(_project, _plate, 0, 1, 2, 3);
             _samples = new SampleGroup { DisplayName = "Sample Group 1", ContentArea = _sampleArea };
             _sampleArea.AddPositionGroup(_samples);
             _samples.AddPositionRange(_plate.Positions.Take(3));
             _looseSample = (Sample)Content(3);
 
             // A standard series in A5..A7 (StandardCreateCommand).
-            Diluent diluent = (Diluent)CreateArea<DiluentArea>(11).ContentList[0];
-            StandardArea standardArea = CreateArea<StandardArea>(4, 5, 6);
+            Diluent diluent = (Diluent)TestDeck.CreateArea<DiluentArea>(_project, _plate, 11).ContentList[0];
+            StandardArea standardArea = TestDeck.CreateArea<StandardArea>(_project, _plate, 4, 5, 6);
             _standard = new StandardDefinition { DisplayName = "Standard 1", Diluent = diluent };
             standardArea.AddPositionGroup(_standard);
             _standard.AddPositionRange(_plate.Positions.Skip(4).Take(3));
@@ -64,22 +63,22 @@ namespace Draviza.Piro.AppController.Tests
             _standard.ReacalculateContent();
 
             // A reaction in B1..B6 of the samples and a mix (ReactionCreateFromSampleGroupCommand).
-            Reagent reagent = (Reagent)CreateArea<ReagentsArea>(8).ContentList[0];
-            _mix = (Mix)CreateArea<MixArea>(9).ContentList[0];
-            ReactionArea reactionArea = CreateArea<ReactionArea>(12, 13, 14, 15, 16, 17);
-            _reaction = (ReactionDefinition)CreateDefinition(reactionArea, new ReactionDefinition(), "Reaction 1");
-            AddComponent(_reaction, new ReactionComponent(), _samples);
+            Reagent reagent = (Reagent)TestDeck.CreateArea<ReagentsArea>(_project, _plate, 8).ContentList[0];
+            _mix = (Mix)TestDeck.CreateArea<MixArea>(_project, _plate, 9).ContentList[0];
+            ReactionArea reactionArea = TestDeck.CreateArea<ReactionArea>(_project, _plate, 12, 13, 14, 15, 16, 17);
+            _reaction = (ReactionDefinition)TestDeck.CreateDefinition(reactionArea, new ReactionDefinition(), "Reaction 1");
+            TestDeck.AddComponent(_reaction, new ReactionComponent(), _samples);
             reactionArea.RearrangePositions(null);
-            AddComponent(_reaction, new ReactionComponent { Volume = 15000 }, _mix);
+            TestDeck.AddComponent(_reaction, new ReactionComponent { Volume = 15000 }, _mix);
             reactionArea.RearrangePositions(null);
             MixComponent mixComponent = _mix.CreateComponent();
             mixComponent.Source = reagent;
             mixComponent.Volume = 15000;
 
             // A storage in C1..C3 taking the samples (StorageComponentCreateUCmd).
-            StorageArea storageArea = CreateArea<StorageArea>(24, 25, 26);
-            _storage = CreateDefinition(storageArea, new StorageDefinition(), "Storage 1");
-            AddComponent(_storage, new StorageComponent { Volume = 5000 }, _samples);
+            StorageArea storageArea = TestDeck.CreateArea<StorageArea>(_project, _plate, 24, 25, 26);
+            _storage = TestDeck.CreateDefinition(storageArea, new StorageDefinition(), "Storage 1");
+            TestDeck.AddComponent(_storage, new StorageComponent { Volume = 5000 }, _samples);
             storageArea.RearrangePositions(null);
         }
 
@@ -102,7 +101,7 @@ namespace Draviza.Piro.AppController.Tests
             var spareGroup = new SampleGroup { DisplayName = "Sample Group 2", ContentArea = _sampleArea };
             _sampleArea.AddPositionGroup(spareGroup);
             spareGroup.AddPositionRange(_plate.Positions.Skip(7).Take(1));
-            AddComponent(_reaction, new ReactionComponent(), spareGroup);
+            TestDeck.AddComponent(_reaction, new ReactionComponent(), spareGroup);
             ((ReactionArea)_reaction.ContentArea).RearrangePositions(null);
             List<Position> reactionPositions = _reaction.Positions.ToList();
             _standard.ContentArea.AddPositionRange(_plate.Positions.Skip(18).Take(2));
@@ -112,7 +111,7 @@ namespace Draviza.Piro.AppController.Tests
             var groupCmd = new StandardGroupCreateFromStandardContentsCmd(_applicationController, new[] { (StandardContent)standard2.ContentList[1] });
             groupCmd.Execute();
             StandardGroup standardGroup = groupCmd.CreatedStandardGroup;
-            DilutionArea dilutionArea = CreateArea<DilutionArea>(20, 21, 22);
+            DilutionArea dilutionArea = TestDeck.CreateArea<DilutionArea>(_project, _plate, 20, 21, 22);
             var dilution = new DilutionDefinition(_samples) { Diluent = _standard.Diluent, DisplayName = "Dilution 1" };
             dilutionArea.AddPositionGroup(dilution);
             dilution.AddPositionRange(_plate.Positions.Skip(20).Take(3));
@@ -249,34 +248,6 @@ namespace Draviza.Piro.AppController.Tests
         private Content Content(int index)
         {
             return ((Well)_plate.Positions[index].Allocation).Content;
-        }
-
-        private T CreateArea<T>(params int[] positionIndexes) where T : ContentArea, new()
-        {
-            var area = _project.CreateFunctionalArea<T>();
-            foreach (int index in positionIndexes)
-            {
-                area.AddPosition(_plate.Positions[index]);
-            }
-            return area;
-        }
-
-        private static StorageDefinition CreateDefinition(ContentArea area, StorageDefinition definition, string name)
-        {
-            definition.Orientation = area.Orientation;
-            definition.HorizontalDirection = area.HorizontalDirection;
-            definition.VerticalDirection = area.VerticalDirection;
-            definition.DisplayName = name;
-            definition.PerformPositionSorting();
-            area.AddPositionGroup(definition);
-            return definition;
-        }
-
-        private static void AddComponent(StorageDefinition definition, StorageComponent component, ITransportSource source)
-        {
-            component.DisplayName = definition.DisplayName;
-            component.Source = source;
-            definition.AddComponent(component);
         }
     }
 }

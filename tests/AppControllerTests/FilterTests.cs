@@ -31,7 +31,6 @@ namespace Draviza.Piro.AppController.Tests
         private readonly CompositionContainer _container;
         private readonly IApplicationController _applicationController;
 
-
         public FilterTests()
         {
             _container = TestEnvironment.Compose(typeof(FilterTests).Assembly);
@@ -151,7 +150,7 @@ namespace Draviza.Piro.AppController.Tests
             FluidPlate plate = TestDeck.CreateFluidPlate(8, 12);
             basePlate.AddPlate(plate, basePlate.Arrestors[0]);
 
-            SampleArea sampleArea = CreateArea<SampleArea>(project, plate, 0, 1, 2);
+            SampleArea sampleArea = TestDeck.CreateArea<SampleArea>(project, plate, 0, 1, 2);
             var group = new SampleGroup { ContentArea = sampleArea, DisplayName = "Sample Group 1" };
             sampleArea.AddPositionGroup(group);
             group.AddPositionRange(sampleArea.Positions);
@@ -162,9 +161,9 @@ namespace Draviza.Piro.AppController.Tests
                 samples[i].Concentration = concentrations[i];
                 samples[i].Id = "S-" + (i + 1);
             }
-            var mix = (Mix)CreateArea<MixArea>(project, plate, 4).ContentList[0];
+            var mix = (Mix)TestDeck.CreateArea<MixArea>(project, plate, 4).ContentList[0];
 
-            ReactionArea reactionArea = CreateArea<ReactionArea>(project, plate, 12, 13, 14, 15, 16, 17);
+            ReactionArea reactionArea = TestDeck.CreateArea<ReactionArea>(project, plate, 12, 13, 14, 15, 16, 17);
             var reaction = new ReactionDefinition
             {
                 Orientation = reactionArea.Orientation,
@@ -174,31 +173,11 @@ namespace Draviza.Piro.AppController.Tests
             };
             reaction.PerformPositionSorting();
             reactionArea.AddPositionGroup(reaction);
-            AddComponent(reaction, new ReactionComponent { Volume = 5000 }, group);
+            TestDeck.AddComponent(reaction, new ReactionComponent { Volume = 5000 }, group);
             reactionArea.RearrangePositions(null);
-            AddComponent(reaction, new ReactionComponent { Volume = 15000 }, mix);
+            TestDeck.AddComponent(reaction, new ReactionComponent { Volume = 15000 }, mix);
             reactionArea.RearrangePositions(null);
             return samples;
-        }
-
-        private static T CreateArea<T>(Project project, Plate plate, params int[] positionIndexes) where T : ContentArea, new()
-        {
-            var area = project.CreateFunctionalArea<T>();
-            foreach (int index in positionIndexes)
-            {
-                area.AddPosition(plate.Positions[index]);
-            }
-            return area;
-        }
-
-        /// <summary>
-        /// As StorageComponentCreateUCmd.Execute does it.
-        /// </summary>
-        private static void AddComponent(StorageDefinition definition, StorageComponent component, ITransportSource source)
-        {
-            component.DisplayName = definition.DisplayName;
-            component.Source = source;
-            definition.AddComponent(component);
         }
 
         private class RecordingWriter : IReactionExportWriter

@@ -28,7 +28,6 @@ namespace Draviza.Piro.AppController.Tests
         private readonly IProjectService _projectService;
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "ProjectFileTests-" + Guid.NewGuid().ToString("N"));
 
-
         public ProjectFileTests()
         {
             _container = TestEnvironment.Compose();
@@ -138,7 +137,7 @@ namespace Draviza.Piro.AppController.Tests
             project.ShouldUseLevelsensingForDefinedWells = true;
 
             // Samples in A1..A3 (SampleGroupAddCommand).
-            SampleArea sampleArea = CreateArea<SampleArea>(project, plate, 0, 1, 2);
+            SampleArea sampleArea = TestDeck.CreateArea<SampleArea>(project, plate, 0, 1, 2);
             var samples = new SampleGroup { ContentArea = sampleArea, DisplayName = "Sample Group 1" };
             sampleArea.AddPositionGroup(samples);
             samples.AddPositionRange(sampleArea.Positions);
@@ -149,27 +148,27 @@ namespace Draviza.Piro.AppController.Tests
                 ((Sample)samples.ContentList[i]).Concentration = concentrations[i];
             }
 
-            var reagent = (Reagent)CreateArea<ReagentsArea>(project, plate, 3).ContentList[0];
+            var reagent = (Reagent)TestDeck.CreateArea<ReagentsArea>(project, plate, 3).ContentList[0];
             reagent.Viscosity = Viscosity.Viscous;
-            var mix = (Mix)CreateArea<MixArea>(project, plate, 4).ContentList[0];
+            var mix = (Mix)TestDeck.CreateArea<MixArea>(project, plate, 4).ContentList[0];
             mix.Viscosity = Viscosity.Viscous;
-            var diluent = (Diluent)CreateArea<DiluentArea>(project, plate, 11).ContentList[0];
+            var diluent = (Diluent)TestDeck.CreateArea<DiluentArea>(project, plate, 11).ContentList[0];
 
             // A reaction in B1..B6 of the samples and the mix (ReactionCreateFromSampleGroupCommand).
-            ReactionArea reactionArea = CreateArea<ReactionArea>(project, plate, 12, 13, 14, 15, 16, 17);
-            var reaction = (ReactionDefinition)CreateDefinition(reactionArea, new ReactionDefinition(), "Reaction 1");
-            AddComponent(reaction, new ReactionComponent(), samples);
+            ReactionArea reactionArea = TestDeck.CreateArea<ReactionArea>(project, plate, 12, 13, 14, 15, 16, 17);
+            var reaction = (ReactionDefinition)TestDeck.CreateDefinition(reactionArea, new ReactionDefinition(), "Reaction 1");
+            TestDeck.AddComponent(reaction, new ReactionComponent(), samples);
             reactionArea.RearrangePositions(null);
-            AddComponent(reaction, new ReactionComponent { Volume = 15000 }, mix);
+            TestDeck.AddComponent(reaction, new ReactionComponent { Volume = 15000 }, mix);
             reactionArea.RearrangePositions(null);
             MixComponent mixComponent = mix.CreateComponent();
             mixComponent.Source = reagent;
             mixComponent.Volume = 15000;
 
             // A storage of the samples in C1..C3 (StorageComponentCreateUCmd).
-            StorageArea storageArea = CreateArea<StorageArea>(project, plate, 24, 25, 26);
-            StorageDefinition storage = CreateDefinition(storageArea, new StorageDefinition(), "Storage 1");
-            AddComponent(storage, new StorageComponent { Volume = 5000 }, samples);
+            StorageArea storageArea = TestDeck.CreateArea<StorageArea>(project, plate, 24, 25, 26);
+            StorageDefinition storage = TestDeck.CreateDefinition(storageArea, new StorageDefinition(), "Storage 1");
+            TestDeck.AddComponent(storage, new StorageComponent { Volume = 5000 }, samples);
             storageArea.RearrangePositions(null);
 
             // A 1:4 dilution of the samples on the second plate.
@@ -229,40 +228,6 @@ namespace Draviza.Piro.AppController.Tests
             }
             basePlate.AddPlate(plate, basePlate.Arrestors[arrestor]);
             return plate;
-        }
-
-        private static T CreateArea<T>(Project project, Plate plate, params int[] positionIndexes) where T : ContentArea, new()
-        {
-            var area = project.CreateFunctionalArea<T>();
-            foreach (int index in positionIndexes)
-            {
-                area.AddPosition(plate.Positions[index]);
-            }
-            return area;
-        }
-
-        /// <summary>
-        /// As StorageCreateUCommand.Execute does it.
-        /// </summary>
-        private static StorageDefinition CreateDefinition(ContentArea area, StorageDefinition definition, string name)
-        {
-            definition.Orientation = area.Orientation;
-            definition.HorizontalDirection = area.HorizontalDirection;
-            definition.VerticalDirection = area.VerticalDirection;
-            definition.DisplayName = name;
-            definition.PerformPositionSorting();
-            area.AddPositionGroup(definition);
-            return definition;
-        }
-
-        /// <summary>
-        /// As StorageComponentCreateUCmd.Execute does it.
-        /// </summary>
-        private static void AddComponent(StorageDefinition definition, StorageComponent component, ITransportSource source)
-        {
-            component.DisplayName = definition.DisplayName;
-            component.Source = source;
-            definition.AddComponent(component);
         }
 
         /// <summary>

@@ -32,7 +32,6 @@ namespace Draviza.Piro.AppController.Tests
         private readonly Mix _mix;
         private readonly ReactionDefinition _reaction;
 
-
         public TransportServiceTests()
         {
             _container = TestEnvironment.Compose();
@@ -51,18 +50,18 @@ namespace Draviza.Piro.AppController.Tests
             _project.Robot.BasePlate.AddPlate(tipRack, _project.Robot.BasePlate.Arrestors[2]);
 
             // SampleGroupAddCommand.
-            SampleArea sampleArea = CreateArea<SampleArea>(0, 1);
+            SampleArea sampleArea = TestDeck.CreateArea<SampleArea>(_project, _plate, 0, 1);
             _samples = new SampleGroup { ContentArea = sampleArea, DisplayName = "Sample Group 1" };
             sampleArea.AddPositionGroup(_samples);
             foreach (Position position in sampleArea.Positions)
             {
                 _samples.AddPosition(position, -1);
             }
-            _reagent = (Reagent)CreateArea<ReagentsArea>(3).ContentList[0];
-            _mix = (Mix)CreateArea<MixArea>(4).ContentList[0];
+            _reagent = (Reagent)TestDeck.CreateArea<ReagentsArea>(_project, _plate, 3).ContentList[0];
+            _mix = (Mix)TestDeck.CreateArea<MixArea>(_project, _plate, 4).ContentList[0];
 
             // StorageCreateUCommand and StorageComponentCreateUCmd, then MixComponentCreateCommand.
-            ReactionArea reactionArea = CreateArea<ReactionArea>(6, 7);
+            ReactionArea reactionArea = TestDeck.CreateArea<ReactionArea>(_project, _plate, 6, 7);
             _reaction = new ReactionDefinition
             {
                 Orientation = reactionArea.Orientation,
@@ -216,16 +215,6 @@ namespace Draviza.Piro.AppController.Tests
             _controller.NotifyStatusEvent -= finished;
             Assert.False(timedOut, "No TransportCreationFinished for a new build");
             return service.RobotTransportCommandQueue;
-        }
-
-        private T CreateArea<T>(params int[] positionIndexes) where T : ContentArea, new()
-        {
-            var area = _project.CreateFunctionalArea<T>();
-            foreach (int index in positionIndexes)
-            {
-                area.AddPosition(_plate.Positions[index]);
-            }
-            return area;
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Draviza.Piro.Domain.FunctionalAreas;
 
 // The model keeps shared state (the validation engine's project, ApplicationContext): one test at a time.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -53,6 +54,43 @@ namespace Draviza.Piro.Domain.Tests
             plate = CreateFluidPlate(rows, columns);
             project.Robot.BasePlate.AddPlate(plate, project.Robot.BasePlate.Arrestors.First());
             return project;
+        }
+
+        /// <summary>
+        /// A new functional area of the project holding the plate's positions at the given indexes.
+        /// </summary>
+        public static T CreateArea<T>(Project project, Plate plate, params int[] positionIndexes) where T : ContentArea, new()
+        {
+            var area = project.CreateFunctionalArea<T>();
+            foreach (int index in positionIndexes)
+            {
+                area.AddPosition(plate.Positions[index]);
+            }
+            return area;
+        }
+
+        /// <summary>
+        /// As StorageCreateUCommand.Execute does it.
+        /// </summary>
+        public static StorageDefinition CreateDefinition(ContentArea area, StorageDefinition definition, string name)
+        {
+            definition.Orientation = area.Orientation;
+            definition.HorizontalDirection = area.HorizontalDirection;
+            definition.VerticalDirection = area.VerticalDirection;
+            definition.DisplayName = name;
+            definition.PerformPositionSorting();
+            area.AddPositionGroup(definition);
+            return definition;
+        }
+
+        /// <summary>
+        /// As StorageComponentCreateUCmd.Execute does it.
+        /// </summary>
+        public static void AddComponent(StorageDefinition definition, StorageComponent component, ITransportSource source)
+        {
+            component.DisplayName = definition.DisplayName;
+            component.Source = source;
+            definition.AddComponent(component);
         }
 
         private static List<Coordinates> Corners(int width, int height)

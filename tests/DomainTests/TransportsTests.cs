@@ -24,7 +24,7 @@ namespace Draviza.Piro.Domain.Tests
             _project = TestDeck.CreateProjectWithPlate(out _plate);
 
             // Three samples in A1..A3, grouped (SampleGroupAddCommand).
-            SampleArea sampleArea = CreateArea<SampleArea>(0, 1, 2);
+            SampleArea sampleArea = TestDeck.CreateArea<SampleArea>(_project, _plate, 0, 1, 2);
             _samples = new SampleGroup { ContentArea = sampleArea };
             sampleArea.AddPositionGroup(_samples);
             _samples.DisplayName = "Sample Group 1";
@@ -33,16 +33,16 @@ namespace Draviza.Piro.Domain.Tests
                 _samples.AddPosition(position, -1);
             }
 
-            _reagent = (Reagent)CreateArea<ReagentsArea>(3).ContentList[0];
-            _mix = (Mix)CreateArea<MixArea>(4).ContentList[0];
+            _reagent = (Reagent)TestDeck.CreateArea<ReagentsArea>(_project, _plate, 3).ContentList[0];
+            _mix = (Mix)TestDeck.CreateArea<MixArea>(_project, _plate, 4).ContentList[0];
 
             // A reaction in B1..B6 (ReactionCreateFromSampleGroupCommand), then the mix added
             // to it, before the mix has any component.
-            ReactionArea reactionArea = CreateArea<ReactionArea>(12, 13, 14, 15, 16, 17);
-            _reaction = (ReactionDefinition)CreateDefinition(reactionArea, new ReactionDefinition(), "Reaction 1");
-            AddComponent(_reaction, new ReactionComponent(), _samples);
+            ReactionArea reactionArea = TestDeck.CreateArea<ReactionArea>(_project, _plate, 12, 13, 14, 15, 16, 17);
+            _reaction = (ReactionDefinition)TestDeck.CreateDefinition(reactionArea, new ReactionDefinition(), "Reaction 1");
+            TestDeck.AddComponent(_reaction, new ReactionComponent(), _samples);
             reactionArea.RearrangePositions(null);
-            AddComponent(_reaction, new ReactionComponent { Volume = 15000 }, _mix);
+            TestDeck.AddComponent(_reaction, new ReactionComponent { Volume = 15000 }, _mix);
             reactionArea.RearrangePositions(null);
 
             // The mix gets its reagent (MixComponentCreateCommand).
@@ -51,9 +51,9 @@ namespace Draviza.Piro.Domain.Tests
             mixComponent.Volume = 15000;
 
             // A storage in C1..C3 taking the samples (StorageComponentCreateUCmd).
-            StorageArea storageArea = CreateArea<StorageArea>(24, 25, 26);
-            _storage = CreateDefinition(storageArea, new StorageDefinition(), "Storage 1");
-            AddComponent(_storage, new StorageComponent { Volume = 5000 }, _samples);
+            StorageArea storageArea = TestDeck.CreateArea<StorageArea>(_project, _plate, 24, 25, 26);
+            _storage = TestDeck.CreateDefinition(storageArea, new StorageDefinition(), "Storage 1");
+            TestDeck.AddComponent(_storage, new StorageComponent { Volume = 5000 }, _samples);
             storageArea.RearrangePositions(null);
         }
 
@@ -96,40 +96,6 @@ namespace Draviza.Piro.Domain.Tests
             // Undoing a removal (MixComponentRemoveCommand.UndoExecute) registers it again.
             _mix.AddComponent(intoMix, 0);
             Assert.Equal(new FluidTransport[] { intoMix }, _project.FindFluidTransportsForContent(_reagent, FluidTransportDirection.Outgoing));
-        }
-
-        private T CreateArea<T>(params int[] positionIndexes) where T : ContentArea, new()
-        {
-            var area = _project.CreateFunctionalArea<T>();
-            foreach (int index in positionIndexes)
-            {
-                area.AddPosition(_plate.Positions[index]);
-            }
-            return area;
-        }
-
-        /// <summary>
-        /// As StorageCreateUCommand.Execute does it.
-        /// </summary>
-        private static StorageDefinition CreateDefinition(ContentArea area, StorageDefinition definition, string name)
-        {
-            definition.Orientation = area.Orientation;
-            definition.HorizontalDirection = area.HorizontalDirection;
-            definition.VerticalDirection = area.VerticalDirection;
-            definition.DisplayName = name;
-            definition.PerformPositionSorting();
-            area.AddPositionGroup(definition);
-            return definition;
-        }
-
-        /// <summary>
-        /// As StorageComponentCreateUCmd.Execute does it.
-        /// </summary>
-        private static void AddComponent(StorageDefinition definition, StorageComponent component, ITransportSource source)
-        {
-            component.DisplayName = definition.DisplayName;
-            component.Source = source;
-            definition.AddComponent(component);
         }
     }
 }
