@@ -247,15 +247,6 @@ namespace Draviza.Piro.AppController
 
         public StatusNotification LastSentStatusNotification { get; private set; }
 
-        public void NotifyProgress(double progressValue)
-        {
-            EventHandler<NotifyProgressEventArgs> handler = NotifyProgressEvent;
-            if (handler != null)
-            {
-                handler(this, new NotifyProgressEventArgs(progressValue));
-            }
-        }
-
         #endregion
 
         #region selection, marking, highlighting

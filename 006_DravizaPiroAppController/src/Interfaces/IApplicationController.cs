@@ -71,8 +71,6 @@ namespace Draviza.Piro.AppController.Interfaces
         /// <summary>The status message sent last.</summary>
         StatusNotification LastSentStatusNotification { get; }
 
-        void NotifyProgress(double progressValue);
-
         #endregion
 
         #region selection, marking, highlighting
