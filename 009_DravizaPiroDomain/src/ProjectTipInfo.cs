@@ -34,21 +34,5 @@ namespace Draviza.Piro.Domain
                 _tipChangesPerVolume[fetchTipCommand.HumanReadableVolume] = count + 1;
             }
         }
-
-        /// <summary>
-        /// Number of tip changes per tip volume (the tip's human readable volume), ordered by volume.
-        /// </summary>
-        public IDictionary<int, int> TipChangesPerVolume
-        {
-            get { return new SortedDictionary<int, int>(_tipChangesPerVolume); }
-        }
-
-        /// <summary>
-        /// Number of all tip changes.
-        /// </summary>
-        public int TipChangeCount
-        {
-            get { return _tipChangesPerVolume.Values.Sum(); }
-        }
     }
 }

@@ -61,34 +61,5 @@ namespace Draviza.Piro.Domain
             _storedTipRacks.TryGetValue(arrestor.DisplayCoordinate, out tipRack);
             return tipRack;
         }
-
-        /// <summary>
-        /// Stores the tip states of every tip rack now on the base plate, replacing what was
-        /// stored before; BasePlate.RestoreTipRackState brings them back.
-        /// </summary>
-        public void StoreTipRackStates()
-        {
-            _storedTipRacks.Clear();
-
-            foreach (var plate in _basePlate.Plates)
-            {
-                if (!(plate is TipPlate) || plate.ParentArrestor == null)
-                    continue;
-
-                var tipRack = new TipRackState(plate.Guid);
-
-                foreach (var position in plate.Positions)
-                {
-                    var tip = position.Allocation as Tip;
-
-                    if (tip != null)
-                    {
-                        tipRack.TipStates[position.InternalId] = tip.TipState;
-                    }
-                }
-
-                _storedTipRacks[plate.ParentArrestor.DisplayCoordinate] = tipRack;
-            }
-        }
     }
 }

@@ -44,14 +44,6 @@ namespace Draviza.Piro.Domain.TransportCommands
         }
 
         /// <summary>
-        /// Gets the target wells of the replaced transport.
-        /// </summary>
-        public ReadOnlyCollection<Well> TargetWells
-        {
-            get { return _targetWells.AsReadOnly(); }
-        }
-
-        /// <summary>
         /// Replaces the target wells.
         /// </summary>
         public void SetTargetWells(IEnumerable<Well> targetWells)
