@@ -19,31 +19,8 @@ namespace Draviza.Piro.AppController.Tests
     /// the controller's assembly): saving with the post-run report, editing through the undo
     /// manager, and the selection.
     /// </summary>
-    public class ControllerTests : IDisposable
+    public class ControllerTests : ProgramTestBase
     {
-        private readonly CompositionContainer _container;
-        private readonly IApplicationController _applicationController;
-        private readonly IProjectService _projectService;
-        private readonly string _folder;
-
-
-        public ControllerTests()
-        {
-            _container = TestEnvironment.Compose();
-            _applicationController = _container.GetExportedValue<IApplicationController>();
-            _projectService = _container.GetExportedValue<IProjectService>();
-            _folder = Path.Combine(Path.GetTempPath(), "ControllerTests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
-        {
-            // A new project releases the lock the zip service keeps on the last saved file.
-            _applicationController.NewProject();
-            _container.Dispose();
-            Directory.Delete(_folder, true);
-        }
-
         [Fact]
         public void SaveProjectAndPostRunReport_StoresBothReportsInTheProjectFile()
         {

@@ -23,30 +23,8 @@ namespace Draviza.Piro.AppController.Tests
     /// Importing samples: the CSV reader the text import filter uses, the import through the undo
     /// manager that every sample import filter does; on the controller and services as the program composes them (MEF).
     /// </summary>
-    public class ImportTests : IDisposable
+    public class ImportTests : ProgramTestBase
     {
-        private readonly CompositionContainer _container;
-        private readonly IApplicationController _applicationController;
-        private readonly IProjectService _projectService;
-        private readonly string _folder;
-
-
-        public ImportTests()
-        {
-            _container = TestEnvironment.Compose();
-            _applicationController = _container.GetExportedValue<IApplicationController>();
-            _projectService = _container.GetExportedValue<IProjectService>();
-            _folder = Path.Combine(Path.GetTempPath(), "ImportTests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
-        {
-            _applicationController.NewProject();
-            _container.Dispose();
-            Directory.Delete(_folder, true);
-        }
-
         [Fact]
         public void CsvImportReader_ReadsTheChosenRowsAndColumns_AndReportsAMalformedFile()
         {

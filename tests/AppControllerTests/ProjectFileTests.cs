@@ -21,35 +21,14 @@ namespace Draviza.Piro.AppController.Tests
     /// New projects, and projects saved and opened again, through the application controller and
     /// the project services as the program composes them (MEF over the controller's assembly).
     /// </summary>
-    public class ProjectFileTests : IDisposable
+    public class ProjectFileTests : ProgramTestBase
     {
-        private readonly CompositionContainer _container;
-        private readonly IApplicationController _controller;
-        private readonly IProjectService _projectService;
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "ProjectFileTests-" + Guid.NewGuid().ToString("N"));
-
-        public ProjectFileTests()
-        {
-            _container = TestEnvironment.Compose();
-            _controller = _container.GetExportedValue<IApplicationController>();
-            _projectService = _container.GetExportedValue<IProjectService>();
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
-        {
-            // Releases the lock the zip service keeps on an opened project.
-            _controller.NewProject();
-            _container.Dispose();
-            Directory.Delete(_folder, true);
-        }
-
         [Fact]
         public void NewProjectHasTheDefaultDeck()
         {
-            Project old = _controller.GetCurrentProject();
-            _controller.NewProject();
-            Project project = _controller.GetCurrentProject();
+            Project old = _applicationController.GetCurrentProject();
+            _applicationController.NewProject();
+            Project project = _applicationController.GetCurrentProject();
 
             Assert.NotSame(old, project);
             Assert.Empty(project.Robot.BasePlate.Plates);
@@ -77,9 +56,9 @@ namespace Draviza.Piro.AppController.Tests
             string file = Path.Combine(_folder, "Project" + fileType);
 
             _projectService.SaveProject(project, file);
-            _controller.LoadProject(file);
+            _applicationController.LoadProject(file);
 
-            Project opened = _controller.GetCurrentProject();
+            Project opened = _applicationController.GetCurrentProject();
             Assert.NotSame(project, opened);
             Assert.Equal(saved, Describe(opened));
         }
@@ -90,7 +69,7 @@ namespace Draviza.Piro.AppController.Tests
             string file = Path.Combine(_folder, "Project.piro");
             _projectService.SaveProject(CreateFullProject(), file);
             // A new project releases the lock the zip service keeps on the saved file.
-            _controller.NewProject();
+            _applicationController.NewProject();
             // The zip password as the project service has it.
             string password = (string)typeof(Services.ProjectService.ProjectService)
                 .GetField("_zipPwd", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_projectService);
@@ -111,10 +90,10 @@ namespace Draviza.Piro.AppController.Tests
                 document.Save(zip);
             }
 
-            Project before = _controller.GetCurrentProject();
-            CryptographicException refused = Assert.Throws<CryptographicException>(() => _controller.LoadProject(file));
+            Project before = _applicationController.GetCurrentProject();
+            CryptographicException refused = Assert.Throws<CryptographicException>(() => _applicationController.LoadProject(file));
             Assert.Equal("InvalidProjectSignature", refused.Message);
-            Assert.Same(before, _controller.GetCurrentProject());
+            Assert.Same(before, _applicationController.GetCurrentProject());
         }
 
         /// <summary>
@@ -123,8 +102,8 @@ namespace Draviza.Piro.AppController.Tests
         /// </summary>
         private PCRSetup CreateFullProject()
         {
-            _controller.NewProject();
-            var project = (PCRSetup)_controller.GetCurrentProject();
+            _applicationController.NewProject();
+            var project = (PCRSetup)_applicationController.GetCurrentProject();
             BasePlate basePlate = project.Robot.BasePlate;
             FluidPlate plate = AddPlate(basePlate, "Plate A", 0);
             FluidPlate second = AddPlate(basePlate, "Plate B", 2);

@@ -16,29 +16,8 @@ namespace Draviza.Piro.AppController.Tests
     /// the app config (App.config here), which Mono's configuration system loses when other tests'
     /// work in the same process reads it at the same time.
     /// </summary>
-    public class SampleErrorsToCsvTests : IDisposable
+    public class SampleErrorsToCsvTests : ProgramTestBase
     {
-        private readonly CompositionContainer _container;
-        private readonly IApplicationController _applicationController;
-        private readonly IProjectService _projectService;
-        private readonly string _folder;
-
-        public SampleErrorsToCsvTests()
-        {
-            _container = TestEnvironment.Compose();
-            _applicationController = _container.GetExportedValue<IApplicationController>();
-            _projectService = _container.GetExportedValue<IProjectService>();
-            _folder = Path.Combine(Path.GetTempPath(), "SampleErrorsToCsvTests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
-        {
-            _applicationController.NewProject();
-            _container.Dispose();
-            Directory.Delete(_folder, true);
-        }
-
         [Fact]
         public void SampleErrorsToCsv_WritesTheLoggedErrorsWhereTheSettingsPointIt()
         {
