@@ -14,6 +14,8 @@ using Draviza.Piro.AppController.StatusEvents;
 using Draviza.Piro.Domain.ExecutedEvents;
 using Draviza.Piro.Reports.Interfaces;
 using Draviza.Piro.AppController.Services;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
+using ProjectService = Draviza.Piro.AppController.Services.ProjectService;
 
 using System.Drawing;
 
@@ -61,6 +63,7 @@ namespace Draviza.Piro.Reports
 				_report.Fields["PostRunReportLbl"].Text = _moduleTexts.GetText("PostRunReportLbl", _report.Fields["PostRunReportLbl"].Text).Replace("{$ROBOT_NAME}", BrandingService.Branding.ProductName);
 			_report.Fields["srpSkippedReactions"].Visible = false;
 			_report.Fields["PageBreak"].Visible = false;
+			SkippedReactionsSrp(_report, xmlDocument);
 			RobotExecutionEventsSrp(_report, xmlDocument, reportType);
 			ProjectSrp(_report, xmlDocument);
 			
@@ -250,6 +253,7 @@ namespace Draviza.Piro.Reports
 			DrawSkippedPlatesNotificationArgs skippedPlatesArgs = new DrawSkippedPlatesNotificationArgs();
 			skippedPlatesArgs.SkippedPositionList = skippedPositionList;
 			skippedPlatesArgs.Plates = plateList;
+			skippedPlatesArgs.PlateImageList = new List<Image>();
 
 			_applicationController.NotifyStatus(StatusNotification.DrawSkippedPlates, skippedPlatesArgs);
 

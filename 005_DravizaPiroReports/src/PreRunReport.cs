@@ -12,6 +12,7 @@ using System.Drawing.Printing;
 using Draviza.Common.Texts;
 using System.ComponentModel;
 using Draviza.Piro.AppController.Services;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 
 namespace Draviza.Piro.Reports
 {

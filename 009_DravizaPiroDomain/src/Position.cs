@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 
 namespace Draviza.Piro.Domain
 {
@@ -128,6 +129,18 @@ namespace Draviza.Piro.Domain
         public string FullDisplayCoordinate
         {
             get { return _plate.DisplayCoordinate + "." + _displayCoordinate; }
+        }
+
+        /// <summary>
+        /// Gets the segments of the plate that hold this position (none on a plate that is no fluid plate).
+        /// </summary>
+        public IEnumerable<Segment> Segments
+        {
+            get
+            {
+                var fluidPlate = _plate as FluidPlate;
+                return fluidPlate == null ? new List<Segment>() : fluidPlate.Segments.Where(segment => segment.Positions.Contains(this)).ToList();
+            }
         }
 
         #endregion

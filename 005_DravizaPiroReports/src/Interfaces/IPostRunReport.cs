@@ -1,5 +1,6 @@
 using System.Drawing.Printing;
 using Draviza.Piro.AppController.Services;
+using ProjectService = Draviza.Piro.AppController.Services.ProjectService;
 using C1.Win.C1Report;
 
 namespace Draviza.Piro.Reports.Interfaces{
