@@ -524,7 +524,7 @@ namespace Draviza.Piro.AppController
             }
             else
             {
-                _dispatcher.Invoke(new Action(() => command.Execute(parameter)));
+                _dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => command.Execute(parameter)));
             }
         }
 
@@ -590,10 +590,11 @@ namespace Draviza.Piro.AppController
 
         public void InvalidateRequerySuggested()
         {
+            Action invalidate = () => CommandManager.InvalidateRequerySuggested();
             if (_dispatcher.CheckAccess())
-                CommandManager.InvalidateRequerySuggested();
+                invalidate();
             else
-                _dispatcher.BeginInvoke(new Action(CommandManager.InvalidateRequerySuggested));
+                _dispatcher.BeginInvoke(DispatcherPriority.Normal, invalidate);
         }
 
         public bool IsCtrlPressed

@@ -25,6 +25,6 @@ namespace Draviza.Piro.AppController
         /// </summary>
         public int PumpResolution { get; set; }
 
-        public Coordinates3D ReferencePosition { get; set; }
+        public Coordinates3D ReferencePosition { get; set; } = new Coordinates3D();
     }
 }

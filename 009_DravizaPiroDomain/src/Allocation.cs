@@ -50,6 +50,43 @@ namespace Draviza.Piro.Domain
 		}
 
 		/// <summary>
+		/// Robot coordinates of the lower edge: X and Y of the position, Z the bottom above the base
+		/// plate (tip end height) raised by offset.
+		/// </summary>
+		public Coordinates3D GetRobotLowerEdgeCoordinates(Int32 offset = 0)
+		{
+			return new Coordinates3D(Position.RobotCoordinates, HeightTopEdge - Length + Position.Plate.PositionOffset.Z + offset);
+		}
+
+		/// <summary>
+		/// As <see cref="GetRobotLowerEdgeCoordinates"/>, with Z the pump height at which the tip end
+		/// is there.
+		/// </summary>
+		public Coordinates3D GetRobotLowerEdgeCoordinatesForTip(Tip tip, Int32 offset = 0)
+		{
+			Coordinates3D coordinates = GetRobotLowerEdgeCoordinates(offset);
+			coordinates.Z = tip.GetRobotPumpHeightForTipEndHeight(coordinates.Z);
+			return coordinates;
+		}
+
+		/// <summary>
+		/// Robot coordinates of the top edge, Z raised by the given height (a tip's length when the
+		/// tip is not known).
+		/// </summary>
+		public Coordinates3D GetRobotUpperEdgeCoordinates(Int32 height)
+		{
+			return new Coordinates3D(Position.RobotCoordinates, HeightTopEdge + Position.Plate.PositionOffset.Z + height);
+		}
+
+		/// <summary>
+		/// Robot coordinates of the top edge, Z the pump height at which the tip end is there.
+		/// </summary>
+		public Coordinates3D GetRobotUpperEdgeCoordinatesForTip(Tip tip)
+		{
+			return new Coordinates3D(Position.RobotCoordinates, tip.GetRobotPumpHeightForTipEndHeight(HeightTopEdge + Position.Plate.PositionOffset.Z));
+		}
+
+		/// <summary>
 		/// Copies the sizes and the name; the position link is not copied.
 		/// </summary>
 		public virtual void CopyTo(Allocation allocation)

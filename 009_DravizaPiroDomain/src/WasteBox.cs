@@ -10,6 +10,7 @@ namespace Draviza.Piro.Domain
 	[Serializable]
 	public class WasteBox : Allocation
 	{
+		private static readonly Random Random = new Random();
 		private Rect _dropTipArea = Rect.Empty;
 
 		public WasteBox(Int32 diameter)
@@ -25,6 +26,19 @@ namespace Draviza.Piro.Domain
 		public Boolean HasDropTipArea
 		{
 			get { return !_dropTipArea.IsEmpty; }
+		}
+
+		/// <summary>
+		/// A random point of the drop tip area in robot coordinates, or the box's own coordinates
+		/// when it has no such area.
+		/// </summary>
+		public Coordinates GetRobotRandomDropTipCoordinate()
+		{
+			Coordinates center = Position.RobotCoordinates;
+			if (!HasDropTipArea)
+				return center;
+			return new Coordinates(center.X + (Int32)(_dropTipArea.X + Random.NextDouble() * _dropTipArea.Width),
+				center.Y + (Int32)(_dropTipArea.Y + Random.NextDouble() * _dropTipArea.Height));
 		}
 
 		public void CreateWasteBoxDropTipRect(Int32 x, Int32 y, Int32 width, Int32 height)

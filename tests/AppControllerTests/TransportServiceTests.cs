@@ -38,47 +38,7 @@ namespace Draviza.Piro.AppController.Tests
             _controller = _container.GetExportedValue<IApplicationController>();
             _project = _controller.GetCurrentProject();
 
-            _plate = TestDeck.CreateFluidPlate(2, 6);
-            _project.Robot.BasePlate.AddPlate(_plate, _project.Robot.BasePlate.Arrestors[0]);
-            var tipRack = new TipPlate(_plate.Boundaries);
-            tipRack.CreateArrestor(0, 0, ArrestorType.ReferencePoint);
-            tipRack.CreateArrestor(118500, 0, ArrestorType.SnapPoint);
-            for (int i = 0; i < 8; i++)
-            {
-                tipRack.CreatePosition(14000 + i * 9000, 11000, new Tip(180000, 200000, 1, 1));
-            }
-            _project.Robot.BasePlate.AddPlate(tipRack, _project.Robot.BasePlate.Arrestors[2]);
-
-            // SampleGroupAddCommand.
-            SampleArea sampleArea = TestDeck.CreateArea<SampleArea>(_project, _plate, 0, 1);
-            _samples = new SampleGroup { ContentArea = sampleArea, DisplayName = "Sample Group 1" };
-            sampleArea.AddPositionGroup(_samples);
-            foreach (Position position in sampleArea.Positions)
-            {
-                _samples.AddPosition(position, -1);
-            }
-            _reagent = (Reagent)TestDeck.CreateArea<ReagentsArea>(_project, _plate, 3).ContentList[0];
-            _mix = (Mix)TestDeck.CreateArea<MixArea>(_project, _plate, 4).ContentList[0];
-
-            // StorageCreateUCommand and StorageComponentCreateUCmd, then MixComponentCreateCommand.
-            ReactionArea reactionArea = TestDeck.CreateArea<ReactionArea>(_project, _plate, 6, 7);
-            _reaction = new ReactionDefinition
-            {
-                Orientation = reactionArea.Orientation,
-                HorizontalDirection = reactionArea.HorizontalDirection,
-                VerticalDirection = reactionArea.VerticalDirection,
-                DisplayName = "Reaction 1"
-            };
-            _reaction.PerformPositionSorting();
-            reactionArea.AddPositionGroup(_reaction);
-            _reaction.AddComponent(new ReactionComponent { DisplayName = "Reaction 1", Source = _samples, Volume = 5000 });
-            reactionArea.RearrangePositions(null);
-            _reaction.AddComponent(new ReactionComponent { DisplayName = "Reaction 1", Source = _mix, Volume = 15000 });
-            reactionArea.RearrangePositions(null);
-            MixComponent mixComponent = _mix.CreateComponent();
-            mixComponent.Source = _reagent;
-            mixComponent.Volume = 15000;
-            _mix.CountMixingAtEnd = 3;
+            _reaction = TestDeck.CreateSampleAndMixReaction(_project, out _plate, out _samples, out _reagent, out _mix);
         }
 
         public void Dispose()

@@ -93,6 +93,50 @@ namespace Draviza.Piro.Domain.Tests
             definition.AddComponent(component);
         }
 
+        /// <summary>
+        /// On a 2 x 6 plate at the base plate's first arrestor, with a rack of eight 200 µl tips at the
+        /// third: a sample group in A1, A2, a reagent in A4 that makes the mix in A5 (mixed 3 times at
+        /// the end) and a reaction in B1, B2 of the samples (5 µl) and the mix (15 µl), as the
+        /// program's commands build them.
+        /// </summary>
+        public static ReactionDefinition CreateSampleAndMixReaction(Project project, out FluidPlate plate, out SampleGroup samples, out Reagent reagent, out Mix mix)
+        {
+            plate = CreateFluidPlate(2, 6);
+            project.Robot.BasePlate.AddPlate(plate, project.Robot.BasePlate.Arrestors[0]);
+            var tipRack = new TipPlate(plate.Boundaries);
+            tipRack.CreateArrestor(0, 0, ArrestorType.ReferencePoint);
+            tipRack.CreateArrestor(118500, 0, ArrestorType.SnapPoint);
+            for (int i = 0; i < 8; i++)
+            {
+                tipRack.CreatePosition(14000 + i * 9000, 11000, new Tip(180000, 200000, 1, 1));
+            }
+            project.Robot.BasePlate.AddPlate(tipRack, project.Robot.BasePlate.Arrestors[2]);
+
+            // SampleGroupAddCommand.
+            SampleArea sampleArea = CreateArea<SampleArea>(project, plate, 0, 1);
+            samples = new SampleGroup { ContentArea = sampleArea, DisplayName = "Sample Group 1" };
+            sampleArea.AddPositionGroup(samples);
+            foreach (Position position in sampleArea.Positions)
+            {
+                samples.AddPosition(position, -1);
+            }
+            reagent = (Reagent)CreateArea<ReagentsArea>(project, plate, 3).ContentList[0];
+            mix = (Mix)CreateArea<MixArea>(project, plate, 4).ContentList[0];
+
+            // StorageCreateUCommand and StorageComponentCreateUCmd, then MixComponentCreateCommand.
+            ReactionArea reactionArea = CreateArea<ReactionArea>(project, plate, 6, 7);
+            var reaction = (ReactionDefinition)CreateDefinition(reactionArea, new ReactionDefinition(), "Reaction 1");
+            AddComponent(reaction, new ReactionComponent { Volume = 5000 }, samples);
+            reactionArea.RearrangePositions(null);
+            AddComponent(reaction, new ReactionComponent { Volume = 15000 }, mix);
+            reactionArea.RearrangePositions(null);
+            MixComponent mixComponent = mix.CreateComponent();
+            mixComponent.Source = reagent;
+            mixComponent.Volume = 15000;
+            mix.CountMixingAtEnd = 3;
+            return reaction;
+        }
+
         private static List<Coordinates> Corners(int width, int height)
         {
             return new List<Coordinates>

@@ -27,6 +27,7 @@ namespace Draviza.Piro.RobotService.RobotExecution {
     using Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows.Params;
     using Draviza.Piro.RobotService.RobotSessionLogging;
     using NLog;
+    using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
     using AdvancedEventMessagesToCsvServiceCsvNotification =
         AppController.Services.AdvancedEventMessagesToCsvService.AdvancedEventCsvNotification;
     using AdvancedEventMessagesToCsvServiceCsvMessage =
@@ -79,7 +80,7 @@ namespace Draviza.Piro.RobotService.RobotExecution {
         protected override void HandleSyncEvent(EventCommand eventCommand) {
             try {
                 switch ((int) eventCommand.NotificationEvent) {
-                    case NotificationEvent.Enum.RegisterTransportDurationInformation:
+                    case NotificationEvent.Enum.IsTransportFinishedForRunTimeEvaluation:
                         var runTimeInfo = eventCommand.Data as TransportRunTimeInformation;
                         if (runTimeInfo != null) {
                             // Estimates are recorded synchronously, outside the state machine, so
@@ -117,7 +118,7 @@ namespace Draviza.Piro.RobotService.RobotExecution {
                     }
                     StartRobotExecution();
                     break;
-                case NotificationEvent.Enum.IsNext:
+                case NotificationEvent.Enum.IsExecuted:
                     if (CurrentTransportCommand != null) {
                         // The finished command moves to the executed queue before the child is
                         // disposed, so it is not lost when the next command is dequeued.
@@ -329,10 +330,10 @@ namespace Draviza.Piro.RobotService.RobotExecution {
 
                     // Status is posted to the dispatcher at background priority so UI updates are
                     // not raised from the queue thread.
-                    ApplicationController.Dispatcher.BeginInvoke((DispatcherOperationCallback) delegate {
+                    ApplicationController.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, (DispatcherOperationCallback) delegate {
                         ApplicationController.NotifyStatus(StatusNotification.ProjectFinishedAndDeckViewRefreshNeeded);
                         return true;
-                    }, System.Windows.Threading.DispatcherPriority.Background, new object[] {null});
+                    }, null);
 
                     var finishedNotification = StatusNotification.RunFinished;
                     // An empty string in a continuous run means the next project is loading.
@@ -344,10 +345,10 @@ namespace Draviza.Piro.RobotService.RobotExecution {
                               (eventCommand.Data as string) == "ProjectFinished" && _applicationController.IsContinuousProjectRun) {
                         finishedNotification = StatusNotification.ProjectFinishedDuringContinuousRunNotification;
                     }
-                    ApplicationController.Dispatcher.BeginInvoke((DispatcherOperationCallback) delegate {
+                    ApplicationController.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, (DispatcherOperationCallback) delegate {
                         ApplicationController.NotifyStatus(finishedNotification);
                         return true;
-                    }, System.Windows.Threading.DispatcherPriority.Background, new object[] {null});
+                    }, null);
                     _sampleErrorsToCsvService.Write();
                     LogTransportDurations();
                     break;
@@ -699,7 +700,7 @@ namespace Draviza.Piro.RobotService.RobotExecution {
             }
             // In virtual mode the child simulates the command and gets no data.
             ChildEventQueueProcessor.NotifyEvent(ExecutionParamHolder.GetInstance().IsVirtualMode
-                ? new EventCommand(NotificationEvent.IsExecuteVirtual)
+                ? new EventCommand(NotificationEvent.IsVirtualMode)
                 : new EventCommand(NotificationEvent.IsExecute, cmdDataObject));
         }
 
@@ -1238,7 +1239,7 @@ namespace Draviza.Piro.RobotService.RobotExecution {
         /// <returns>Accumulate sum of all remaining dispension volumes.</returns>
         public int GetConnectedRemainingDispensionVolumeForSource(Well sourceWell) {
             return GetConnectedRemainingDispensionCommandsForSource(sourceWell).Select<DispenseFluidTCmd, int>(
-                cmd => cmd.GetRealDispenseVolumeBasedOnSteps(_applicationController.RobotParam.PumpResolution)).Sum<int>();
+                cmd => cmd.GetRealDispenseVolumeBasedOnSteps(_applicationController.RobotParam.PumpResolution)).Sum();
         }
 
         /// <summary>

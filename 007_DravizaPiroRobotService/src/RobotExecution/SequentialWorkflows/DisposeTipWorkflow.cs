@@ -6,13 +6,11 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
     using System.Linq;
     using Draviza.Common;
     using Draviza.Common.Texts;
-    using Draviza.Common.Utils.GUIUtils;
     using Draviza.Piro.AppController.StatusEvents;
     using Draviza.Piro.AppController.UndoManagerCommands.TransportCommandUndoableCommands;
     using Draviza.Piro.Domain;
     using Draviza.Piro.Domain.ExecutedEvents;
     using Draviza.Piro.RobotService.PathFinder;
-    using Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows.PipettingControlCommandRuleValidation;
     using Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows.Params;
 
     /// <summary>
@@ -135,7 +133,7 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
                         // 1. Move to position
                         ChildEventQueueProcessor = new MoveToWorkflow();
                         // The child move reports back to this workflow; its completion arrives
-                        // here as IsDestroyView.
+                        // here as IsExecuted.
                         ChildEventQueueProcessor.Init(this, ApplicationController, TransportCommand, RobotApi);
 
                         var MoveToCommand = new EventCommand(NotificationEvent.IsExecute, targetCoordinates);
@@ -149,7 +147,7 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
 
                 // The finished child move is disposed first; then, only if still moving to the
                 // target, the actual tip drop is triggered.
-                case NotificationEvent.Enum.IsDestroyView:
+                case NotificationEvent.Enum.IsExecuted:
                     if (ChildEventQueueProcessor != null)
                     {
                         ChildEventQueueProcessor.NotifyDispose();
@@ -282,7 +280,7 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
                     SwitchState(State.ProcessingError);
                     break;
 
-                case NotificationEvent.Enum.IsExecuted:
+                case NotificationEvent.Enum.IsFinished:
                     // ElapsedMilliseconds is cast to int; runs longer than about 24.8 days would
                     // overflow.
                     _runTimeStopwatch.Stop();

@@ -5,7 +5,6 @@ using Draviza.Common.Utils;
 using Draviza.Piro.AppController.StatusEvents;
 using Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows.Jobs;
 using Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows.Params;
-using Draviza.Piro.RobotService.RobotExecution.TaskWorkflows;
 
 namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
 {
@@ -31,7 +30,7 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
     {
       switch ((int)eventCommand.NotificationEvent)
       {
-        case NotificationEvent.Enum.IsStart:
+        case NotificationEvent.Enum.IsExecute:
           if (CurrentState != State.Idling)
           {
             LogInvalidStateTransition(eventCommand.NotificationEvent, State.Idling);

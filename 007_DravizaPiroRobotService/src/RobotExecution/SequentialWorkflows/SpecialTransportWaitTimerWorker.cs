@@ -252,7 +252,7 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
 			// The same duration is sent twice: once to start the countdown timer and once in the
 			// wait-command notification for the display.
 			args.SecondsToWait = waitCommand.WaitDuration;
-            args.ReasonAbbr = TimerNotificationArgs.Reason.Init;
+            args.ReasonAbbr = TimerNotificationArgs.Reason.StartTimer;
 			args.NotifierId = _notifierId;
 
 			ApplicationController.NotifyStatus(StatusNotification.Timer, args);
@@ -329,7 +329,7 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
 
                             // Timer notifications with other reasons, or from other notifiers,
                             // pass through here without effect.
-                            if (timerData.ReasonAbbr == TimerNotificationArgs.Reason.Elapsed && timerData.NotifierId == _notifierId)
+                            if (timerData.ReasonAbbr == TimerNotificationArgs.Reason.TimerElapsed && timerData.NotifierId == _notifierId)
                             {
                                 // The WaitToEnd event is registered whenever this timer elapses,
                                 // even when the state has already moved on; only the state check
@@ -420,7 +420,7 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
             // Assumes InitEvents has set _robotApi; before that it is null.
             _robotApi.RobotConnectionStateChanged -= RobotApiRobotConnectionStateChanged;
             TimerNotificationArgs eventArgs = new TimerNotificationArgs();
-            eventArgs.ReasonAbbr = TimerNotificationArgs.Reason.Dispose;
+            eventArgs.ReasonAbbr = TimerNotificationArgs.Reason.DisposeTimer;
             ApplicationController.NotifyStatus(StatusNotification.Timer, eventArgs);
 		}
     }

@@ -32,7 +32,7 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
         // Virtual mode takes the same path as a real start, so the confirmation step is still
         // logged and shown.
         case NotificationEvent.Enum.IsVirtualMode:
-        case NotificationEvent.Enum.IsStart:
+        case NotificationEvent.Enum.IsExecute:
           Logger.Info("IsExecute received...");
 
           var robotExecutionEvent = new Domain.ExecutedEvents.RobotExecutionEvent(TransportCommand);

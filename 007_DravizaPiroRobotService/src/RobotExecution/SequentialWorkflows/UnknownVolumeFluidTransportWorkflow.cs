@@ -7,7 +7,6 @@ using Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows.Params;
 using Draviza.Piro.Domain.TransportCommands;
 using Draviza.Piro.Domain.ExecutedEvents;
 using Draviza.Piro.RobotService.PathFinder;
-using System.Windows.Threading;
 using Draviza.Piro.RobotService.PathFinder.Exceptions;
 using Draviza.Piro.AppController.StatusEvents;
 
@@ -114,7 +113,7 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
 
             switch (eventCommand.NotificationEvent.Value)
             {
-                case NotificationEvent.Enum.IsPerformVirtualMode:
+                case NotificationEvent.Enum.IsVirtualMode:
                     HandleVirtualMode();
                     break;
                 case NotificationEvent.Enum.IsExecute:
@@ -320,7 +319,7 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
 
                     break;
 
-                case NotificationEvent.Enum.IsRobotMovementInHomePositionFinished:
+                case NotificationEvent.Enum.IsResume:
                     if (CurrentState != State.Pausing && CurrentState != State.PausingInHomePosition)
                     {
                         LogInvalidStateTransition(eventCommand.NotificationEvent, State.Pausing);
@@ -501,7 +500,7 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
             }
 
             // The state is set directly, not through SwitchState. The
-            // IsRobotMovementInHomePositionFinished handler relies on PreviousState still naming
+            // IsResume handler relies on PreviousState still naming
             // the state that was interrupted.
             CurrentState = State.PausingInHomePosition;
         }
@@ -562,7 +561,7 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
             // returns. A pause moves the robot up to its upper Z position at the current XY before
             // the full pause. Any other choice aborts this transport, which is reported to the
             // parent as completed.
-            if (notEnoughFluidShowWarningStatusNotificationArgs.UserDecision == NotEnoughFluidShowWarningStatusNotificationArgs.UserInput.PauseRobot)
+            if (notEnoughFluidShowWarningStatusNotificationArgs.UserDecision == NotEnoughFluidShowWarningStatusNotificationArgs.UserInput.Pause)
             {
                 var notificationEvent = new RobotNotificationEvent(RobotNotificationCode.NO_ENOUGH_FLUID_FOR_TRANSPORT_PAUSING);
                 ApplicationController.GetCurrentProject().RegisterExecutionEvent(notificationEvent);
@@ -597,12 +596,9 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
 
         private void PlaySound(string soundName)
         {
-            // The sound is played through the dispatcher of the calling thread.
-            Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Normal, new DispatcherOperationCallback(param =>
-            {
-                ApplicationController.PlaySound(soundName);
-                return true;
-            }));
+            // Invoking the calling thread's own dispatcher runs the call at once on this thread, so
+            // it is called directly (Mono's dispatcher does not return from such an Invoke).
+            ApplicationController.PlaySound(soundName);
         }
 
         #endregion

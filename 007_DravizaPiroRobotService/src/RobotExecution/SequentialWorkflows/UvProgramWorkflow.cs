@@ -93,7 +93,7 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
             NotifyDispose();
           break;
 
-        case NotificationEvent.Enum.IsStart:
+        case NotificationEvent.Enum.IsExecute:
           if (CurrentState == State.Idling)
             StartUvProgram();
           else

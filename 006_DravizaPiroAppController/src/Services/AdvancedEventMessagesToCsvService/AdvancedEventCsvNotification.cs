@@ -1,0 +1,9 @@
+namespace Draviza.Piro.AppController.Services.AdvancedEventMessagesToCsvService
+{
+    public enum AdvancedEventCsvNotification
+    {
+        WaitForUserConfirmation,
+        WaitForSpecificDelay,
+        RobotIdleAgainAfterUserPause
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+
+namespace Draviza.Piro.RobotService.Gateway
+{
+    public class DeviceGatewayDataReceivedEventArgs : EventArgs
+    {
+        public DeviceGatewayDataReceivedEventArgs(byte[] receivedBytes)
+        {
+            ReceivedBytes = receivedBytes;
+        }
+
+        public byte[] ReceivedBytes { get; private set; }
+    }
+
+    public class DeviceGatewayStateChangedEventArgs : EventArgs
+    {
+        public DeviceGatewayStateChangedEventArgs(DeviceGatewayStateEvent stateEvent, object data)
+        {
+            StateEvent = stateEvent;
+            Data = data;
+        }
+
+        public DeviceGatewayStateEvent StateEvent { get; private set; }
+
+        public object Data { get; private set; }
+    }
+}

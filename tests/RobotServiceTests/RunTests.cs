@@ -1,0 +1,117 @@
+using System.Linq;
+using Draviza.Piro.AppController;
+using Draviza.Piro.AppController.StatusEvents;
+using Draviza.Piro.Domain;
+using Draviza.Piro.Domain.ExecutedEvents;
+using Draviza.Piro.Domain.TransportCommands;
+using Draviza.Piro.RobotService.DeviceService;
+using Draviza.Piro.RobotService.RobotAPI;
+using Draviza.Piro.RobotService.RobotExecution;
+using Xunit;
+
+namespace Draviza.Piro.RobotService.Tests
+{
+    /// <summary>
+    /// Runs of the project through the robot command service and the RobotExecutionHandler, on
+    /// the simulated robot and without one.
+    /// </summary>
+    public class RunTests : RobotTestBase
+    {
+        [Fact]
+        public void ARunOnTheSimulatedRobot_ExecutesEveryCommandInOrder_AndEndsIdle()
+        {
+            StartRun();
+
+            WaitForRunEnd();
+            // Each aspiration and dispension is recorded as executed, in the order of the robot
+            // commands: each sample with a tip of its own, then the mix made, mixed and carried.
+            Assert.Equal(new[]
+            {
+                "Aspirate Sample 1", "Dispense Reaction 1", "Aspirate Sample 2", "Dispense Reaction 1",
+                "Aspirate Reagent 1", "Dispense Mix 1", "Aspirate Mix 1", "Dispense Reaction 1", "Aspirate Mix 1", "Dispense Reaction 1"
+            }, _project.RobotExecutionEvents.OfType<RobotExecutionEvent>().Select(e => Describe(e.TransportCommand)).Where(d => d != null));
+            Assert.Empty(_project.RobotExecutionEvents.OfType<RobotExecutionError>());
+            Assert.Empty(Handler.UnexecutedTransportCommands);
+            Assert.False(RobotApi.IsTipLoaded());
+            Assert.Equal(RobotState.Idle, _controller.RobotState);
+        }
+
+        [Fact]
+        public void ADeviceErrorDuringARun_IsRecordedWithItsToken_AndStopsTheRun()
+        {
+            Simulator.NextJobError = DeviceErrorCode.TipLost;
+
+            StartRun();
+
+            WaitForRunEnd();
+            Assert.Equal(RobotExecutionToken.TipLost, _project.RobotExecutionEvents.OfType<RobotExecutionError>().Single().ErrorToken);
+            // The first command failed: all five dispensions are recorded as not executed.
+            Assert.Equal(5, _project.RobotExecutionEvents.OfType<RobotNotificationSkipDispensionEvent>().Count());
+            Assert.Equal(Job.MoveToReference, Simulator.ExecutedJobs.Last());
+        }
+
+        [Fact]
+        public void ARunHeldAtAUserConfirmation_GoesOnWhenResumed_AndWhenStopped_RecordsWhatIsLeftAndGoesHome()
+        {
+            // The run holds at the wait for the user's confirmation while the robot is paused.
+            _project.IsTransportListManuallySorted = true;
+            FluidTransport sampleIntoReaction = _project.FindFluidTransportsForSource(_samples).Single();
+            _project.ManualFluidTransportRepository.Init(new FluidTransport[] { new SpecialFluidTransportWaitCommand { ShouldWaitOnUserConfirmation = true }, sampleIntoReaction });
+            _controller.NotifyStatusEvent += (sender, e) =>
+            {
+                if (e.StatusNotification == StatusNotification.WaitingForManualConfiramation)
+                    _controller.RobotState = RobotState.Paused;
+            };
+
+            StartRun();
+            Assert.True(WaitFor(StatusNotification.WaitingForManualConfiramation));
+            Handler.NotifyEvent(NotificationEvent.IsPause);
+            Handler.NotifyEvent(NotificationEvent.IsResume);
+
+            WaitForRunEnd();
+            Assert.Equal(2, _project.RobotExecutionEvents.OfType<RobotExecutionEvent>().Count(e => e.TransportCommand is DispenseFluidTCmd));
+
+            // Stopped at the wait: the two dispensions left are recorded as not executed.
+            _notifications.Clear();
+            _project.ClearExecutionEvents();
+            StartRun();
+            Assert.True(WaitFor(StatusNotification.WaitingForManualConfiramation));
+            _controller.NotifyStatus(StatusNotification.Stop);
+
+            WaitForRunEnd();
+            Assert.Equal(2, _project.RobotExecutionEvents.OfType<RobotNotificationSkipDispensionEvent>().Count());
+            Assert.False(RobotApi.IsTipLoaded());
+            Assert.Equal(Job.MoveToReference, Simulator.ExecutedJobs.Last());
+        }
+
+        private static string Describe(TransportCommandBase command)
+        {
+            var aspiration = command as AspirateFluidTCmd;
+            if (aspiration != null)
+                return "Aspirate " + aspiration.SourceContent.DisplayName;
+            var dispension = command as DispenseFluidTCmd;
+            return dispension != null ? "Dispense " + dispension.TargetContent.DisplayName.Split(' ').Take(2).Aggregate((a, b) => a + " " + b) : null;
+        }
+    }
+
+    /// <summary>
+    /// Without a connected robot the handler runs the project in its virtual mode.
+    /// </summary>
+    public class VirtualRunTests : RobotTestBase
+    {
+        public VirtualRunTests() : base(false)
+        {
+        }
+
+        [Fact]
+        public void ARunWithoutARobot_RunsInVirtualMode_ToTheEnd()
+        {
+            StartRun();
+
+            WaitForRunEnd();
+            Assert.Empty(Handler.UnexecutedTransportCommands);
+            Assert.Empty(_project.RobotExecutionEvents.OfType<RobotExecutionError>());
+            Assert.False(_project.ProjectExecutionInfo.IsExecuted);
+        }
+    }
+}
