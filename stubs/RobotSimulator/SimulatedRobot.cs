@@ -81,6 +81,11 @@ namespace RobotSimulator
         /// </summary>
         public List<Job> ExecutedJobs { get; } = new List<Job>();
 
+        /// <summary>
+        /// Called as each job starts, before it runs (what a user does meanwhile, in a test).
+        /// </summary>
+        public Action<Job> JobStarting { get; set; }
+
         public string RegisteredName { get { return "RobotSimulator"; } }
 
         public bool IsConnected { get { return _isConnected; } }
@@ -176,6 +181,7 @@ namespace RobotSimulator
         private DeviceErrorCode RunJob(Job job, IList<int> a)
         {
             ExecutedJobs.Add(job);
+            JobStarting?.Invoke(job);
             this[Mainboard.Id, Mainboard.CurrentJobId] = new object[] { (int)job };
             DeviceErrorCode error = NextJobError;
             NextJobError = DeviceErrorCode.NoError;

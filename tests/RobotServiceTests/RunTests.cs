@@ -51,7 +51,7 @@ namespace Draviza.Piro.RobotService.Tests
         }
 
         [Fact]
-        public void ARunHeldAtAUserConfirmation_GoesOnWhenResumed_AndWhenStopped_RecordsWhatIsLeftAndGoesHome()
+        public void ARunHeldAtAUserConfirmation_GoesOnWhenPausedAndResumed()
         {
             // The run holds at the wait for the user's confirmation while the robot is paused.
             _project.IsTransportListManuallySorted = true;
@@ -70,18 +70,28 @@ namespace Draviza.Piro.RobotService.Tests
 
             WaitForRunEnd();
             Assert.Equal(2, _project.RobotExecutionEvents.OfType<RobotExecutionEvent>().Count(e => e.TransportCommand is DispenseFluidTCmd));
+        }
 
-            // Stopped at the wait: the two dispensions left are recorded as not executed.
-            _notifications.Clear();
-            _project.ClearExecutionEvents();
+        [Fact]
+        public void ARunStoppedWhileAspirating_RecordsWhatIsLeftAsNotExecuted_DisposesTheTip_AndGoesHome()
+        {
+            Simulator.JobStarting = job =>
+            {
+                if (job == Job.AspirateFluid)
+                {
+                    Simulator.JobStarting = null;
+                    _controller.NotifyStatus(StatusNotification.Stop);
+                }
+            };
+
             StartRun();
-            Assert.True(WaitFor(StatusNotification.WaitingForManualConfiramation));
-            _controller.NotifyStatus(StatusNotification.Stop);
 
             WaitForRunEnd();
-            Assert.Equal(2, _project.RobotExecutionEvents.OfType<RobotNotificationSkipDispensionEvent>().Count());
+            // The dispensions left are recorded as not executed (the first may still run, the stop
+            // coming in as it starts).
+            Assert.InRange(_project.RobotExecutionEvents.OfType<RobotNotificationSkipDispensionEvent>().Count(), 4, 5);
+            Assert.Equal(new[] { Job.DisposeTip, Job.MoveToReference }, Simulator.ExecutedJobs.Skip(Simulator.ExecutedJobs.Count - 2).ToArray());
             Assert.False(RobotApi.IsTipLoaded());
-            Assert.Equal(Job.MoveToReference, Simulator.ExecutedJobs.Last());
         }
 
         private static string Describe(TransportCommandBase command)

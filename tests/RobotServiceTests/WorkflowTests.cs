@@ -3,6 +3,7 @@ using System.Linq;
 using Draviza.Piro.AppController.StatusEvents;
 using Draviza.Piro.Domain;
 using Draviza.Piro.Domain.ExecutedEvents;
+using Draviza.Piro.Domain.Tests;
 using Draviza.Piro.Domain.TransportCommands;
 using Draviza.Piro.RobotService.DeviceService;
 using Draviza.Piro.RobotService.PathFinder;
@@ -107,6 +108,24 @@ namespace Draviza.Piro.RobotService.Tests
             Assert.False(RobotApi.IsUVLampOn());
             // The start position and nine steps on the timer.
             Assert.True(Simulator.ExecutedJobs.Count(job => job == Job.MoveToPosition) >= 10);
+        }
+
+        [Fact]
+        public void ASourceWellOfKnownVolume_HasTheHandlerRecreateTheList_ToFillTheTipForItsNextTransports()
+        {
+            // The mix goes into the reaction by two transports, multidispensing; its well holds 100 µl.
+            _project.IsMultidispensing = true;
+            TestDeck.AddComponent(_reaction, new ReactionComponent { Volume = 10000 }, _mix);
+            WellAt(4).RemainingVolume = 100000;
+
+            StartRun();
+
+            WaitForRunEnd();
+            // One aspiration of the mix, instead of 30 µl and 20 µl, serves all four dispensions.
+            var executed = _project.RobotExecutionEvents.OfType<RobotExecutionEvent>().Select(e => e.TransportCommand).ToList();
+            Assert.Equal(50000, executed.OfType<AspirateFluidTCmd>().Single(a => a.SourceContent == _mix).WorkingVolume);
+            Assert.Equal(new[] { 15000, 15000, 10000, 10000 },
+                executed.OfType<DispenseFluidTCmd>().Where(d => d.SourceContent == _mix && d.TargetContent != _mix).Select(d => d.Volume));
         }
 
         private Well WellAt(int index)

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using System.Windows.Threading;
 using Draviza.Common.Utils;
@@ -299,6 +300,12 @@ namespace Draviza.Piro.RobotService.RobotExecution
             _isDisposed = true;
             if (isCalledExplicitely)
             {
+                // A stop that came in while the step ended is still answered, so that the
+                // parent's stop sequence ends.
+                if (ParentListener != null && _eventQueue.QueuedNotifications.Any(e => e.NotificationEvent == NotificationEvent.IsStop))
+                {
+                    ParentListener.NotifyEvent(NotificationEvent.IsStopped);
+                }
                 DisposeChildProcessor();
                 _eventQueue.Dispose();
             }

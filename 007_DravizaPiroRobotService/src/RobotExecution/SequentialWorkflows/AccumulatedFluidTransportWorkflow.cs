@@ -108,8 +108,8 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
                 case NotificationEvent.Enum.IsExecuted:
                     DisposeChildProcessor();
                     _executedTransportCommands.Add(TransportCommandInExecution);
-                    // While paused the next command waits for the resume.
-                    _isNextCommandPending = CurrentState == State.Pausing;
+                    // While paused the next command waits for the resume; while stopping none follows.
+                    _isNextCommandPending = CurrentState == State.Pausing || CurrentState == State.Stopping;
                     if (!_isNextCommandPending)
                     {
                         ExecuteNextTransportCommand(null);
@@ -124,6 +124,7 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
                     }
                     break;
                 case NotificationEvent.Enum.IsSourceWellEmpty:
+                case NotificationEvent.Enum.IsRecreateTransportListBasedOnRemainingVolume:
                     ParentListener.NotifyEvent(eventCommand);
                     break;
                 default:

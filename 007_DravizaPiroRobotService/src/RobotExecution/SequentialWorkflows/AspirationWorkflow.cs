@@ -16,7 +16,8 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
     /// over the source well and aspirates its volume plus the additional volume of the
     /// AspirationWorkflowData, giving back at once what the data says. IsExecute first checks that
     /// the well's known remaining volume suffices; a source without enough fluid is reported to
-    /// the parent as IsSourceWellEmpty.
+    /// the parent as IsSourceWellEmpty, a source with enough for a fuller tip as
+    /// IsRecreateTransportListBasedOnRemainingVolume.
     /// </summary>
     public class AspirationWorkflow : StateEventQueueProcessorBase
     {
@@ -36,11 +37,23 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
                     }
                     _aspirationWorkflowData = eventCommand.Data as AspirationWorkflowData ?? new AspirationWorkflowData(0, 0);
                     var remainingVolume = aspirateFluidTCmd.SourceWell.RemainingVolume;
-                    if (eventCommand.NotificationEvent == NotificationEvent.IsExecute && remainingVolume > 0 &&
-                        remainingVolume < aspirateFluidTCmd.WorkingVolume + _aspirationWorkflowData.AdditionalAspirationVolume)
+                    if (eventCommand.NotificationEvent == NotificationEvent.IsExecute && remainingVolume > 0)
                     {
-                        ReportSourceWellEmpty(aspirateFluidTCmd.SourceWell);
-                        break;
+                        if (remainingVolume < aspirateFluidTCmd.WorkingVolume + _aspirationWorkflowData.AdditionalAspirationVolume)
+                        {
+                            ReportSourceWellEmpty(aspirateFluidTCmd.SourceWell);
+                            break;
+                        }
+                        // A multidispensing tip that could take more of the source's remaining
+                        // dispensions has the handler recreate the list; it then aspirates again
+                        // without this check.
+                        if (aspirateFluidTCmd.IsMultidispensing && !ApplicationContext.Context().GetInstance<RobotExecutionHandler>()
+                                .IsTipCompletelyFilledForRemainingTransports(aspirateFluidTCmd.SourceWell, aspirateFluidTCmd.HumanPresentedVolume, remainingVolume))
+                        {
+                            SwitchState(State.Finished);
+                            ParentListener.NotifyEvent(NotificationEvent.IsRecreateTransportListBasedOnRemainingVolume, _aspirationWorkflowData);
+                            break;
+                        }
                     }
                     if (aspirateFluidTCmd.CountMixingAtAspiration > 0)
                     {
