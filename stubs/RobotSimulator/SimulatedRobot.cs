@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
-using System.Globalization;
 using System.Linq;
 using Draviza.Common.Utils;
 using Draviza.Piro.RobotService.Communication;
@@ -40,18 +39,19 @@ namespace RobotSimulator
                 foreach (DeviceParameter parameter in deviceObject.Parameters)
                     this[deviceObject.ObjectId, parameter.ParameterId] = parameter.DataType == DeviceDataType.Tp_string ? new object[] { "" } : new object[] { 0 };
             this[Mainboard.Id, Mainboard.SerialNumber] = new object[] { "PIRO0001" };
-            this[Mainboard.Id, Mainboard.FirmwareRevision] = new object[] { "1.0.0" };
             this[Mainboard.Id, Mainboard.CalibrationPosition] = new object[] { 275000, 95000, 117000 };
             this[Mainboard.Id, Mainboard.UpperZPosition] = new object[] { UpperZ };
             this[RobotAxes.Id, RobotAxes.Z] = new object[] { UpperZ };
             this[RobotPump.Id, RobotPump.SerialNumber] = new object[] { "PUMP0001" };
-            this[RobotPump.Id, RobotPump.CalibrationDate] = new object[] { int.Parse(DateTime.Today.ToString("yyyyMMdd", CultureInfo.InvariantCulture)) };
             this[RobotPump.Id, RobotPump.ServiceCycle] = new object[] { 12 };
             this[RobotPump.Id, RobotPump.MaxUsageTime] = new object[] { 24 };
             this[RobotPump.Id, RobotPump.AxesOffsets] = none;
             this[RobotPump.Id, RobotPump.ReferencePositions] = none;
             this[RobotPump.Id, RobotPump.CorrectionValuesForArea] = new object[] { 0, 0 };
             this[RobotPump.Id, RobotPump.CorrectionValuesForVolume] = new object[] { 0, 0 };
+            // No firmware revision, no device type the program knows and an uncalibrated pump: the
+            // program's checks refuse until a test gives the device other values.
+            this[Mainboard.Id, Mainboard.DeviceType] = new object[] { byte.MaxValue };
             FluidLevelZ = int.MaxValue;
         }
 

@@ -86,17 +86,22 @@ namespace Draviza.Piro.RobotService.Tests
         [Fact]
         public void PumpExpiryFirmwareAndDeviceTypeChecksCompareWhatTheDeviceAnswers()
         {
+            // The simulated device starts with an uncalibrated pump, no firmware revision and an
+            // unknown device type: every check refuses.
+            Assert.True(_robot.IsPumpServiceCycleDateExpired());
+            Assert.False(_robot.IsFirmwareCompatible("1.0.7.0"));
+            Assert.False(_robot.IsDeviceTypeCompatible());
+
+            _simulator[RobotPump.Id, RobotPump.CalibrationDate] = new object[] { int.Parse(System.DateTime.Today.ToString("yyyyMMdd")) };
             Assert.False(_robot.IsPumpServiceCycleDateExpired());
             _simulator[RobotPump.Id, RobotPump.CalibrationDate] = new object[] { 20000101 };
             Assert.True(_robot.IsPumpServiceCycleDateExpired());
-            _simulator[RobotPump.Id, RobotPump.CalibrationDate] = new object[] { 0 };
-            Assert.True(_robot.IsPumpServiceCycleDateExpired());
 
+            _simulator[Mainboard.Id, Mainboard.FirmwareRevision] = new object[] { "1.0.0" };
             Assert.True(_robot.IsFirmwareCompatible("1.0.7.0"));
             Assert.False(_robot.IsFirmwareCompatible("2.0.0.0"));
-            _simulator[Mainboard.Id, Mainboard.FirmwareRevision] = new object[] { "" };
-            Assert.False(_robot.IsFirmwareCompatible("1.0.7.0"));
 
+            _robot.SetDeviceType(OemBranding.ES);
             Assert.True(_robot.IsDeviceTypeCompatible());
             _simulator[Mainboard.Id, Mainboard.DeviceType] = new object[] { 7 };
             Assert.False(_robot.IsDeviceTypeCompatible());
