@@ -29,7 +29,6 @@ namespace RobotSimulator
         private readonly Dictionary<int, IList<object>> _parameters = new Dictionary<int, IList<object>>();
         private readonly object _lock = new object();
         private BlockTransfer _blockTransfer = new BlockTransfer();
-        private byte _notificationNumber;
         private bool _isConnected;
 
         public SimulatedRobot()
@@ -109,16 +108,6 @@ namespace RobotSimulator
         public void Disconnect()
         {
             _isConnected = false;
-        }
-
-        /// <summary>
-        /// Opens or closes the lid; the device notifies the change.
-        /// </summary>
-        public void SetLidOpen(bool open)
-        {
-            this[RobotLid.Id, RobotLid.IsOpen] = new object[] { open };
-            Answer(new RobotResponse { ActionType = ActionType.Notification, TransportNumber = ++_notificationNumber, DeviceObjectId = RobotLid.Id,
-                ParameterId = RobotLid.IsOpen, DeviceDataType = DeviceDataType.Tp_bool }, open);
         }
 
         public void Send(byte[] bytesToSend)
@@ -230,7 +219,6 @@ namespace RobotSimulator
                     MoveTo(a[0], a[1], a[n - 1]);
                     break;
                 case Job.AspirateFluid:
-                case Job.AspirateFluidNoPumpReset:
                     if (!tip)
                         return DeviceErrorCode.NoTipAttached;
                     volume += a[0];

@@ -29,8 +29,6 @@ namespace Draviza.Piro.RobotService.Communication
 
         public IList<object> ParameterValues { get { return _parameterValues; } }
 
-        public object ParameterValue { get { return _parameterValues.Count > 0 ? _parameterValues[0] : null; } }
-
         public void SetParameterValue(object value)
         {
             _parameterValues = new List<object> { value };

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using Draviza.Common.Utils;
@@ -45,16 +46,8 @@ namespace Draviza.Piro.RobotService.Communication
         private static void AddParameterData(List<byte> bytes, DeviceDataType dataType, IList<object> values, object[,] matrix)
         {
             List<byte> data = new List<byte>();
-            if (matrix != null)
-            {
-                foreach (object value in matrix)
-                    data.AddRange(ToBytes(value, dataType));
-            }
-            else
-            {
-                foreach (object value in values)
-                    data.AddRange(ToBytes(value, dataType));
-            }
+            foreach (object value in (IEnumerable)matrix ?? values)
+                data.AddRange(ToBytes(value, dataType));
             bytes.Add(matrix == null ? (byte)0 : (byte)matrix.GetLength(0));
             bytes.Add(matrix == null ? (byte)values.Count : (byte)matrix.GetLength(1));
             bytes.AddRange(BitConverter.GetBytes((ushort)data.Count));

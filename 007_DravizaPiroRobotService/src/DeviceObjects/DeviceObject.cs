@@ -35,7 +35,7 @@ namespace Draviza.Piro.RobotService.DeviceObjects
     }
 
     /// <summary>
-    /// A parameter of a device object and its last value read from or written to the device.
+    /// A parameter of a device object and the type of its data on the wire.
     /// </summary>
     public class DeviceParameter
     {
@@ -48,8 +48,6 @@ namespace Draviza.Piro.RobotService.DeviceObjects
         public int ParameterId { get; private set; }
 
         public DeviceDataType DataType { get; private set; }
-
-        public object Value { get; set; }
     }
 
     /// <summary>

@@ -91,15 +91,12 @@ namespace Draviza.Piro.RobotService.DeviceService
         /// </summary>
         public RobotResponse GetParameter(DeviceObject deviceObject, int parameterId)
         {
-            RobotResponse response = Request(ActionType.Get, deviceObject, parameterId, new object[0]);
-            deviceObject.GetParameter(parameterId).Value = response.ParameterValue;
-            return response;
+            return Request(ActionType.Get, deviceObject, parameterId, new object[0]);
         }
 
         public void SetParameter(DeviceObject deviceObject, int parameterId, params object[] values)
         {
             Request(ActionType.Set, deviceObject, parameterId, values);
-            deviceObject.GetParameter(parameterId).Value = values.FirstOrDefault();
         }
 
         /// <summary>
@@ -206,9 +203,7 @@ namespace Draviza.Piro.RobotService.DeviceService
                 _blockTransfer.AddBlock(eArgs.ReceivedBytes);
                 if (_blockTransfer.IsBlockMissing)
                     return;
-                TransportProtocolUnmarshaller unmarshaller = new TransportProtocolUnmarshaller(_blockTransfer.GetTransferBytes(), this);
-                message = unmarshaller.UnmarshalResponse();
-                message.RobotEventObject = unmarshaller.RobotEventObject;
+                message = new TransportProtocolUnmarshaller(_blockTransfer.GetTransferBytes(), this).UnmarshalResponse();
                 if (message.ActionType != ActionType.Notification && message.ActionType != ActionType.KeepAliveSignal)
                 {
                     _receivedResponses.Add(message);

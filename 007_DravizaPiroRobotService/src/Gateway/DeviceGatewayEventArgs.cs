@@ -16,12 +16,6 @@ namespace Draviza.Piro.RobotService.Gateway
     {
         public DeviceGatewayStateChangedEventArgs(DeviceGatewayStateEvent stateEvent, object data)
         {
-            StateEvent = stateEvent;
-            Data = data;
         }
-
-        public DeviceGatewayStateEvent StateEvent { get; private set; }
-
-        public object Data { get; private set; }
     }
 }

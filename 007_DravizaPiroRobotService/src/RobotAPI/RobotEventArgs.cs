@@ -23,24 +23,15 @@ namespace Draviza.Piro.RobotService.RobotAPI
     {
         public RobotEventNotificationEventArgs(RobotResponse message)
         {
-            ActionType = message.ActionType;
             DeviceObject = message.ResponseObject;
             ParameterId = message.ParameterId;
             Values = message.ParameterValues;
-            DeviceErrorCode = (DeviceErrorCode)message.ErrorCode;
-            RobotEvent = message.RobotEventObject;
         }
-
-        public ActionType ActionType { get; private set; }
 
         public DeviceObject DeviceObject { get; private set; }
 
         public int ParameterId { get; private set; }
 
         public IList<object> Values { get; private set; }
-
-        public DeviceErrorCode DeviceErrorCode { get; private set; }
-
-        public RobotEventBase RobotEvent { get; private set; }
     }
 }

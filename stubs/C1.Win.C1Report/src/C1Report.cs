@@ -57,13 +57,6 @@ namespace C1.Win.C1Report
 			}
 		}
 
-		public void Load(string fileName, string reportName)
-		{
-			var document = new XmlDocument();
-			document.Load(fileName);
-			Load(document, reportName);
-		}
-
 		/// <summary>
 		/// Reads the fields of the named report; throws when the document holds no such report.
 		/// </summary>

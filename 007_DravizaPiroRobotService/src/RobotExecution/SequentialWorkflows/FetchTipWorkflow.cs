@@ -28,7 +28,6 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
 
             tip.TipState = TipState.Unavailable;
             ExecutionParamHolder.GetInstance().LoadedTip = tip;
-            ExecutionParamHolder.GetInstance().LastFetchedTip = tip;
             ApplicationController.GetCurrentProject().RegisterExecutionEvent(new RobotExecutionEvent(TransportCommand));
             return null;
         }

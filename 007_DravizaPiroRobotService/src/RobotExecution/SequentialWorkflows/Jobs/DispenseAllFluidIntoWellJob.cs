@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.Domain;
 using Draviza.Piro.RobotService.PathFinder;
@@ -27,16 +26,9 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows.Jobs
 
         public void Execute()
         {
-            Coordinates3D upperEdge = _well.GetRobotUpperEdgeCoordinatesForTip(ExecutionParamHolder.GetInstance().LoadedTip);
-            Coordinates3D current = _robotApi.GetCurrentCoordinates();
-            var positions = new List<Coordinates3D>();
-            if (!_robotApi.AreCoordinatesEqual(upperEdge.to2D(), current.to2D()) && current.Z < _robotApi.UpperZPosition)
-            {
-                positions.Add(new Coordinates3D(current.to2D(), _robotApi.UpperZPosition));
-            }
-            positions.Add(upperEdge);
-            MoveToJob.MoveTo(positions);
-            _robotApi.DispenseAll(new PositionXYZ(upperEdge));
+            Tip tip = ExecutionParamHolder.GetInstance().LoadedTip;
+            AspirationWorkflow.MoveAboveWell(_robotApi, _well, tip);
+            _robotApi.DispenseAll(new PositionXYZ(_well.GetRobotUpperEdgeCoordinatesForTip(tip)));
         }
     }
 }
