@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
@@ -251,9 +252,9 @@ namespace Draviza.Piro.AppController
 
         #region selection, marking, highlighting
 
-        public IList<ModelBase> SelectedItems
+        public ReadOnlyCollection<ModelBase> SelectedItems
         {
-            get { return _selectedItems; }
+            get { return _selectedItems.AsReadOnly(); }
         }
 
         public void AddSelectedItem(ModelBase item)
@@ -480,10 +481,10 @@ namespace Draviza.Piro.AppController
             ExecuteOnUserInterface(ShowErrorMessageDialogCommand, new ErrorMessageDialogInfo(message, exception));
         }
 
-        public void ShowWarningMessageDialog(string message, bool isError = false)
+        public void ShowWarningMessageDialog(string message, bool noCancelButton = false)
         {
             _logger.Warning(message);
-            ExecuteOnUserInterface(ShowWarningMessageDialogCommand, new WarningMessageDialogInfo(message, isError));
+            ExecuteOnUserInterface(ShowWarningMessageDialogCommand, new WarningMessageDialogInfo(message, noCancelButton));
         }
 
         public void ShowInfoMessageDialog(string message)

@@ -109,6 +109,16 @@ namespace Draviza.Piro.Domain
             get { return _feasibleTips.AsReadOnly(); }
         }
 
+        /// <summary>
+        /// Whether a reaction that is not fixed (sticky) has wells on this plate.
+        /// </summary>
+        public bool HasNonStickyReactions()
+        {
+            return Positions.Select(position => position.FunctionalArea).OfType<ReactionArea>().Distinct()
+                .SelectMany(area => area.PositionGroups.OfType<ReactionDefinition>())
+                .Any(reaction => !reaction.IsSticky && reaction.Positions.Any(position => position.Plate == this));
+        }
+
         public void AddFeasibleTip(Tip tip)
         {
             if (tip == null)

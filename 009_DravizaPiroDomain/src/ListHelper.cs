@@ -41,7 +41,7 @@ namespace Draviza.Piro.Domain
             return new List<T> { mb as T };
         }
 
-        public static List<T> GetList<T>(IEnumerable<ModelBase> mbs) where T : ModelBase
+        public static List<T> GetList<T>(this IEnumerable<ModelBase> mbs) where T : ModelBase
         {
             List<T> returnList = new List<T>();
 

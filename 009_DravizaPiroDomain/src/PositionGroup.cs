@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 
 namespace Draviza.Piro.Domain
 {
@@ -44,6 +45,14 @@ namespace Draviza.Piro.Domain
         {
             get { return _viscosity; }
             set { _viscosity = value; }
+        }
+
+        /// <summary>
+        /// Gets the plates the group's positions are on, in the order of the positions.
+        /// </summary>
+        public IEnumerable<Plate> Plates
+        {
+            get { return Positions.Select(position => position.Plate).Distinct().ToList(); }
         }
 
         /// <summary>

@@ -38,14 +38,6 @@ namespace Draviza.Piro.Domain
         }
 
         #region Properties
-        /// <summary>
-        /// Gets the plates the reaction's wells are on, in the order of the wells.
-        /// </summary>
-        public IEnumerable<Plate> Plates
-        {
-            get { return Positions.Select(position => position.Plate).Distinct().ToList(); }
-        }
-
         public bool IsSticky
         {
             get { return _isSticky; }

@@ -4,6 +4,7 @@ using System.Windows;
 using Draviza.Common.Texts;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.AppController.Services;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 
 namespace Draviza.Piro.ViewModels.ApplicationCommands
 {

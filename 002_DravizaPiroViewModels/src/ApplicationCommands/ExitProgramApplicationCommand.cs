@@ -1,5 +1,4 @@
 using System;
-using Draviza.Piro.AppController.Commands;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.ViewModels.Views;
 using Draviza.Piro.Domain;

@@ -63,8 +63,8 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
             new WarningMessageDialogWithTwoButtonsInfo(dialogMessage, yesBtn, noBtn);
 
           _applicationController.ShowWarningMessageDialogWithTwoButtons(infos);
-          // The right button carries the "No" label, yet it is the one that returns true here.
-          if (infos.ButtonClicked == ButtonClicked.Button2) return true;
+          // The left button carries the "Yes" label: only it lets the reaction area be added.
+          if (infos.ButtonClicked == ButtonClicked.Button1) return true;
           return false;
 
         }

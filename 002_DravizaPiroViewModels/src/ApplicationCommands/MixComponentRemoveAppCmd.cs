@@ -5,7 +5,6 @@ using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.AppController.UndoManagerCommands.Mixes;
 using Draviza.Piro.Domain;
 using Draviza.Piro.ViewModels.ViewModels;
-using Draviza.Piro.ViewModels.ViewModels.Mixes;
 
 
 namespace Draviza.Piro.ViewModels.ApplicationCommands

@@ -35,7 +35,7 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands {
         /// Returns false when the user cancels, or when the save did not leave a stored location
         /// with no pending changes. In those cases no new project is created.
         /// </summary>
-        private bool CheckSaveProject() {
+        protected bool CheckSaveProject() {
             if (_applicationController.HasChanged) {                 // Undo manager changes
                 // The text is looked up in the open-project command's section, so both commands
                 // share one message.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Draviza.Piro.AppController;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.Domain;
 using Draviza.Piro.ViewModels.ViewModels.WrapperViewModels;

@@ -10,7 +10,6 @@ using Draviza.Piro.Domain;
 using Draviza.Common.UndoManager;
 using Draviza.Piro.AppController.Exceptions;
 using Draviza.Common.Texts;
-using Draviza.Common.Texts.Interfaces;
 using Draviza.Common.Utils;
 
 namespace Draviza.Piro.ViewModels.ApplicationCommands

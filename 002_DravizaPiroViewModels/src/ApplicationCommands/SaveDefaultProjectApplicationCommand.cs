@@ -1,14 +1,13 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
-using Draviza.Piro.AppController.Commands;
 using Draviza.Common.Texts;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.Domain;
 using Draviza.Piro.AppController.Services;
-using Draviza.Piro.Domain.Services.ProjectManagement;
 using Draviza.Piro.Domain.Services;
 using Draviza.Piro.AppController;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 
 namespace Draviza.Piro.ViewModels.ApplicationCommands
 {

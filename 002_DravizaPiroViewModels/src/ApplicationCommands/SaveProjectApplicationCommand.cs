@@ -15,6 +15,8 @@ using Draviza.Piro.Domain;
 using Draviza.Piro.Domain.Services;
 using Draviza.Piro.Reports.Interfaces;
 using IFileDialogService = Draviza.Piro.AppController.Services.IFileDialogService;
+using ProjectService = Draviza.Piro.AppController.Services.ProjectService;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 
 namespace Draviza.Piro.ViewModels.ApplicationCommands
 {

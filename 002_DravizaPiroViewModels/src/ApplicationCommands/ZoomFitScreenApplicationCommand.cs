@@ -1,9 +1,7 @@
 using System;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.Domain;
-using Draviza.Piro.AppController.Commands;
 using Draviza.Piro.ViewModels.ViewModels;
-using Draviza.Piro.AppController.AppExecController;
 
 namespace Draviza.Piro.ViewModels.ApplicationCommands
 {

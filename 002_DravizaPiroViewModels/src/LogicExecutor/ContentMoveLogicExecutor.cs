@@ -236,7 +236,7 @@ namespace Draviza.Piro.ViewModels.LogicExecutor
 			}
 			else if (clickedBaseObject.GetType() == typeof(SampleArea))
 			{
-				NotifyStatusMessage(ContentMoveNotificationObjectArgs.Reason.SampleAreaMoveNotAllowed);
+				NotifyStatusMessage(ContentMoveNotificationObjectArgs.Reason.UnableToMoveSamples);
 				return;
 
 			}
@@ -273,7 +273,7 @@ namespace Draviza.Piro.ViewModels.LogicExecutor
 			// next click starts afresh.
 			if ((clickedBaseObject as Position).FunctionalArea == null)
 			{
-				NotifyStatusMessage(ContentMoveNotificationObjectArgs.Reason.UnallocatedPositionNotMoveable);
+				NotifyStatusMessage(ContentMoveNotificationObjectArgs.Reason.PositionHasNoFunctionalArea);
 				_owner.IsInMoveContentState = false;
 				this.StopListening();
 
@@ -283,7 +283,7 @@ namespace Draviza.Piro.ViewModels.LogicExecutor
 			// moving content of a sample area is not allowed
 			if (((clickedBaseObject as Position).FunctionalArea).GetType() == typeof(SampleArea))
 			{
-				NotifyStatusMessage(ContentMoveNotificationObjectArgs.Reason.SampleAreaMoveNotAllowed);
+				NotifyStatusMessage(ContentMoveNotificationObjectArgs.Reason.UnableToMoveSamples);
 				_owner.IsInMoveContentState = false;
 				this.StopListening();
 
@@ -528,7 +528,7 @@ namespace Draviza.Piro.ViewModels.LogicExecutor
 			// whole move.
 			if (!(ListCompareTools.ContainsOnly(this._selectedItems, typeof(Content), typeof(FunctionalArea), typeof(PositionGroup))))
 			{
-				NotifyStatusMessage(ContentMoveNotificationObjectArgs.Reason.MixedObjectTypesNotMoveable);
+				NotifyStatusMessage(ContentMoveNotificationObjectArgs.Reason.MixedObjectTypes);
 				return false;
 			}
 
@@ -597,7 +597,7 @@ namespace Draviza.Piro.ViewModels.LogicExecutor
 			if (funcAreas.Keys.Count > 1)
 			{
 				ContentMoveNotificationObjectArgs args = new ContentMoveNotificationObjectArgs();
-				args.ReasonAbbr = ContentMoveNotificationObjectArgs.Reason.MoveNotPossibleOnMultipleContentAreas;
+				args.ReasonAbbr = ContentMoveNotificationObjectArgs.Reason.MixedFunctionalAreaTypes;
 				args.ObjectsToMove = this._applicationController.SelectedItems;
 
 				this._applicationController.NotifyStatus(StatusNotification.General, args);
@@ -803,7 +803,7 @@ namespace Draviza.Piro.ViewModels.LogicExecutor
 
 				if (positionsForMove.Count < 1)
 				{
-					NotifyStatusMessage(ContentMoveNotificationObjectArgs.Reason.ShapesNotFittingForMove);
+					NotifyStatusMessage(ContentMoveNotificationObjectArgs.Reason.NotEnoughPositionsFree);
 					return;
 				}
 
@@ -874,14 +874,14 @@ namespace Draviza.Piro.ViewModels.LogicExecutor
 
 			if (this._lastTargetPosition.Allocation is Tip)
 			{
-				NotifyStatusMessage(ContentMoveNotificationObjectArgs.Reason.NoMovePossibleOnTipCarrier);
+				NotifyStatusMessage(ContentMoveNotificationObjectArgs.Reason.TargetPositionIsTip);
 				this.ClearHighlightedPositionRenderers();
 				return false;
 			}
 
 			if (this._lastTargetPosition.FunctionalArea is WasteArea)
 			{
-				NotifyStatusMessage(ContentMoveNotificationObjectArgs.Reason.NoMovePossibleOnWasteArea);
+				NotifyStatusMessage(ContentMoveNotificationObjectArgs.Reason.TargetPositionIsWaste);
 				this.ClearHighlightedPositionRenderers();
 				return false;
 			}
@@ -895,7 +895,7 @@ namespace Draviza.Piro.ViewModels.LogicExecutor
 				{
 					return true;
 				}
-				NotifyStatusMessage(ContentMoveNotificationObjectArgs.Reason.NoMovePossibleOnLockedShape);
+				NotifyStatusMessage(ContentMoveNotificationObjectArgs.Reason.TargetPositionHasFunctionalArea);
 				ClearHighlightedPositionRenderers();
 
 				return false;

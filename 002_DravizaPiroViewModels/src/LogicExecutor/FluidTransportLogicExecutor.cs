@@ -152,7 +152,7 @@ namespace Draviza.Piro.ViewModels.LogicExecutor
             bool isInvalidPositionSelected = IsInvalidPositionSelected();
             if (isInvalidPositionSelected)
             {
-               NotifyStatusMessage(FluidTransportAreaSelectionNotificationObject.Reason.ContainsDisablePositions);
+               NotifyStatusMessage(FluidTransportAreaSelectionNotificationObject.Reason.UnableToCreateReactionWithSelectedPositions);
                return;
             }
             // The first part is always true after the return above.

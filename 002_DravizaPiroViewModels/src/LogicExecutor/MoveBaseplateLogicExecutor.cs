@@ -4,7 +4,6 @@ using System.Windows.Input;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.AppController.UndoManagerCommands;
 using Draviza.Piro.Domain;
-using Draviza.Piro.ViewModels.Interfaces;
 using Draviza.Piro.ViewModels.ViewModels;
 
 namespace Draviza.Piro.ViewModels.LogicExecutor {

@@ -8,7 +8,6 @@ using Draviza.Piro.AppController;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.AppController.UndoManagerCommands;
 using Draviza.Piro.Domain;
-using Draviza.Piro.ViewModels.Interfaces;
 using Draviza.Piro.ViewModels.Renderer;
 using Draviza.Piro.ViewModels.ViewModels;
 using Draviza.Common.UndoManager;

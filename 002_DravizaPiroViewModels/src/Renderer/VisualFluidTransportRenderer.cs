@@ -266,7 +266,7 @@ namespace Draviza.Piro.ViewModels.Renderer
                 _fluidTransport.Source is Sample &&
                 _fluidTransport.Target is PositionGroup)
               {
-                targetPosition = HandleDefinitionWithDirectSampleAssociation(_fluidTransport.Source, 
+                targetPosition = HandleDefinitionWithDirectSampleAssociation(_fluidTransport.Source as ModelBase, 
                   out drawDottedLine, out shouldMarkPosition);
               }
             }
@@ -401,10 +401,10 @@ namespace Draviza.Piro.ViewModels.Renderer
 		private void DrawLineWithArrow(Position sourcePosition,
 			Position targetPosition, FluidTransportType sourceType, FluidTransportType targetType, FluidTransportDirection direction, bool shouldDrawGroupArrowPoint, bool drawDottedLine)
 		{
-			var startx = sourcePosition.GlobalCoordinates.X;
-			var starty = sourcePosition.GlobalCoordinates.Y;
-			var endx = targetPosition.GlobalCoordinates.X;
-			var endy = targetPosition.GlobalCoordinates.Y;
+			double startx = sourcePosition.GlobalCoordinates.X;
+			double starty = sourcePosition.GlobalCoordinates.Y;
+			double endx = targetPosition.GlobalCoordinates.X;
+			double endy = targetPosition.GlobalCoordinates.Y;
 			// Both positions are assumed to hold a Well; a different allocation makes this cast
 			// throw.
 			var targetDiameter = ((Well)targetPosition.Allocation).Diameter;
@@ -432,7 +432,7 @@ namespace Draviza.Piro.ViewModels.Renderer
 			{
 				// The tip stops short of the target well centre: a full diameter for group targets
 				// and diameter/1.5 for dashed lines, so the "?" drawn at the centre stays visible.
-				var radius = targetDiameter;
+				double radius = targetDiameter;
 				if (drawDottedLine)
 					radius = targetDiameter / 1.5;
 				endx += radius * angleCos;

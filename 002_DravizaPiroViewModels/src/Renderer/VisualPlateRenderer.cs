@@ -214,8 +214,8 @@ namespace Draviza.Piro.ViewModels.Renderer
 			Arrestor arr = this._plateToRender.ParentArrestor;
 			// Positions are relative to the parent arrestor, so labels add the arrestor origin,
 			// scaled to drawing units.
-			plateX = ( ( ( ( StageObjectBase )arr ).Coordinates.X / this.Renderer.ScalingFactor ) );
-			plateY = ( ( ( ( StageObjectBase )arr ).Coordinates.Y / this.Renderer.ScalingFactor ) );
+			plateX = ( ( arr.Coordinates.X / this.Renderer.ScalingFactor ) );
+			plateY = ( ( arr.Coordinates.Y / this.Renderer.ScalingFactor ) );
 
 			Coordinates labelHorizontalCoords = this.GetHorizontalCoordinates();
 			Coordinates labelVerticalCoords = this.GetVerticalCoordinates();

@@ -6,6 +6,7 @@ using Draviza.Common.Texts;
 using Draviza.Piro.AppController;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.AppController.Services;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 using Draviza.Piro.Domain;
 using Draviza.Piro.Domain.Validation;
 using System.Windows;
@@ -134,12 +135,11 @@ namespace Draviza.Piro.ViewModels.ViewModels
         }
 
         /// <summary>
-        /// Walks the chain of dilutions starting at the sample group: only transports whose target
-        /// is a DilutionBase are collected, and each such target is searched again recursively. The
-        /// target is cast to SampleGroup, so a dilution that is not a SampleGroup gives null to the
-        /// next call.
+        /// Walks the chain of dilutions starting at the sample group (or dilution): only transports
+        /// whose target is a DilutionBase are collected, and each such target is searched again
+        /// recursively.
         /// </summary>
-        protected ReadOnlyCollection<FluidTransport> GetAllTransportsForSampleGroupAndChildren(SampleGroup sampleGroup)
+        protected ReadOnlyCollection<FluidTransport> GetAllTransportsForSampleGroupAndChildren(ITransportSource sampleGroup)
         {
             List<FluidTransport> transports = new List<FluidTransport>();
             ReadOnlyCollection<FluidTransport> tmp =
@@ -149,7 +149,7 @@ namespace Draviza.Piro.ViewModels.ViewModels
                 if (transport.Target is DilutionBase)
                 {
                     transports.Add(transport);
-                    transports.AddRange(GetAllTransportsForSampleGroupAndChildren(transport.Target as SampleGroup));
+                    transports.AddRange(GetAllTransportsForSampleGroupAndChildren(transport.Target as ITransportSource));
                 }
             }
             return transports.AsReadOnly();

@@ -7,7 +7,6 @@ using Draviza.Piro.Domain;
 using Draviza.Piro.Domain.FunctionalAreas;
 using Draviza.Piro.Domain.Validation;
 using System.Windows;
-using Draviza.Common.Graphics;
 using Draviza.Common.Texts;
 using System.Waf.Applications;
 

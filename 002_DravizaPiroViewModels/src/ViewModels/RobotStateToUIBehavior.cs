@@ -2,6 +2,7 @@ using System.Waf.Foundation;
 using Draviza.Piro.AppController;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.Domain;
+using StatusEvents = Draviza.Piro.AppController.StatusEvents;
 
 
 namespace Draviza.Piro.ViewModels.ViewModels

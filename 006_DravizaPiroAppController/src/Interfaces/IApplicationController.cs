@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Draviza.Piro.AppController.MessageDialogInfos;
@@ -75,7 +76,7 @@ namespace Draviza.Piro.AppController.Interfaces
 
         #region selection, marking, highlighting
 
-        IList<ModelBase> SelectedItems { get; }
+        ReadOnlyCollection<ModelBase> SelectedItems { get; }
 
         void AddSelectedItem(ModelBase item);
 
@@ -87,6 +88,32 @@ namespace Draviza.Piro.AppController.Interfaces
 
         /// <summary>Puts newItem in the place of oldItem in the selection.</summary>
         void ReplaceSelectedItem(ModelBase newItem, ModelBase oldItem);
+
+        void ActionSelectItem(ModelBase item, bool isMultipleSelect, object sender);
+
+        void ActionSelectItem(IEnumerable<ModelBase> items, bool isMultipleSelect, object sender);
+
+        void ActionSelectAndDeselectItems(List<ModelBase> itemsToSelect, List<ModelBase> itemsToDeselect, bool isMultipleSelect, object sender);
+
+        void ActionSelectTransport(IEnumerable<FluidTransport> transports, object sender);
+
+        void ActionHighlightItems(List<ModelBase> items);
+
+        void ActionDeselectAllItems(object sender);
+
+        void ActionSelectPositionRange(ModelBase first, ModelBase last, bool isMultipleSelect, object sender);
+
+        void ActionHighlightItemWithoutUndo(ModelBase item);
+
+        void AddPlate(Plate plate, Arrestor arrestor);
+
+        void DeleteItems();
+
+        void AddSelectedPositionsToFunctionalArea(FunctionalArea functionalArea);
+
+        void CreateFixedReactionDirect(Position position, ReadOnlyCollection<ModelBase> sources, bool isManualOrientation);
+
+        void ActionAddItemsToTargetItem(ReadOnlyCollection<ModelBase> sources, Position target);
 
         /// <summary>The positions of the selected items.</summary>
         IEnumerable<Position> SelectedItemsToPositions { get; }
@@ -140,7 +167,7 @@ namespace Draviza.Piro.AppController.Interfaces
 
         void ShowErrorMessageDialog(string message, Exception exception);
 
-        void ShowWarningMessageDialog(string message, bool isError = false);
+        void ShowWarningMessageDialog(string message, bool noCancelButton = false);
 
         void ShowInfoMessageDialog(string message);
 

@@ -1,18 +1,18 @@
 namespace Draviza.Piro.AppController.MessageDialogInfos
 {
     /// <summary>
-    /// Data for the one-button warning dialog; IsError shows it as an error.
+    /// Data for the warning dialog: its message, and whether it offers no Cancel button.
     /// </summary>
     public class WarningMessageDialogInfo
     {
-        public WarningMessageDialogInfo(string message, bool isError)
+        public WarningMessageDialogInfo(string message, bool noCancelButton)
         {
             Message = message;
-            IsError = isError;
+            NoCancelButton = noCancelButton;
         }
 
         public string Message { get; set; }
 
-        public bool IsError { get; set; }
+        public bool NoCancelButton { get; set; }
     }
 }

@@ -29,5 +29,10 @@ namespace Draviza.Piro.AppController.Services
         /// <param name="shouldShowOverwriteDialog">Whether the user is asked before an existing file is overwritten.</param>
         /// <returns>The chosen file; not valid when the dialog was cancelled.</returns>
         FileDialogResult ShowSaveFileDialog(IEnumerable<FileType> fileTypes, FileType defaultFileType, string defaultFileName, bool isTemplate, bool shouldShowOverwriteDialog);
+
+        /// <summary>
+        /// The folder of the file last chosen in a dialog (the documents folder before).
+        /// </summary>
+        string LastInitialDirectory();
     }
 }

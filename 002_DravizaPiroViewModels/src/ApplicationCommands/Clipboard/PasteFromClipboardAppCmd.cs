@@ -1,6 +1,5 @@
 using System;
 using Draviza.Piro.AppController.Clipboard;
-using Draviza.Piro.AppController.Commands;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.Domain;
 

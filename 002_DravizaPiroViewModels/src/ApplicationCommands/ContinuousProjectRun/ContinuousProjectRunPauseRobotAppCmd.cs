@@ -1,7 +1,5 @@
 using System;
 using Draviza.Piro.AppController;
-using Draviza.Piro.AppController.AppModes;
-using Draviza.Piro.AppController.Commands;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.AppController.StatusEvents;
 using Draviza.Piro.Domain;

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using Draviza.Common.Texts;
+using Draviza.Piro.AppController;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.AppController.MessageDialogInfos;
 using Draviza.Piro.AppController.Services;
@@ -11,6 +12,7 @@ using Draviza.Piro.RobotService.RobotAPI.Interface;
 using Draviza.Common.Utils;
 using Draviza.Piro.ViewModels.ViewModels;
 using Draviza.Piro.ViewModels.ViewModels.Dialogs;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 
 
 namespace Draviza.Piro.ViewModels.ApplicationCommands.DialogMessageBox

@@ -16,7 +16,6 @@ using Draviza.Piro.RobotService.PathFinder;
 using Draviza.Piro.RobotService.PathFinder.Exceptions;
 using Draviza.Piro.RobotService.PathFinder.Commands;
 using Draviza.Piro.AppController;
-using Draviza.Piro.Domain.Utils;
 using Draviza.Piro.ViewModels.Renderer;
 using Draviza.Piro.RobotService.Exceptions;
 

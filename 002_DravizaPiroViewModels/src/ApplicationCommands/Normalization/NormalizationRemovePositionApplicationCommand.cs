@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Draviza.Common.UndoManager;
 using Draviza.Common.Utils;
-using Draviza.Piro.AppController.Commands;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.AppController.UndoManagerCommands.Normalization;
 using Draviza.Piro.Domain;

@@ -11,6 +11,7 @@ using Draviza.Piro.Domain;
 using Draviza.Piro.Reports.Interfaces;
 using Draviza.Piro.ViewModels.ViewModels.Robot;
 using C1.Win.C1Report;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 
 namespace Draviza.Piro.ViewModels.ApplicationCommands.Robot
 {

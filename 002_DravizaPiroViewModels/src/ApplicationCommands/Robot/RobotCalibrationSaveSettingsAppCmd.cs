@@ -1,7 +1,6 @@
 using System;
 using System.Waf.Applications;
 using System.Windows;
-using Draviza.Common.Logging;
 using Draviza.Common.Texts;
 using Draviza.Piro.AppController;
 using Draviza.Piro.AppController.Interfaces;

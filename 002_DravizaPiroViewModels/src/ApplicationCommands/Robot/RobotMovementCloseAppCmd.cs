@@ -1,4 +1,3 @@
-using Draviza.Piro.AppController.Commands;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.ViewModels.ViewModels.Robot;
 

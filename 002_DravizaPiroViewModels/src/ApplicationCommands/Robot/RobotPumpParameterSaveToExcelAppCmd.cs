@@ -7,6 +7,7 @@ using Draviza.Piro.Domain;
 using Draviza.Piro.RobotService.RobotAPI.Interface;
 using Draviza.Piro.ViewModels.ViewModels.Robot;
 using Microsoft.Win32;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 
 namespace Draviza.Piro.ViewModels.ApplicationCommands.Robot
 {

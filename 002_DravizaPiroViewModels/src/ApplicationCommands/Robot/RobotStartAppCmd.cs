@@ -1,6 +1,4 @@
 using Draviza.Piro.AppController;
-using Draviza.Piro.AppController.AppModes;
-using Draviza.Piro.AppController.Commands;
 using Draviza.Piro.AppController.Exceptions;
 using Draviza.Piro.AppController.StatusEvents;
 using Draviza.Piro.ViewModels.ViewModels.Robot;
@@ -16,7 +14,6 @@ using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
-using Draviza.Piro.Domain.Services.ProjectManagement;
 
 namespace Draviza.Piro.ViewModels.ApplicationCommands.Robot
 {

@@ -1,5 +1,7 @@
+using System;
 using Draviza.Piro.AppController;
 using Draviza.Piro.AppController.Interfaces;
+using Draviza.Piro.AppController.StatusEvents;
 
 namespace Draviza.Piro.ViewModels.ApplicationCommands.Robot
 {
@@ -24,6 +26,23 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands.Robot
         return true;
       }
       return false;
+    }
+
+    /// <summary>
+    /// The execution handler stops the program; its end gives the robot its state back.
+    /// </summary>
+    public override void Execute(object parameter)
+    {
+      try
+      {
+        CheckCanExecute(parameter);
+        _applicationController.RobotState = RobotState.Stopping;
+        _applicationController.NotifyStatus(StatusNotification.Stop, new StatusNotificationObjectBase());
+      }
+      catch (Exception e)
+      {
+        _applicationController.ShowErrorMessageDialog(e.Message, e);
+      }
     }
   }
 }

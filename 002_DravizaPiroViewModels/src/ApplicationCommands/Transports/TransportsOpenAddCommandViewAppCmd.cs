@@ -6,7 +6,6 @@ using Draviza.Piro.Domain;
 using Draviza.Piro.ViewModels.ViewModels;
 using Draviza.Piro.AppController;
 using Draviza.Piro.ViewModels.ViewModels.ManualTransports;
-using Draviza.Piro.ViewModels.ViewModels.Mixes;
 
 namespace Draviza.Piro.ViewModels.ApplicationCommands.Transports
 {

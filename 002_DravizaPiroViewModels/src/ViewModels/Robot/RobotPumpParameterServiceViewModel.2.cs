@@ -5,12 +5,8 @@ using System.ComponentModel.Composition;
 using Draviza.Piro.ViewModels.Views.Robot;
 using Draviza.Piro.Domain;
 using Draviza.Piro.RobotService;
-using Draviza.Piro.Domain.Adrs;
-using Draviza.Piro.Domain.Packets;
 using System.Waf.Applications.Services;
 using Draviza.Piro.Reports;
-using Draviza.Piro.ViewModels.Views.Shell;
-using Draviza.Piro.ViewModels.Services;
 using System.Windows;
 using Microsoft.Win32;
 

@@ -11,7 +11,6 @@ namespace Draviza.Piro.ViewModels.ViewModels.Robot
     using Draviza.Piro.ViewModels.Views.Robot;
 
 
-    [Export, PartCreationPolicy(CreationPolicy.NonShared)]
     public partial class RobotPumpParameterServiceViewModel : ViewModel<IRobotPumpParameterServiceView>, IDisposable
     {
         /// <summary>

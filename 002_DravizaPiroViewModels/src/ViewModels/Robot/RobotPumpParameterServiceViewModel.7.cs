@@ -3,13 +3,9 @@ using System.IO.Ports;
 using System.Waf.Applications;
 using System.ComponentModel.Composition;
 using Draviza.Piro.Domain;
-using Draviza.Piro.RobotService.Entities;
-using Draviza.Piro.RobotService.Interfaces;
-using Draviza.Piro.RobotService.Units;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.AppController.Services;
 using Draviza.Piro.ViewModels.Views.Robot;
-using CSUndoManager.DomainModels.Reactions;
 
 namespace Draviza.Piro.ViewModels.ViewModels.Robot
 {

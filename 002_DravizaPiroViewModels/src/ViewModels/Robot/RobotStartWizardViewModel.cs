@@ -9,6 +9,7 @@ using Draviza.Common.Texts;
 using Draviza.Common.Utils;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.AppController.Services;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 using Draviza.Piro.AppController.StatusEvents;
 using Draviza.Piro.Domain;
 using Draviza.Piro.Domain.TransportCommands;

@@ -19,8 +19,7 @@ using Draviza.Piro.RobotService.RobotAPI;
 using Draviza.Piro.RobotService.RobotAPI.Interface;
 using Draviza.Piro.ViewModels.ApplicationCommands.Robot;
 using Draviza.Piro.ViewModels.Views.Robot;
-using Colors=Draviza.Common.Utils.Colors;
-using Draviza.Piro.ViewModels.Views.RobotService;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 
 namespace Draviza.Piro.ViewModels.ViewModels.Robot {
     /// <summary>
@@ -91,7 +90,7 @@ namespace Draviza.Piro.ViewModels.ViewModels.Robot {
                     }
                     if (isAllDone) {
                         _isAdviceRead = true;
-                        RaisePropertyChanged("CheckAll");
+                        RaisePropertyChanged("IsAdviceRead");
                     }
                     break;
 

@@ -5,17 +5,14 @@ using System.ComponentModel;
 using System.Windows.Controls;
 using Draviza.Common.Utils;
 using Draviza.Piro.Domain;
-using Draviza.Piro.Domain.Utils.Serialisation;
 using Draviza.Piro.Domain.FunctionalAreas;
-using Draviza.Piro.Domain.SerialisationWrapper;
 using Draviza.Piro.ViewModels.ApplicationCommands.Diluent;
-using Draviza.Piro.ViewModels.ApplicationCommands.Sample;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.ViewModels.Views;
-using Draviza.Piro.ViewModels.ViewFactory;
 using Draviza.Piro.AppController.Services;
 using Draviza.Piro.ViewModels.ApplicationCommands.Standard;
 using Draviza.Piro.ViewModels.ApplicationCommands.Normalization;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 
 namespace Draviza.Piro.ViewModels.ViewModels.WrapperViewModels
 {

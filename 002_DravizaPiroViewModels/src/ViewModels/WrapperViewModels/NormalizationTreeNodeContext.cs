@@ -3,10 +3,10 @@ using System.Collections.ObjectModel;
 using Draviza.Common.Utils;
 using Draviza.Piro.Domain;
 using Draviza.Piro.ViewModels.ApplicationCommands.Normalization;
-using Draviza.Piro.ViewModels.ControlCommands;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.AppController.Services;
 using System.Windows.Input;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 
 
 namespace Draviza.Piro.ViewModels.ViewModels.WrapperViewModels

@@ -15,6 +15,7 @@ using Draviza.Piro.Domain.Services;
 using Draviza.Piro.ViewModels.ViewModels.DomainViewModels;
 using Domain = Draviza.Piro.Domain;
 using Draviza.Common.Utils;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 
 namespace Draviza.Piro.ViewModels.ViewModels.WrapperViewModels
 {
@@ -637,7 +638,7 @@ namespace Draviza.Piro.ViewModels.ViewModels.WrapperViewModels
 
                 PlatesRendererContextMenuViewModel availableTipViewModel = GetViewModel("MarkTipsAvailable", new Uri("pack://application:,,,/" + BrandingService.Branding.AssemblyName + ";component/Images/Pixel.png"), null, 1, 1, _platesViewModel.SetTipStateCommand, TipState.Available);
                 outChildrenMenu.Add(availableTipViewModel);
-                PlatesRendererContextMenuViewModel usedTipViewModel = GetViewModel("MarkTipsUsed", new Uri("pack://application:,,,/" + BrandingService.Branding.AssemblyName + ";component/Images/Pixel.png"), null, 1, 1, _platesViewModel.SetTipStateCommand, TipState.Used);
+                PlatesRendererContextMenuViewModel usedTipViewModel = GetViewModel("MarkTipsUsed", new Uri("pack://application:,,,/" + BrandingService.Branding.AssemblyName + ";component/Images/Pixel.png"), null, 1, 1, _platesViewModel.SetTipStateCommand, TipState.Unavailable);
                 outChildrenMenu.Add(usedTipViewModel);
                 return outChildrenMenu;
             }

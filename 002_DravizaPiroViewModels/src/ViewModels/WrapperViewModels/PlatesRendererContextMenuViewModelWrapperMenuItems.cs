@@ -5,12 +5,12 @@ using System.Windows;
 using System.Windows.Controls;
 using Draviza.Piro.Domain;
 using Draviza.Piro.Domain.Services;
-using Draviza.Piro.ViewModels.Views.DataPlateDesigner;
 using Draviza.Common.Utils;
 using System.Collections.ObjectModel;
 using Draviza.Piro.AppController.Services;
 using System.IO;
 using System.Reflection;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 
 namespace Draviza.Piro.ViewModels.ViewModels.WrapperViewModels
 {

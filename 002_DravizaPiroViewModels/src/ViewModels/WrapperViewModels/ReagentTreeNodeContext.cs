@@ -8,6 +8,7 @@ using Draviza.Piro.ViewModels.ApplicationCommands.Reagent;
 using Draviza.Common.Utils;
 using System.Windows.Controls;
 using System;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 
 namespace Draviza.Piro.ViewModels.ViewModels.WrapperViewModels {
     /// <summary>

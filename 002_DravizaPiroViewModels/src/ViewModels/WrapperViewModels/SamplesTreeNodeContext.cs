@@ -4,8 +4,8 @@ using Draviza.Piro.AppController.Services;
 using Draviza.Piro.Domain;
 using Draviza.Piro.ViewModels.ApplicationCommands;
 using Draviza.Common.Texts;
-using Draviza.Piro.Domain.Utils;
 using Draviza.Common.Utils;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 
 namespace Draviza.Piro.ViewModels.ViewModels.WrapperViewModels
 {

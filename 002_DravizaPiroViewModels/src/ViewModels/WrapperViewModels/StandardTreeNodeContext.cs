@@ -6,6 +6,7 @@ using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.AppController.Services;
 using Draviza.Piro.Domain;
 using Draviza.Piro.ViewModels.ApplicationCommands.Standard;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 
 namespace Draviza.Piro.ViewModels.ViewModels.WrapperViewModels
 {

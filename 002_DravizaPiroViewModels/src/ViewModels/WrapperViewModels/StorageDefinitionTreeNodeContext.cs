@@ -9,11 +9,10 @@ using Draviza.Piro.Domain;
 using Draviza.Piro.Domain.FunctionalAreas;
 using Draviza.Piro.ViewModels.ApplicationCommands;
 using Draviza.Piro.ViewModels.ApplicationCommands.DialogMessageBox;
-using Draviza.Piro.ViewModels.ApplicationCommands.WorkspaceToolBar;
-using Draviza.Piro.ViewModels.ViewModels.AppWorkspaceBar;
 using Draviza.Piro.ViewModels.ViewModels.WrapperViewModels;
 using System;
 using Draviza.Common.Utils;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 
 namespace Draviza.Piro.ViewModels.ViewModels.WrapperViewModels
 {

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using Draviza.Piro.Domain;
-using Draviza.Piro.Domain.Utils.Serialisation;
 using Draviza.Piro.AppController.Interfaces;
 
 namespace Draviza.Piro.ViewModels.ViewModels.WrapperViewModels
