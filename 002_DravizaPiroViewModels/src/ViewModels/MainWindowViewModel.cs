@@ -44,6 +44,25 @@ namespace Draviza.Piro.ViewModels.ViewModels
             ShowTransportsCommand = new ShowTransportsApplicationCommand(applicationController);
         }
 
+        /// <summary>
+        /// The parts the main window shows: the navigation tree, the deck and the detail pane of the
+        /// selection (made when the window first asks for them).
+        /// </summary>
+        public object NavigationView
+        {
+            get { return ApplicationContext.Context().GetInstance<NavigationViewModel>().View; }
+        }
+
+        public object PlatesView
+        {
+            get { return ApplicationContext.Context().GetInstance<PlatesViewModel>().View; }
+        }
+
+        public DetailViewModel Detail
+        {
+            get { return ApplicationContext.Context().GetInstance<DetailViewModel>(); }
+        }
+
         public ICommand CutCommand { get; private set; }
 
         public ICommand CopyCommand { get; private set; }

@@ -49,16 +49,9 @@ namespace Draviza.Piro.ViewModels.ViewModels
 
         protected override void Refresh()
         {
-            var selected = new HashSet<ModelBase>(_items.Where(item => item.IsSelected).Select(item => item.WrappedObject));
-            _items.Clear();
-            if (Project != null && _loadItems != null)
+            if (Project != null)
             {
-                foreach (ModelBase model in LoadItems())
-                {
-                    DetailListItemViewModel item = CreateItem(model);
-                    item.IsSelected = selected.Contains(model);
-                    _items.Add(item);
-                }
+                Refill(_items, LoadItems().Select(CreateItem));
             }
             base.Refresh();
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Waf.Applications;
 using Draviza.Common.Texts;
@@ -76,6 +77,21 @@ namespace Draviza.Piro.ViewModels.ViewModels
             }
             Refresh();
             return true;
+        }
+
+        /// <summary>
+        /// Puts the new rows in the list's place; a row whose item was selected before stays
+        /// selected.
+        /// </summary>
+        protected static void Refill<TRow>(ObservableCollection<TRow> rows, IEnumerable<TRow> newRows) where TRow : ViewModelBase
+        {
+            var selected = new HashSet<ModelBase>(rows.Where(row => row.IsSelected).Select(row => row.WrappedObject));
+            rows.Clear();
+            foreach (TRow row in newRows)
+            {
+                row.IsSelected = selected.Contains(row.WrappedObject);
+                rows.Add(row);
+            }
         }
 
         /// <summary>

@@ -13,24 +13,16 @@ namespace Draviza.Piro.ViewModels.ViewModels
     /// A change goes through StandardContentUpdateCommand; a concentration the sample validator
     /// rejects is refused.
     /// </summary>
-    public class DetailStandardContentViewModel : ViewModelBase
+    public class DetailStandardContentViewModel : DetailListItemViewModel
     {
-        private readonly IApplicationController _applicationController;
-
         public DetailStandardContentViewModel(StandardContent content, IApplicationController applicationController)
+            : base(content, applicationController)
         {
-            _wrappedObject = content;
-            _applicationController = applicationController;
         }
 
         public StandardContent StandardContent
         {
             get { return (StandardContent)_wrappedObject; }
-        }
-
-        public string Name
-        {
-            get { return StandardContent.DisplayName; }
         }
 
         public bool IsFirstContent
