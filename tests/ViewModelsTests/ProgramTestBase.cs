@@ -13,7 +13,9 @@ using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.AppController.MessageDialogInfos;
 using Draviza.Piro.AppController.Services;
 using Draviza.Piro.Domain;
+using Draviza.Piro.Domain.Services;
 using Draviza.Piro.Reports;
+using Draviza.Piro.RobotService.Gateway.Interface.Messaging;
 using Draviza.Piro.RobotService.RobotExecution;
 using Draviza.Piro.ViewModels.Controllers;
 using Draviza.Piro.ViewModels.Views;
@@ -59,6 +61,10 @@ namespace Draviza.Piro.ViewModels.Tests
             batch.AddExportedValue<IMainWindowView>(_mainWindow);
             batch.AddExportedValue<IFileDialogService>(_fileDialog);
             _container.Compose(batch);
+            // The simulator, as App.config says: once a project is loaded (HttpUtility.HtmlDecode of its
+            // remark), Mono's System.Web leaves ConfigurationManager without the app settings, so
+            // containers made after that would find no gateway named.
+            _container.GetExportedValue<IMessagingGatewayRegistry>().ActiveGatewayName = "RobotSimulator";
             _controller = _container.GetExportedValue<IApplicationController>();
             _container.GetExportedValue<UseCaseController>().Initialize();
             // Errors and warnings are kept, not shown: a test says which it expects.
@@ -66,6 +72,27 @@ namespace Draviza.Piro.ViewModels.Tests
             _controller.ShowWarningMessageDialogCommand = new DelegateCommand(info => _warnings.Add(((WarningMessageDialogInfo)info).Message), null);
             _folder = Path.Combine(Path.GetTempPath(), GetType().Name + "-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_folder);
+        }
+
+        /// <summary>
+        /// Saves the project to the test's folder and opens it as the program does; it is then the
+        /// controller's current project.
+        /// </summary>
+        protected Project Open(Project project)
+        {
+            string path = Path.Combine(_folder, "Setup.piro");
+            _container.GetExportedValue<IProjectService>().SaveProject(project, path);
+            _controller.LoadProject(path);
+            return _controller.GetCurrentProject();
+        }
+
+        /// <summary>
+        /// The answer of the next message boxes (Mono's stand-in keeps it in MessageBox.Answer).
+        /// </summary>
+        protected static void AnswerMessageBox(string answer)
+        {
+            FieldInfo field = Type.GetType("System.Windows.MessageBox, PresentationFramework").GetField("Answer");
+            field.SetValue(null, Enum.Parse(field.FieldType, answer));
         }
 
         /// <summary>

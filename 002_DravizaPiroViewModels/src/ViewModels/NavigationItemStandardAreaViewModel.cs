@@ -33,7 +33,7 @@ namespace Draviza.Piro.ViewModels.ViewModels
             {
                 // The node is selected only when everything selected is a StandardArea or a
                 // StandardContent. A mixed selection deselects it.
-                if (_appController.SelectedItems.ContainsOnly(typeof(StandardArea), typeof(StandardContent)))
+                if (_appController.SelectedItems.Count > 0 && _appController.SelectedItems.ContainsOnly(typeof(StandardArea), typeof(StandardContent)))
                 {
                     ApplicationContext applicationContext = ApplicationContext.Context();
                     // The navigation view model is taken from the composition container, because

@@ -30,8 +30,9 @@ namespace Draviza.Piro.AppController.DeleteItemCommands
                 return new StandardGroupDeleteCommand(appCtrl, allSelected);
             if (item is StandardDefinition)
                 return new StandardDefinitionDeleteCommand(appCtrl, allSelected);
-            // A normalization definition is deleted as a sample group is.
-            if (item is SampleGroup || item is NormalizationDefinition)
+            if (item is NormalizationDefinition)
+                return new NormalizationDefinitionDeleteCommand(appCtrl, allSelected);
+            if (item is SampleGroup)
                 return new SampleGroupDeleteCommand(appCtrl, allSelected);
             if (item is StorageDefinition)
                 return new StorageDefinitionDeleteCommand(appCtrl, allSelected);

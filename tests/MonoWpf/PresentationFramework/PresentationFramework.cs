@@ -57,3 +57,10 @@ namespace System.Windows
     {
     }
 }
+
+namespace System.Windows.Controls
+{
+    public class Image
+    {
+    }
+}

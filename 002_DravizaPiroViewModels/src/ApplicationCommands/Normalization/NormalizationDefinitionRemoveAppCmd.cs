@@ -43,6 +43,11 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands.Normalization
                                                                                 parameter as
                                                                                 NormalizationDefinition
                                                                             });
+                // CanDelete collects what the deletion takes.
+                if (!command.CanDelete())
+                {
+                    return;
+                }
                 // The deletion is expected to come back as a command collection; any other type
                 // gives null and throws on the loop below.
                 CUndoableCommandCollection undoableCommands = command.GetUndoableDeletionCommand() as CUndoableCommandCollection;

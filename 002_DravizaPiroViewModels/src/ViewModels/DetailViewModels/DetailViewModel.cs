@@ -95,7 +95,8 @@ namespace Draviza.Piro.ViewModels.ViewModels
 
         private void ApplicationControllerNotifyDataChangedEvent(object sender, DataChangedEventArgs e)
         {
-            if ((e.EventName == DataChangedEvents.SelectionChanged || e.EventName == DataChangedEvents.CurrentProjectChanged) &&
+            if ((e.EventName == DataChangedEvents.SelectionChanged || e.EventName == DataChangedEvents.CurrentProjectChanged ||
+                 (e.EventName == DataChangedEvents.Application && e.Hint == DataChangedHint.ModelReplaced)) &&
                 !(sender is DetailPaneViewModel))
             {
                 ShowPaneForSelection();
