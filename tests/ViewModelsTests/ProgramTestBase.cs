@@ -49,9 +49,10 @@ namespace Draviza.Piro.ViewModels.Tests
             PackUriHelper.UriSchemePack.ToString();
         }
 
-        protected ProgramTestBase()
+        /// <param name="plugins">Assemblies a test adds, as App adds the filter plug-ins.</param>
+        protected ProgramTestBase(params Assembly[] plugins)
         {
-            var catalog = new AggregateCatalog(Types.Value.Select(types => new TypeCatalog(types)));
+            var catalog = new AggregateCatalog(Types.Value.Concat(plugins.Select(LoadableTypes)).Select(types => new TypeCatalog(types)));
             // The program's file dialogs are WPF's: the test's stands in their place.
             _container = new CompositionContainer(catalog.Filter(part => !part.ExportDefinitions.Any(
                 export => export.ContractName == AttributedModelServices.GetContractName(typeof(IFileDialogService)))), true);
