@@ -11,6 +11,7 @@ using Draviza.Common.Texts;
 using Draviza.BioRadExportFilter.View.Interface;
 using Draviza.BioRadExportFilter.ViewModel;
 using Draviza.Piro.AppController.Services;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 using RocheCyclerExportFilter.ViewModel;
 
 namespace Draviza.BioRadExportFilter

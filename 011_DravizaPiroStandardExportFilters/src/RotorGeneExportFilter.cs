@@ -10,7 +10,6 @@ using Draviza.Piro.AppController.ExportFilters.Interfaces;
 using Draviza.Piro.AppController.ExportFilters;
 using Draviza.Piro.StandardExportFilters.RotorGeneExportFilter.Writer;
 using Draviza.Piro.AppController.ExportFilters.Exceptions;
-using Draviza.Piro.AppController.ExportFilters.Plugins;
 using Draviza.Piro.AppController.Interfaces;
 
 namespace Draviza.Piro.StandardExportFilters.RotorGeneExportFilter

@@ -13,6 +13,7 @@ using Draviza.Piro.AppController;
 using Draviza.Piro.AppController.ImportFilters.Interfaces;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.AppController.Services;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 using Draviza.Piro.AppController.UndoManagerCommands.FunctionalAreas;
 using Draviza.Piro.AppController.UndoManagerCommands.Mixes;
 using Draviza.Piro.Domain;

@@ -23,7 +23,14 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
             _applicationController = applicationController;
         }
 
-        public virtual event EventHandler CanExecuteChanged;
+        /// <summary>
+        /// The views ask CanExecute again whenever WPF suggests a requery.
+        /// </summary>
+        public virtual event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
 
         public virtual void Execute(object parameter)
         {

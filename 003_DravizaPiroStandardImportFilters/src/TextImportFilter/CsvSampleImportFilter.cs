@@ -13,10 +13,9 @@ namespace Draviza.Piro.StandardImportFilters.TextImportFilter
     using Draviza.Piro.AppController.ImportFilters;
     using Draviza.Piro.AppController.ImportFilters.Interfaces;
     using Draviza.Piro.AppController.Services;
+    using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 
     using Microsoft.Win32;
-    using Draviza.Piro.DomainModel.SamplesList;
-    using Draviza.Piro.AppController.Panels.SamplesList;
     using Draviza.Piro.StandardImportFilters.TextImportFilter.ViewModel;
 
     /// <summary>
@@ -214,7 +213,7 @@ namespace Draviza.Piro.StandardImportFilters.TextImportFilter
                 key.SetValue("IsStartAtRowChecked", _viewModel.IsStartAtRowChecked, RegistryValueKind.DWord);
                 key.SetValue("IsImportRowsChecked", _viewModel.IsImportRowsChecked, RegistryValueKind.DWord);
 
-                key.SetValue("IsAllGroupsInOneColumnChecked", _viewModel.IsAllGroupsInOneColumnsChecked, RegistryValueKind.String);
+                key.SetValue("IsAllGroupsInOneColumnChecked", _viewModel.IsAllGroupsInOneColumnsChecked.ToString(), RegistryValueKind.String);
                 // RegistryKey.SetValue does not accept null, so a null column is written as an
                 // empty string.
                 key.SetValue("SampleGroupColumnNumber", !String.IsNullOrEmpty(_viewModel.SampleGroupColumn) ? _viewModel.SampleGroupColumn : "", RegistryValueKind.String);

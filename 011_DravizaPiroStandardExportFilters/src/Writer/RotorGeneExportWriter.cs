@@ -17,6 +17,7 @@ namespace Draviza.Piro.StandardExportFilters.RotorGeneExportFilter.Writer
     public partial class RotorGeneExportWriter : IReactionExportWriter
     {
         private String _location;
+        private Encoding _encoding;
         private Draviza.Piro.Domain.FluidPlate _plateToExport;
         private RotorGeneExportType _rotorGeneExportType;
         /// <summary>
@@ -27,6 +28,7 @@ namespace Draviza.Piro.StandardExportFilters.RotorGeneExportFilter.Writer
         public RotorGeneExportWriter(String location, Encoding encoding, RotorGeneExportType rotorGeneExportType)
         {
             this._location = location;
+            this._encoding = encoding;
             this._rotorGeneExportType = rotorGeneExportType;
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace Draviza.Common.Utils
@@ -33,6 +34,14 @@ namespace Draviza.Common.Utils
         public static bool ContainsOnlyExactType(this IEnumerable list, Type type)
         {
             return list.Cast<object>().All(item => item != null && item.GetType() == type);
+        }
+
+        /// <summary>
+        /// Whether the list holds the type, a base class of it or an interface it implements.
+        /// </summary>
+        public static bool ContainsType(this IEnumerable<Type> types, Type type)
+        {
+            return types.Any(t => t.IsAssignableFrom(type));
         }
     }
 }

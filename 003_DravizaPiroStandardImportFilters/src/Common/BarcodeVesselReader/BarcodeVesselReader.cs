@@ -2,6 +2,7 @@ using System;
 using Microsoft.Win32;
 using System.IO;
 using Draviza.Piro.AppController.Services;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 using System.Text;
 using LumenWorks.Framework.IO.Csv;
 

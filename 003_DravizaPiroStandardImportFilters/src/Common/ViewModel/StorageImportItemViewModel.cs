@@ -2,8 +2,6 @@ using Draviza.Piro.AppController.ImportFilters.Interfaces;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.Domain;
 using Draviza.Piro.ViewModels.ViewModels;
-using Draviza.Piro.Domain.OrganizationalModel;
-using Draviza.Piro.AppController.Barcode;
 
 namespace Draviza.Piro.StandardImportFilters.Common.ViewModel
 {

@@ -4,7 +4,6 @@ using System.Waf.Foundation;
 using Draviza.Piro.AppController;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.Domain;
-using Draviza.Piro.UIUtils.UserControls;
 
 namespace Draviza.Piro.StandardImportFilters.TextImportFilter.ViewModel
 {

@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Input;
 using System.Waf.Applications;
-using Draviza.Common.Texts.Interfaces;
 using Draviza.Common.Texts;
 using Draviza.Piro.AppController;
 using Draviza.Piro.AppController.ImportFilters;

@@ -8,8 +8,6 @@ using Draviza.Piro.AppController.Services;
 using System.Windows;
 using Draviza.Piro.Domain;
 using Draviza.Piro.StandardImportFilters.TextImportFilter.ViewModel.ApplicationCommands;
-using Draviza.Piro.Utils;
-using Draviza.Piro.AppController.Enums;
 
 
 namespace Draviza.Piro.StandardImportFilters.TextImportFilter.ViewModel
@@ -28,7 +26,7 @@ namespace Draviza.Piro.StandardImportFilters.TextImportFilter.ViewModel
         
         private CSVSampleImportViewModel _parent;
 
-        public SampleGroupColumnItemViewModel(SampleGroup sampleGroup, IApplicationController appCtrl, CSVSampleImportViewModel parent)
+        public SampleGroupColumnItemViewModel(SampleGroup sampleGroup, IApplicationController appCtrl, CSVSampleImportViewModel parent = null)
         {
             _sampleGroup = sampleGroup;
             _applicationController = appCtrl;

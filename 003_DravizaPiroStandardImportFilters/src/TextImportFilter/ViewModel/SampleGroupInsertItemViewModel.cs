@@ -7,8 +7,6 @@ using Draviza.Piro.AppController.Services;
 using System.Windows;
 using Draviza.Piro.Domain;
 using Draviza.Piro.StandardImportFilters.TextImportFilter.ViewModel.ApplicationCommands;
-using Draviza.Piro.Utils;
-using Draviza.Piro.AppController.Enums;
 
 
 namespace Draviza.Piro.StandardImportFilters.TextImportFilter.ViewModel

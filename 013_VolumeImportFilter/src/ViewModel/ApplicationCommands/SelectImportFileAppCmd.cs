@@ -6,6 +6,7 @@ using Microsoft.Win32;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.ViewModels.ApplicationCommands;
 using Draviza.Piro.AppController.Services;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 using System.Waf.Applications.Services;
 using Draviza.Piro.Domain;
 

@@ -2,6 +2,7 @@ using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.ViewModels.ApplicationCommands;
 using Microsoft.Win32;
 using Draviza.Piro.AppController.Services;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 
 namespace Draviza.Piro.StandardImportFilters.Common.ViewModel.ApplicationCommands
 {
