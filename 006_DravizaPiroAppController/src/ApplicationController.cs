@@ -187,7 +187,7 @@ namespace Draviza.Piro.AppController
 
         #region notifications
 
-        public event EventHandler<DataChangedEventArgs> NotifyDataChangedEvent;
+        public event NotifyDataChangedEventHandler NotifyDataChangedEvent;
 
         public event EventHandler<NotifyStatusEventArgs> NotifyStatusEvent;
 
@@ -220,7 +220,7 @@ namespace Draviza.Piro.AppController
                 HasChanged = true;
             }
 
-            EventHandler<DataChangedEventArgs> handler = NotifyDataChangedEvent;
+            NotifyDataChangedEventHandler handler = NotifyDataChangedEvent;
             if (handler == null)
             {
                 return;

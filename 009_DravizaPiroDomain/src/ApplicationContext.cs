@@ -6,7 +6,7 @@ namespace Draviza.Piro.Domain
     /// Holds the MEF container of the running application. The application sets the container at
     /// start-up; services and commands look their parts up through it.
     /// </summary>
-    public class ApplicationContext
+    public class ApplicationContext : IApplicationContext
     {
         private static readonly ApplicationContext _context = new ApplicationContext();
 

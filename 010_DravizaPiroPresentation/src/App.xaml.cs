@@ -19,7 +19,6 @@ using Draviza.Piro.Reports;
 using Draviza.Piro.RobotService;
 using Draviza.Piro.StandardExportFilters.TextExportFilter;
 using Draviza.Piro.StandardImportFilters.TextImportFilter;
-using Draviza.Piro.UIUtils.Factories;
 using Draviza.Piro.ViewModels;
 using Draviza.Piro.ViewModels.ApplicationCommands;
 using Draviza.Piro.ViewModels.Controllers;
@@ -114,6 +113,9 @@ namespace Draviza.Piro.Presentation
 
 			// Reports
 			catalog.Catalogs.Add(new CustomCatalog(new AssemblyCatalog(typeof(PreRunReport).Assembly)));
+
+			// The robot device behind the messaging gateway: here the simulator the app config names.
+			catalog.Catalogs.Add(new CustomCatalog(new AssemblyCatalog(typeof(RobotSimulator.SimulatedRobot).Assembly)));
 
 			// DirectoryCatalog throws on a missing directory, so each optional filter folder is
 			// checked first. Only files that match the pattern are loaded.

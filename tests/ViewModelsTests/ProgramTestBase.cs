@@ -100,7 +100,7 @@ namespace Draviza.Piro.ViewModels.Tests
         /// The types of the assembly that load here: under Mono, those on WPF's drawing and control
         /// classes (the deck drawing, the context menus) do not, and stay out of the catalogue.
         /// </summary>
-        private static Type[] LoadableTypes(Assembly assembly)
+        internal static Type[] LoadableTypes(Assembly assembly)
         {
             Type[] types;
             try

@@ -31,5 +31,13 @@ namespace Draviza.Piro.ViewModels.ViewModels
                 RaisePropertyChanged("IsSelected");
             }
         }
+
+        /// <summary>
+        /// Selects or deselects the item, as a list's selection behaviour does for its rows.
+        /// </summary>
+        public void DoSelect(bool isSelected)
+        {
+            IsSelected = isSelected;
+        }
     }
 }

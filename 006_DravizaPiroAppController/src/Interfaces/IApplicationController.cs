@@ -49,7 +49,7 @@ namespace Draviza.Piro.AppController.Interfaces
 
         #region notifications
 
-        event EventHandler<DataChangedEventArgs> NotifyDataChangedEvent;
+        event NotifyDataChangedEventHandler NotifyDataChangedEvent;
 
         event EventHandler<NotifyStatusEventArgs> NotifyStatusEvent;
 

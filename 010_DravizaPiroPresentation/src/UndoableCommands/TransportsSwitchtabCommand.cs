@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Draviza.Common.UndoManager;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.AppController.UndoManagerCommands;
 using Draviza.Piro.AppController.UndoManagerCommands.Helpers;

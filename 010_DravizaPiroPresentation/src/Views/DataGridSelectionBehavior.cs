@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Waf.Foundation;
 using System.Windows;
 using System.Windows.Controls;
-using Draviza.Common.Utils.WPFApplicationFramework;
 using Draviza.Piro.ViewModels.ViewModels;
 using System.Windows.Interactivity;
 using System.Windows.Threading;

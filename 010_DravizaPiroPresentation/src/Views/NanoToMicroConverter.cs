@@ -3,7 +3,6 @@ namespace Draviza.Piro.Presentation.Views
     using System;
     using System.Windows.Data;
 
-    using Draviza.Piro.Presentation.Views.Classes;
     using System.Globalization;
 
     /// <summary>

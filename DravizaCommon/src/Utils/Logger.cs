@@ -14,6 +14,11 @@ namespace Draviza.Common.Utils
             InstanceLogger = LogManager.GetLogger(name);
         }
 
+        public Logger(string name)
+            : this(null, name)
+        {
+        }
+
         public NLog.Logger InstanceLogger { get; private set; }
 
         public void Debug(string message)

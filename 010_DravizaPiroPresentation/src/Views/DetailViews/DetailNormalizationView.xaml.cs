@@ -3,8 +3,6 @@ using System.ComponentModel.Composition;
 using System.Windows.Controls;
 using Draviza.Common.UndoManager;
 using Draviza.Piro.Domain;
-using Draviza.Piro.Exceptions;
-using Draviza.Piro.Main.Util;
 using Draviza.Piro.Presentation.UndoableCommands;
 using Draviza.Piro.ViewModels.Views;
 using Draviza.Piro.AppController.Interfaces;

@@ -4,8 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Draviza.Common.UndoManager;
 using Draviza.Piro.Domain;
-using Draviza.Piro.Exceptions;
-using Draviza.Piro.Main.Util;
 using Draviza.Piro.Presentation.UndoableCommands;
 using Draviza.Piro.ViewModels;
 using Draviza.Piro.ViewModels.Views;

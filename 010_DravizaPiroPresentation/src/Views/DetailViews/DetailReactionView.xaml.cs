@@ -13,8 +13,6 @@ using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.Domain;
 using Draviza.Piro.ViewModels.Views;
 using Draviza.Piro.ViewModels.ViewModels;
-using Draviza.Piro.Domain.DomainObjects;
-using Draviza.Piro.UIUtils.ExtensionMethods;
 using Draviza.Piro.Presentation.UndoableCommands;
 using Draviza.Common.UndoManager;
 using System.Windows.Input;

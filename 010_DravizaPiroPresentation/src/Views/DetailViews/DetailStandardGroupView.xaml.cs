@@ -8,7 +8,6 @@ namespace Draviza.Piro.Presentation.Views.DetailViews
     using Draviza.Piro.AppController.Interfaces;
     using Draviza.Piro.Domain;
     using Draviza.Piro.UIUtils.WPF;
-    using Draviza.Piro.ViewModels.Interfaces.DetailViewModels;
     using Draviza.Piro.ViewModels.Views;
 
     /// <summary>

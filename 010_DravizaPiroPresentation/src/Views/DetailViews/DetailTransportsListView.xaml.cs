@@ -7,7 +7,6 @@ namespace Draviza.Piro.Presentation.Views.DetailViews
     using System.Linq;
     using System.Windows.Controls;
 
-    using Draviza.Common.Arguments;
     using Draviza.Common.UndoManager;
     using Draviza.Piro.AppController;
     using Draviza.Piro.AppController.Interfaces;
@@ -59,7 +58,7 @@ namespace Draviza.Piro.Presentation.Views.DetailViews
                 case DataChangedEvents.DataNew:
                     // Selecting the tab raises tbcTransports_SelectionChanged, so outside an undo
                     // action this switch is recorded as an undoable step.
-                    if (dataChangedEventArgs.DataObject is Project)
+                    if (dataChangedEventArgs.DataObject is Domain.Project)
                     {
                         // Select Transports Tab
                         tabTransportsList.IsSelected = true;

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.RobotService;
 using Draviza.Piro.ViewModels;
-using Draviza.Common.Log;
 using Draviza.Piro.ViewModels.Views.Robot;
 
 namespace Draviza.Piro.Presentation.Views.Robot

@@ -18,6 +18,7 @@ using Draviza.Piro.RobotService.RobotAPI.Interface;
 using Draviza.Piro.ViewModels.ApplicationCommands;
 using Draviza.Piro.ViewModels.ViewModels;
 using Microsoft.Win32;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
 
 namespace Draviza.Piro.Presentation.Views.ShellWindow
 {

@@ -1,5 +1,7 @@
 // Stands in for WAF's System.Waf.Applications.ViewModel (not served): a view model that sets itself as its view's data context.
+using System.Threading;
 using System.Waf.Foundation;
+using System.Windows.Threading;
 
 namespace System.Waf.Applications
 {
@@ -14,7 +16,16 @@ namespace System.Waf.Applications
                 throw new ArgumentNullException("view");
             }
             _view = view;
-            _view.DataContext = this;
+            // On a UI thread the view gets its data context once the view model is built (its
+            // constructor may still set commands the view binds); elsewhere at once.
+            if (SynchronizationContext.Current is DispatcherSynchronizationContext)
+            {
+                Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => _view.DataContext = this));
+            }
+            else
+            {
+                _view.DataContext = this;
+            }
         }
 
         public object View

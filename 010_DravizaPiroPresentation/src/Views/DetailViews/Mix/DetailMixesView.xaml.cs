@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.Domain;
-using Draviza.Piro.Main.Util;
 using Draviza.Piro.ViewModels.Views;
 
 namespace Draviza.Piro.Presentation.Views.DetailViews.Mix

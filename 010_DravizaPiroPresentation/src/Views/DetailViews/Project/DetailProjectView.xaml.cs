@@ -2,7 +2,6 @@ using System.ComponentModel.Composition;
 using System.Windows;
 using System.Windows.Controls;
 using Draviza.Piro.AppController.Interfaces;
-using Draviza.Piro.Main.Util;
 using Draviza.Piro.Domain;
 using Draviza.Piro.ViewModels.Views;
 
