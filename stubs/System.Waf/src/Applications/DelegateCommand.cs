@@ -42,14 +42,5 @@ namespace System.Waf.Applications
             }
             _execute(parameter);
         }
-
-        public void RaiseCanExecuteChanged()
-        {
-            EventHandler handler = CanExecuteChanged;
-            if (handler != null)
-            {
-                handler(this, EventArgs.Empty);
-            }
-        }
     }
 }
