@@ -12,7 +12,8 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
 {
     /// <summary>
     /// Opens a project (a zipped project or a plain XML file), or with the parameter "OpenTemplate"
-    /// a template, chosen in the file dialog, after asking whether to save the current changes.
+    /// a template, chosen in the file dialog, or the file the parameter names (an entry of the
+    /// recently used list), after asking whether to save the current changes.
     /// </summary>
     public class OpenProjectApplicationCommand : NewProjectApplicationCommand
     {
@@ -31,16 +32,21 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
                 }
 
                 bool isTemplate = "OpenTemplate".Equals(parameter);
-                BrandingService.Branding branding = BrandingService.Branding.GetInstance();
-                FileType[] fileTypes = isTemplate
-                    ? new[] { new FileType(branding.TemplateFileTypeName, BrandingService.Branding.TemplateFileType) }
-                    : new[] { new FileType(branding.ProjectFileTypeName, BrandingService.Branding.ProjectFileType),
-                              new FileType("XML", BrandingService.Branding.XmlFileType) };
-                IFileDialogService fileDialogService = ApplicationContext.Context().CompositionContainer.GetExportedValue<IFileDialogService>();
-                FileDialogResult result = fileDialogService.ShowOpenFileDialog(fileTypes, isTemplate);
-                if (result.IsValid && !String.IsNullOrEmpty(result.FileName))
+                string fileName = parameter as string;
+                if (fileName == null || isTemplate)
                 {
-                    _applicationController.LoadProject(result.FileName);
+                    BrandingService.Branding branding = BrandingService.Branding.GetInstance();
+                    FileType[] fileTypes = isTemplate
+                        ? new[] { new FileType(branding.TemplateFileTypeName, BrandingService.Branding.TemplateFileType) }
+                        : new[] { new FileType(branding.ProjectFileTypeName, BrandingService.Branding.ProjectFileType),
+                                  new FileType("XML", BrandingService.Branding.XmlFileType) };
+                    IFileDialogService fileDialogService = ApplicationContext.Context().CompositionContainer.GetExportedValue<IFileDialogService>();
+                    FileDialogResult result = fileDialogService.ShowOpenFileDialog(fileTypes, isTemplate);
+                    fileName = result.IsValid ? result.FileName : null;
+                }
+                if (!String.IsNullOrEmpty(fileName))
+                {
+                    _applicationController.LoadProject(fileName);
                 }
             }
             catch (CryptographicException ex)

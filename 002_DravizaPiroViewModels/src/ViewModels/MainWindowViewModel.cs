@@ -1,13 +1,38 @@
+using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using System.Waf.Applications;
 using System.Windows;
 using System.Windows.Input;
+using System.Windows.Threading;
+using Draviza.Common.Texts;
+using Draviza.Common.UndoManager;
+using Draviza.Piro.AppController;
+using Draviza.Piro.AppController.ExportFilters;
+using Draviza.Piro.AppController.ExportFilters.Interfaces;
+using Draviza.Piro.AppController.ImportFilters;
 using Draviza.Piro.AppController.Interfaces;
+using Draviza.Piro.AppController.UndoManagerCommands.ProjectCommands;
 using Draviza.Piro.Domain;
+using Draviza.Piro.Domain.Services;
 using Draviza.Piro.RobotService.RobotAPI.Interface;
 using Draviza.Piro.ViewModels.ApplicationCommands;
+using Draviza.Piro.ViewModels.ApplicationCommands.ContinuousProjectRun;
+using Draviza.Piro.ViewModels.ApplicationCommands.DialogMessageBox;
+using Draviza.Piro.ViewModels.ApplicationCommands.General;
+using Draviza.Piro.ViewModels.ApplicationCommands.Hardware;
 using Draviza.Piro.ViewModels.ApplicationCommands.Robot;
+using Draviza.Piro.ViewModels.ViewModels.Dialogs;
+using Draviza.Piro.ViewModels.ViewModels.MenuItemViewModels;
+using Draviza.Piro.ViewModels.ViewModels.Password;
+using Draviza.Piro.ViewModels.ViewModels.Robot;
 using Draviza.Piro.ViewModels.Views;
+using Microsoft.Win32;
+using BrandingService = Draviza.Piro.AppController.Services.BrandingService;
+using PostRunReportType = Draviza.Piro.AppController.Services.ProjectService.PostRunReportType;
 
 namespace Draviza.Piro.ViewModels.ViewModels
 {
@@ -42,6 +67,64 @@ namespace Draviza.Piro.ViewModels.ViewModels
             PasteCommand = new ApplicationCommands.Clipboard.PasteFromClipboardAppCmd(applicationController, clipboard);
             DeleteCommand = new DeleteButtonAppCmd(applicationController);
             ShowTransportsCommand = new ShowTransportsApplicationCommand(applicationController);
+
+            // The ribbon's and the application menu's commands; the dialogs open with the main
+            // window as their owner.
+            NewProjectCommand = new NewProjectApplicationCommand(applicationController);
+            NewDefaultProjectCommand = new DefaultProjectCreateApplicationCommand(applicationController);
+            OpenProjectCommand = new OpenProjectApplicationCommand(applicationController);
+            SaveProjectCommand = new SaveProjectApplicationCommand(applicationController);
+            SaveDefaultProjectCommand = new SaveDefaultProjectApplicationCommand(applicationController);
+            DefineTemplatePasswordCommand = new TemplateOpenDefinePasswordAppCmd(applicationController, this);
+            ImportFilterCommand = new DelegateCommand(entry =>
+            {
+                ((ImportFilterMenuViewModel)entry).Filter.ShowDialog(View);
+                new SampleImportApplicationCommand(applicationController).Execute(entry);
+            }, null);
+            ExportFilterCommand = new DelegateCommand(filter => ((IExportFilter)filter).ShowDialog(View), null);
+            ExitProgramCommand = new ExitProgramApplicationCommand(applicationController);
+            StopAddPlateModeCommand = new StopAddPlateModeApplicationCommand(applicationController);
+            UndoCommand = new UndoApplicationCommand(applicationController);
+            RedoCommand = new DelegateCommand(() => CUndoManager.GetInstance().Redo());
+            FunctionalAreaCommand = new FunctionalAreaEnabledApplicationCommand(applicationController);
+            UseGraphicCardAccelerationCommand = new UseGraphicCardAccelerationAppCmd(applicationController);
+            RobotStartCommand = new DelegateCommand(() => ApplicationContext.Context().GetInstance<RobotStartWizardViewModel>().ShowDialog(View));
+            RobotStopCommand = new RobotStopAppCmd(applicationController);
+            RobotPauseCommand = new RobotPauseAppCmd(applicationController);
+            ShowPostRunReportCommand = new DelegateCommand(ShowPostRunReport, null);
+            var uvProgramStop = new UVProgramStopAppCmd(applicationController);
+            UVProgramCommand = new DelegateCommand(isChecked =>
+            {
+                if ((bool)isChecked)
+                    ApplicationContext.Context().GetInstance<RobotUVProgramPreStartDialogViewModel>().ShowDialog(View);
+                else if (uvProgramStop.CanExecute(null))
+                    uvProgramStop.Execute(null);
+            }, null);
+            ServiceTabVisibilityCommand = new ServiceTabVisibilityAppCmd(applicationController, this);
+            DevelopmentTabVisibilityCommand = new DevelopmentTabVisibilityAppCmd(applicationController, this);
+            CalibrationCommand = new DelegateCommand(() => ApplicationContext.Context().GetInstance<CalibrationEnterServiceCodeViewModel>().ShowDialog(View));
+            PipettingHeadDatesCommand = new DelegateCommand(() => ApplicationContext.Context().GetInstance<EnterPasswordViewModel>().ShowDialog(View, PasswordTargetDialog.PipettingHeadDateDialog));
+            PumpParametersCommand = new DelegateCommand(() => ApplicationContext.Context().GetInstance<EnterPasswordViewModel>().ShowDialog(View, PasswordTargetDialog.LoadSavePumpParameters));
+            MainboardSerialNumberCommand = new DelegateCommand(() => ApplicationContext.Context().GetInstance<RestoreMainboardParametersEnterSerialNumberViewModel>().ShowDialog(View));
+            PumpWarmupCommand = new DelegateCommand(() => ApplicationContext.Context().GetInstance<PumpWarmupDialogViewModel>().ShowDialog(View));
+            RobotMovementCommand = new DelegateCommand(() => ApplicationContext.Context().GetInstance<RobotMovementViewModel>().ShowDialog(View));
+            var wellCharacteristic = new DoWellCharacteristicDeterminationAppCmd(applicationController, this);
+            // The check runs on the first selected position.
+            WellCharacteristicCommand = new DelegateCommand(() =>
+            {
+                Position position = _applicationController.SelectedItems.OfType<Position>().FirstOrDefault();
+                if (position != null && wellCharacteristic.CanExecute(null))
+                    wellCharacteristic.Execute(new MenuItemViewModel(position));
+            });
+            ContinuousProjectRunStartCommand = new ContinuousProjectRunStartRobotAppCmd(this, applicationController);
+            ContinuousProjectRunPauseCommand = new ContinuousProjectRunPauseRobotAppCmd(applicationController);
+
+            // A replaced project or changed settings (also by undo) are read again by the window.
+            applicationController.NotifyDataChangedEvent += (sender, e) =>
+            {
+                if (e.Hint == DataChangedHint.ModelReplaced || e.Hint == DataChangedHint.ProjectSettingsUpdated)
+                    RaiseAllPropertiesChanged();
+            };
         }
 
         /// <summary>
@@ -72,6 +155,227 @@ namespace Draviza.Piro.ViewModels.ViewModels
         public ICommand DeleteCommand { get; private set; }
 
         public ICommand ShowTransportsCommand { get; private set; }
+
+        public ICommand NewProjectCommand { get; private set; }
+
+        public ICommand NewDefaultProjectCommand { get; private set; }
+
+        /// <summary>
+        /// Parameter null: a project, "OpenTemplate": a template, chosen in the file dialog; a file
+        /// name (an entry of the recently used list): that project.
+        /// </summary>
+        public ICommand OpenProjectCommand { get; private set; }
+
+        /// <summary>
+        /// Parameter "fromMenu", "SaveAs" or "SaveTemplate".
+        /// </summary>
+        public ICommand SaveProjectCommand { get; private set; }
+
+        public ICommand SaveDefaultProjectCommand { get; private set; }
+
+        public ICommand DefineTemplatePasswordCommand { get; private set; }
+
+        /// <summary>
+        /// Parameter an entry of SampleImportFilters: shows its filter's dialog.
+        /// </summary>
+        public ICommand ImportFilterCommand { get; private set; }
+
+        /// <summary>
+        /// Parameter a filter of ReactionExportFilters: shows its dialog.
+        /// </summary>
+        public ICommand ExportFilterCommand { get; private set; }
+
+        public ICommand ExitProgramCommand { get; private set; }
+
+        public ICommand StopAddPlateModeCommand { get; private set; }
+
+        public ICommand UndoCommand { get; private set; }
+
+        public ICommand RedoCommand { get; private set; }
+
+        public ICommand FunctionalAreaCommand { get; private set; }
+
+        /// <summary>
+        /// Parameter whether the graphics card is to be used.
+        /// </summary>
+        public ICommand UseGraphicCardAccelerationCommand { get; private set; }
+
+        public ICommand RobotStartCommand { get; private set; }
+
+        public ICommand RobotStopCommand { get; private set; }
+
+        public ICommand RobotPauseCommand { get; private set; }
+
+        /// <summary>
+        /// Parameter the PostRunReportType to open.
+        /// </summary>
+        public ICommand ShowPostRunReportCommand { get; private set; }
+
+        /// <summary>
+        /// Parameter true: the UV program's checklist, which starts it; false: stops it.
+        /// </summary>
+        public ICommand UVProgramCommand { get; private set; }
+
+        public ICommand ServiceTabVisibilityCommand { get; private set; }
+
+        public ICommand DevelopmentTabVisibilityCommand { get; private set; }
+
+        public ICommand CalibrationCommand { get; private set; }
+
+        public ICommand PipettingHeadDatesCommand { get; private set; }
+
+        public ICommand PumpParametersCommand { get; private set; }
+
+        public ICommand MainboardSerialNumberCommand { get; private set; }
+
+        public ICommand PumpWarmupCommand { get; private set; }
+
+        public ICommand RobotMovementCommand { get; private set; }
+
+        public ICommand WellCharacteristicCommand { get; private set; }
+
+        public ICommand ContinuousProjectRunStartCommand { get; private set; }
+
+        public ICommand ContinuousProjectRunPauseCommand { get; private set; }
+
+        public string ProductName
+        {
+            get { return ApplicationInfo.ProductName; }
+        }
+
+        public string SoftwareVersion
+        {
+            get { return System.Reflection.Assembly.GetEntryAssembly().GetName().Version.ToString(); }
+        }
+
+        public string PlateRepositoryVersion
+        {
+            get { return ApplicationContext.Context().GetInstance<IPlateRepository>().CurrentVersion; }
+        }
+
+        public IEnumerable<ImportFilterMenuViewModel> SampleImportFilters
+        {
+            get { return ApplicationContext.Context().GetInstance<ImportFilterRegistry>().ImportFilters.Select(filter => new ImportFilterMenuViewModel(filter)).ToList(); }
+        }
+
+        public IEnumerable<IExportFilter> ReactionExportFilters
+        {
+            get { return ApplicationContext.Context().GetInstance<ExportFilterRegistry>().ExportFilters; }
+        }
+
+        public IEnumerable<string> MostRecentlyUsed
+        {
+            get { return _applicationController.MostRecentlyUsed.ToList(); }
+        }
+
+        /// <summary>
+        /// The plates of the plate repository, of every category.
+        /// </summary>
+        public IEnumerable<WrapperViewModels.PlateViewModelWrapper> Plates
+        {
+            get
+            {
+                var repository = ApplicationContext.Context().GetInstance<IPlateRepository>();
+                return Enum.GetValues(typeof(PlateCategory)).Cast<PlateCategory>().SelectMany(repository.GetPlatesForCategory)
+                    .Select(plate => new WrapperViewModels.PlateViewModelWrapper(plate, Dispatcher.CurrentDispatcher)).ToList();
+            }
+        }
+
+        /// <summary>
+        /// The functional areas the selected positions may be given (standards, dilutions and
+        /// normalizations have entries of their own on the deck).
+        /// </summary>
+        public IEnumerable<MenuItemViewModel> FunctionalAreas
+        {
+            get
+            {
+                return _applicationController.GetCurrentProject().AllExistingFunctionalAreas
+                    .Where(area => !(area is StandardArea || area is DilutionArea || area is NormalizationArea))
+                    .Select(area => new MenuItemViewModel(area) { Command = FunctionalAreaCommand, CommandParameter = area }).ToList();
+            }
+        }
+
+        public IEnumerable<TipPlate> TipRacks
+        {
+            get { return _applicationController.GetCurrentProject().Robot.BasePlate.Plates.OfType<TipPlate>().ToList(); }
+        }
+
+        public bool IsShowPlateIdChecked
+        {
+            get { return _applicationController.IsShowPlateIdChecked; }
+            set { _applicationController.IsShowPlateIdChecked = value; }
+        }
+
+        public bool IsContinuousWarningSoundEnabled
+        {
+            get { return _applicationController.IsContinuousWarningSoundEnabled; }
+            set { _applicationController.IsContinuousWarningSoundEnabled = value; }
+        }
+
+        public bool ShouldUseGraphicCardAcceleration
+        {
+            get { return _applicationController.ShouldUseGraphicCardAcceleration; }
+        }
+
+        /// <summary>
+        /// The languages of the translation files (0: the program's own texts). The choice is the
+        /// current language and is stored where App reads it at start.
+        /// </summary>
+        public IEnumerable<int> Languages
+        {
+            get { return new[] { 0 }.Union(TextManager.GetInstance().LanguageIDs).ToList(); }
+        }
+
+        public int LanguageID
+        {
+            get { return TextManager.GetInstance().CurrentLanguageID; }
+            set
+            {
+                TextManager.GetInstance().CurrentLanguageID = value;
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(BrandingService.Branding.RegistryRoot + @"\Settings"))
+                {
+                    key.SetValue("LanguageID", value, RegistryValueKind.DWord);
+                }
+                RaisePropertyChanged("LanguageID");
+            }
+        }
+
+        // The project's settings, each change one undoable step.
+        public bool IsMultidispensing
+        {
+            get { return CurrentProject.IsMultidispensing; }
+            set { UpdateProject(project => project.IsMultidispensing = value); }
+        }
+
+        public bool ShouldUseLevelsensingForDefinedWells
+        {
+            get { return CurrentProject.ShouldUseLevelsensingForDefinedWells; }
+            set { UpdateProject(project => project.ShouldUseLevelsensingForDefinedWells = value); }
+        }
+
+        public bool ShouldForceTipChange
+        {
+            get { return CurrentProject.ShouldForceTipChange; }
+            set { UpdateProject(project => project.ShouldForceTipChange = value); }
+        }
+
+        public bool IsHepaFilterActivated
+        {
+            get { return CurrentProject.IsHepaFilterActivated; }
+            set { UpdateProject(project => project.IsHepaFilterActivated = value); }
+        }
+
+        public int LevelSensingNTimes
+        {
+            get { return CurrentProject.LevelSensingNTimes; }
+            set { UpdateProject(project => project.LevelSensingNTimes = value); }
+        }
+
+        public int UVProgramDuration
+        {
+            get { return CurrentProject.Robot.UVProgramDuration; }
+            set { UpdateProject(project => project.Robot.UVProgramDuration = value); }
+        }
 
         // The commands on the deck drawing are made when first asked for, once the deck exists.
         public ICommand PlateSelectedCommand
@@ -193,6 +497,34 @@ namespace Draviza.Piro.ViewModels.ViewModels
                 _continuousProjectRunSelectedTargetTipRack = value;
                 RaisePropertyChanged("ContinuousProjectRunSelectedTargetTipRack");
             }
+        }
+
+        private Project CurrentProject
+        {
+            get { return _applicationController.GetCurrentProject(); }
+        }
+
+        private void UpdateProject(Action<Project> change)
+        {
+            CUndoManager.GetInstance().Execute(new ProjectUpdateSettingsUCmd(DetailPaneViewModel.Edit(CurrentProject, change), CurrentProject, _applicationController));
+        }
+
+        /// <summary>
+        /// Opens the post-run report saved in the current project's file, as the pre-run report is
+        /// opened: written to the temporary folder and shown by the program registered for PDF files.
+        /// </summary>
+        private void ShowPostRunReport(object reportType)
+        {
+            string location = CurrentProject.ProjectLocation;
+            var projectService = ApplicationContext.Context().GetInstance<IProjectService>();
+            if (string.IsNullOrEmpty(location) || !projectService.HasPdfPostRunReport(location))
+                return;
+            string folder = Path.Combine(Path.GetTempPath(), BrandingService.Branding.ProductName, "PostRunReport");
+            Directory.CreateDirectory(folder);
+            string file = Path.Combine(folder, Path.GetFileNameWithoutExtension(location) + "_" + reportType + ".pdf");
+            File.WriteAllBytes(file, projectService.GetPdfPostRunReportBytes(location, (PostRunReportType)reportType));
+            if (!ApplicationContext.Context().ItestMode)
+                Process.Start(file);
         }
 
         private bool IsProjectEditable

@@ -42,6 +42,9 @@ namespace Draviza.Piro.AppController.Interfaces
         /// <summary>Puts a project file at the top of the list of recently used files.</summary>
         void AddMostRecentlyUsed(string fileName);
 
+        /// <summary>The recently used project files, newest first.</summary>
+        IEnumerable<string> MostRecentlyUsed { get; }
+
         /// <summary>Undoes the last undoable command.</summary>
         void ExecuteUndo();
 

@@ -14,6 +14,7 @@ namespace Draviza.Common.Texts
         private static TextManager _instance;
 
         private readonly Dictionary<string, string> _texts = new Dictionary<string, string>();
+        private readonly SortedSet<int> _languageIDs = new SortedSet<int>();
 
         public static TextManager GetInstance()
         {
@@ -26,12 +27,21 @@ namespace Draviza.Common.Texts
 
         public int CurrentLanguageID { get; set; }
 
+        /// <summary>
+        /// The languages the added translation files hold.
+        /// </summary>
+        public IEnumerable<int> LanguageIDs
+        {
+            get { return _languageIDs; }
+        }
+
         public void AddTranslationFile(string path, string application)
         {
             var document = new XmlDocument();
             document.Load(path);
             foreach (XmlElement language in document.SelectNodes("/Languages/Language"))
             {
+                _languageIDs.Add(int.Parse(language.GetAttribute("ID")));
                 foreach (XmlElement module in language.SelectNodes("Module"))
                 {
                     foreach (XmlElement text in module.SelectNodes("Text"))

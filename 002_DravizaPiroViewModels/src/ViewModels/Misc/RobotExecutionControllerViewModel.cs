@@ -4,13 +4,15 @@ using Draviza.Piro.AppController;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.AppController.StatusEvents;
 using Draviza.Piro.Domain;
+using Draviza.Piro.ViewModels.ApplicationCommands;
 
 namespace Draviza.Piro.ViewModels.ViewModels.Misc
 {
     /// <summary>
-    /// Follows a continuous run of two projects through the run's status notifications: when a
-    /// project ends the next one is loaded and started, unless a pause was asked for, in which case
-    /// the run waits for the start command to continue.
+    /// Follows a run through the run's status notifications: a finished run is saved with its
+    /// post-run reports; in a continuous run of two projects, when a project ends the next one is
+    /// loaded and started, unless a pause was asked for, in which case the run waits for the start
+    /// command to continue.
     /// </summary>
     [Export, PartCreationPolicy(CreationPolicy.Shared)]
     public class RobotExecutionControllerViewModel : Model
@@ -51,6 +53,10 @@ namespace Draviza.Piro.ViewModels.ViewModels.Misc
                     {
                         ControllerState = RobotControllerState.PausingContinuousProjectRun;
                     }
+                    break;
+                case StatusNotification.RunFinished:
+                    // The executed project is saved with its post-run reports.
+                    new SaveProjectApplicationCommand(_applicationController).Execute("robotFinished");
                     break;
                 case StatusNotification.ProjectFinishedDuringContinuousRunNotification:
                     if (ControllerState == RobotControllerState.PausingContinuousProjectRun)

@@ -71,6 +71,7 @@ namespace Draviza.Piro.ViewModels.ViewModels.Password
                     OkCommand = new DelegateCommand(CloseIfPasswordValid);
                     break;
             }
+            RaisePropertyChanged("OkCommand");
             ViewCore.ShowDialog(owner);
         }
 

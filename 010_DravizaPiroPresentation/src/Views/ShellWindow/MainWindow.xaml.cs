@@ -265,9 +265,9 @@ namespace Draviza.Piro.Presentation.Views.ShellWindow
                         null, null, this, false);
                 }
 
-                // Closing is allowed only while the robot is Idle or NotStarted; in any other
-                // state the window stays open and nothing is saved.
-                if (_applicationController.RobotState != RobotState.Idle && _applicationController.RobotState != RobotState.NotStarted)
+                // While a run, pause, stop or UV program is under way the window stays open and
+                // nothing is saved.
+                if (!_applicationController.IsEnabledForCurrentRobotState)
                 {
                     ModuleTextsCache cache = new ModuleTextsCache("Piro", "MainWindow");
                     _applicationController.ShowWarningMessageDialog(cache.GetText("UnableToExitRobotIsRunning", "UnableToExitRobotIsRunning"), false);
