@@ -66,6 +66,18 @@ namespace Draviza.Piro.Presentation.Views.Dialogs
             }
         }
 
+        /// <summary>
+        /// A password box's password cannot be bound, so each change is handed to the view model.
+        /// </summary>
+        private void PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            var viewModel = (TemplateDefinePasswordViewModel)DataContext;
+            if (sender == passwordTxt)
+                viewModel.Password = passwordTxt.Password;
+            else
+                viewModel.ConfirmPassword = confirmPasswordTxt.Password;
+        }
+
         private void WindowClosing(object sender, CancelEventArgs e)
         {
             // The -= only removes the handler if this is the same controller instance the

@@ -3,6 +3,7 @@ namespace Draviza.Piro.Presentation.Views.Robot
     using System.ComponentModel.Composition;
     using System.Windows;
 
+    using Draviza.Piro.ViewModels.ViewModels.Robot;
     using Draviza.Piro.ViewModels.Views.Robot;
 
     [Export(typeof(ICalibrationEnterServiceCodeView))]
@@ -21,6 +22,14 @@ namespace Draviza.Piro.Presentation.Views.Robot
             passwordBox.Focus();
         }
         #endregion
+
+        /// <summary>
+        /// A password box's password cannot be bound, so each change is handed to the view model.
+        /// </summary>
+        private void PasswordBoxOnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ((CalibrationEnterServiceCodeViewModel)DataContext).ServiceCode = passwordBox.Password;
+        }
 
         #region ICalibrationEnterServiceCodeView Members
         public bool? ShowDialog(object owner)

@@ -2,6 +2,7 @@ using System.ComponentModel.Composition;
 using System.Waf.Applications;
 using System.Windows;
 using System.Windows.Controls;
+using Draviza.Piro.ViewModels.ViewModels.Robot;
 using Draviza.Piro.ViewModels.Views.Robot;
 
 namespace Draviza.Piro.Presentation.Views.Robot
@@ -48,6 +49,14 @@ namespace Draviza.Piro.Presentation.Views.Robot
         private void Button_PreviewMouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             this.Focus();
+        }
+
+        /// <summary>
+        /// The checklist closes as the start runs (the button's command runs after this handler).
+        /// </summary>
+        private void StartButtonClick(object sender, RoutedEventArgs e)
+        {
+            ((RobotStartWizardViewModel)DataContext).Close();
         }
 
         /// <summary>
