@@ -11,6 +11,7 @@ using System.Windows.Threading;
 using Draviza.Piro.AppController;
 using Draviza.Piro.AppController.Services;
 using Draviza.Piro.AppController.Services.BrandingService;
+using Draviza.Piro.AppController.Services.ProjectService;
 using Draviza.Piro.AppController.StatusEvents;
 using Draviza.Piro.Domain;
 using Draviza.Piro.Domain.ExecutedEvents;
@@ -211,6 +212,48 @@ namespace Draviza.Piro.ViewModels.Tests
             Assert.True(pause.CanExecute(null));
             pause.Execute(null);
             Assert.Equal(RobotState.Pause, _controller.RobotState);
+            Assert.Empty(_errors);
+        }
+
+        [Fact]
+        public void FinishedRun_IsSavedWithItsPostRunReports_WhichTheRibbonOpens_AndTheWindowClosesOnlyOutsideTheRun()
+        {
+            var projectService = _container.GetExportedValue<IProjectService>();
+            // The window's close rule: at a fresh start (Unplanned) it closes, during a run not.
+            Assert.Equal(RobotState.Unplanned, _controller.RobotState);
+            Assert.True(_controller.IsEnabledForCurrentRobotState);
+            bool closableDuringRun = true;
+            Simulator.JobStarting = job =>
+            {
+                Simulator.JobStarting = null;
+                closableDuringRun = _controller.IsEnabledForCurrentRobotState;
+            };
+
+            new RobotStartAppCmd(_controller).Execute(null);
+
+            // The run's end is told on this thread's dispatcher, after the save it causes.
+            WaitUntil(() =>
+            {
+                lock (_notifications) return _notifications.Contains(StatusNotification.RunFinished);
+            });
+            Assert.False(closableDuringRun);
+            Assert.True(_controller.IsEnabledForCurrentRobotState);
+            string location = _project.ProjectLocation;
+            Assert.True(projectService.HasPdfPostRunReport(location));
+
+            string report = Path.Combine(Path.GetTempPath(), Branding.ProductName, "PostRunReport",
+                Path.GetFileNameWithoutExtension(location) + "_OnlyErrorsAndWarnings.pdf");
+            ApplicationContext.Context().ItestMode = true;
+            try
+            {
+                _container.GetExportedValue<MainWindowViewModel>().ShowPostRunReportCommand.Execute(PostRunReportType.OnlyErrorsAndWarnings);
+            }
+            finally
+            {
+                ApplicationContext.Context().ItestMode = false;
+            }
+            Assert.Equal(projectService.GetPdfPostRunReportBytes(location, PostRunReportType.OnlyErrorsAndWarnings), File.ReadAllBytes(report));
+            File.Delete(report);
             Assert.Empty(_errors);
         }
 

@@ -8,6 +8,7 @@ using Draviza.Piro.AppController.ImportFilters.Interfaces;
 using Draviza.Piro.Domain;
 using Draviza.Piro.Domain.Tests;
 using Draviza.Piro.ViewModels.Tests;
+using Draviza.Piro.ViewModels.ViewModels;
 using VolumeImportFilter.Interface;
 using VolumeImportFilter.ViewModel;
 using Xunit;
@@ -37,6 +38,21 @@ namespace VolumeImportFilter.Tests
             var registry = _container.GetExportedValue<ImportFilterRegistry>();
             Assert.IsType<CsvVolumeImportFilter>(Assert.Single(registry.GetAllImportFiltersForType(ImportFilterType.StandardVolumeImport)));
             Assert.Contains(ImportFilterType.StandardVolumeImport, registry.RegisteredImportTypes);
+        }
+
+        [Fact]
+        public void ImportMenu_HoldsTheRegistrysFilters_AndAnEntryOpensItsDialogOwnedByTheMainWindow()
+        {
+            var window = _container.GetExportedValue<MainWindowViewModel>();
+            var entry = Assert.Single(window.SampleImportFilters);
+            Assert.Same(_container.GetExportedValue<ImportFilterRegistry>().ImportFilters.Single(), entry.Filter);
+            Assert.Equal(entry.Filter.FilterName, entry.DisplayName);
+            object owner = null;
+            _container.ComposeExportedValue<ICsvVolumeImportView>(new View(dialog => { }, o => owner = o));
+
+            window.ImportFilterCommand.Execute(entry);
+
+            Assert.Same(_mainWindow, owner);
         }
 
         [Fact]
@@ -111,10 +127,12 @@ namespace VolumeImportFilter.Tests
         private class View : ICsvVolumeImportView
         {
             private readonly Action<CsvVolumeImportViewModel> _user;
+            private readonly Action<object> _shown;
 
-            public View(Action<CsvVolumeImportViewModel> user)
+            public View(Action<CsvVolumeImportViewModel> user, Action<object> shown = null)
             {
                 _user = user;
+                _shown = shown;
             }
 
             public object DataContext { get; set; }
@@ -122,6 +140,7 @@ namespace VolumeImportFilter.Tests
             public bool? ShowDialog(object owner)
             {
                 _user((CsvVolumeImportViewModel)DataContext);
+                _shown?.Invoke(owner);
                 return true;
             }
 
