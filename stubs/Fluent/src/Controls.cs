@@ -1,4 +1,6 @@
-// Stands in for the Fluent ribbon's window and plain controls (not served): RibbonWindow, Button, ToggleButton, CheckBox, ComboBox, TextBox and MenuItem are the WPF controls of the same names.
+// Stands in for the Fluent ribbon's window and plain controls (not served): RibbonWindow, Button, ToggleButton, CheckBox, ComboBox, TextBox and MenuItem are the WPF controls of the same names; a MenuItem with items runs its command too when clicked, as the ribbon's menu does.
+using System.Windows.Input;
+
 namespace Fluent
 {
     public class RibbonWindow : System.Windows.Window
@@ -27,5 +29,13 @@ namespace Fluent
 
     public class MenuItem : System.Windows.Controls.MenuItem
     {
+        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonUp(e);
+            if (HasItems && Command != null && Command.CanExecute(CommandParameter))
+            {
+                Command.Execute(CommandParameter);
+            }
+        }
     }
 }
