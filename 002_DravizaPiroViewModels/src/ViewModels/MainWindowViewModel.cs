@@ -56,6 +56,7 @@ namespace Draviza.Piro.ViewModels.ViewModels
         private ICommand _zoomFitScreenCommand;
         private ICommand _zoomInCommand;
         private ICommand _zoomOutCommand;
+        private readonly ICommand _functionalAreaCommand;
 
         [ImportingConstructor]
         public MainWindowViewModel(IMainWindowView view, IApplicationController applicationController, AppController.Clipboard.Clipboard clipboard)
@@ -86,7 +87,7 @@ namespace Draviza.Piro.ViewModels.ViewModels
             StopAddPlateModeCommand = new StopAddPlateModeApplicationCommand(applicationController);
             UndoCommand = new UndoApplicationCommand(applicationController);
             RedoCommand = new DelegateCommand(() => CUndoManager.GetInstance().Redo());
-            FunctionalAreaCommand = new FunctionalAreaEnabledApplicationCommand(applicationController);
+            _functionalAreaCommand = new FunctionalAreaEnabledApplicationCommand(applicationController);
             UseGraphicCardAccelerationCommand = new UseGraphicCardAccelerationAppCmd(applicationController);
             RobotStartCommand = new DelegateCommand(() => ApplicationContext.Context().GetInstance<RobotStartWizardViewModel>().ShowDialog(View));
             RobotStopCommand = new RobotStopAppCmd(applicationController);
@@ -193,8 +194,6 @@ namespace Draviza.Piro.ViewModels.ViewModels
 
         public ICommand RedoCommand { get; private set; }
 
-        public ICommand FunctionalAreaCommand { get; private set; }
-
         /// <summary>
         /// Parameter whether the graphics card is to be used.
         /// </summary>
@@ -291,7 +290,7 @@ namespace Draviza.Piro.ViewModels.ViewModels
             {
                 return _applicationController.GetCurrentProject().AllExistingFunctionalAreas
                     .Where(area => !(area is StandardArea || area is DilutionArea || area is NormalizationArea))
-                    .Select(area => new MenuItemViewModel(area) { Command = FunctionalAreaCommand, CommandParameter = area }).ToList();
+                    .Select(area => new MenuItemViewModel(area) { Command = _functionalAreaCommand, CommandParameter = area }).ToList();
             }
         }
 
