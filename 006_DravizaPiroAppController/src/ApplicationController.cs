@@ -119,7 +119,8 @@ namespace Draviza.Piro.AppController
         /// <summary>
         /// Makes project the current one: the selection and the undo history of the old project
         /// are dropped, the new one counts as unchanged, and listeners are told that the model
-        /// was replaced.
+        /// was replaced; the transport creation, which rebuilds on data changes, builds its
+        /// transports.
         /// </summary>
         private void SetProject(Project project, string title)
         {
@@ -133,6 +134,7 @@ namespace Draviza.Piro.AppController
             CUndoManager.GetInstance().Clear();
             AppTitle = title;
             NotifyDataChanged(DataChangedEvents.Application, DataChangedHint.ModelReplaced, new object[] { project }, null, this, false);
+            NotifyDataChanged(DataChangedEvents.LightweightDataChanged, DataChangedHint.ModelReplaced, new object[] { project }, null, this, false);
             HasChanged = false;
             HasChangedMessageSeen = false;
         }

@@ -49,7 +49,7 @@ namespace Draviza.Piro.AppController.Tests
         }
 
         [Fact]
-        public void CreationServiceBuildsTheRobotCommands_AndRebuildsThemWhenTheProjectChanges()
+        public void CreationServiceBuildsTheRobotCommands_AndRebuildsThemWhenTheProjectChangesOrIsReplaced()
         {
             // Composed, the service starts its worker, which builds at once.
             var service = _container.GetExportedValue<TransportCreationService>();
@@ -93,13 +93,18 @@ namespace Draviza.Piro.AppController.Tests
             _project.ManualFluidTransportRepository.Init(new[] { new SpecialFluidTransportWaitCommand(), reagentIntoMix, sampleIntoReaction });
             _controller.NotifyDataChanged(DataChangedEvents.DataChanged, DataChangedHint.ProjectSettingsUpdated,
                                           new object[] { _project }, null, this);
-            WaitForBuild(service, queue);
+            queue = WaitForBuild(service, queue);
             Assert.Equal(new[]
             {
                 "SpecialCommandWaitTCmd",
                 "Fetch", "Aspirate Sample 1 5000", "Dispense Reaction 1 - Sample 1 5000", "Dispose",
                 "Fetch", "Aspirate Sample 2 5000", "Dispense Reaction 1 - Sample 2 5000", "Dispose", "Park"
             }, service.TransportCommands.Select(Describe));
+
+            // A new project: the commands are built for it, before any edit.
+            _controller.NewProject();
+            WaitForBuild(service, queue);
+            Assert.Empty(service.TransportCommands);
         }
 
         [Fact]
