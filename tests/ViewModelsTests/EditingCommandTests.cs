@@ -137,8 +137,13 @@ namespace Draviza.Piro.ViewModels.Tests
             Assert.Equal(new[] { P(0), P(1), P(2) }, group.Positions);
             Assert.IsType<Sample>(Content(P(2)));
 
+            // With nothing selected the remove command is off, and says nothing.
+            var remove = new SampleGroupRemoveApplicationCommand(_controller);
+            _controller.SetSelectedItems(new ModelBase[0]);
+            Assert.False(remove.CanExecute(group));
+            Assert.Empty(_errors);
             _controller.SetSelectedItems(new[] { group });
-            Run(new SampleGroupRemoveApplicationCommand(_controller), group);
+            Run(remove, group);
             Assert.Empty(area.PositionGroups);
             UndoEach();
         }

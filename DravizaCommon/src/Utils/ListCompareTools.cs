@@ -26,9 +26,12 @@ namespace Draviza.Common.Utils
             return list.Cast<object>().Any(item => item != null && item.GetType() == type);
         }
 
+        /// <summary>
+        /// Whether the list holds items and each is of one of the types; false for an empty list.
+        /// </summary>
         public static bool ContainsOnly(this IEnumerable list, params Type[] types)
         {
-            return list.Cast<object>().All(item => types.Any(type => type.IsInstanceOfType(item)));
+            return list.Cast<object>().Any() && list.Cast<object>().All(item => types.Any(type => type.IsInstanceOfType(item)));
         }
 
         public static bool ContainsOnlyExactType(this IEnumerable list, Type type)

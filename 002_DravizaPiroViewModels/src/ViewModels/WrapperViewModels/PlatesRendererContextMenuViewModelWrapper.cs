@@ -497,8 +497,8 @@ namespace Draviza.Piro.ViewModels.ViewModels.WrapperViewModels
 
         /// <summary>
         /// True when the selection holds only positions, content or functional areas and is not
-        /// made entirely of tip positions. An empty selection passes the type check and stays "only
-        /// tips", so it returns false.
+        /// made entirely of tip positions. An empty selection fails the type check, so it returns
+        /// false.
         /// </summary>
         private bool ShouldDisplayFunctionalAreaContextMenu
         {
