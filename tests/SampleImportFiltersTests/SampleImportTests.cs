@@ -66,6 +66,30 @@ namespace Draviza.Piro.StandardImportFilters.Tests
         }
 
         [Fact]
+        public void CsvFile_WithoutItsNameColumn_IsArrangedFromTheStartPosition_TheSamplesKeepTheirNames()
+        {
+            Project project = Open(TestDeck.CreateProjectWithPlate(out _, 2, 6));
+            string file = Write("Samples.csv", "Well;Name;Id;Concentration", "1.3;S1;ID1;1.5", "1.2;S2;ID2;2");
+            _csvView.Shown = dataContext =>
+            {
+                var dialog = (CSVSampleImportViewModel)dataContext;
+                dialog.IsImportSampleNameChecked = false;
+                dialog.IsAutoarrangeSamplesChecked = true;
+                dialog.StartSamplesAtPosition = "1.5";
+                dialog.ImportFilename = file;
+                Assert.Equal(new[] { "1.5 ", "1.6 " }, dialog.ImportedSampleList.Select(s => s.Well + " " + s.Name));
+                dialog.ImportSamplesApplicationCommand.Execute(null);
+            };
+
+            Filter<CsvSampleImportFilter>(ImportFilterType.BuiltIn).ShowDialog(null);
+
+            Assert.Empty(_errors);
+            SampleGroup group = (SampleGroup)project.FindFunctionalArea<SampleArea>().PositionGroups.Single();
+            Assert.Equal(new[] { "5 Sample 1 ID1", "6 Sample 2 ID2" },
+                group.ContentList.Cast<Sample>().Select(s => s.Well.Position.DisplayCoordinate + " " + s.DisplayName + " " + s.Id));
+        }
+
+        [Fact]
         public void CsvFile_WithAWrongColumnOrAnOccupiedWell_IsReportedAndNotImported()
         {
             PCRSetup setup = TestDeck.CreateProjectWithPlate(out FluidPlate plate, 2, 6);

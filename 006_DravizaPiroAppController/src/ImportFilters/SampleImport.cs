@@ -6,7 +6,7 @@ namespace Draviza.Piro.AppController.ImportFilters
     /// <summary>
     /// One sample read by an import reader, as text from the import file: name, id,
     /// concentration, target well, the id of the plate it comes on, and the sample groups it is to
-    /// join. Values whose column is not imported stay null.
+    /// join. Name and id whose column is not imported are empty, the other values null.
     /// </summary>
     public class SampleImport
     {
@@ -15,12 +15,12 @@ namespace Draviza.Piro.AppController.ImportFilters
         /// <summary>
         /// The name of the sample.
         /// </summary>
-        public string DisplayName { get; set; }
+        public string DisplayName { get; set; } = string.Empty;
 
         /// <summary>
         /// The id of the sample.
         /// </summary>
-        public string Id { get; set; }
+        public string Id { get; set; } = string.Empty;
 
         /// <summary>
         /// The concentration, as written in the file (en-US number format).

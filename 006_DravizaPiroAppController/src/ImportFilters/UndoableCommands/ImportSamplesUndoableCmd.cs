@@ -212,8 +212,8 @@ namespace Draviza.Piro.AppController.ImportFilters.UndoableCommands
 
         /// <summary>
         /// Gives the samples the imported name, id and concentration, and their plates the imported
-        /// plate ids. Values that were not imported (null) or a concentration that is not a number
-        /// leave the sample's value as it is.
+        /// plate ids. Values that were not imported (empty or null) or a concentration that is not a
+        /// number leave the sample's value as it is.
         /// </summary>
         private void ApplyImportedValues()
         {
@@ -222,11 +222,11 @@ namespace Draviza.Piro.AppController.ImportFilters.UndoableCommands
                 SampleImport sampleImport = importedSample.Key;
                 Sample sample = importedSample.Value;
 
-                if (sampleImport.DisplayName != null)
+                if (!string.IsNullOrEmpty(sampleImport.DisplayName))
                 {
                     sample.DisplayName = sampleImport.DisplayName;
                 }
-                if (sampleImport.Id != null)
+                if (!string.IsNullOrEmpty(sampleImport.Id))
                 {
                     sample.Id = sampleImport.Id;
                 }
