@@ -74,6 +74,9 @@ namespace Draviza.Piro.ViewModels.Tests
 
             CUndoManager.GetInstance().Execute(new DilutionDefinitionCreateFormCopyUCmd(_controller, _samples, P(8)));
             Assert.Equal("Dilutions: " + _project.FindFunctionalArea<DilutionArea>().PositionGroups.Single().DisplayName, Describe(tree)[1]);
+            // A dilution's node has no menu: no command removes a whole dilution.
+            _controller.SetSelectedItems(_project.FindFunctionalArea<DilutionArea>().PositionGroups);
+            Assert.Null(tree.ContextMenuViewModels);
             Undo();
             Assert.Equal("Dilutions: ", Describe(tree)[1]);
             CUndoManager.GetInstance().Execute(new NormalizationDefinitionCreateFormCopyUCmd(_controller, _samples, P(8)));

@@ -1,21 +1,15 @@
-using System.Collections.Generic;
 using Draviza.Piro.Domain;
-using Draviza.Piro.ViewModels.ApplicationCommands;
 
 namespace Draviza.Piro.ViewModels.ViewModels.WrapperViewModels
 {
     /// <summary>
-    /// Node of a dilution: its menu removes the dilution (the selected node).
+    /// Node of a dilution: it has no menu, as no command removes a whole dilution (its positions
+    /// are removed from the deck).
     /// </summary>
-    public class DilutionTreeNodeContext : CommandTreeNodeContext
+    public class DilutionTreeNodeContext : TreeNodeContext
     {
         public DilutionTreeNodeContext(DilutionDefinition dilutionDefinition)
         {
-        }
-
-        protected override IEnumerable<TreeNodeContextMenuViewModel> MenuEntries
-        {
-            get { yield return Entry("RemoveDilutionLabel", "Folder-Delete-icon_16x16.png", new DeleteButtonAppCmd(_applicationController), null); }
         }
     }
 }
