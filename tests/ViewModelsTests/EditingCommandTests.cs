@@ -33,10 +33,11 @@ namespace Draviza.Piro.ViewModels.Tests
         private FluidPlate _plate;
 
         [Fact]
-        public void AddPlate_PutsACopyOfTheRibbonPlateOnEachSelectedReferenceArrestor_AndReportsTheOthers()
+        public void AddPlate_PutsACopyOfTheRibbonPlateOnEachSelectedReferenceArrestor_ReportsTheOthers_AndTheCopiesOpenAgain()
         {
             BasePlate basePlate = Open(TestDeck.CreateProject()).Robot.BasePlate;
             FluidPlate ribbonPlate = TestDeck.CreateFluidPlate(2, 2);
+            ribbonPlate.Guid = System.Guid.NewGuid();
 
             // A snap point takes no plate: it is reported, and the reference arrestor after it still gets one.
             _controller.SetSelectedItems(new[] { basePlate.Arrestors[1], basePlate.Arrestors[2] });
@@ -48,6 +49,12 @@ namespace Draviza.Piro.ViewModels.Tests
             Assert.Contains("reference arrestor", Assert.Single(_errors));
             Assert.Null(_controller.SelectedPlateFromRibbonMenu);
             UndoEach();
+
+            // Copies of the one ribbon plate on both reference arrestors: saved, the project opens again.
+            _controller.SetSelectedItems(new[] { basePlate.Arrestors[0], basePlate.Arrestors[2] });
+            new AddPlateChildApplicationCommand(_controller).Execute(ribbonPlate);
+            Assert.Equal(2, base.Open(_project).Robot.BasePlate.Plates.Count);
+            Assert.Single(_errors);
         }
 
         [Fact]

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using Draviza.Common.UndoManager;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.Domain;
@@ -23,6 +25,12 @@ namespace Draviza.Piro.AppController.UndoManagerCommands
             // arrestors), so a clone of it is put on the deck, marked as a regular plate.
             _addedPlate = plate.Clone();
             _addedPlate.IsClone = false;
+            // The copy's wells get ids of their own, as a project file keys its wells by id: two
+            // copies of one plate would share the template's.
+            foreach (Well well in _addedPlate.Positions.Select(position => position.Allocation).OfType<Well>())
+            {
+                well.ObjectId = Guid.NewGuid();
+            }
         }
 
         /// <summary>
