@@ -36,8 +36,8 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
                 // would not be referenced anymore in INcontainer-collection
                 System.Collections.ObjectModel.ReadOnlyCollection<FluidTransport> fluidTransports =
                     mix.FunctionalArea.Project.FindFluidTransportsForContent(mix, FluidTransportDirection.Outgoing);
-                // Removal is allowed only when no FluidTransport uses this mix as its destination;
-                // one such transport is enough to block it.
+                // Removal is allowed only when no FluidTransport uses this mix as its source; one
+                // such transport is enough to block it.
                 if (fluidTransports.Count < 1)
                     return true;
                 else

@@ -47,8 +47,8 @@ namespace Draviza.Piro.AppController.Services.ProjectService {
                         xmlNodeTipAdjustmentCoordinates.Attributes.Append(GetXmlAttribute(doc, "y", (plate as TipPlate).TipAdjustmentCoordinates.Y));
                         xmlNodeTipAdjustmentCoordinates.Attributes.Append(GetXmlAttribute(doc, "z", (plate as TipPlate).TipAdjustmentCoordinates.Z));
                     }
-                    // Only plates using the Piro0_6 labeling strategy store a plate-wide label
-                    // size here; Piro1_0 plates store label size per position further down
+                    // Only plates using the PlateLabeling strategy store a plate-wide label
+                    // size here; PositionLabeling plates store label size per position further down
                     // instead.
                     if (plate.PlateLabelingStrategy == PlateLabelingStrategy.PlateLabeling) {
                         xmlNodePlateDefinition.Attributes.Append(GetXmlAttribute(doc, "labelSize", plate.PlateLabelingInfo.LabelSize));
@@ -176,7 +176,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService {
                             xmlNodePlateDefinitionPosition.Attributes.Append(GetXmlAttribute(doc, "areaWidth", position.FunctionalAreaLocationInfo.Width.ToString(_enCulture)));
                             xmlNodePlateDefinitionPosition.Attributes.Append(GetXmlAttribute(doc, "areaHeight", position.FunctionalAreaLocationInfo.Height.ToString(_enCulture)));
                         }
-                        // Per-position labeling data is read only for Piro1_0 plates, so
+                        // Per-position labeling data is read only for PositionLabeling plates, so
                         // PositionLabelingInfo is used only under that strategy.
                         if (plate.PlateLabelingStrategy == PlateLabelingStrategy.PositionLabeling) {
                             xmlNodePlateDefinitionPosition.Attributes.Append(GetXmlAttribute(doc, "offsetX", position.PositionLabelingInfo.Offset.X));

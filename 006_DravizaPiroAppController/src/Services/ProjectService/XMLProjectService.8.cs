@@ -192,7 +192,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService
                 int x = int.Parse(arrestorNode.Attributes["x"].Value);
                 int y = int.Parse(arrestorNode.Attributes["y"].Value);
                 ArrestorType type;
-                // Any arrestor type other than exactly "ReferencePoint" becomes a plain Arrestor.
+                // Any arrestor type other than exactly "ReferencePoint" becomes a SnapPoint.
                 if (arrestorNode.Attributes["type"].Value.ToString().Equals("ReferencePoint"))
                 {
                     type = ArrestorType.ReferencePoint;
@@ -203,7 +203,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService
                 }
                 plateToCreate.CreateArrestor(x, y, type);
             }
-            // Only the SingleLabels strategy reads row and column labels. The labeling info is
+            // Only the PlateLabeling strategy reads row and column labels. The labeling info is
             // sized from the counts of Row and Column nodes, and the offsets passed are zero.
             if (plateLabelingStrategy == PlateLabelingStrategy.PlateLabeling)
             {
@@ -268,7 +268,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService
                 createdPosition.InternalId = internalId;
                 createdPosition.DisplayCoordinate = displayCoordinate;
 
-                // With SinglePositionLabels, every position must carry offsetX, offsetY and
+                // With PositionLabeling, every position must carry offsetX, offsetY and
                 // labelSize; showLabel defaults to true when absent.
                 if (plateToCreate.PlateLabelingStrategy == PlateLabelingStrategy.PositionLabeling)
                 {
@@ -707,7 +707,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService
             foreach (XmlNode node in arrestorsNode.ChildNodes)
             {
                 ArrestorType type;
-                // Any arrestor type other than exactly "ReferencePoint" becomes a plain Arrestor.
+                // Any arrestor type other than exactly "ReferencePoint" becomes a SnapPoint.
                 if (node.Attributes["type"].Value.ToString().Equals("ReferencePoint"))
                 {
                     type = ArrestorType.ReferencePoint;

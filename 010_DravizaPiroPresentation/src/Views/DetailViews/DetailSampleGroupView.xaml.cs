@@ -10,8 +10,7 @@ using Draviza.Piro.ViewModels.Views;
 namespace Draviza.Piro.Presentation.Views.DetailViews
 {
     /// <summary>
-    /// The selected sample group (the code-behind of DetailSampleGroupView.g.cs, whose generated
-    /// part the markup compiler now builds from DetailSampleGroupView.xaml).
+    /// The selected sample group (the code-behind of DetailSampleGroupView.xaml).
     /// </summary>
     [Export(typeof(IDetailSampleGroupView))]
     public partial class DetailSampleGroupView : UserControl, IDetailSampleGroupView

@@ -10,8 +10,7 @@ using Draviza.Piro.ViewModels.Views;
 namespace Draviza.Piro.Presentation.Views.ShellWindow
 {
     /// <summary>
-    /// The navigation tree (the code-behind of NavigationView.g.cs, whose generated part the markup
-    /// compiler now builds from NavigationView.xaml).
+    /// The navigation tree (the code-behind of NavigationView.xaml).
     /// </summary>
     [Export(typeof(INavigationView))]
     public partial class NavigationView : UserControl, INavigationView
