@@ -7,24 +7,9 @@ namespace Draviza.Piro.AppController.Exceptions
     /// </summary>
     public class PlateNotFoundException : Exception
     {
-        private readonly string _plateGuid;
-        private readonly string _plateDisplayName;
-
         public PlateNotFoundException(string plateGuid, string plateDisplayName)
             : base("Plate '" + plateDisplayName + "' (" + plateGuid + ") was not found.")
         {
-            _plateGuid = plateGuid;
-            _plateDisplayName = plateDisplayName;
-        }
-
-        public string PlateGuid
-        {
-            get { return _plateGuid; }
-        }
-
-        public string PlateDisplayName
-        {
-            get { return _plateDisplayName; }
         }
     }
 }

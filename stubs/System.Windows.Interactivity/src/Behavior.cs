@@ -1,21 +1,9 @@
-// Stands in for System.Windows.Interactivity's Behavior and Behavior<T> (not served): an object attached to one element (its AssociatedObject), told when it is attached and detached.
+// Stands in for System.Windows.Interactivity's Behavior and Behavior<T> (not served): the base of a behaviour of one element (its AssociatedObject), with the hooks for being attached and detached.
 namespace System.Windows.Interactivity
 {
     public abstract class Behavior : Freezable
     {
         protected DependencyObject AssociatedObject { get; private set; }
-
-        public void Attach(DependencyObject dependencyObject)
-        {
-            AssociatedObject = dependencyObject;
-            OnAttached();
-        }
-
-        public void Detach()
-        {
-            OnDetaching();
-            AssociatedObject = null;
-        }
 
         protected virtual void OnAttached()
         {

@@ -35,14 +35,6 @@ namespace System.Waf.Applications.Services
         }
 
         /// <summary>
-        /// The file type chosen in the dialog, or null when the dialog was cancelled.
-        /// </summary>
-        public FileType SelectedFileType
-        {
-            get { return _selectedFileType; }
-        }
-
-        /// <summary>
         /// True when the user chose a file, i.e. both a file name and a file type are set.
         /// </summary>
         public bool IsValid
