@@ -51,6 +51,30 @@ namespace Draviza.Piro.RobotService.Tests
         }
 
         [Fact]
+        public void ARunWithAMissingSample_SkipsItsDispension_AndGoesOnToTheEnd()
+        {
+            // The first sample's well holds nothing: the robot finds no fluid as it aspirates.
+            Simulator.JobStarting = job =>
+            {
+                if (job == Job.AspirateFluid)
+                {
+                    Simulator.JobStarting = null;
+                    Simulator.NextJobError = DeviceErrorCode.LevelsensingNoFluidDetected;
+                }
+            };
+
+            StartRun();
+
+            WaitForRunEnd();
+            Assert.Single(_project.RobotExecutionEvents.OfType<RobotNotificationSkipDispensionEvent>(),
+                e => e.RobotNotificationCode == RobotNotificationCode.SkippedMissingSampleDispension);
+            // The run goes on with the next sample and the mix.
+            Assert.Equal(new[] { "Aspirate Sample 2", "Aspirate Reagent 1", "Aspirate Mix 1", "Aspirate Mix 1" },
+                _project.RobotExecutionEvents.OfType<RobotExecutionEvent>().Select(e => e.TransportCommand).OfType<AspirateFluidTCmd>().Select(Describe));
+            Assert.Empty(_project.RobotExecutionEvents.OfType<RobotExecutionError>());
+        }
+
+        [Fact]
         public void ARunHeldAtAUserConfirmation_GoesOnWhenPausedAndResumed()
         {
             // The run holds at the wait for the user's confirmation while the robot is paused.

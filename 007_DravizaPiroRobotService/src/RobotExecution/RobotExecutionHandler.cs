@@ -1012,11 +1012,9 @@ namespace Draviza.Piro.RobotService.RobotExecution {
 
         private void PlaySound(string soundName) {
             if (!_applicationController.IsContinuousProjectRun) {
-                System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(
-                (DispatcherOperationCallback)delegate {
-                    ApplicationController.PlaySound(soundName);
-                    return true;
-                }, System.Windows.Threading.DispatcherPriority.Normal, new object[] { null });
+                // Invoking the calling thread's own dispatcher runs the call at once on this
+                // thread, so it is called directly (Mono's dispatcher does not run such an Invoke).
+                ApplicationController.PlaySound(soundName);
             }
         }
 
