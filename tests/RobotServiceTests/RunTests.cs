@@ -3,6 +3,8 @@ using Draviza.Piro.AppController;
 using Draviza.Piro.AppController.StatusEvents;
 using Draviza.Piro.Domain;
 using Draviza.Piro.Domain.ExecutedEvents;
+using Draviza.Piro.Domain.FunctionalAreas;
+using Draviza.Piro.Domain.Tests;
 using Draviza.Piro.Domain.TransportCommands;
 using Draviza.Piro.RobotService.DeviceService;
 using Draviza.Piro.RobotService.RobotAPI;
@@ -72,6 +74,31 @@ namespace Draviza.Piro.RobotService.Tests
             Assert.Equal(new[] { "Aspirate Sample 2", "Aspirate Reagent 1", "Aspirate Mix 1", "Aspirate Mix 1" },
                 _project.RobotExecutionEvents.OfType<RobotExecutionEvent>().Select(e => e.TransportCommand).OfType<AspirateFluidTCmd>().Select(Describe));
             Assert.Empty(_project.RobotExecutionEvents.OfType<RobotExecutionError>());
+        }
+
+        [Fact]
+        public void AStorageOfTheSamples_TakesWhatTheLevelSensingFinds()
+        {
+            // A storage of the sample group in B3, B4, as StorageComponentCreateUCmd makes it: no
+            // volume set. Each sample well holds 100 µl over 10 mm.
+            StorageArea storageArea = TestDeck.CreateArea<StorageArea>(_project, _plate, 8, 9);
+            TestDeck.AddComponent(TestDeck.CreateDefinition(storageArea, new StorageDefinition(), "Storage 1"), new StorageComponent(), _samples);
+            storageArea.RearrangePositions(null);
+            foreach (Content sample in _samples.ContentList)
+            {
+                sample.Well.Characteristic.CreateCharacteristicPoint(0, 0);
+                sample.Well.Characteristic.CreateCharacteristicPoint(10000, 100000);
+            }
+
+            StartRun();
+
+            WaitForRunEnd();
+            // What was found, and 8% more, goes into the storage well of each sample.
+            var intoStorage = _project.RobotExecutionEvents.OfType<RobotExecutionEvent>().Select(e => e.TransportCommand)
+                .OfType<DispenseFluidTCmd>().Where(d => d.TargetContent.GetType() == typeof(StorageContent)).ToList();
+            Assert.Equal(_samples.ContentList, intoStorage.Select(d => d.SourceContent));
+            Assert.Equal(_samples.ContentList, intoStorage.Select(d => ((StorageContent)d.TargetContent).SampleContent));
+            Assert.All(intoStorage, d => Assert.Equal(108000, d.Volume));
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Draviza.Piro.Domain;
+using Draviza.Piro.Domain.FunctionalAreas;
 using Draviza.Piro.Domain.TransportCommands;
 
 namespace Draviza.Piro.AppController.Services
@@ -10,7 +11,8 @@ namespace Draviza.Piro.AppController.Services
     /// <summary>
     /// Turns an ordered list of fluid transports into the robot commands that carry them out:
     /// fetch tip, accumulated transports (aspiration, dispensions and the return of the rest),
-    /// mixing, dispose tip, the special wait and reset commands, and a final park.
+    /// transports of unknown volume (a storage's samples), mixing, dispose tip, the special wait
+    /// and reset commands, and a final park.
     /// <para>
     /// Tips: a tip is fetched before the first aspiration and after every dispose. The loaded tip
     /// is used again for the next aspiration only while it is the tip size needed, it has touched
@@ -152,10 +154,19 @@ namespace Draviza.Piro.AppController.Services
 
         private void AddFluidTransport(TransportCommandQueue queue, FluidTransport transport, int transportNumber)
         {
+            // A storage component's volume is not set (0, its sample source's default volume; a
+            // reaction component needs one): the storage takes what is left of each sample, found
+            // by level sensing during the run.
+            bool isVolumeUnknown = transport.GetType() == typeof(StorageComponent) && transport.Volume == 0;
             List<FluidTransportElement> elements = transport.GetTransportElements()
-                .Where(e => e.Volume > 0 && e.SourceContent != null && e.TargetContent != null
+                .Where(e => (e.Volume > 0 || isVolumeUnknown) && e.SourceContent != null && e.TargetContent != null
                             && e.SourceContent.Well != null && e.TargetContent.Well != null)
                 .ToList();
+            if (isVolumeUnknown)
+            {
+                AddUnknownVolumeTransports(queue, transport, elements, transportNumber);
+                return;
+            }
 
             bool isTipChangedForEachDispension = IsTipChangedForEachDispension(transport);
 
@@ -196,6 +207,29 @@ namespace Draviza.Piro.AppController.Services
                         _isTipContaminated = true;
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// One level-sensing transport per source content, with a tip that takes what the target
+        /// well holds.
+        /// </summary>
+        private void AddUnknownVolumeTransports(TransportCommandQueue queue, FluidTransport transport, List<FluidTransportElement> elements,
+            int transportNumber)
+        {
+            foreach (FluidTransportElement element in elements)
+            {
+                Tip tip = FindFeasibleTip(element.TargetContent.Well.TotalCapacity);
+                PrepareTip(queue, transport, element.SourceContent, tip, transportNumber);
+                queue.Enqueue(new PerformUnknownVolumeFluidTransportTCmd(transport)
+                {
+                    SourceContent = element.SourceContent,
+                    TargetContent = element.TargetContent,
+                    Viscosity = element.SourceContent.Viscosity,
+                    FeasibleTip = tip,
+                    TransportNumber = transportNumber
+                });
+                _tipContent = element.SourceContent;
             }
         }
 
