@@ -156,6 +156,11 @@ namespace Draviza.Piro.ViewModels.Tests
             Run(new ReactionComponentAddAppCmd(_controller), null);
             Assert.Same(samples, reaction.Components.Single().Source);
             Assert.Equal(samples.ContentList, reaction.Positions.Select(p => ((ReactionContent)Content(p)).SampleContent));
+            // A second component takes the mix; each added component's source is highlighted, and
+            // no error is shown.
+            Run(new ReactionComponentAddAppCmd(_controller), null);
+            Assert.Equal(new ModelBase[] { Content(P(4)) }, _controller.HighlightedItems);
+            Assert.Empty(_errors);
             UndoEach();
         }
 
