@@ -14,6 +14,7 @@ using Draviza.Piro.AppController.Services.BrandingService;
 using Draviza.Piro.AppController.StatusEvents;
 using Draviza.Piro.Domain;
 using Draviza.Piro.Domain.ExecutedEvents;
+using Draviza.Piro.Domain.FunctionalAreas;
 using Draviza.Piro.Domain.Services;
 using Draviza.Piro.Domain.Tests;
 using Draviza.Piro.Domain.TransportCommands;
@@ -182,6 +183,24 @@ namespace Draviza.Piro.ViewModels.Tests
             Assert.Equal(250000, _controller.RobotParam.PumpVolume);
             Assert.Equal(RobotState.Idle, _controller.RobotState);
             Assert.Empty(_errors);
+        }
+
+        [Fact]
+        public void RobotStartWizard_AsksForLevelSensing_WhenAStorageTakesWhatIsLeftOfTheSamples()
+        {
+            // A storage of the samples in B3, B4, no volume set (as StorageComponentCreateUCmd makes it).
+            StorageArea storageArea = TestDeck.CreateArea<StorageArea>(_project, _project.Robot.BasePlate.Plates.OfType<FluidPlate>().Single(), 8, 9);
+            TestDeck.AddComponent(TestDeck.CreateDefinition(storageArea, new StorageDefinition(), "Storage 1"), new StorageComponent(),
+                _project.FindFunctionalArea<SampleArea>().PositionGroups.Single() as ITransportSource);
+            storageArea.RearrangePositions(null);
+            var wizard = _container.GetExportedValue<RobotStartWizardViewModel>();
+
+            _controller.ShouldDoLevelsensing = false;
+            wizard.ShowDialog(null);
+            Assert.Contains(wizard.Messages, line => line.Message == "RobotLevelSensingIsNotActiveWarning" && !line.IsCheckboxEnabled);
+            _controller.ShouldDoLevelsensing = true;
+            wizard.ShowDialog(null);
+            Assert.DoesNotContain(wizard.Messages, line => line.Message == "RobotLevelSensingIsNotActiveWarning");
         }
 
         [Fact]
