@@ -57,7 +57,7 @@ namespace Draviza.Piro.ViewModels.Tests
             var tree = _container.GetExportedValue<NavigationViewModel>();
             Diluent diluent = (Diluent)Content(5);
             Assert.Equal(new[] { "Samples: Sample Group 1", "Dilutions: ", "Normalizations: ", "Reactions: Reaction 1", "Standards: Standard 1",
-                "Mixes: " + _mix.DisplayName, "Reagents: " + _reagent.DisplayName, "Diluents: " + diluent.DisplayName, "Storages: Storage 1" }, Describe(tree));
+                "Mixes: " + _mix.DisplayName, "Reagents: " + _reagent.DisplayName, "Diluents: " + diluent.DisplayName, "Storages: Storage 1", "Transports: " }, Describe(tree));
 
             NavigationItemBaseViewModel reagentNode = tree.Items[6].Children.Single();
             reagentNode.IsSelected = true;

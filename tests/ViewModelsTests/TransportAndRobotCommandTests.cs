@@ -61,6 +61,7 @@ namespace Draviza.Piro.ViewModels.Tests
             Compose<ISpecialTransportWaitCommandView>();
             Compose<ISpecialTransportCommandResetReactionContentView>();
             Compose<IDetailTransportsListView>();
+            Compose<INavigationView>();
             Compose<IRobotStartWizardView>();
             Compose<IRobotMovementView>();
             Compose<ICalibrationView>();
@@ -100,6 +101,22 @@ namespace Draviza.Piro.ViewModels.Tests
         private SimulatedRobot Simulator
         {
             get { return (SimulatedRobot)_container.GetExportedValue<IMessagingGatewayRegistry>().GetActiveGateway(); }
+        }
+
+        [Fact]
+        public void ShowingTheTransports_SelectsTheTransportsList_WhosePaneListsThem()
+        {
+            _container.GetExportedValue<MainWindowViewModel>().ShowTransportsCommand.Execute(true);
+
+            Assert.True(_controller.IsShowTransportsChecked);
+            NavigationItemBaseViewModel node = _container.GetExportedValue<NavigationViewModel>().Items.Last();
+            Assert.Equal(new ModelBase[] { node.ModelObject }, _controller.SelectedItems);
+            Assert.IsType<FluidTransportsList>(node.ModelObject);
+            Assert.True(node.IsSelected);
+            var pane = Assert.IsType<DetailTransportsListViewModel>(_container.GetExportedValue<DetailViewModel>().ActiveDetail);
+            WaitUntil(() => pane.TransportsList.Count > 0);
+            Assert.Equal(_project.FluidTransports.OrderBy(transport => transport.Source.SourceName),
+                pane.TransportsList.Select(item => item.Transport).OrderBy(transport => transport.Source.SourceName));
         }
 
         [Fact]
@@ -367,9 +384,11 @@ namespace Draviza.Piro.ViewModels.Tests
         /// </summary>
         private class View : ISpecialTransportCommandAddView, ISpecialTransportWaitCommandView, ISpecialTransportCommandResetReactionContentView,
             IDetailTransportsListView, IRobotStartWizardView, IRobotMovementView, ICalibrationView, ICalibrationEnterServiceCodeView,
-            IEnterPasswordView, IRobotPumpParameterServiceView
+            IEnterPasswordView, IRobotPumpParameterServiceView, INavigationView
         {
             public object DataContext { get; set; }
+
+            public NavigationViewModel ViewModel { get; set; }
 
             public bool IsShown { get; private set; }
 

@@ -18,13 +18,16 @@ namespace Draviza.Piro.ViewModels.ViewModels
     /// The navigation tree: one node per kind of the project's definitions (its name is the key the
     /// view translates), holding one node per definition in the order of its area. The tree follows
     /// the project on each data change and when the project is replaced; nodes of definitions that
-    /// stay keep their state (expanded, selected).
+    /// stay keep their state (expanded, selected). The last node, Transports, stands for the
+    /// project's transports list: selecting it shows the list's pane and, with the transports shown,
+    /// all transports on the deck.
     /// </summary>
     [Export, PartCreationPolicy(CreationPolicy.Shared)]
     public class NavigationViewModel : ViewModel<INavigationView>
     {
         private readonly IApplicationController _applicationController;
         private readonly ObservableCollection<NavigationItemBaseViewModel> _items = new ObservableCollection<NavigationItemBaseViewModel>();
+        private readonly FluidTransportsList _transportsList = new FluidTransportsList();
         private NavigationItemBaseViewModel _selectedItem;
 
         [ImportingConstructor]
@@ -39,6 +42,7 @@ namespace Draviza.Piro.ViewModels.ViewModels
                 _items.Add(new NavigationItemBaseViewModel(kind, applicationController));
             }
             _items.Insert(4, new NavigationItemStandardAreaViewModel("Standards", applicationController));
+            _items.Add(new NavigationItemBaseViewModel("Transports", applicationController) { ModelObject = _transportsList });
 
             _applicationController.NotifyDataChangedEvent += AppControllerNotifyDataChangedEvent;
             Update();
@@ -47,6 +51,14 @@ namespace Draviza.Piro.ViewModels.ViewModels
         public ObservableCollection<NavigationItemBaseViewModel> Items
         {
             get { return _items; }
+        }
+
+        /// <summary>
+        /// The model object of the Transports node.
+        /// </summary>
+        public FluidTransportsList TransportsList
+        {
+            get { return _transportsList; }
         }
 
         /// <summary>
