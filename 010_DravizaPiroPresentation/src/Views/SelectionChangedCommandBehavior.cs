@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls.Primitives;
@@ -7,9 +8,11 @@ using Draviza.Piro.ViewModels.ViewModels;
 namespace Draviza.Piro.Presentation.Views
 {
     /// <summary>
-    /// Attached to a list (a pane's grid): a change of its selection marks the rows' view models
-    /// selected or not and then runs Command with CommandParameter (the pane's SelectionChangedCommand
-    /// with the pane or list whose rows these are).
+    /// Attached to a list (a pane's grid): a change of its selection that the rows' view models do not
+    /// show yet (the user's) marks them selected or not and then runs Command with CommandParameter
+    /// (the pane's SelectionChangedCommand with the pane or list whose rows these are). The rows show
+    /// their view models' state one way: rows made again for the same state, and changes made while
+    /// the command runs (the pane refilling its rows), run nothing.
     /// </summary>
     public static class SelectionChangedCommandBehavior
     {
@@ -49,27 +52,39 @@ namespace Draviza.Piro.Presentation.Views
             }
         }
 
+        private static bool _isRunning;
+
         private static void SelectorSelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             // A combo box in a cell raises its own SelectionChanged, which bubbles up to the grid.
-            if (e.OriginalSource != sender)
+            if (_isRunning || e.OriginalSource != sender)
             {
                 return;
             }
-            foreach (ViewModelBase item in e.RemovedItems.OfType<ViewModelBase>())
-            {
-                item.IsSelected = false;
-            }
-            foreach (ViewModelBase item in e.AddedItems.OfType<ViewModelBase>())
-            {
-                item.IsSelected = true;
-            }
             var selector = (Selector)sender;
+            List<ViewModelBase> changed = e.AddedItems.OfType<ViewModelBase>().Where(item => !item.IsSelected)
+                .Concat(e.RemovedItems.OfType<ViewModelBase>().Where(item => item.IsSelected && selector.Items.Contains(item))).ToList();
+            if (changed.Count == 0)
+            {
+                return;
+            }
+            foreach (ViewModelBase item in changed)
+            {
+                item.IsSelected = !item.IsSelected;
+            }
             ICommand command = GetCommand(selector);
             object parameter = GetCommandParameter(selector);
             if (command != null && command.CanExecute(parameter))
             {
-                command.Execute(parameter);
+                _isRunning = true;
+                try
+                {
+                    command.Execute(parameter);
+                }
+                finally
+                {
+                    _isRunning = false;
+                }
             }
         }
     }
