@@ -154,7 +154,8 @@ namespace Draviza.Piro.AppController
         }
 
         /// <summary>
-        /// The list of recently used project files, newest first, without repeats.
+        /// The list of recently used project files, newest first, without repeats; an addition is
+        /// announced (ProjectFilePathAffected).
         /// </summary>
         public IEnumerable<string> MostRecentlyUsed
         {
@@ -165,6 +166,7 @@ namespace Draviza.Piro.AppController
         {
             _mostRecentlyUsed.Remove(fileName);
             _mostRecentlyUsed.Insert(0, fileName);
+            NotifyDataChanged(DataChangedEvents.Application, DataChangedHint.ProjectFilePathAffected, new object[] { fileName }, null, this, false);
         }
 
         public void ExecuteUndo()

@@ -41,6 +41,25 @@ namespace Draviza.Piro.ViewModels.Tests
         }
 
         [Fact]
+        public void RecentlyUsedList_ShowsTheProjectJustOpenedOrSaved()
+        {
+            List<string> shown = null;
+            _window.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == string.Empty || e.PropertyName == "MostRecentlyUsed")
+                    shown = _window.MostRecentlyUsed.ToList();
+            };
+            FluidPlate plate;
+            string path = Open(TestDeck.CreateProjectWithPlate(out plate)).ProjectLocation;
+            Assert.Equal(new[] { path }, shown);
+
+            _fileDialog.FileName = Path.Combine(_folder, "Copy.piro");
+            _window.SaveProjectCommand.Execute("SaveAs");
+            Assert.Equal(new[] { _fileDialog.FileName, path }, shown);
+            Assert.Empty(_errors);
+        }
+
+        [Fact]
         public void OptionCheckBox_ChangesTheProjectSetting_AndUndoGivesItBack_AsTheWindowShows()
         {
             Project project = _controller.GetCurrentProject();

@@ -1,8 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Input;
 using Draviza.Piro.Domain;
 using Draviza.Piro.Domain.Services;
@@ -138,6 +138,8 @@ namespace Draviza.Piro.ViewModels.Tests
             _controller.SetSelectedItems(template.Robot.BasePlate.Plates);
             Assert.False(main.DeleteCommand.CanExecute(null));
 
+            var changed = new List<string>();
+            main.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
             // The dialog brings the template's password; Unlock asks for its confirmation.
             defineView.User = dialog =>
             {
@@ -151,6 +153,9 @@ namespace Draviza.Piro.ViewModels.Tests
             Assert.False(template.IsPasswordProtected);
             Assert.True(_controller.HasChanged);
             Assert.True(main.DeleteCommand.CanExecute(null));
+            // The window reads its enabled states (plate gallery, functional areas) again.
+            Assert.True(main.CanUserSelectPlate && main.CanUseFunctionalAreaDropDown);
+            Assert.Contains(string.Empty, changed);
             Assert.Empty(_errors);
         }
 
@@ -195,8 +200,10 @@ namespace Draviza.Piro.ViewModels.Tests
             SampleArea samples = TestDeck.CreateArea<SampleArea>(_project, _plate, 0, 1);
             Content[] contents = samples.ContentList.ToArray();
             var undo = new UndoApplicationCommand(_controller);
-            var deleteKey = (ICommand)Activator.CreateInstance(typeof(DeleteButtonAppCmd).Assembly
-                .GetType("Draviza.Piro.ViewModels.ApplicationCommands.DeleteKeyAppCmd"), _controller);
+            var main = _container.GetExportedValue<MainWindowViewModel>();
+            // The main window's Delete key; with nothing selected it does nothing.
+            ICommand deleteKey = main.DeleteKeyCommand;
+            deleteKey.Execute(null);
             Assert.False(undo.CanExecute(null));
 
             _controller.SetSelectedItems(new ModelBase[] { contents[0] });
@@ -208,7 +215,7 @@ namespace Draviza.Piro.ViewModels.Tests
             Assert.Equal(contents, samples.ContentList);
 
             _controller.SetSelectedItems(contents);
-            _container.GetExportedValue<MainWindowViewModel>().DeleteCommand.Execute(null);
+            main.DeleteCommand.Execute(null);
             Assert.Null(_project.FindFunctionalArea<SampleArea>());
             undo.Execute(null);
             Assert.Equal(contents, _project.FindFunctionalArea<SampleArea>().ContentList);

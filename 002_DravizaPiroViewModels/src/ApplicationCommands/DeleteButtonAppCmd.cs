@@ -39,6 +39,9 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
         {
             try
             {
+                // The Delete key with nothing that may go does nothing.
+                if ("deleteKey".Equals(parameter) && !CanExecute(parameter))
+                    return;
                 CheckCanExecute(parameter);
                 var deletion = new CUndoableCommandCollection();
                 var deleted = new List<ModelBase>();

@@ -67,6 +67,7 @@ namespace Draviza.Piro.ViewModels.ViewModels
             CopyCommand = new ApplicationCommands.Clipboard.CopyToClipboardAppCmd(applicationController);
             PasteCommand = new ApplicationCommands.Clipboard.PasteFromClipboardAppCmd(applicationController, clipboard);
             DeleteCommand = new DeleteButtonAppCmd(applicationController);
+            DeleteKeyCommand = new DeleteKeyAppCmd(applicationController);
             ShowTransportsCommand = new ShowTransportsApplicationCommand(applicationController);
 
             // The ribbon's and the application menu's commands; the dialogs open with the main
@@ -120,10 +121,19 @@ namespace Draviza.Piro.ViewModels.ViewModels
             ContinuousProjectRunStartCommand = new ContinuousProjectRunStartRobotAppCmd(this, applicationController);
             ContinuousProjectRunPauseCommand = new ContinuousProjectRunPauseRobotAppCmd(applicationController);
 
-            // A replaced project or changed settings (also by undo) are read again by the window.
+            // A replaced project or changed settings (also by undo) are read again by the window, and
+            // so is the recently used list when a project file is added to it.
             applicationController.NotifyDataChangedEvent += (sender, e) =>
             {
                 if (e.Hint == DataChangedHint.ModelReplaced || e.Hint == DataChangedHint.ProjectSettingsUpdated)
+                    RaiseAllPropertiesChanged();
+                else if (e.Hint == DataChangedHint.ProjectFilePathAffected)
+                    RaisePropertyChanged("MostRecentlyUsed");
+            };
+            // An unlocked template may be edited: the window reads its enabled states again.
+            applicationController.NotifyStatusEvent += (sender, e) =>
+            {
+                if (e.StatusNotification == AppController.StatusEvents.StatusNotification.PasswordProtectedTemplateRemoved)
                     RaiseAllPropertiesChanged();
             };
         }
@@ -154,6 +164,8 @@ namespace Draviza.Piro.ViewModels.ViewModels
         public ICommand PasteCommand { get; private set; }
 
         public ICommand DeleteCommand { get; private set; }
+
+        public ICommand DeleteKeyCommand { get; private set; }
 
         public ICommand ShowTransportsCommand { get; private set; }
 
