@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
@@ -69,8 +70,15 @@ namespace Draviza.Piro.ViewModels.Tests
             // With nothing selected the standards' node is not: a click on it then selects their area.
             _controller.ActionDeselectAllItems(null);
             Assert.False(tree.Items[4].IsSelected);
+            var announced = new List<string>();
+            tree.PropertyChanged += (sender, e) => announced.Add(e.PropertyName);
             tree.Items[4].IsSelected = true;
             Assert.Equal(new ModelBase[] { _standard.ContentArea }, _controller.SelectedItems);
+            // The tree's menu follows each selection: the Standards node's, then a tip rack's on the deck.
+            Assert.Contains("ContextMenuViewModels", announced);
+            announced.Clear();
+            _controller.ActionSelectItem(_project.Robot.BasePlate.Plates.OfType<TipPlate>().Single(), false, null);
+            Assert.Contains("ContextMenuViewModels", announced);
 
             CUndoManager.GetInstance().Execute(new DilutionDefinitionCreateFormCopyUCmd(_controller, _samples, P(8)));
             Assert.Equal("Dilutions: " + _project.FindFunctionalArea<DilutionArea>().PositionGroups.Single().DisplayName, Describe(tree)[1]);

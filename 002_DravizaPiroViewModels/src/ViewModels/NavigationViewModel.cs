@@ -77,7 +77,7 @@ namespace Draviza.Piro.ViewModels.ViewModels
         /// <summary>
         /// The context menu of the one item the controller has selected (a node selects its model
         /// object there), as the item's tree node context gives it; none for several items or an item
-        /// without a context.
+        /// without a context. It is announced again on each selection.
         /// </summary>
         public ObservableCollection<TreeNodeContextMenuViewModel> ContextMenuViewModels
         {
@@ -105,6 +105,10 @@ namespace Draviza.Piro.ViewModels.ViewModels
                     (e.EventName == DataChangedEvents.Application && e.Hint == DataChangedHint.ModelReplaced))
                 {
                     Update();
+                }
+                else if (e.EventName == DataChangedEvents.ModelObjectSelected)
+                {
+                    RaisePropertyChanged("ContextMenuViewModels");
                 }
             }
             catch (Exception exc)
