@@ -67,6 +67,7 @@ namespace Draviza.Piro.ViewModels.ViewModels
             DilutionAddPositionToDefinitionCommand = new DilutionAddPositionToSelectedDefinitionAppCmd(applicationController);
             DilutionRemovePositionCommand = new DilutionDefinitionRemovePositionAppCmd(applicationController);
             StorageAddPositionToDefinitionAppCmd = new StorageAddPositionToDefinitionAppCmd(applicationController);
+            ChangeRemoveTipRackCommand = new ChangeRemoveTipRackApplicationCommand(applicationController);
         }
 
         /// <summary>
@@ -162,5 +163,6 @@ namespace Draviza.Piro.ViewModels.ViewModels
         public ICommand DilutionAddPositionToDefinitionCommand { get; private set; }
         public ICommand DilutionRemovePositionCommand { get; private set; }
         public ICommand StorageAddPositionToDefinitionAppCmd { get; private set; }
+        public ICommand ChangeRemoveTipRackCommand { get; private set; }
     }
 }

@@ -90,6 +90,11 @@ namespace Draviza.Piro.ViewModels.ViewModels.WrapperViewModels
                 outViewModels.Add(null);
 
                 outViewModels.Add(addPlateGroupViewModel);
+                // A selected tip rack is changed for one of the library's tip racks (as the plates to add).
+                if (ListCompareTools.ContainsOnly(_selectedItems, typeof(TipPlate)))
+                {
+                    outViewModels.Add(GetViewModel("ChangeTipRack", new Uri("pack://application:,,,/" + BrandingService.Branding.AssemblyName + ";component/Images/plates.png"), GetPlateViewModelsForPlateCategory(PlateCategory.TipRacks, _platesViewModel.ChangeRemoveTipRackCommand), 16, 16, _platesViewModel.ChangeRemoveTipRackCommand, null));
+                }
 
                 outViewModels.Add(null);
 
@@ -232,6 +237,10 @@ namespace Draviza.Piro.ViewModels.ViewModels.WrapperViewModels
 
                 outViewModels.Add(GetViewModel("AddPositionToDilution", new Uri("pack://application:,,,/" + BrandingService.Branding.AssemblyName + ";component/Images/Folder-Add-icon_16x16.png"), GetExistingDilutionDefinitions(), 16, 16, _platesViewModel.DilutionAddPositionFirstLevelCommand, null));
                 outViewModels.Add(GetViewModel("RemovePositionFromDilution", new Uri("pack://application:,,,/" + BrandingService.Branding.AssemblyName + ";component/Images/Folder-Delete-icon_16x16.png"), null, 16, 16, _platesViewModel.DilutionRemovePositionCommand, null));
+
+                outViewModels.Add(null);
+
+                outViewModels.Add(GetViewModel("AddPositionToStorage", new Uri("pack://application:,,,/" + BrandingService.Branding.AssemblyName + ";component/Images/Folder-Add-icon_16x16.png"), GetExistingStorageDefinitions(), 16, 16, null, null));
 
                 return outViewModels.AsReadOnly();
             }
