@@ -2,9 +2,12 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Draviza.Common.UndoManager;
+using Draviza.Common.Utils;
 using Draviza.Piro.AppController.UndoManagerCommands;
+using Draviza.Piro.AppController.UndoManagerCommands.Dilutions;
 using Draviza.Piro.AppController.UndoManagerCommands.FunctionalAreas;
 using Draviza.Piro.AppController.UndoManagerCommands.Mixes;
+using Draviza.Piro.AppController.UndoManagerCommands.Normalization;
 using Draviza.Piro.AppController.UndoManagerCommands.Reactions;
 using Draviza.Piro.AppController.UndoManagerCommands.Storages;
 using Draviza.Piro.Domain;
@@ -134,7 +137,9 @@ namespace Draviza.Piro.AppController
 
         /// <summary>
         /// Adds the sources dropped on a position to what the position holds: a mix, a fixed
-        /// reaction or a storage; on a storage area's free position a new storage is made.
+        /// reaction or a storage; on a dilution or normalization area a new dilution or
+        /// normalization of the sources (a sample group alone as the group) is made from the
+        /// position on; on a storage area's free position a new storage is made.
         /// </summary>
         public void ActionAddItemsToTargetItem(ReadOnlyCollection<ModelBase> sources, Position target)
         {
@@ -153,6 +158,16 @@ namespace Draviza.Piro.AppController
             else if (group is StorageDefinition)
             {
                 command = new StorageAddSourcesFromGuiUCmd((StorageDefinition)group, sources, this);
+            }
+            else if (area is DilutionArea)
+            {
+                command = sources.ContainsOnly(typeof(SampleGroup)) ? new DilutionDefinitionCreateFormCopyUCmd(this, (SampleGroup)sources[0], target)
+                    : new DilutionDefinitionCreateFormCopyUCmd(this, sources, target);
+            }
+            else if (area is NormalizationArea)
+            {
+                command = sources.ContainsOnly(typeof(SampleGroup)) ? new NormalizationDefinitionCreateFormCopyUCmd(this, (SampleGroup)sources[0], target)
+                    : new NormalizationDefinitionCreateFormCopyUCmd(this, sources, target);
             }
             else
             {

@@ -190,6 +190,20 @@ namespace Draviza.Piro.AppController.Tests
         }
 
         [Fact]
+        public void SourcesDroppedOnADilutionOrNormalizationArea_GiveADilutionOrNormalizationOfThem()
+        {
+            // Handed to the controller as drops on a position of the area: the group onto C1, its samples onto E1.
+            _project.CreateFunctionalArea<DilutionArea>().AddPosition(Row(2, 1)[0]);
+            _applicationController.ActionAddItemsToTargetItem(new List<ModelBase> { _sampleGroup }.AsReadOnly(), Row(2, 1)[0]);
+            Assert.Same(_sampleGroup, ((DilutionDefinition)_project.FindFunctionalArea<DilutionArea>().PositionGroups.Single()).SampleGroup);
+
+            _project.CreateFunctionalArea<NormalizationArea>().AddPosition(Row(4, 1)[0]);
+            _applicationController.ActionAddItemsToTargetItem(_samplePositions.Cast<ModelBase>().ToList().AsReadOnly(), Row(4, 1)[0]);
+            var normalization = (NormalizationDefinition)_project.FindFunctionalArea<NormalizationArea>().PositionGroups.Single();
+            Assert.Equal(Content(_samplePositions), normalization.Positions.Select(p => ((NormalizationContent)Content(p)).Sample));
+        }
+
+        [Fact]
         public void StoragesCreatedOnPositionsInTheTreeAndByDragAndDrop_FedAndEnlarged_EachUndone()
         {
             // A storage on G1..G6 (its area's; a storage holds the positions of its samples), fed
