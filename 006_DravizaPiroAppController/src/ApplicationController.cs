@@ -556,10 +556,6 @@ namespace Draviza.Piro.AppController
                 switch (_robotState)
                 {
                     case RobotState.Unplanned:
-                    case RobotState.NotStarted:
-                    case RobotState.Inactive:
-                    case RobotState.Ready:
-                    case RobotState.Idle:
                     case RobotState.Closed:
                         return true;
                     default:
@@ -572,7 +568,14 @@ namespace Draviza.Piro.AppController
 
         public bool IsShowingRobotStartPopUp { get; set; }
 
-        public bool ShouldDoLevelsensing { get; set; }
+        /// <summary>
+        /// The current project's level sensing option (the ribbon's level sensing).
+        /// </summary>
+        public bool ShouldDoLevelsensing
+        {
+            get { return _currentProject.ShouldUseLevelsensingForDefinedWells; }
+            set { _currentProject.ShouldUseLevelsensingForDefinedWells = value; }
+        }
 
         public bool IsContinuousWarningSoundEnabled { get; set; }
 

@@ -8,17 +8,10 @@ namespace Draviza.Piro.AppController
     public enum RobotState
     {
         Unplanned,
-        NotStarted,
-        Inactive,
-        Ready,
-        Idle,
         Idling,
         Closed,
-        ProjectExecute,
-        RobotRun,
         Running,
         Processing,
-        PipettingInProgress,
         RunningUV,
         Pause,
         Pausing,
@@ -30,6 +23,14 @@ namespace Draviza.Piro.AppController
         UserError,
         HwSet,
         SetupModeHw,
-        SetupModeSw
+        SetupModeSw,
+        // The names the first commit gives the same state: one value each.
+        NotStarted = Unplanned,
+        Inactive = Unplanned,
+        Ready = Unplanned,
+        Idle = Unplanned,
+        RobotRun = Running,
+        ProjectExecute = Running,
+        PipettingInProgress = Running
     }
 }

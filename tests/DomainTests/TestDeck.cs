@@ -103,14 +103,7 @@ namespace Draviza.Piro.Domain.Tests
         {
             plate = CreateFluidPlate(2, 6);
             project.Robot.BasePlate.AddPlate(plate, project.Robot.BasePlate.Arrestors[0]);
-            var tipRack = new TipPlate(plate.Boundaries);
-            tipRack.CreateArrestor(0, 0, ArrestorType.ReferencePoint);
-            tipRack.CreateArrestor(118500, 0, ArrestorType.SnapPoint);
-            for (int i = 0; i < 8; i++)
-            {
-                tipRack.CreatePosition(14000 + i * 9000, 11000, new Tip(180000, 200000, 1, 1));
-            }
-            project.Robot.BasePlate.AddPlate(tipRack, project.Robot.BasePlate.Arrestors[2]);
+            project.Robot.BasePlate.AddPlate(CreateTipRack(plate), project.Robot.BasePlate.Arrestors[2]);
 
             // SampleGroupAddCommand.
             SampleArea sampleArea = CreateArea<SampleArea>(project, plate, 0, 1);
@@ -135,6 +128,21 @@ namespace Draviza.Piro.Domain.Tests
             mixComponent.Volume = 15000;
             mix.CountMixingAtEnd = 3;
             return reaction;
+        }
+
+        /// <summary>
+        /// A rack of eight tips of 200 µl, numbered from 1, of the plate's size.
+        /// </summary>
+        public static TipPlate CreateTipRack(Plate plate)
+        {
+            var tipRack = new TipPlate(plate.Boundaries);
+            tipRack.CreateArrestor(0, 0, ArrestorType.ReferencePoint);
+            tipRack.CreateArrestor(118500, 0, ArrestorType.SnapPoint);
+            for (int i = 0; i < 8; i++)
+            {
+                tipRack.CreatePosition(14000 + i * 9000, 11000, new Tip(180000, 200000, 1, 1)).InternalId = i + 1;
+            }
+            return tipRack;
         }
 
         private static List<Coordinates> Corners(int width, int height)

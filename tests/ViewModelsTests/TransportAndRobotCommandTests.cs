@@ -206,19 +206,92 @@ namespace Draviza.Piro.ViewModels.Tests
         [Fact]
         public void RobotStartWizard_AsksForLevelSensing_WhenAStorageTakesWhatIsLeftOfTheSamples()
         {
-            // A storage of the samples in B3, B4, no volume set (as StorageComponentCreateUCmd makes it).
+            // A storage of the samples in B3, B4, no volume set (as StorageComponentCreateUCmd makes it);
+            // samples with IDs and a mix of predefined volume: the project has no messages.
             StorageArea storageArea = TestDeck.CreateArea<StorageArea>(_project, _project.Robot.BasePlate.Plates.OfType<FluidPlate>().Single(), 8, 9);
             TestDeck.AddComponent(TestDeck.CreateDefinition(storageArea, new StorageDefinition(), "Storage 1"), new StorageComponent(),
                 _project.FindFunctionalArea<SampleArea>().PositionGroups.Single() as ITransportSource);
             storageArea.RearrangePositions(null);
+            foreach (Sample sample in _project.FindFunctionalArea<SampleArea>().ContentList)
+                sample.Id = sample.DisplayName;
+            _project.FindFunctionalArea<MixArea>().ContentList.OfType<Mix>().Single().VolumeDetection = MixVolumeDetection.Predefined;
+            Project project = Open(_project);
             var wizard = _container.GetExportedValue<RobotStartWizardViewModel>();
+            var options = _container.GetExportedValue<MainWindowViewModel>();
 
-            _controller.ShouldDoLevelsensing = false;
+            options.ShouldUseLevelsensingForDefinedWells = false;
             wizard.ShowDialog(null);
             Assert.Contains(wizard.Messages, line => line.Message == "RobotLevelSensingIsNotActiveWarning" && !line.IsCheckboxEnabled);
-            _controller.ShouldDoLevelsensing = true;
+            wizard.CheckAll = true;
+            Assert.False(wizard.StartRobotCommand.CanExecute(wizard.Messages));
+            // The ribbon's option on: the run starts and fills the storage.
+            options.ShouldUseLevelsensingForDefinedWells = true;
             wizard.ShowDialog(null);
             Assert.DoesNotContain(wizard.Messages, line => line.Message == "RobotLevelSensingIsNotActiveWarning");
+            wizard.CheckAll = true;
+            wizard.StartRobotCommand.Execute(wizard.Messages);
+            WaitForRunEnd();
+            Assert.Equal(2, project.RobotExecutionEvents.OfType<RobotExecutionEvent>().Select(e => e.TransportCommand)
+                .OfType<DispenseFluidTCmd>().Count(d => d.TargetContent.GetType() == typeof(StorageContent)));
+        }
+
+        [Fact]
+        public void ContinuousRun_RunsTheTwoProjectsChosen_WaitsAfterAPause_AndStops()
+        {
+            // The project with a second tip rack (below the first), saved as two projects.
+            BasePlate basePlate = _project.Robot.BasePlate;
+            basePlate.CreateArrestor(151500, 200000, ArrestorType.ReferencePoint);
+            basePlate.CreateArrestor(270000, 200000, ArrestorType.SnapPoint);
+            TipPlate secondRack = TestDeck.CreateTipRack(basePlate.Plates.OfType<TipPlate>().Single());
+            secondRack.Guid = Guid.NewGuid();
+            secondRack.CreateTipAdjustmentCoordinates(0, 0, 0);
+            basePlate.AddPlate(secondRack, basePlate.Arrestors[6]);
+            string first = Path.Combine(_folder, "First.piro"), second = Path.Combine(_folder, "Second.piro");
+            _container.GetExportedValue<IProjectService>().SaveProject(_project, first);
+            File.Copy(first, second);
+            var main = _container.GetExportedValue<MainWindowViewModel>();
+            main.ContinuousProjectRunProjectFile1 = first;
+            main.ContinuousProjectRunProjectFile2 = second;
+            main.ContinuousProjectRunSelectedSourceTipRack = main.TipRacks.First();
+            main.ContinuousProjectRunSelectedTargetTipRack = main.TipRacks.Last();
+            bool couldPause = false;
+            Simulator.JobStarting = job =>
+            {
+                if (job == Job.AspirateFluid)
+                {
+                    Simulator.JobStarting = null;
+                    couldPause = main.ContinuousProjectRunPauseCommand.CanExecute(null) && !_controller.IsEnabledForCurrentRobotState;
+                    main.ContinuousProjectRunPauseCommand.Execute(null);
+                }
+            };
+
+            // Paused during the first project, the run waits after it; Start goes on with the second.
+            Assert.True(main.ContinuousProjectRunStartCommand.CanExecute(null));
+            main.ContinuousProjectRunStartCommand.Execute(null);
+            WaitUntil(() => _controller.RobotState == RobotState.Pausing);
+            Assert.True(couldPause);
+            Assert.Equal(first, _controller.GetCurrentProject().ProjectExecutionInfo.BasedOnProjectName);
+            Assert.Equal(5, _controller.GetCurrentProject().RobotExecutionEvents.OfType<RobotExecutionEvent>().Count(e => e.TransportCommand is DispenseFluidTCmd));
+            Simulator.JobStarting = job =>
+            {
+                if (job == Job.AspirateFluid)
+                {
+                    Simulator.JobStarting = null;
+                    main.ContinuousProjectRunStopCommand.Execute(null);
+                }
+            };
+            Assert.True(main.ContinuousProjectRunStartCommand.CanExecute(null));
+            main.ContinuousProjectRunStartCommand.Execute(null);
+
+            // Stop ends the second project's run and the continuous run.
+            WaitUntil(() =>
+            {
+                lock (_notifications) return _notifications.Contains(StatusNotification.RunFinished);
+            });
+            Assert.Equal(second, _controller.GetCurrentProject().ProjectExecutionInfo.BasedOnProjectName);
+            Assert.Single(_controller.GetCurrentProject().RobotExecutionEvents.OfType<RobotExecutionStopEvent>());
+            Assert.False(_controller.IsContinuousProjectRun);
+            Assert.Empty(_errors);
         }
 
         [Fact]
@@ -319,7 +392,7 @@ namespace Draviza.Piro.ViewModels.Tests
         [Fact]
         public void MovementAndCalibration_MoveTheRobotByTheirSteps_AndTheCalibrationOffersTheOffsetsMovedByForSaving()
         {
-            _controller.RobotState = RobotState.Ready;
+            // At a fresh start the robot is at rest: the jog buttons are enabled.
             var movement = _container.GetExportedValue<RobotMovementViewModel>();
             movement.ShowDialog(null);
             Assert.True(movement.MoveOffsetCommand.CanExecute("x+"));

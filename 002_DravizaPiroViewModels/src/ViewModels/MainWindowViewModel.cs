@@ -119,6 +119,16 @@ namespace Draviza.Piro.ViewModels.ViewModels
             });
             ContinuousProjectRunStartCommand = new ContinuousProjectRunStartRobotAppCmd(this, applicationController);
             ContinuousProjectRunPauseCommand = new ContinuousProjectRunPauseRobotAppCmd(applicationController);
+            // The continuous run's stop ends the continuous run (as after its second project), then
+            // stops the robot as the ribbon's stop does.
+            var robotStop = new RobotStopAppCmd(applicationController);
+            ContinuousProjectRunStopCommand = new DelegateCommand(() =>
+            {
+                _continuousProjectRunIndex = 2;
+                LoadNextContinuousProjectAndExecuteIt(false);
+                if (robotStop.CanExecute(null))
+                    robotStop.Execute(null);
+            });
 
             // A replaced project or changed settings (also by undo) are read again by the window.
             applicationController.NotifyDataChangedEvent += (sender, e) =>
@@ -236,6 +246,8 @@ namespace Draviza.Piro.ViewModels.ViewModels
         public ICommand ContinuousProjectRunStartCommand { get; private set; }
 
         public ICommand ContinuousProjectRunPauseCommand { get; private set; }
+
+        public ICommand ContinuousProjectRunStopCommand { get; private set; }
 
         public string ProductName
         {
@@ -474,6 +486,30 @@ namespace Draviza.Piro.ViewModels.ViewModels
         public Project ContinuousProjectRunProject1 { get; set; }
 
         public Project ContinuousProjectRunProject2 { get; set; }
+
+        /// <summary>
+        /// The files of the two projects, chosen from the recently used projects; each is read when chosen.
+        /// </summary>
+        public string ContinuousProjectRunProjectFile1
+        {
+            get { return ContinuousProjectRunProject1 == null ? null : ContinuousProjectRunProject1.ProjectLocation; }
+            set { ContinuousProjectRunProject1 = LoadContinuousProjectRunProject(value); }
+        }
+
+        public string ContinuousProjectRunProjectFile2
+        {
+            get { return ContinuousProjectRunProject2 == null ? null : ContinuousProjectRunProject2.ProjectLocation; }
+            set { ContinuousProjectRunProject2 = LoadContinuousProjectRunProject(value); }
+        }
+
+        private static Project LoadContinuousProjectRunProject(string location)
+        {
+            if (location == null)
+                return null;
+            Project project = ApplicationContext.Context().GetInstance<IProjectService>().LoadProject(location);
+            project.ProjectLocation = location;
+            return project;
+        }
 
         /// <summary>
         /// The tip rack the run takes tips from, and the one the used tips are put back into.

@@ -136,12 +136,10 @@ namespace Draviza.Piro.ViewModels.ViewModels.Robot
             //Check for mandatory use of levelsensing
             if (transporrtList.OfType<PerformUnknownVolumeFluidTransportTCmd>().Any() && !_applicationController.ShouldDoLevelsensing)
             {
-                // Index 1 assumes the list has at least one entry. Insert on an empty list at
-                // index 1 throws, which can happen here if the transport list is non-empty, the
-                // lid check passed and the project has no messages. This message is an error, but
-                // it does not set thereIsAProblemBeforeStart, so the confirmation prompts are
-                // still added.
-                _domainMessages.Insert(1, new ValidationMessage(Notification.RobotLevelSensingIsNotActiveWarning, NotificationType.Error, null, ""));
+                // After the first message, or first where there is none. This message is an
+                // error, but it does not set thereIsAProblemBeforeStart, so the confirmation
+                // prompts are still added.
+                _domainMessages.Insert(Math.Min(1, _domainMessages.Count), new ValidationMessage(Notification.RobotLevelSensingIsNotActiveWarning, NotificationType.Error, null, ""));
             }
 
             //Adding the checks about the pump expiration dates
