@@ -23,6 +23,7 @@ using Draviza.Piro.StandardExportFilters.TextExportFilter;
 using Draviza.Piro.StandardImportFilters.TextImportFilter;
 using Draviza.Piro.ViewModels.Controllers;
 using Draviza.Piro.ViewModels.Tests;
+using Draviza.Piro.ViewModels.ViewModels;
 using Draviza.Piro.ViewModels.Views;
 using Xunit;
 
@@ -94,6 +95,31 @@ namespace Draviza.Piro.Presentation.Tests
         private static IEnumerable<Assembly> Plugins(string folder, string pattern)
         {
             return System.IO.Directory.GetFiles(Path.Combine(Directory, folder), pattern).Select(Assembly.LoadFrom);
+        }
+    }
+
+    /// <summary>
+    /// The plate library beside the program, as a fresh start finds it (no plates folder on the machine).
+    /// </summary>
+    public class PlateLibraryTests : ProgramTestBase
+    {
+        [Fact]
+        public void TheRibbonOffersTheLibrarysPlatesAndVersion_AndEachGoesOnANewProjectsDeck()
+        {
+            var window = _container.GetExportedValue<MainWindowViewModel>();
+            Assert.Equal("1.0", window.PlateRepositoryVersion);
+            // The deck menu's categories (the ribbon's gallery, whose items do not load under Mono, offers every category).
+            List<Plate> plates = new[] { PlateCategory.TipRacks, PlateCategory.StandardPlates, PlateCategory.SpecialPlates }
+                .SelectMany(_container.GetExportedValue<IPlateRepository>().GetFavoritePlatesForCategory).ToList();
+            Assert.Equal(new[] { "Tip rack 96 x 200 µl", "PCR plate 96 x 0.2 ml", "Sample tube rack 24 x 1.5 ml", "Reagent rack 12 x 2 ml", "Waste box" },
+                plates.Select(plate => plate.DisplayName));
+            Project project = _controller.GetCurrentProject();
+            for (int i = 0; i < plates.Count; i++)
+            {
+                _controller.AddPlate(plates[i], project.Robot.BasePlate.GetReferencePoint(i));
+            }
+            Assert.Equal(96, project.FindFunctionalArea<TipArea>().Positions.Count);
+            Assert.Single(project.FindFunctionalArea<WasteArea>().Positions);
         }
     }
 }

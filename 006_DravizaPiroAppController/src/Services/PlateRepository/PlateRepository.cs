@@ -14,11 +14,12 @@ using Draviza.Piro.Domain.Services;
 namespace Draviza.Piro.AppController.Services.PlateRepository
 {
     /// <summary>
-    /// The plate definitions the program knows, read from the repository folder below the common
-    /// application data folder (Branding.RepositoryDir). Every .xml file there whose root element is
+    /// The plate definitions the program knows, read from the library beside the program
+    /// (PlateDefinitions.xml) and the repository folder below the common application data folder
+    /// (Branding.RepositoryDir). Every .xml file there whose root element is
     /// PlateDefinitions holds PlateDefinition elements in the form a project file saves them, and is
-    /// read by the project reader. The root's version attribute is the database version. A missing
-    /// folder means no plates. The files are read on first use.
+    /// read by the project reader. The root's version attribute is the database version. Neither
+    /// there means no plates. The files are read on first use.
     /// </summary>
     [Export(typeof(IPlateRepository))]
     public class PlateRepository : IPlateRepository
@@ -97,11 +98,14 @@ namespace Draviza.Piro.AppController.Services.PlateRepository
             List<string> versions = new List<string>();
 
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Branding.RepositoryDir);
-            if (Directory.Exists(folder))
+            // The library shipped beside the program first, then the repository folder's files.
+            List<string> files = new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PlateDefinitions" + Branding.XmlFileType) }.Where(File.Exists)
+                .Concat(Directory.Exists(folder) ? Directory.GetFiles(folder, "*" + Branding.XmlFileType).OrderBy(f => f, StringComparer.Ordinal) : Enumerable.Empty<string>()).ToList();
+            if (files.Count > 0)
             {
                 XMLProjectService reader = new XMLProjectService();
                 reader.PlateRepository = this;
-                foreach (string file in Directory.GetFiles(folder, "*" + Branding.XmlFileType).OrderBy(f => f, StringComparer.Ordinal))
+                foreach (string file in files)
                 {
                     XmlDocument document = new XmlDocument();
                     document.XmlResolver = null;
