@@ -15,13 +15,16 @@ namespace Draviza.Piro.Presentation.Tests
     /// <summary>
     /// The views of part 010 bind by name: each view's data context is the view model that takes its
     /// view interface (ViewModel&lt;IView&gt;), so a binding path that names no public member of it (or of the
-    /// items a list shows, or of the data context an element sets) shows nothing in the window.
+    /// items a list shows, or of the data context an element sets) shows nothing in the window. A binding
+    /// that is two-way by default (no Mode) must name a member it can set: WPF throws otherwise.
     /// </summary>
     public class BindingPathTests
     {
         // Where an items control's items become the data context: its templates, columns and styles.
         private static readonly string[] ItemProperties = { "ItemTemplate", "ItemContainerStyle", "Columns", "RowStyle", "CellStyle", "RowDetailsTemplate" };
         private static readonly XNamespace Xaml = "http://schemas.microsoft.com/winfx/2006/xaml";
+        // The properties WPF binds two-way by default (and Text on a text or combo box, not a TextBlock).
+        private static readonly string[] TwoWay = { "IsChecked", "SelectedItem", "SelectedValue", "SelectedIndex", "SelectedDate", "Value", "IsExpanded", "IsSelected", "IsOpen", "IsDropDownOpen" };
 
         [Fact]
         public void EveryBindingPathOfTheViews_NamesAPublicMemberOfItsDataContext()
@@ -82,12 +85,17 @@ namespace Draviza.Piro.Presentation.Tests
                 {
                     continue;
                 }
-                Type type = Resolve(context, path, file, element, errors);
+                string property = element.Name.LocalName == "Setter" ? (string)element.Attribute("Property") : attribute.Name.LocalName;
+                bool twoWay = !attribute.Value.Contains("Mode=") && (TwoWay.Contains(property) || property == "Text" && element.Name.LocalName.EndsWith("Box"));
+                Type type = Resolve(context, path, file, element, errors, twoWay);
                 if (attribute.Name.LocalName == "ItemsSource")
                 {
                     itemContext = ItemType(type);
                 }
             }
+            // A container style that sets the item's Header makes that header the item template's data context.
+            string header = element.Elements().Where(child => child.Name.LocalName.EndsWith(".ItemContainerStyle")).Descendants()
+                .Where(setter => (string)setter.Attribute("Property") == "Header").Select(setter => BindingPath(setter.Attribute("Value"))).FirstOrDefault();
             foreach (XElement child in element.Elements())
             {
                 string name = child.Name.LocalName;
@@ -98,7 +106,7 @@ namespace Draviza.Piro.Presentation.Tests
                 }
                 else if (name.Contains(".") && ItemProperties.Contains(name.Substring(name.IndexOf('.') + 1)))
                 {
-                    Check(child, itemContext, file, errors);
+                    Check(child, header != null && name.EndsWith(".ItemTemplate") ? Resolve(itemContext, header, file, element, errors) : itemContext, file, errors);
                 }
                 else
                 {
@@ -143,15 +151,16 @@ namespace Draviza.Piro.Presentation.Tests
         }
 
         /// <summary>The type the path leads to; null where it is not known (an object, an indexer).</summary>
-        private static Type Resolve(Type context, string path, string file, XElement element, List<string> errors)
+        private static Type Resolve(Type context, string path, string file, XElement element, List<string> errors, bool twoWay = false)
         {
+            PropertyInfo property = null;
             foreach (string name in path.Split('.'))
             {
                 if (context == null || context == typeof(object) || name.Contains("[") || name.Contains("("))
                 {
                     return null;
                 }
-                PropertyInfo property = new[] { context }.Concat(context.GetInterfaces())
+                property = new[] { context }.Concat(context.GetInterfaces())
                     .SelectMany(type => type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
                     .FirstOrDefault(candidate => candidate.Name == name);
                 if (property == null)
@@ -161,6 +170,10 @@ namespace Draviza.Piro.Presentation.Tests
                     return null;
                 }
                 context = property.PropertyType;
+            }
+            if (twoWay && property.GetSetMethod() == null)
+            {
+                errors.Add(string.Format("{0}: {1} binds '{2}' two-way, which cannot be set", file, (string)element.Attribute(Xaml + "Name") ?? element.Name.LocalName, path));
             }
             return context;
         }

@@ -104,7 +104,7 @@ namespace Draviza.Piro.Presentation.Tests
     public class PlateLibraryTests : ProgramTestBase
     {
         [Fact]
-        public void TheRibbonOffersTheLibrarysPlatesAndVersion_AndEachGoesOnANewProjectsDeck()
+        public void TheLibraryGivesTheDeckMenusPlatesAndTheRibbonItsVersion_AndEachPlateGoesOnANewProjectsDeck()
         {
             var window = _container.GetExportedValue<MainWindowViewModel>();
             Assert.Equal("1.0", window.PlateRepositoryVersion);

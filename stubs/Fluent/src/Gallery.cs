@@ -1,4 +1,5 @@
 // Stands in for the Fluent ribbon's gallery (not served): InRibbonGallery is a combo box whose items drop down as GalleryItems; its filters are kept as given.
+// A choice raises SelectionChanged twice, as Fluent's gallery does, and is then cleared; unselecting a GalleryItem only takes its highlight.
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -23,10 +24,23 @@ namespace Fluent
         {
             return item is GalleryItem;
         }
+
+        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        {
+            base.OnSelectionChanged(e);
+            if (SelectedItem != null)
+            {
+                RaiseEvent(new SelectionChangedEventArgs(e.RoutedEvent, e.RemovedItems, e.AddedItems));
+                SelectedItem = null;
+            }
+        }
     }
 
     public class GalleryItem : ComboBoxItem
     {
+        protected override void OnUnselected(RoutedEventArgs e)
+        {
+        }
     }
 
     public class GalleryGroupFilter : DependencyObject
