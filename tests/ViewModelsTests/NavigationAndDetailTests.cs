@@ -144,6 +144,20 @@ namespace Draviza.Piro.ViewModels.Tests
         }
 
         [Fact]
+        public void ReactionPane_RequeriesRemoveComponent_WhenAComponentIsSelected_WhichThenEnablesIt()
+        {
+            OpenSetup();
+            var pane = Show<DetailReactionViewModel>(_reaction.ContentList[0]);
+            bool enabled = false;
+            EventHandler requery = (sender, e) => enabled = pane.RemoveComponentCommand.CanExecute(null);
+            pane.RemoveComponentCommand.CanExecuteChanged += requery;
+            pane.ComponentsList[0].IsSelected = true;
+            pane.SelectionChangedCommand.Execute(pane);
+            pane.RemoveComponentCommand.CanExecuteChanged -= requery;
+            Assert.True(enabled);
+        }
+
+        [Fact]
         public void StandardPane_ShowsTheStandardAndItsContents_AndChangesEach_UndoGivesThemBack()
         {
             OpenSetup();

@@ -1,5 +1,5 @@
 // Test support for Mono (no PresentationCore there): the WPF types the tested code reaches, with what
-// a test run needs of them: no key held, no cursor change, no requery, plain colours.
+// a test run needs of them: no key held, no cursor change, a requery raised at once, plain colours.
 using System;
 
 namespace System.Windows
@@ -50,6 +50,11 @@ namespace System.Windows.Input
 
         public static void InvalidateRequerySuggested()
         {
+            EventHandler handler = RequerySuggested;
+            if (handler != null)
+            {
+                handler(null, EventArgs.Empty);
+            }
         }
     }
 }

@@ -1,4 +1,5 @@
-// Stands in for WAF's System.Waf.Applications.DelegateCommand (not served): a command that calls the delegates it is given.
+// Stands in for WAF's System.Waf.Applications.DelegateCommand (not served): a command that calls the delegates it is given;
+// its CanExecuteChanged follows CommandManager.RequerySuggested, so WPF asks CanExecute again on each requery.
 using System.Windows.Input;
 
 namespace System.Waf.Applications
@@ -27,7 +28,11 @@ namespace System.Waf.Applications
             _canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
 
         public bool CanExecute(object parameter)
         {
