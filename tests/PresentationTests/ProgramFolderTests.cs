@@ -104,7 +104,7 @@ namespace Draviza.Piro.Presentation.Tests
     public class PlateLibraryTests : ProgramTestBase
     {
         [Fact]
-        public void TheLibraryGivesTheDeckMenusPlatesAndTheRibbonItsVersion_AndEachPlateGoesOnANewProjectsDeck()
+        public void TheLibraryGivesTheDeckMenusPlatesAndTheRibbonItsVersion_AndEachPlateGoesOnANewProjectsDeck_WhichSavesAndOpens()
         {
             var window = _container.GetExportedValue<MainWindowViewModel>();
             Assert.Equal("1.0", window.PlateRepositoryVersion);
@@ -120,6 +120,7 @@ namespace Draviza.Piro.Presentation.Tests
             }
             Assert.Equal(96, project.FindFunctionalArea<TipArea>().Positions.Count);
             Assert.Single(project.FindFunctionalArea<WasteArea>().Positions);
+            Assert.Equal(5, Open(project).Robot.BasePlate.Plates.Count);
         }
     }
 }

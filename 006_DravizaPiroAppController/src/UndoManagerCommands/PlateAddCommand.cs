@@ -25,11 +25,11 @@ namespace Draviza.Piro.AppController.UndoManagerCommands
             // arrestors), so a clone of it is put on the deck, marked as a regular plate.
             _addedPlate = plate.Clone();
             _addedPlate.IsClone = false;
-            // The copy's wells get ids of their own, as a project file keys its wells by id: two
-            // copies of one plate would share the template's.
-            foreach (Well well in _addedPlate.Positions.Select(position => position.Allocation).OfType<Well>())
+            // The copy's positions and wells get ids of their own, as a project file keys them by id:
+            // two copies of one plate would share the template's (a library plate's positions have none).
+            foreach (ModelBase item in _addedPlate.Positions.Concat<ModelBase>(_addedPlate.Positions.Select(position => position.Allocation).OfType<Well>()))
             {
-                well.ObjectId = Guid.NewGuid();
+                item.ObjectId = Guid.NewGuid();
             }
         }
 

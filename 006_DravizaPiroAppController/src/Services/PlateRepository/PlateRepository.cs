@@ -18,8 +18,8 @@ namespace Draviza.Piro.AppController.Services.PlateRepository
     /// (PlateDefinitions.xml) and the repository folder below the common application data folder
     /// (Branding.RepositoryDir). Every .xml file there whose root element is
     /// PlateDefinitions holds PlateDefinition elements in the form a project file saves them, and is
-    /// read by the project reader. The root's version attribute is the database version. Neither
-    /// there means no plates. The files are read on first use.
+    /// read by the project reader. The root's version attribute is the database version. With
+    /// neither, there are no plates. The files are read on first use.
     /// </summary>
     [Export(typeof(IPlateRepository))]
     public class PlateRepository : IPlateRepository
