@@ -1,5 +1,5 @@
 // Stands in for the Fluent ribbon's gallery (not served): InRibbonGallery is a combo box whose items drop down as GalleryItems; its filters are kept as given.
-// A choice raises SelectionChanged twice, as Fluent's gallery does, and is then cleared; unselecting a GalleryItem only takes its highlight.
+// A choice raises SelectionChanged twice, as the main window's handler expects of Fluent's gallery, and is then cleared; unselecting a GalleryItem only takes its highlight.
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
