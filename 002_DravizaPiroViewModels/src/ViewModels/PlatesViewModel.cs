@@ -63,6 +63,7 @@ namespace Draviza.Piro.ViewModels.ViewModels
             NormalizationAddPositionFirstLevelCommand = new NormalizationAddPositionFirstLevelApplicationCommand(applicationController);
             NormalizationAddPositionToDefinitionCommand = new NormalizationAddPositionToSelectedDefinitionApplicationCommand(applicationController);
             NormalizationRemovePositionCommand = new NormalizationRemovePositionApplicationCommand(applicationController);
+            NormalizationCreateFormCopyCommand = new NormalizationDefinitionCreateFormCopyAppCmd(applicationController);
             DilutionAddPositionFirstLevelCommand = new DilutionAddPositionFirstLevelAppCmd(applicationController);
             DilutionAddPositionToDefinitionCommand = new DilutionAddPositionToSelectedDefinitionAppCmd(applicationController);
             DilutionRemovePositionCommand = new DilutionDefinitionRemovePositionAppCmd(applicationController);
@@ -159,6 +160,7 @@ namespace Draviza.Piro.ViewModels.ViewModels
         public ICommand NormalizationAddPositionFirstLevelCommand { get; private set; }
         public ICommand NormalizationAddPositionToDefinitionCommand { get; private set; }
         public ICommand NormalizationRemovePositionCommand { get; private set; }
+        public ICommand NormalizationCreateFormCopyCommand { get; private set; }
         public ICommand DilutionAddPositionFirstLevelCommand { get; private set; }
         public ICommand DilutionAddPositionToDefinitionCommand { get; private set; }
         public ICommand DilutionRemovePositionCommand { get; private set; }

@@ -230,6 +230,8 @@ namespace Draviza.Piro.ViewModels.ViewModels.WrapperViewModels
 
                 outViewModels.Add(null);
 
+                // The selection copied as a new normalization from the position under the cursor on (e.g. after a drop).
+                outViewModels.Add(GetViewModel("CreateNormalization", new Uri("pack://application:,,,/" + BrandingService.Branding.AssemblyName + ";component/Images/Folder-Add-icon_16x16.png"), null, 16, 16, _platesViewModel.NormalizationCreateFormCopyCommand, null));
                 outViewModels.Add(GetViewModel("AddPositionToNormalization", new Uri("pack://application:,,,/" + BrandingService.Branding.AssemblyName + ";component/Images/Folder-Add-icon_16x16.png"), GetExistingNormalizationDefinitions(), 16, 16, _platesViewModel.NormalizationAddPositionFirstLevelCommand, null));
                 outViewModels.Add(GetViewModel("RemovePositionFromNormalization", new Uri("pack://application:,,,/" + BrandingService.Branding.AssemblyName + ";component/Images/Folder-Delete-icon_16x16.png"), null, 16, 16, _platesViewModel.NormalizationRemovePositionCommand, null));
 
