@@ -18,6 +18,7 @@ using Draviza.Piro.Domain.Services;
 using Draviza.Piro.Reports;
 using Draviza.Piro.Reports.Interfaces;
 using Draviza.Piro.RobotService;
+using Draviza.Piro.RobotService.Gateway.Interface.Messaging;
 using Draviza.Piro.RobotService.RobotAPI.Interface;
 using Draviza.Piro.StandardExportFilters.TextExportFilter;
 using Draviza.Piro.StandardImportFilters.TextImportFilter;
@@ -57,6 +58,9 @@ namespace Draviza.Piro.Presentation.Tests
                 batch.AddExportedValue<IMainWindowView>(new ProgramTestBase.MainWindow());
                 container.Compose(batch);
                 ApplicationContext.Context().CompositionContainer = container;
+                // The simulator App.config names, as ProgramTestBase names it: after a test that opened a
+                // project, Mono's ConfigurationManager gives no app settings.
+                container.GetExportedValue<IMessagingGatewayRegistry>().ActiveGatewayName = "RobotSimulator";
 
                 container.GetExportedValue<UseCaseController>().Initialize();
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Input;
 using Draviza.Common.UndoManager;
+using Draviza.Piro.AppController;
 using Draviza.Piro.AppController.UndoManagerCommands.Dilutions;
 using Draviza.Piro.AppController.UndoManagerCommands.Normalization;
 using Draviza.Piro.Domain;
@@ -205,6 +206,13 @@ namespace Draviza.Piro.ViewModels.Tests
             _controller.SetSelectedItems(new[] { Content(P(1)) });
             Run(new StandardGroupCreateAppCmd(_controller), null);
             Assert.Equal(new[] { P(1) }, area.PositionGroups.OfType<StandardGroup>().Single().Positions);
+            // The entry with the groups below it is on for a selected standard content, but not while the robot runs.
+            var addToGroup = new StandardGroupAddStandardContentsTopLevelAppCmd(_controller);
+            _controller.SetSelectedItems(new[] { Content(P(2)) });
+            Assert.True(addToGroup.CanExecute(null));
+            _controller.RobotState = RobotState.Running;
+            Assert.False(addToGroup.CanExecute(null));
+            _controller.RobotState = RobotState.Unplanned;
 
             Run(new StandardRemoveAppCmd(_controller), standard);
             Assert.Empty(area.PositionGroups);
@@ -219,6 +227,11 @@ namespace Draviza.Piro.ViewModels.Tests
             CUndoManager.GetInstance().Execute(new DilutionDefinitionCreateFormCopyUCmd(_controller, samples, P(8)));
             AddAndRemovePosition(_project.FindFunctionalArea<DilutionArea>().PositionGroups.Single(), new DilutionAddPositionFirstLevelAppCmd(_controller),
                 new DilutionAddPositionToSelectedDefinitionAppCmd(_controller), new DilutionDefinitionRemovePositionAppCmd(_controller));
+            // Not while the robot runs.
+            _controller.SetSelectedItems(new[] { P(10) });
+            _controller.RobotState = RobotState.Running;
+            Assert.False(new DilutionAddPositionFirstLevelAppCmd(_controller).CanExecute(null));
+            _controller.RobotState = RobotState.Unplanned;
         }
 
         [Fact]

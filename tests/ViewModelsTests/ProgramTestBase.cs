@@ -18,6 +18,7 @@ using Draviza.Piro.Reports;
 using Draviza.Piro.RobotService.Gateway.Interface.Messaging;
 using Draviza.Piro.RobotService.RobotExecution;
 using Draviza.Piro.ViewModels.Controllers;
+using Draviza.Piro.ViewModels.ViewModels;
 using Draviza.Piro.ViewModels.Views;
 
 namespace Draviza.Piro.ViewModels.Tests
@@ -57,6 +58,9 @@ namespace Draviza.Piro.ViewModels.Tests
             _container = new CompositionContainer(catalog.Filter(part => !part.ExportDefinitions.Any(
                 export => export.ContractName == AttributedModelServices.GetContractName(typeof(IFileDialogService)))), true);
             ApplicationContext.Context().CompositionContainer = _container;
+            // The editing commands' shared RobotStateToUIBehavior keeps the controller it first finds:
+            // this test's, as the program's is its one controller.
+            typeof(RobotStateToUIBehavior).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             var batch = new CompositionBatch();
             batch.AddExportedValue(_container);
             batch.AddExportedValue<IMainWindowView>(_mainWindow);

@@ -25,6 +25,7 @@ using Draviza.Piro.RobotService.Gateway.Interface.Messaging;
 using Draviza.Piro.RobotService.PathFinder;
 using Draviza.Piro.RobotService.RobotAPI;
 using Draviza.Piro.RobotService.RobotExecution;
+using Draviza.Piro.ViewModels.ApplicationCommands;
 using Draviza.Piro.ViewModels.ApplicationCommands.Robot;
 using Draviza.Piro.ViewModels.ViewModels;
 using Draviza.Piro.ViewModels.ViewModels.ManualTransports;
@@ -291,6 +292,32 @@ namespace Draviza.Piro.ViewModels.Tests
             Assert.Equal(second, _controller.GetCurrentProject().ProjectExecutionInfo.BasedOnProjectName);
             Assert.Single(_controller.GetCurrentProject().RobotExecutionEvents.OfType<RobotExecutionStopEvent>());
             Assert.False(_controller.IsContinuousProjectRun);
+            Assert.Empty(_errors);
+        }
+
+        [Fact]
+        public void CreatingASampleGroupFromTheDeckMenu_IsOffWhileTheRobotRuns_SoTheProjectRunKeepsWhatItHeld()
+        {
+            var create = new SampleGroupCreateAppCmd(_controller);
+            Position[] free = _project.Robot.BasePlate.Plates.OfType<FluidPlate>().Single().Positions.Where(p => p.FunctionalArea == null).Take(2).ToArray();
+            _controller.SetSelectedItems(free);
+            Assert.True(create.CanExecute(null));
+            bool couldCreate = true;
+            Simulator.JobStarting = job =>
+            {
+                Simulator.JobStarting = null;
+                _controller.SetSelectedItems(free);
+                // As the menu does: run when enabled.
+                couldCreate = create.CanExecute(null);
+                if (couldCreate)
+                    create.Execute(null);
+            };
+
+            new RobotStartAppCmd(_controller).Execute(null);
+
+            WaitForRunEnd();
+            Assert.False(couldCreate);
+            Assert.Single(_project.FindFunctionalArea<SampleArea>().PositionGroups);
             Assert.Empty(_errors);
         }
 

@@ -1,13 +1,14 @@
 using System;
 using Draviza.Common.UndoManager;
 using Draviza.Piro.AppController.Interfaces;
+using Draviza.Piro.ViewModels.ViewModels;
 
 namespace Draviza.Piro.ViewModels.ApplicationCommands
 {
     /// <summary>
     /// The base of the commands that run one undoable step made from their parameter or the
-    /// selection; a failure is shown as an error. By default allowed unless the project is
-    /// password protected.
+    /// selection; a failure is shown as an error. By default allowed while editing is
+    /// (RobotStateToUIBehavior: no password protection, no run under way).
     /// </summary>
     public abstract class UndoableAppCmdBase : ApplicationCommandBase
     {
@@ -23,7 +24,7 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
 
         public override bool CanExecute(object parameter)
         {
-            return !_applicationController.GetCurrentProject().IsPasswordProtected;
+            return RobotStateToUIBehavior.Instance.IsEnabled;
         }
 
         public override void Execute(object parameter)

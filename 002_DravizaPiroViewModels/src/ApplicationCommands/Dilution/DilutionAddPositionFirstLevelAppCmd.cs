@@ -1,6 +1,7 @@
 using Draviza.Common.Utils;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.Domain;
+using Draviza.Piro.ViewModels.ViewModels;
 
 namespace Draviza.Piro.ViewModels.ApplicationCommands.Dilution
 {
@@ -26,7 +27,7 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands.Dilution
         {
             Project project = _applicationController.GetCurrentProject();
             DilutionArea dilutionArea = project.FindFunctionalArea<DilutionArea>();
-            return !project.IsPasswordProtected && dilutionArea != null && dilutionArea.PositionGroups.Count > 0
+            return RobotStateToUIBehavior.Instance.IsEnabled && dilutionArea != null && dilutionArea.PositionGroups.Count > 0
                 && _applicationController.SelectedItems.ContainsOnly(typeof(Position));
         }
     }

@@ -1,6 +1,7 @@
 using Draviza.Common.Utils;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.Domain;
+using Draviza.Piro.ViewModels.ViewModels;
 
 namespace Draviza.Piro.ViewModels.ApplicationCommands.Standard
 {
@@ -22,7 +23,7 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands.Standard
         {
             Project project = _applicationController.GetCurrentProject();
             StandardArea area = project.FindFunctionalArea<StandardArea>();
-            return !project.IsPasswordProtected && area != null && area.StandardGroups.Count > 0
+            return RobotStateToUIBehavior.Instance.IsEnabled && area != null && area.StandardGroups.Count > 0
                 && _applicationController.SelectedItems.Count > 0 && _applicationController.SelectedItems.ContainsOnly(typeof(StandardContent));
         }
 
