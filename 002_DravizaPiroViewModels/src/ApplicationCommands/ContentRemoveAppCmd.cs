@@ -20,7 +20,7 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
 
         public override bool CanExecute(object parameter)
         {
-            return parameter is T && base.CanExecute(parameter) && _applicationController.IsEnabledForCurrentRobotState
+            return parameter is T && base.CanExecute(parameter)
                 && _applicationController.GetCurrentProject().FindFluidTransportsForContent((T)parameter, FluidTransportDirection.Outgoing).Count < 1;
         }
 

@@ -18,11 +18,6 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
         {
         }
 
-        public override bool CanExecute(object parameter)
-        {
-            return _applicationController.IsEnabledForCurrentRobotState && base.CanExecute(parameter);
-        }
-
         protected override CUndoableCommand CreateCommand(object parameter)
         {
             List<ModelBase> items = parameter is ModelBase ? new List<ModelBase> { (ModelBase)parameter } : _applicationController.SelectedItems.ToList();
