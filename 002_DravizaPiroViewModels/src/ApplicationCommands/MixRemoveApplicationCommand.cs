@@ -78,21 +78,19 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
         /// </summary>
         public override event EventHandler CanExecuteChanged
         {
-            // Only the first subscriber is remembered and hooked to RequerySuggested; later add
-            // calls are ignored, so only that one handler is ever requeried.
+            // Every subscriber is remembered and hooked to RequerySuggested, so each handler
+            // is requeried.
             add
             {
-                if (_canExecuteChangedEventSubscriber == null)
-                {
-                    System.Windows.Input.CommandManager.RequerySuggested += value;
-                    _canExecuteChangedEventSubscriber = value;
-                }
+                System.Windows.Input.CommandManager.RequerySuggested += value;
+                _canExecuteChangedEventSubscriber += value;
             }
             remove
             {
-                // Removal passes the handler straight to RequerySuggested without clearing the
-                // stored subscriber, so Dispose may unsubscribe it a second time.
+                // Removal unhooks the handler from RequerySuggested and drops it from the
+                // stored subscribers.
                 System.Windows.Input.CommandManager.RequerySuggested -= value;
+                _canExecuteChangedEventSubscriber -= value;
             }
         }
 
@@ -100,9 +98,11 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
         {
             if (_canExecuteChangedEventSubscriber != null)
             {
-                // Unhooks the remembered handler so the static RequerySuggested event no longer
+                // Unhooks each remembered handler so the static RequerySuggested event no longer
                 // holds this command.
-                System.Windows.Input.CommandManager.RequerySuggested -= _canExecuteChangedEventSubscriber;
+                foreach (Delegate subscriber in _canExecuteChangedEventSubscriber.GetInvocationList())
+                    System.Windows.Input.CommandManager.RequerySuggested -= (EventHandler)subscriber;
+                _canExecuteChangedEventSubscriber = null;
             }
 
             base.Dispose();
