@@ -43,7 +43,8 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
             {
                 CUndoableCommand uuCmd = null;
                 // The literal "fromTree" marks a call from the tree view.
-                if (parameter != null && parameter.ToString().Equals("fromTree"))
+                if ((parameter != null && parameter.ToString().Equals("fromTree")) ||
+                    (this._applicationController.SelectedItems.Count == 1 && this._applicationController.SelectedItems[0] is ReactionArea))
                     uuCmd = new ReactionCreateUUCommand(this._applicationController);
                 else if (ListCompareTools.ContainsOnly(this._applicationController.SelectedItems, typeof(Position)))
                 {
@@ -55,8 +56,8 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
                     // With no positions selected nothing is executed.
                     if (poss.Count < 1)
                         return;
-                    // A selection that is neither "fromTree" nor positions only leaves uuCmd null,
-                    // which is still handed to the undo manager.
+                    // A selection that is neither "fromTree", a single reaction area nor positions
+                    // only would leave uuCmd null; CanExecute refuses it.
                     uuCmd = new ReactionCreateStickyCommand(this._applicationController, poss, true);
                 }
 
