@@ -340,7 +340,7 @@ namespace Draviza.Piro.ViewModels.Tests
             new RobotStartAppCmd(_controller).Execute(null);
 
             WaitForRunEnd();
-            Assert.False(couldPause);
+            Assert.True(couldPause);
             Assert.Single(_project.RobotExecutionEvents.OfType<RobotExecutionStopEvent>());
             Assert.InRange(_project.RobotExecutionEvents.OfType<RobotNotificationSkipDispensionEvent>().Count(), 4, 5);
             Assert.Equal(Job.MoveToReference, Simulator.ExecutedJobs.Last());

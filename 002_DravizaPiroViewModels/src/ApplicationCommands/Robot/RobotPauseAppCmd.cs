@@ -65,9 +65,9 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands.Robot
                     return false;
                 }
 
-                // Only the Idle state enables the command, so Execute normally takes the Pause
-                // branch.
-                if (_applicationController.RobotState == RobotState.Idle)
+                // The Idle and ProjectExecute states enable the command.
+                if (_applicationController.RobotState == RobotState.Idle ||
+                    _applicationController.RobotState == RobotState.ProjectExecute)
                 {
                     return true;
                 }
