@@ -160,7 +160,8 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
                         }
                         catch (IOException)
                         {
-                            ShowDiskFullMessage(result);
+                            ShowDiskFullMessage(null);
+                            DeletePartlyWrittenFile(lastFilename);
                             // Throwing rather than returning lets the caller stop the robot run
                             // when no copy was saved.
                             throw new FileSaveAbortedException();
@@ -171,7 +172,7 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
                                 .ShowWarningMessageDialog(_moduleTexts.GetText(ex.Message,
                                                                                ex.Message),
                                                           false);
-                            return;
+                            throw new FileSaveAbortedException();
                         }
                     }
                     else
@@ -359,6 +360,7 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
                     if (result.IsValid && !result.FileName.Equals(""))
                     {
                         string targetFilename = result.FileName;
+                        bool targetWriteStarted = false;
                         try
                         {
                             // Any other extension is replaced, e.g. "plan.txt" becomes "plan" plus
@@ -441,6 +443,10 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
                                         // return without saving template, if wrong password was enterd.
                                         return;
                                     }
+                                    if (skipOverwriteTemplateCtrl)
+                                    {
+                                        project.TemplatePassword = string.Empty;
+                                    }
                                 }
 
                                 // For a different target without a password the user still
@@ -493,6 +499,7 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
                             // Records where the template came from before ProjectLocation is moved
                             // to the new file.
                             project.ProjectExecutionInfo.BasedOnProjectName = project.ProjectLocation;
+                            targetWriteStarted = true;
                             projectService.SaveProject(_applicationController.GetCurrentProject(),
                                                        targetFilename);
                             project.ProjectLocation = targetFilename;
@@ -514,7 +521,11 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
                         }
                         catch (IOException)
                         {
-                            ShowDiskFullMessage(result);
+                            ShowDiskFullMessage(null);
+                            if (targetWriteStarted)
+                            {
+                                DeletePartlyWrittenFile(targetFilename);
+                            }
                         }
                     }
                 }
@@ -644,6 +655,24 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
                 try
                 {
                     File.Delete(result.FileName);
+                }
+                catch (Exception ex)
+                {
+                    _applicationController.ShowErrorMessageDialog(ex.Message, ex);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Deletes the given file if it exists; a failed delete is reported.
+        /// </summary>
+        private void DeletePartlyWrittenFile(string filename)
+        {
+            if (File.Exists(filename))
+            {
+                try
+                {
+                    File.Delete(filename);
                 }
                 catch (Exception ex)
                 {
