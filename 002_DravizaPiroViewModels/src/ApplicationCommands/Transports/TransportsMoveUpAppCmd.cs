@@ -67,10 +67,9 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands.Transports
                 if (!this._applicationController.IsEnabledForCurrentRobotState || !RobotStateToUIBehavior.Instance.IsEnabled)
                     return false;
 
-                // A parameter that is not a collection throws inside the try, so an error dialog
-                // appears and the command reports false.
+                // A parameter that is not a collection makes the command report false.
                 if (!(parameter is System.Collections.IEnumerable))
-                    throw new ArgumentException("Invalid selected transports handed over.");
+                    return false;
 
                 var transports = (from vm in (parameter as System.Collections.IEnumerable).Cast<DetailTransportsListItemViewModel>()
                                   orderby vm.Index
