@@ -57,7 +57,7 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
             // Without a translate transform there is nothing to reset. Otherwise the command is
             // enabled only when the zoom scale differs from 1 or the pan differs from the stored
             // translation coordinates.
-            if (_workspaceFrameworkElement.Renderer.TranslateTransformation == null)
+            if (_workspaceFrameworkElement.Renderer == null || _workspaceFrameworkElement.Renderer.TranslateTransformation == null)
             {
                 return false;
             }
