@@ -51,7 +51,7 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands {
             ZoomInOutMouseWheelLogicExecutor executor
                 = _wfe.GetLogicExecutorForType(
                     typeof (ZoomInOutMouseWheelLogicExecutor)) as ZoomInOutMouseWheelLogicExecutor;
-            return executor.CanZoomIn;
+            return executor != null && executor.CanZoomIn;
         }
 
         /// <summary>

@@ -17,7 +17,9 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands {
         }
 
         public override bool CanExecute(object parameter) {
-            return ((ZoomInOutMouseWheelLogicExecutor)Workspace.GetLogicExecutorForType(typeof(ZoomInOutMouseWheelLogicExecutor))).CanZoomOut;
+            ZoomInOutMouseWheelLogicExecutor executor
+                = Workspace.GetLogicExecutorForType(typeof(ZoomInOutMouseWheelLogicExecutor)) as ZoomInOutMouseWheelLogicExecutor;
+            return executor != null && executor.CanZoomOut;
         }
 
         public override void Execute(object parameter) {
