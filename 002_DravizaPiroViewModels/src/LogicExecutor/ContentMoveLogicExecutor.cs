@@ -36,6 +36,11 @@ namespace Draviza.Piro.ViewModels.LogicExecutor
 		/// </summary>
 		private int _endTranslationInvokeCount;
 
+		/// <summary>
+		/// Number of renderers whose end animation was started; taken before the list is cleared.
+		/// </summary>
+		private int _endTranslationRendererCount;
+
 		private bool _beginTranslationRunning = false;
 
 		/// <summary>
@@ -672,6 +677,7 @@ namespace Draviza.Piro.ViewModels.LogicExecutor
 				this.SetSelectedItemsOpaque();
 
 				this._endTranslationInvokeCount = 0;
+				this._endTranslationRendererCount = this._movableContentRenderers.Count;
 				this._owner.IsInMoveContentState = false;
 
 				// end move the visual movable renderers
@@ -728,11 +734,9 @@ namespace Draviza.Piro.ViewModels.LogicExecutor
 			try
 			{
 				_endTranslationInvokeCount++;
-				// The count is read from the live list, which holds only the renderers started in
-				// CreateVisualMovableContentRenderers (at most five); the list is cleared in
-				// MouseLeftButtonUp, so this count is zero there and the move condition is met
-				// only while the list still holds those renderers.
-				Int32 rendererCount = this._movableContentRenderers.Count;
+				// The count is the number of renderers started in CreateVisualMovableContentRenderers
+				// (at most five), taken before the list is cleared in MouseLeftButtonUp.
+				Int32 rendererCount = this._endTranslationRendererCount;
 
 				e.Renderer.TranslationCompleted -= EndTranslationCompleted;
 				e.Renderer.DisposeRenderer();
@@ -953,6 +957,8 @@ namespace Draviza.Piro.ViewModels.LogicExecutor
 				this.DetachMouseMove();
 
 				this.ClearHighlightedPositionRenderers();
+
+				this._endTranslationRendererCount = this._movableContentRenderers.Count;
 
 				// set the opacity of all actually selected renderers to 1.0 in order to indicate the move of it
 				foreach (Position p in _applicationController.SelectedItemsToPositions)
