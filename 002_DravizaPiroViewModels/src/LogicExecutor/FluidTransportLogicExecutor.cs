@@ -274,12 +274,12 @@ namespace Draviza.Piro.ViewModels.LogicExecutor
             List<ModelBase> validSourceItems =
                _transportValidationService.GetValidSourcesForTarget(modelBaseObject,
                                                                     _applicationController.SelectedItems).ToList();
-            // With no valid source, the cursor shows No over a position and Hand over empty space.
+            // With no valid source, the cursor shows No over a position; otherwise it shows Hand.
             if (validSourceItems.Count < 1 && modelBaseObject != null && Mouse.OverrideCursor != Cursors.No)
             {
                Mouse.OverrideCursor = Cursors.No;
             }
-            else if (validSourceItems.Count < 1 && modelBaseObject == null && Mouse.OverrideCursor != Cursors.Hand)
+            else if ((validSourceItems.Count > 0 || modelBaseObject == null) && Mouse.OverrideCursor != Cursors.Hand)
             {
                Mouse.OverrideCursor = Cursors.Hand;
             }
