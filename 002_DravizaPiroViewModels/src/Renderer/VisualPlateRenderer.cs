@@ -217,6 +217,15 @@ namespace Draviza.Piro.ViewModels.Renderer
 			plateX = ( ( arr.Coordinates.X / this.Renderer.ScalingFactor ) );
 			plateY = ( ( arr.Coordinates.Y / this.Renderer.ScalingFactor ) );
 
+			// Labels are placed from position (0,0); without it, or without its allocation for
+			// relative placement, they are not drawn.
+			Position originPosition = this._plateToRender.GetPositionAt( 0, 0 );
+			if( ( originPosition == null )
+				|| ( ( this._plateToRender.PlateLabelingInfo.PlateLabelingPosition != PlateLabelingPosition.Absolute ) && ( originPosition.Allocation == null ) ) )
+			{
+				return;
+			}
+
 			Coordinates labelHorizontalCoords = this.GetHorizontalCoordinates();
 			Coordinates labelVerticalCoords = this.GetVerticalCoordinates();
 
@@ -598,9 +607,12 @@ namespace Draviza.Piro.ViewModels.Renderer
 
 			this.Renderer.Remove( this._plateToRender );
 			VisualRenderTarget visualRenderTarget = this.Renderer.RenderTarget as VisualRenderTarget;
+			if( this._visual != null )
+			{
 				visualRenderTarget.RemoveVisual( this._visual );
 				this._visual.ObjectRenderer = null;
 				this._visual = null;
+			}
 
 			if( this._labelVisual != null )
 			{
