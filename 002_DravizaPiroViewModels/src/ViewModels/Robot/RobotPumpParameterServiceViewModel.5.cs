@@ -21,7 +21,7 @@ namespace Draviza.Piro.ViewModels.ViewModels.Robot
             int column, string placeHolderToFind,
             string newValue, bool setLeftBorderLine = false)
         {
-            for (int row = 0; row < usedRange.Rows.Count; row++ )
+            for (int row = 1; row <= usedRange.Rows.Count; row++ )
             {
                 dynamic cell = usedRange.Cells[row, column];
                 // Blank cells give a null Value2, so check it before calling ToString.
