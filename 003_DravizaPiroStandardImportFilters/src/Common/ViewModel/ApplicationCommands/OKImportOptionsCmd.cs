@@ -19,7 +19,7 @@ namespace Draviza.Piro.StandardImportFilters.Common.ViewModel.ApplicationCommand
             _parent = parent;
         }
         /// <summary>
-        /// Instances built with this constructor have no parent, so Execute throws at PathChanged.
+        /// Instances built with this constructor have no parent, so Execute skips PathChanged.
         /// </summary>
         public OKImportOptionsCmd(ImportOptionsViewModel viewModel)
         {
@@ -38,7 +38,7 @@ namespace Draviza.Piro.StandardImportFilters.Common.ViewModel.ApplicationCommand
 		 
             // The path must be saved before this call, because each row resolves its file through
             // the registry value written above.
-            _parent.PathChanged();
+            _parent?.PathChanged();
             _viewModel.Close();
         }
 
