@@ -677,6 +677,12 @@ namespace Draviza.Piro.StandardImportFilters.Common.ViewModel
                     // Setting ArrestorInfo looks the plate up again and, when found as a fluid
                     // plate, already runs the import, so the call below repeats it.
                     ArrestorInfo = _currentPlate.ParentArrestor.DisplayCoordinate;
+                    if (!(_currentPlate is FluidPlate))
+                    {
+                        Info = _moduleTexts.GetText("ImportFailure", "Failure");
+                        RaisePropertyChanged("Info");
+                        return;
+                    }
                 }
                 else
                 {
@@ -720,7 +726,11 @@ namespace Draviza.Piro.StandardImportFilters.Common.ViewModel
         public bool IsArrestorReadOnly
         {
             get { return _isArrestorReadOnly; }
-            set { _isArrestorReadOnly = value; }
+            set
+            {
+                _isArrestorReadOnly = value;
+                RaisePropertyChanged("IsArrestorReadOnly");
+            }
         }
 
         public ReadOnlyCollection<SampleImport> SampleImport
