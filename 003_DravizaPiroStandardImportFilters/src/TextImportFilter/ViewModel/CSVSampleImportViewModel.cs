@@ -732,6 +732,7 @@ namespace Draviza.Piro.StandardImportFilters.TextImportFilter.ViewModel
 
             var csvImportReader = _sampleImportFilter.ImportReader as CsvImportReader;
             csvImportReader.Init();
+            SetCSVReaderSeparatorChar(csvImportReader);
             // The reader is forced to return the first line as data here, so its fields can be
             // used as column names whatever the header setting is.
             csvImportReader.HasHeaders = false;
