@@ -89,6 +89,12 @@ namespace LumenWorks.Framework.IO.Csv
             }
         }
 
+        /// <summary>
+        /// What a record with fewer fields than the first gives: an error (the default) or empty
+        /// fields.
+        /// </summary>
+        public MissingFieldAction MissingFieldAction { get; set; }
+
         public bool IsDisposed
         {
             get { return _isDisposed; }
@@ -148,6 +154,9 @@ namespace LumenWorks.Framework.IO.Csv
             }
 
             _currentRecordIndex++;
+
+            while (record.Count < _fieldCount && MissingFieldAction == MissingFieldAction.ReplaceByEmpty)
+                record.Add(string.Empty);
 
             if (record.Count != _fieldCount)
             {

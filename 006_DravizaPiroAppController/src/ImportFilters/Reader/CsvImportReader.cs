@@ -456,6 +456,7 @@ namespace Draviza.Piro.AppController.ImportFilters.Reader
             // Lines starting with '#' are treated as comments and skipped, and field values are
             // kept untrimmed.
             _csvReader = new CsvReader(_textReader, HasHeaders, Delimiter, Quote, Escape, '#', ValueTrimmingOptions.None);
+            _csvReader.MissingFieldAction = MissingFieldAction.ReplaceByEmpty;
             // FieldCount is taken from the first record, and every row read afterwards is cut or
             // padded to this width.
             _columnCount = _csvReader.FieldCount;
