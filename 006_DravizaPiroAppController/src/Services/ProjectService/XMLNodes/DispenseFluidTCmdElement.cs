@@ -70,11 +70,14 @@ namespace Draviza.Piro.AppController.Services.ProjectService.XMLNodes
             attr.InnerText = cmd.TargetContent.ObjectId.ToString();
             Attributes.Append(attr);
 
-            attr = xdoc.CreateAttribute("targetWell");
-            // The target content, target well and source content must be non-null when writing,
-            // otherwise this throws.
-            attr.InnerText = cmd.TargetWell.ObjectId.ToString();
-            Attributes.Append(attr);
+            // The target content and source content must be non-null when writing,
+            // otherwise this throws; the target well is written only when set.
+            if (cmd.TargetWell != null)
+            {
+                attr = xdoc.CreateAttribute("targetWell");
+                attr.InnerText = cmd.TargetWell.ObjectId.ToString();
+                Attributes.Append(attr);
+            }
 
             attr = xdoc.CreateAttribute("sourceContent");
             attr.InnerText = cmd.SourceContent.ObjectId.ToString();
