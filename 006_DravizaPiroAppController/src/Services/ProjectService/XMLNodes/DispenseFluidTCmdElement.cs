@@ -29,9 +29,9 @@ namespace Draviza.Piro.AppController.Services.ProjectService.XMLNodes
         {
             // add specific dialution attributes from DispenseFluidTCmd
             FluidTransportElement = new FluidTransportElement(element.FirstChild, guidToObject);
-            TransportCommand = new DispenseFluidTCmd(FluidTransportElement.FluidTransport);
+            DispenseFluidTCmd dispTcmd = new DispenseFluidTCmd(FluidTransportElement.FluidTransport);
+            TransportCommand = dispTcmd;
 
-            DispenseFluidTCmd dispTcmd = TransportCommand as DispenseFluidTCmd;
             // sourceContent and targetContent must exist in the map, otherwise reading throws;
             // only targetWell may be missing.
             dispTcmd.SourceContent =

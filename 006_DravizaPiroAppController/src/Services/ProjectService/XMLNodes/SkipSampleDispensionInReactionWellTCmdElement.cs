@@ -41,9 +41,12 @@ namespace Draviza.Piro.AppController.Services.ProjectService.XMLNodes
             }
             set
             {
-                // The setter expects a DispenseFluidTCmd. Any other type is wrapped as null.
-                SkipSampleDispensionInReactionWellTCmd cmd = new SkipSampleDispensionInReactionWellTCmd(FluidTransportElement.FluidTransport, value as DispenseFluidTCmd);
-                base.TransportCommand = cmd;
+                // The setter expects a DispenseFluidTCmd or a wrapper around one. Any other type is stored as null.
+                SkipSampleDispensionInReactionWellTCmd cmd = value as SkipSampleDispensionInReactionWellTCmd;
+                if (cmd != null)
+                    base.TransportCommand = cmd.DispenseTCmd;
+                else
+                    base.TransportCommand = value as DispenseFluidTCmd;
             }
         }
     }
