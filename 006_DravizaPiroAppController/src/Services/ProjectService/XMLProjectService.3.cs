@@ -465,12 +465,12 @@ namespace Draviza.Piro.AppController.Services.ProjectService
 
                 /* add child elements at end, after import attributes !*/
                 XmlNode componentsNode = node.SelectSingleNode("MixComponents");
-                // A mix without a MixComponents element ends the whole import with return, not
-                // continue. Mixes after it in the list then get none of their remaining settings,
-                // alternative wells or validation.
+                // A mix without a MixComponents element is skipped here and gets none of its
+                // remaining settings, alternative wells or validation. Mixes after it in the list
+                // are still imported.
                 if (componentsNode == null || componentsNode.ChildNodes == null)
                 {
-                    return;
+                    continue;
                 }
                 //has to be set here, otherwise -> exception at "IsMultiDispensationEnabled = all"
                 mix.CountMixingAtEnd = countMixingAtEnd;
