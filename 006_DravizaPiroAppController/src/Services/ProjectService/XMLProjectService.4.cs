@@ -132,8 +132,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService
                     }
 
 
-                if (storageDefinitionNode.SelectSingleNode("StorageComponents") == null)
-                    return;
+                if (storageDefinitionNode.SelectSingleNode("StorageComponents") != null)
                 foreach (XmlNode productionComponentNode in storageDefinitionNode.SelectSingleNode("StorageComponents"))
                 {
                     Guid objectId = new Guid(productionComponentNode.Attributes["refObjectId"].Value);
@@ -325,8 +324,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService
                     }
 
 
-                if (storageDefinitionNode.SelectSingleNode("ReactionComponents") == null)
-                    return;
+                if (storageDefinitionNode.SelectSingleNode("ReactionComponents") != null)
                 foreach (XmlNode productionComponentNode in storageDefinitionNode.SelectSingleNode("ReactionComponents"))
                 {
                     Guid objectId = new Guid(productionComponentNode.Attributes["refObjectId"].Value);
