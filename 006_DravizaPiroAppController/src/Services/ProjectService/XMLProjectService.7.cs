@@ -116,12 +116,12 @@ namespace Draviza.Piro.AppController.Services.ProjectService {
                     xmlNodePlateDefinition.AppendChild(xmlNodePlateDefinitionArrestors);
                     foreach (Arrestor arrestor in plate.Arrestors) {
                         XmlNode xmlNodePlateDefinitionArrestor = GetXmlNode(doc, "Arrestor");
-                        // Arrestor values are converted with ToString, which uses the current
+                        // Arrestor coordinates are converted with ToString using the English
                         // culture, while other numeric values go through the GetXmlAttribute
                         // overloads directly.
                         xmlNodePlateDefinitionArrestor.Attributes.Append(GetXmlAttribute(doc, "type", arrestor.ArrestorType.ToString()));
-                        xmlNodePlateDefinitionArrestor.Attributes.Append(GetXmlAttribute(doc, "x", arrestor.Coordinates.X.ToString()));
-                        xmlNodePlateDefinitionArrestor.Attributes.Append(GetXmlAttribute(doc, "y", arrestor.Coordinates.Y.ToString()));
+                        xmlNodePlateDefinitionArrestor.Attributes.Append(GetXmlAttribute(doc, "x", arrestor.Coordinates.X.ToString(_enCulture)));
+                        xmlNodePlateDefinitionArrestor.Attributes.Append(GetXmlAttribute(doc, "y", arrestor.Coordinates.Y.ToString(_enCulture)));
                         xmlNodePlateDefinitionArrestors.AppendChild(xmlNodePlateDefinitionArrestor);
                     }
 
