@@ -109,7 +109,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService
                     }
                     if (plateNode.Attributes["canAlterMultidispensingOption"] != null)
                     {
-                        (plateToCreate as FluidPlate).DisableCleanTip = bool.Parse(plateNode.Attributes["canAlterMultidispensingOption"].Value);
+                        (plateToCreate as FluidPlate).CanAlterMultidispensingOption = bool.Parse(plateNode.Attributes["canAlterMultidispensingOption"].Value);
                     }
                     if (plateNode.Attributes["multidispensingHeightOffset"] != null)
                     {
