@@ -388,6 +388,10 @@ namespace Draviza.Piro.AppController.Services.ProjectService
                 fileStream = File.Open(path, FileMode.Open, FileAccess.Write, FileShare.None);
                 fileStream.Close();
             }
+            catch (FileNotFoundException)
+            {
+                return true;
+            }
             catch
             {
                 if (_fileStream != null)
