@@ -227,7 +227,7 @@ namespace Draviza.Piro.AppController.Services.TransportServices
                 {
                 }
                 // Returns a copy, so later rebuilds do not change a list a caller already holds.
-                return new List<TransportCommandBase>(_transportCommands).AsReadOnly();
+                return new List<TransportCommandBase>(_transportCommands ?? Enumerable.Empty<TransportCommandBase>()).AsReadOnly();
 
             }
         }
