@@ -74,7 +74,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Dilutions
             // Name pattern: group name, " - ", definition word, space, number, e.g. "Group A -
             // Dilution 3".
             while (functionalArea.PositionGroups.Where(dilutionBase => dilutionBase.DisplayName == newName).Select(dilutionBase => newName).FirstOrDefault() != null
-                || index > 10000);
+                && index <= 10000);
 
             _createdDefinition.DisplayName = newName;
 

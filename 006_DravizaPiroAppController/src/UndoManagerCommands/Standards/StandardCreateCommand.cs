@@ -64,7 +64,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Standards
             {
                 counter++;
                 newName = _moduleTexts.GetText("Standard", "Standard") + " " + counter;
-            } while (standardArea.PositionGroups.Where(positionGroup => positionGroup.DisplayName == newName).FirstOrDefault() != null || counter > 10000);
+            } while (standardArea.PositionGroups.Where(positionGroup => positionGroup.DisplayName == newName).FirstOrDefault() != null && counter <= 10000);
             _newStandard.DisplayName = newName;
             _newStandard.Diluent = diluent;
             standardArea.AddPositionGroup(_newStandard);

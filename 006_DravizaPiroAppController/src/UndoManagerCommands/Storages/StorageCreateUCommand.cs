@@ -68,7 +68,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Storages
                 // The base name doubles as the text key and as the fallback text, so a missing
                 // translation still yields a usable name.
                 newName = ModuleTexts.GetText(DefinitionBaseName, DefinitionBaseName) + " " + counter.ToString();
-            } while (ContentArea.PositionGroups.Where(positionGroup => positionGroup.DisplayName == newName).FirstOrDefault() != null || counter > 10000);
+            } while (ContentArea.PositionGroups.Where(positionGroup => positionGroup.DisplayName == newName).FirstOrDefault() != null && counter <= 10000);
             NewDefinition.DisplayName = newName;
 
             // Now position the wells according to the values of the current conten area.
