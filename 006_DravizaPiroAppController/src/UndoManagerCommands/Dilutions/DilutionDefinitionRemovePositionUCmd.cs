@@ -189,7 +189,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Dilutions {
 			// into the dilution.
 			_commandCollection.UndoExecute();
 			
-			foreach (Position position in _positionsToRemove) {
+			foreach (Position position in Enumerable.Reverse(_positionsToRemove)) {
 				// don't do automatic sorting, since we restore original state
 				// sorting would modify positions which normally should not be changed
 				int idx = _positionToIndexMapping[position];
