@@ -66,12 +66,12 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.FunctionalAreas
             {
                 if (f is Position)
                 {
-                    if ((f as Position).FunctionalArea != null)
+                    if ((f as Position).FunctionalArea != null && !_positionsToRemoveFromFunctionalArea.Contains(f as Position))
                     {
                         _positionsToRemoveFromFunctionalArea.Add(f as Position);
                         var c = f as Position;
                         // Only well positions get an entry; a non-well position with a removable
-                        // area will make the later dictionary lookup throw.
+                        // area is not swapped for a content in the selection.
                         if (c.Allocation is Well)
                         {
                             _positionInformations.Add(c, new PositionInfo((c.Allocation as Well).Content,c.FunctionalArea));
@@ -83,7 +83,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.FunctionalAreas
                     // A content is resolved to its well's position, so the area is removed from
                     // the whole position and not only from the content.
                     var pos = (f as Content).Well.Position;
-                    if (pos.FunctionalArea != null)
+                    if (pos.FunctionalArea != null && !_positionsToRemoveFromFunctionalArea.Contains(pos))
                     {
                         _positionsToRemoveFromFunctionalArea.Add(pos);
                         _positionInformations.Add(pos, new PositionInfo(f as Content, pos.FunctionalArea));
@@ -95,11 +95,15 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.FunctionalAreas
                     // single positions.
                     foreach (var p in (f as FunctionalArea).Positions)
                     {
+                        if (_positionsToRemoveFromFunctionalArea.Contains(p))
+                        {
+                            continue;
+                        }
                         _positionsToRemoveFromFunctionalArea.Add(p);
                         if (p.Allocation is Well)
                         {
-                            // Dictionary.Add throws if the same position arrives twice, for
-                            // example when it is selected both directly and through its area.
+                            // A position that arrives twice, for example when it is selected
+                            // both directly and through its area, is queued only once above.
                             _positionInformations.Add(p, new PositionInfo((p.Allocation as Well).Content, p.FunctionalArea));
                         }
                     }
@@ -146,7 +150,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.FunctionalAreas
 
             foreach (var position in _positionsToRemoveFromFunctionalArea)
             {
-                if(!_invalidPositions.Contains(position))
+                if(!_invalidPositions.Contains(position) && _positionInformations.ContainsKey(position))
                 {
                     // The removed position is swapped in the selection for its content, so the
                     // selection still points to the same liquid.
@@ -242,7 +246,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.FunctionalAreas
             // Execute did, since the commands above do not do this.
             foreach (var position in _positionsToRemoveFromFunctionalArea)
             {
-                if (!_invalidPositions.Contains(position))
+                if (!_invalidPositions.Contains(position) && _positionInformations.ContainsKey(position))
                 {
                     _applicationController.ReplaceSelectedItem(_positionInformations[position].Content, position);
                 }
