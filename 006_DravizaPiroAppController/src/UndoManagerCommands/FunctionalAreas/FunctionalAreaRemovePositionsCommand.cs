@@ -367,7 +367,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.FunctionalAreas
         }
 
         // Restore positiongroups
-        if (posiToAddBackTo != null && posiToAddBackTo.Allocation is Well && _positionToContentMap != null && _positionToContentMap.ContainsKey(posiToAddBackTo))
+        if (posiToAddBackTo != null && posiToAddBackTo.Allocation is Well && _positionToContentMap != null && _positionToContentMap.ContainsKey(posiToAddBackTo) && _positionToContentMap[posiToAddBackTo] != null)
         {
           posiToSelectAfterUndo.Add(posiToAddBackTo);
           Content cont = (posiToAddBackTo.Allocation as Well).Content;
@@ -498,7 +498,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.FunctionalAreas
 
           // Remove all alternative wells
           Content cont = (positionToRemove.Allocation as Well).Content;
-          if (cont.AlternativeWells.Count > 0)
+          if (cont != null && cont.AlternativeWells.Count > 0)
           {
             List<Well> wellsToIndicate = new List<Well>();
             foreach (Well wAlternativeWell in cont.AlternativeWells)
