@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Draviza.Common.UndoManager;
 using Draviza.Piro.AppController.Interfaces;
 using Draviza.Piro.Domain;
@@ -68,6 +69,13 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Mixes
                 }
             }
 
+            if (possibleSource == null)
+            {
+                // If every source is used or rejected, the first mix source that is neither this
+                // mix nor a cyclic source is used; that may duplicate a source.
+                possibleSource = mixingLayer.MixSources.FirstOrDefault(mixSource => !FluidTransport.CreatesCyclicTransport(mixSource, _mix));
+            }
+
             var comp1 = _mix.CreateComponent();
             if (possibleSource != null)
             {
@@ -75,10 +83,9 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Mixes
             }
             else
             {
-                // If every source is used or rejected, the first mix source is used anyway. That
-                // may duplicate a source, or make this mix or a cyclic source the component's
-                // source.
-                comp1.Source = mixingLayer.MixSources[0];
+                // If no source is left, no component is added.
+                _mix.RemoveComponent(comp1);
+                return;
             }
 
             _newComponent = comp1;
@@ -106,6 +113,9 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Mixes
         /// </summary>
         public override void UndoExecute()
         {
+            if (_newComponent == null)
+                return;
+
             _appController.ClearSelectedTransports();
             _appController.ClearHighlightedItems();
 
@@ -128,6 +138,9 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Mixes
 
         public override void RedoExecute()
         {
+            if (_newComponent == null)
+                return;
+
             _mix.AddComponent(_newComponent);
             _appController.ClearSelectedTransports();
             _appController.AddSelectedTransport(_newComponent);
