@@ -78,11 +78,19 @@ namespace Draviza.Piro.AppController.UndoManagerCommands
         {
             if (_oldPositions.Count > 0)
             {
-                // Undo always swaps back pairwise, even when Execute rebuilt the whole group; e.g.
-                // two old and two new positions map new[0]→old[0] and new[1]→old[1].
-                for (int i = 0; i < _oldPositions.Count; i++)
+                // When Execute rebuilt the whole group, the full previous content is restored;
+                // otherwise the single position is swapped back.
+                if (_oldPositions.Count > 1)
                 {
-                    _positionGroup.ReplacePosition(_newPositions[i], _oldPositions[i]);
+                    _positionGroup.ClearPositions();
+                    _positionGroup.AddPositionRange(_previousPositions);
+                }
+                else
+                {
+                    for (int i = 0; i < _oldPositions.Count; i++)
+                    {
+                        _positionGroup.ReplacePosition(_newPositions[i], _oldPositions[i]);
+                    }
                 }
             }
             else //was added
