@@ -180,7 +180,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Reactions
             if (ShouldNotify)
             {
                 _applicationController.NotifyDataChanged(DataChangedEvents.DataChanged,
-                    DataChangedHint.ReactionRemoved, null, _reactionSources, this, false);
+                    DataChangedHint.ReactionRemoved, null, _createdReaction.GetList(), this, false);
             }
         }
 
