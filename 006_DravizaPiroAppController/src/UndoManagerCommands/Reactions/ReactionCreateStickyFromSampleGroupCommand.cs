@@ -45,6 +45,10 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Reactions
                 if (fluidPlateOfSampleGroupPositions == null)
                 {
                     fluidPlateOfSampleGroupPositions = p.Plate as FluidPlate;
+                    if (fluidPlateOfSampleGroupPositions == null)
+                    {
+                        break;
+                    }
                 }
                 else if (p.Plate != fluidPlateOfSampleGroupPositions)
                 {
