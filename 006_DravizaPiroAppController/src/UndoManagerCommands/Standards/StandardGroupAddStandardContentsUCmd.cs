@@ -89,11 +89,11 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Standards
 
         public override void RedoExecute()
         {
+            _positionsOfStandardContents.Clear();
             foreach (StandardContent content in _standardContentsToAdd)
             {
                 _standardGroup.AddPosition(content.Well.Position);
-                // Positions are appended again on each redo, so after undo and redo the list holds
-                // them twice and undo removes each one twice.
+                // Positions are collected afresh on each redo, so the list holds each one once.
                 _positionsOfStandardContents.Add(content.Well.Position);
             }
             SelectAndDeselectItemCommand selectDeselectCmd = new SelectAndDeselectItemCommand(_applicationController, _standardGroup, false, this);
