@@ -17,6 +17,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Storages
         protected List<Position> Positions;
         protected IApplicationController AppCtrl;
         protected StorageDefinition ExistingDefinition;
+        private List<Position> AddedPositions = new List<Position>();
 
         protected SelectAndDeselectItemCommand SelectCommand;
         protected FunctionalAreaAddPositionsCommand AddPositionsFunctionalAreaCommand;
@@ -59,6 +60,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Storages
                 AddPositionsPositionsToFunctionalAreaCommand.Execute();
             }
 
+            AddedPositions.Clear();
             foreach (Position p in Positions)
             {
                 // The Contains check stops duplicate entries when a position is already in the
@@ -66,6 +68,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Storages
                 if (!(ExistingDefinition.Positions.Contains(p)))
                 {
                     ExistingDefinition.AddPosition(p);
+                    AddedPositions.Add(p);
                 }
             }
 
@@ -93,7 +96,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Storages
         {
             ContentArea area = ContentArea;
 
-            foreach (Position p in Positions)
+            foreach (Position p in AddedPositions)
             {
                 if (ExistingDefinition.Positions.Contains(p))
                 {
