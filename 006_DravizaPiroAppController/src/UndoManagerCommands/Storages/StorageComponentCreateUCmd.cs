@@ -177,10 +177,10 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Storages
                 _appController.ShowWarningMessageDialog(canNotCreateAnotherSamplesMessage, false);
             }
 
-            // The stored update is reversed again, by its UndoExecute, during redo too.
+            // The stored update is applied again, by its RedoExecute, during redo.
             if (_storageUpdateCommand != null)
             {
-                _storageUpdateCommand.UndoExecute();
+                _storageUpdateCommand.RedoExecute();
             }
 
             _appController.ClearSelectedTransports();
