@@ -275,7 +275,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Storages
             if(ShouldNotify)
             {
                 _appController.NotifyDataChanged(DataChangedEvents.DataChanged, StorageDefinition, _sender);
-                _appController.NotifyDataChanged(DataChangedEvents.TransportSelectionChanged, null, _sender);
+                _appController.NotifyDataChanged(DataChangedEvents.TransportSelectionChanged, _componentToSelectAfterRemove, _sender);
             }
         }
     }
