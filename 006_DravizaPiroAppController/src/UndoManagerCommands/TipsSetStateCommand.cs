@@ -28,13 +28,13 @@ namespace Draviza.Piro.AppController.UndoManagerCommands
             _appCtrl = appCtrl;
 
             // Previous states are captured at construction, so undo restores the states as they
-            // were when the command was created, not when it ran. Dictionary.Add throws when a
-            // position is reached twice, for example a position selected together with its plate.
+            // were when the command was created, not when it ran. A position reached twice, for
+            // example a position selected together with its plate, is recorded only once.
             _previousPositionTipState = new Dictionary<Position, TipState>();
             // collect all previous tip states
             foreach (var item in _appCtrl.SelectedItems)
             {
-                if (item is Position && (item as Position).Allocation is Tip)
+                if (item is Position && (item as Position).Allocation is Tip && !_previousPositionTipState.ContainsKey(item as Position))
                 {
                     var tipPos = (item as Position);
                     _previousPositionTipState.Add(tipPos, (tipPos.Allocation as Tip).TipState);
@@ -47,6 +47,8 @@ namespace Draviza.Piro.AppController.UndoManagerCommands
                     {
                         // Every position of a selected tip plate or area must hold a Tip; an empty
                         // allocation throws NullReferenceException here.
+                        if (_previousPositionTipState.ContainsKey(position))
+                            continue;
                         _previousPositionTipState.Add(position, (position.Allocation as Tip).TipState);
                         _selectedTipPositions.Add(position);
                     }
@@ -56,6 +58,8 @@ namespace Draviza.Piro.AppController.UndoManagerCommands
                     var tipArea = (item as TipArea);
                     foreach (Position position in tipArea.Positions)
                     {
+                        if (_previousPositionTipState.ContainsKey(position))
+                            continue;
                         _previousPositionTipState.Add(position, (position.Allocation as Tip).TipState);
                         _selectedTipPositions.Add(position);
                     }
