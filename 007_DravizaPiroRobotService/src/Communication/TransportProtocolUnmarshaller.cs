@@ -202,7 +202,7 @@ namespace Draviza.Piro.RobotService.Communication
                         case DeviceDataType.Tp_int32:
                             tempValue = BitConverter.ToInt32(_protocolBytes, offset); break;
                         case DeviceDataType.Tp_int8:
-                            tempValue = Convert.ToSByte(_protocolBytes[offset]); break;
+                            tempValue = (sbyte)_protocolBytes[offset]; break;
                         case DeviceDataType.Tp_uint16:
                             tempValue = BitConverter.ToUInt16(_protocolBytes, offset); break;
                         case DeviceDataType.Tp_uint32:
