@@ -44,7 +44,11 @@ namespace Draviza.Piro.RobotService.Gateway.Messaging
 
         public byte[] GetLastBlock()
         {
-            return AddHeader(GetBlockForIndex(_blockCount - 1));
+            int runningIndex = _blockIndex;
+            _blockIndex = _blockCount - 1;
+            byte[] returnBytes = AddHeader(GetBlockForIndex(_blockIndex));
+            _blockIndex = runningIndex;
+            return returnBytes;
         }
 
         public byte[] GetNextBlock()
@@ -154,7 +158,7 @@ namespace Draviza.Piro.RobotService.Gateway.Messaging
         {
             get
             {
-                if (_blockBytes.Length != BlockCount)
+                if (_blockBytes.Length != BlockCount || _blockBytes.Any(b => b == null))
                 {
                     return true;
                 }
