@@ -136,7 +136,7 @@ namespace Draviza.Piro.RobotService.RobotExecution {
                     }
                     // The UV program is a single step, so its end counts as a stop.
                     if (CurrentState == RobotExecutionHandlerState.ExecutingUvProgram) {
-                        SwitchState(State.Stopping);
+                        SwitchState(RobotExecutionHandlerState.StoppingUvProgram);
                         NotifyEvent(NotificationEvent.IsStopped);
                     } else {
                         ExecuteRobotTransportCommand();
