@@ -705,6 +705,12 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
                         //max mixing volume is 90% of tip volume
                         vol = instance.LoadedTip.Volume * 90 / 100;
                     }
+                    var pumpVolume = ApplicationContext.Context().CompositionContainer
+                        .GetExportedValue<IApplicationController>().RobotParam.PumpVolume;
+                    if (pumpVolume > 0 && vol > pumpVolume)
+                    {
+                        vol = pumpVolume;
+                    }
                     return vol;
                 }
 
