@@ -417,8 +417,11 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
         void DisposeTimer()
         {
             ApplicationController.NotifyStatusEvent -= AppCtrlOnNotifyStatusEvent;
-            // Assumes InitEvents has set _robotApi; before that it is null.
-            _robotApi.RobotConnectionStateChanged -= RobotApiRobotConnectionStateChanged;
+            // _robotApi stays null until InitEvents has set it.
+            if (_robotApi != null)
+            {
+                _robotApi.RobotConnectionStateChanged -= RobotApiRobotConnectionStateChanged;
+            }
             TimerNotificationArgs eventArgs = new TimerNotificationArgs();
             eventArgs.ReasonAbbr = TimerNotificationArgs.Reason.DisposeTimer;
             ApplicationController.NotifyStatus(StatusNotification.Timer, eventArgs);
