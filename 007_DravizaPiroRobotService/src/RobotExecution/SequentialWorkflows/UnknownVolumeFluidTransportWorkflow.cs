@@ -91,7 +91,8 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
         {
             switch (eventCommand.NotificationEvent.Value)
             {
-                // These flags track what the pump last did and are always set in opposite pairs.
+                // These flags track what the pump last did and are set in opposite pairs, or both
+                // cleared when a new portion starts.
                 // The stop, pause and resume logic read them to tell whether the tip currently
                 // holds liquid.
                 case NotificationEvent.Enum.IsDispensation:
@@ -201,6 +202,8 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
                         // portion just drawn. It is also used to put the portion back into the
                         // count if the run is sent home before dispensing.
                         _volumeToDispense = aspirateFluidTCmd.WorkingVolume;
+                        _isAspirated = false;
+                        _isDispensed = false;
 
                         var aspirationWorkflowData = new AspirationWorkflowData(0, 0);
                         ChildEventQueueProcessor = new AspirationWorkflow();
@@ -492,11 +495,12 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
                 }
             }
 
-            // The portion was drawn but not yet delivered, so it is returned to the outstanding
+            // The portion was started but not yet delivered, so it is returned to the outstanding
             // total. This lets it be drawn again after the tip exchange that follows a resume.
-            if (_isAspirated && !_isDispensed)
+            if (!_isDispensed)
             {
                 _overallTransportVolume = _overallTransportVolume + _volumeToDispense;
+                _volumeToDispense = 0;
             }
 
             // The state is set directly, not through SwitchState. The
