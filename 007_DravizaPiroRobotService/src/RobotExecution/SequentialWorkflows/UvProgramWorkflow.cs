@@ -149,7 +149,9 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
       }
       catch (Exception ex)
       {
-        ParentListener.NotifyEvent(new EventCommand(NotificationEvent.IsError, new RobotErrorNotification(ex)));
+        if (ParentListener != null)
+          ParentListener.NotifyEvent(new EventCommand(NotificationEvent.IsError, new RobotErrorNotification(ex)));
+        StopUvProgram();
         NotifyDispose();
         return;
       }
@@ -194,6 +196,7 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
           ParentListener.NotifyEvent(NotificationEvent.IsError, new RobotErrorNotification(ex));
         else
           NotifyDispose();
+        RobotApi.SetUVLampState(false);
         return;
       }
 
