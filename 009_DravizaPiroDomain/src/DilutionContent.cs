@@ -47,9 +47,11 @@ namespace Draviza.Piro.Domain
         {
             base.CopyTo(target);
             // Here a target of another type is null after the cast, so the assignments below
-            // throw. UseOriginatorSample and DilutionBase are not copied.
+            // throw.
             var newInstance = target as DilutionContent;
             newInstance.Name = this.Name;
+            newInstance.UseOriginatorSample = this.UseOriginatorSample;
+            newInstance.DilutionBase = this.DilutionBase;
             newInstance.SampleVolume = this.SampleVolume;
             newInstance.DiluentVolume = this.DiluentVolume;
             newInstance.Sample = this.Sample;
