@@ -90,8 +90,8 @@ namespace Draviza.Piro.Domain
         /// <returns></returns>
         public override TransportCommandBase Clone()
         {
-            // IsTipVolumePredefined is not copied by Clone.
-            return new FetchTipTCmd(FluidTransport) { Volume = Volume, HumanReadableVolume = HumanReadableVolume, NeedsOptimization = NeedsOptimization };
+            // IsTipVolumePredefined is copied by Clone.
+            return new FetchTipTCmd(FluidTransport) { Volume = Volume, HumanReadableVolume = HumanReadableVolume, IsTipVolumePredefined = IsTipVolumePredefined, NeedsOptimization = NeedsOptimization };
         }
 
 
