@@ -435,16 +435,16 @@ namespace Draviza.Piro.Domain
                 throw new ArgumentOutOfRangeException("pos", "The position is not an element of this area");
             }
 
-            // When pos is the first entry this returns null instead of the second position.
-            if (pos == this._positions.First())
+            // When pos is the last entry there is no next position, so this returns null.
+            if (pos == this._positions.Last())
             {
                 return null;
             }
 
             try
             {
-                // For the last entry the index equals Count, and the indexer's
-                // ArgumentOutOfRangeException becomes a null result.
+                // An index equal to Count makes the indexer throw
+                // ArgumentOutOfRangeException, which becomes a null result.
                 return this._positions[this._positions.IndexOf(pos) + 1];
             }
             catch (ArgumentOutOfRangeException)
