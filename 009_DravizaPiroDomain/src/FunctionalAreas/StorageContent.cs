@@ -96,8 +96,9 @@ namespace Draviza.Piro.Domain.FunctionalAreas
             {
                 ContentArea through_FunctionalArea = FunctionalArea as ContentArea;
                 StorageDefinition def = null;
-                // The functional area must be a ContentArea and Well must be set. The first
+                // Null unless the functional area is a ContentArea and Well is set. The first
                 // position group containing the well's position wins; null if none does.
+                if (through_FunctionalArea == null || Well == null) return null;
                 foreach (StorageDefinition reactionDef in through_FunctionalArea.PositionGroups)
                 {
                     if (reactionDef.Positions.Contains(Well.Position))
