@@ -54,10 +54,10 @@ namespace Draviza.Piro.Domain
       // through to 0.
       if ((basePlate1 != null) && (basePlate2 != null) && (pos1Arrestor != null) && (pos2Arrestor != null))
       {
-        // Both arrestors are looked up in basePlate1's list. An arrestor not in that list gets
+        // Each arrestor is looked up in its own base plate's list. An arrestor not in that list gets
         // index -1 and sorts first.
         int positionIndexBasePlate1 = basePlate1.Arrestors.IndexOf(pos1Arrestor);
-        int positionIndexBasePlate2 = basePlate1.Arrestors.IndexOf(pos2Arrestor);
+        int positionIndexBasePlate2 = basePlate2.Arrestors.IndexOf(pos2Arrestor);
         if (positionIndexBasePlate1 > positionIndexBasePlate2)
         {
           return 1;
