@@ -60,8 +60,11 @@ namespace Draviza.Piro.Domain
                 base.Volume = value;
                 if (_mix != null)
                 {
-                    IValidator validator = _mix.FunctionalArea.Project.GetValidationEngine().GetValidator<MixComponent>();
-                    validator.ValidateProperty("Volume", value, this);
+                    if (_mix.FunctionalArea != null)
+                    {
+                        IValidator validator = _mix.FunctionalArea.Project.GetValidationEngine().GetValidator<MixComponent>();
+                        validator.ValidateProperty("Volume", value, this);
+                    }
                     _mix.RecalculateVolumes();
                 }
             }
