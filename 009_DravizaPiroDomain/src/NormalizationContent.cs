@@ -92,7 +92,8 @@ namespace Draviza.Piro.Domain
             {
                 // The working volume is at least the definition's minimum usable volume. The dead
                 // volume is added only when the definition asks for it.
-                int workVolume = Math.Max((this.Well.Position.PositionGroups[0] as NormalizationDefinition).MinimumUsableVolume, this.TotalOutgoingVolume);
+                NormalizationDefinition owningDefinition = this.NormalizationDefinition;
+                int workVolume = owningDefinition == null ? this.TotalOutgoingVolume : Math.Max(owningDefinition.MinimumUsableVolume, this.TotalOutgoingVolume);
                 NormalizationDefinition normalizationDefinition = this.DilutionBase as NormalizationDefinition;
                 if (normalizationDefinition != null && normalizationDefinition.ShouldIncludeDeadVolume)
                 {
