@@ -138,6 +138,7 @@ namespace Draviza.Piro.Domain
             NormalizationDefinition cloneND = clone as NormalizationDefinition;
             cloneND.ConcentrationUnits = this.ConcentrationUnits;
             cloneND.NormalizationType = this.NormalizationType;
+            cloneND.TargetConcentration = this.TargetConcentration;
             cloneND.Diluent = this.Diluent;
             cloneND.MinimumSampleVolume = this.MinimumSampleVolume;
             cloneND.MinimumUsableVolume = this.MinimumUsableVolume;
@@ -187,8 +188,8 @@ namespace Draviza.Piro.Domain
                         sample = (samplePosition.Allocation as Well).Content as Sample;
                     }
 
-                    if (sample is DilutionContent
-                        && (sample as DilutionContent).Sample == null)
+                    if (sample == null || (sample is DilutionContent
+                        && (sample as DilutionContent).Sample == null))
                     {
                         currentPosition++;
                         continue;
