@@ -105,7 +105,7 @@ namespace Draviza.Piro.Domain
         /// <returns></returns>
         public override TransportCommandBase Clone()
         {
-            // ShouldMixIfVolumeIsUnknown is not copied, so the clone falls back to true.
+            // ShouldMixIfVolumeIsUnknown is copied along with the other settings.
             // ContentToMix is set before WellToMix, so the explicit well wins.
             return new PerformMixingTCmd(FluidTransport)
             {
@@ -113,7 +113,8 @@ namespace Draviza.Piro.Domain
                 CountMixing = this.CountMixing,
                 ContentToMix = this.ContentToMix,
                 WellToMix = this.WellToMix,
-                Viscosity = this.Viscosity
+                Viscosity = this.Viscosity,
+                ShouldMixIfVolumeIsUnknown = this.ShouldMixIfVolumeIsUnknown
             };
         }
         /// <summary>
