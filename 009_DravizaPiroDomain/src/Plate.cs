@@ -186,10 +186,11 @@ namespace Draviza.Piro.Domain
         /// </summary>
         public void ClearPositions()
         {
-            // Only the position to row/column lookup is emptied here; the grid map and the
-            // regularity flag keep their old values.
+            // Both row/column lookups are emptied and the regularity flag is reset.
             _positions.Clear();
             _positionToRowColumInfo.Clear();
+            _rowColumnToPositionMap.Clear();
+            _isRegularityCalculated = false;
         }
 
 	    /// <summary>
@@ -421,9 +422,8 @@ namespace Draviza.Piro.Domain
                 clone._isClone = true;
                 // The clone needs an identity distinct from the source plate.
                 clone.ObjectId = Guid.NewGuid();
-                // This loop iterates this.Positions, so it gives new ObjectIds to the source
-                // plate's positions, not to the clone's.
-                foreach (var position in this.Positions)
+                // The clone's positions also get identities distinct from the source's.
+                foreach (var position in clone.Positions)
                     position.ObjectId = Guid.NewGuid();
                 return clone;
             }
