@@ -75,14 +75,13 @@ namespace Draviza.Piro.Domain
             // falls through to coordinate ordering.
             if (basePlate1 != null && basePlate2 != null && arrestor1 != null && arrestor2 != null)
             {
-                // Both arrestors are looked up in the first base plate's list, so an arrestor
-                // missing from it gets index -1 and sorts first.
-                if (basePlate1.Arrestors.IndexOf(arrestor1) > basePlate1.Arrestors.IndexOf(arrestor2))
+                // Each arrestor is looked up in its own base plate's list.
+                if (basePlate1.Arrestors.IndexOf(arrestor1) > basePlate2.Arrestors.IndexOf(arrestor2))
                 {
                     return 1;
                 }
 
-                if (basePlate1.Arrestors.IndexOf(arrestor1) < basePlate1.Arrestors.IndexOf(arrestor2))
+                if (basePlate1.Arrestors.IndexOf(arrestor1) < basePlate2.Arrestors.IndexOf(arrestor2))
                 {
                     return -1;
                 }
