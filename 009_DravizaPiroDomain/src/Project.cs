@@ -49,7 +49,7 @@ namespace Draviza.Piro.Domain
       public const int TipVisibleVolume1000ul = 1000000;
       public const int TipVisibleVolume300ul = 300000;
       public const int TipVisibleVolume200ul = 200000;
-      public const int TipVisibleVolume85ul = 50000;
+      public const int TipVisibleVolume85ul = 85000;
       public const int TipVisibleVolume63ul = 63000;
       public const int TipVisibleVolume50ul = 50000;
       public const int TipVisibleVolume20ul = 20000;
@@ -792,16 +792,17 @@ namespace Draviza.Piro.Domain
                   // Only the first content of the target or source decides which plate a transport
                   // belongs to. This assumes every content of one side sits on the same plate. A
                   // null target or source throws here.
-                  if (target.ContentList.Count < 1) continue;
-
-                  Content content = target.ContentList[0];
-                  Position position = content.Well.Position;
-
-                  // With direction Both, a transport whose source and target are on the same plate
-                  // is added twice.
-                  if (position.Plate == plate)
+                  if (target.ContentList.Count >= 1)
                   {
-                     searchedFluidTransports.Add(ft);
+                     Content content = target.ContentList[0];
+                     Position position = content.Well.Position;
+
+                     // With direction Both, a transport whose source and target are on the same plate
+                     // is added twice.
+                     if (position.Plate == plate)
+                     {
+                        searchedFluidTransports.Add(ft);
+                     }
                   }
                }
 
