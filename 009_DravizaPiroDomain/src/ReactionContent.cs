@@ -57,6 +57,7 @@ namespace Draviza.Piro.Domain
                 // Expects an outgoing transport from the sample content to this definition.
                 ReadOnlyCollection<FluidTransport> fluidTransports = FunctionalArea.Project.FindFluidTransportsForContent(SampleContent, FluidTransportDirection.Outgoing);
                 var thisTransport = fluidTransports.Where((ft) =>  ft.Target == Definition).FirstOrDefault();
+                if (thisTransport == null) return 0;
                 double volumeUsed = thisTransport.Volume;
                 double volumeLeft = Definition.Volume - volumeUsed;
                 // When the transport fills the whole definition volume, the sample concentration
