@@ -257,8 +257,8 @@ namespace Draviza.Piro.Domain
         public override void RemoveComponent(StorageComponent componentToRemove)
         {
             base.RemoveComponent(componentToRemove);
-            RecalculateStandards();
             MarkFirstSample();
+            RecalculateStandards();
         }
 
         public override void RemoveAllComponents()
@@ -427,7 +427,7 @@ namespace Draviza.Piro.Domain
                                 if (area.IsAutoArrange)
                                 {
                                     area.Expand(1, targetPos);
-                                    pos = area.GetNextFreePosition(null);
+                                    pos = area.GetNextFreePosition(targetPosition);
                                     if (pos == null)
                                     {
                                         return false;
@@ -438,7 +438,7 @@ namespace Draviza.Piro.Domain
                                     return false;
                                 }
                             }
-                            else if (currentPlate == null)
+                            if (currentPlate == null)
                             {
                                 currentPlate = pos.Plate;
                             }
@@ -503,6 +503,7 @@ namespace Draviza.Piro.Domain
             }
             t.RepeatCount = RepeatCount;
             t.IsSticky = IsSticky;
+            t.ShouldAllowMixDispensationWithoutSamples = ShouldAllowMixDispensationWithoutSamples;
 
             t.IsReplicatesMultidispensingEnabled = IsReplicatesMultidispensingEnabled;
             t.IsComprehensiveMultidispensingEnabled = IsComprehensiveMultidispensingEnabled;
