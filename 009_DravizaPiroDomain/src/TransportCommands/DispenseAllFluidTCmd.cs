@@ -66,9 +66,12 @@ namespace Draviza.Piro.Domain.TransportCommands
             set
             {
                 base.TargetContent = value;
-                // Throws on null, since value.Well is read; any assigned content also overwrites
+                // A null content leaves TargetWell as it is; any assigned content overwrites
                 // TargetWell with its own well.
-                _targetWell = value.Well;
+                if (value != null)
+                {
+                    _targetWell = value.Well;
+                }
             }
 
         }
