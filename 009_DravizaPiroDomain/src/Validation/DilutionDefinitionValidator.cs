@@ -103,8 +103,8 @@ namespace Draviza.Piro.Domain.Validation
 					{
 						var newVolume = Convert.ToInt32(value);
 						var dilutionDefinition = modelObject as DilutionDefinition;
-						// The ratio text is parsed without being checked first, so an invalid
-						// ratio makes this call throw.
+						// A missing or invalid ratio gives no volume result here; the ratio
+						// check reports it.
 						var minimumVolumeNotification = ValidateSampleAndDiluentVolumeMinimum(dilutionDefinition.HumanReadableDilutionRatio, newVolume);
 
 						if (minimumVolumeNotification == 1)
@@ -218,8 +218,17 @@ namespace Draviza.Piro.Domain.Validation
 
 		private static int ValidateSampleAndDiluentVolumeMinimum(string humanReadableDilutionRatio, int totalVolume)
 		{
+			if (humanReadableDilutionRatio == null || !Regex.IsMatch(humanReadableDilutionRatio, "^\\d+:\\d+$"))
+			{
+				return 0;
+			}
 			var ratios = humanReadableDilutionRatio.Split(':');
-			return ValidateSampleAndDiluentVolumeMinimum(Convert.ToInt32(ratios[0]), Convert.ToInt32(ratios[1]), totalVolume);
+			int sampleRatio, diluentRatio;
+			if (!int.TryParse(ratios[0], out sampleRatio) || !int.TryParse(ratios[1], out diluentRatio))
+			{
+				return 0;
+			}
+			return ValidateSampleAndDiluentVolumeMinimum(sampleRatio, diluentRatio, totalVolume);
 		}
 
 		private static int ValidateSampleAndDiluentVolumeMinimum(int sampleRatio, int diluentRatio, int totalVolume)
