@@ -293,9 +293,11 @@ namespace Draviza.Piro.Domain.Validation
 
         private ValidationMessage ValidateVolumePerReaction(object volumeObj)
         {
+            if (volumeObj == null)
+                return new ValidationMessage(Notification.Mix_InvalidVolumePerReaction, NotificationType.Error, _mix, "VolumePerReaction");
+
             int volume = 0;
-            // Unlike the count validators, there is no null check here, so a null volume throws on
-            // ToString.
+            // As in the count validators, a null volume yields a validation message.
             string volumeString = volumeObj.ToString();
             bool isVolumeCorrect = int.TryParse(volumeString, out volume);
 
