@@ -329,7 +329,7 @@ namespace Draviza.Piro.Presentation
 				}
 
 				// Verify what to do with the latest project
-				if (!CheckSaveProject(applicationController).HasValue)
+				if (CheckSaveProject(applicationController) != true)
 				{
 					return true;
 				}
