@@ -84,7 +84,7 @@ namespace Draviza.Piro.Presentation.Views.DetailViews
         {
             try
             {
-                if (!_isManualEditCommit)
+                if (!_isManualEditCommit && e.EditAction == DataGridEditAction.Commit)
                 {
                     _isManualEditCommit = true;
                     var myDataGrid = (DataGrid)sender;

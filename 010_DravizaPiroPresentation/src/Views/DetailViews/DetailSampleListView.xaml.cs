@@ -89,7 +89,7 @@ namespace Draviza.Piro.Presentation.Views.DetailViews
         {
             try
             {
-                if (!this.isManualEditCommit)
+                if (!this.isManualEditCommit && e.EditAction == DataGridEditAction.Commit)
                 {
                     this.isManualEditCommit = true;
                     var grid = (DataGrid)sender;

@@ -102,7 +102,7 @@ namespace Draviza.Piro.Presentation.Views.DetailViews
             {
                 // CommitEdit on the row raises CellEditEnding again for the cell being edited, so
                 // this flag stops that nested call from committing a second time.
-                if (!_isManualEditCommit)
+                if (!_isManualEditCommit && e.EditAction == DataGridEditAction.Commit)
                 {
                     _isManualEditCommit = true;
                     DataGrid grid = (DataGrid)sender;

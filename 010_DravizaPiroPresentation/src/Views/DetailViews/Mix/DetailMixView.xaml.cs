@@ -253,7 +253,7 @@ namespace Draviza.Piro.Presentation.Views.DetailViews.Mix
         {
             try
             {
-                if (!_isManualEditCommit)
+                if (!_isManualEditCommit && e.EditAction == DataGridEditAction.Commit)
                 {
                     _isManualEditCommit = true;
                     DataGrid dataGrid = (DataGrid)sender;
