@@ -58,7 +58,7 @@ namespace Draviza.Piro.Presentation.Views.ProgressBar
         public bool? ShowDialog(object owner)
         {
             Owner = owner as Window;
-            if (Owner.IsVisible)
+            if (Owner == null || Owner.IsVisible)
                 return ShowDialog();
             else
                 return true;
