@@ -109,7 +109,7 @@ namespace Draviza.Piro.Presentation.Views
                     {
                         DataGridCellInfo cellInfo = new DataGridCellInfo(item, dataGrid.Columns[column]);
                         DataGridCell cell = ViewVisualTreeHelper.GetCell(dataGrid, row, cellInfo.Column.DisplayIndex);
-                        System.Windows.Controls.TextBlock target = ViewVisualTreeHelper.GetVisualChild<System.Windows.Controls.TextBlock>(cell);
+                        System.Windows.Controls.TextBlock target = cell == null ? null : ViewVisualTreeHelper.GetVisualChild<System.Windows.Controls.TextBlock>(cell);
 
                         if (target != null && Validation.GetHasError(target))
                         {

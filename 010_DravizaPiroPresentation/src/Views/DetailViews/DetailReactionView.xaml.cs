@@ -215,7 +215,7 @@ namespace Draviza.Piro.Presentation.Views.DetailViews
                             // column's DisplayIndex is used, not its index in Columns.
                             var dgCell = GetCell(grdComponents, row, cellInfo.Column.DisplayIndex);
 
-                            var errorChildTest = GetVisualChild<TextBlock>(dgCell);
+                            var errorChildTest = dgCell == null ? null : GetVisualChild<TextBlock>(dgCell);
                             if (errorChildTest != null)
                             {
                                 if (Validation.GetHasError(errorChildTest))
