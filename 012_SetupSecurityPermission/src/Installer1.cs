@@ -32,7 +32,7 @@ namespace SetupSecurityPermission
             removeFiles.Add(Context.Parameters["removeFile"]);
             SecurityIdentifier everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
             FileSystemAccessRule rule = new FileSystemAccessRule(everyone,
-                        FileSystemRights.FullControl, AccessControlType.Allow);
+                        FileSystemRights.Modify, AccessControlType.Allow);
             if (!String.IsNullOrEmpty(folder) && Directory.Exists(folder))
             {
                 DirectorySecurity ds = Directory.GetAccessControl(folder);

@@ -22,12 +22,12 @@ namespace SetupSecurityPermission.Tests
             }
         }
 
-        private static bool EveryoneHasFullControl(FileSystemSecurity security)
+        private static bool EveryoneMayModify(FileSystemSecurity security)
         {
             var everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
             foreach (FileSystemAccessRule rule in security.GetAccessRules(true, false, typeof(SecurityIdentifier)))
                 if (rule.IdentityReference.Equals(everyone) && rule.AccessControlType == AccessControlType.Allow
-                    && (rule.FileSystemRights & FileSystemRights.FullControl) == FileSystemRights.FullControl)
+                    && (rule.FileSystemRights & FileSystemRights.FullControl) == (FileSystemRights.Modify | FileSystemRights.Synchronize))
                     return true;
             return false;
         }
@@ -49,8 +49,8 @@ namespace SetupSecurityPermission.Tests
                 if (accessRules)
                 {
                     Install(folder, file, old);
-                    Assert.True(EveryoneHasFullControl(Directory.GetAccessControl(folder)));
-                    Assert.True(EveryoneHasFullControl(File.GetAccessControl(file)));
+                    Assert.True(EveryoneMayModify(Directory.GetAccessControl(folder)));
+                    Assert.True(EveryoneMayModify(File.GetAccessControl(file)));
                 }
                 else
                 {
