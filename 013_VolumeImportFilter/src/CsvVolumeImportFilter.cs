@@ -342,6 +342,8 @@ namespace VolumeImportFilter
                                 default:
                                     int partVolumeNano;
 
+                                    try
+                                    {
                                     if (!IsVolumeAbsolute)
                                     {
                                         // The row total comes from the last column, so every
@@ -365,6 +367,12 @@ namespace VolumeImportFilter
                                     else
                                     {
                                         partVolumeNano = ParseVolumeStringToNano(csvReader[i]);
+                                    }
+                                    }
+                                    catch (FormatException)
+                                    {
+                                        result.AddErrorToken("invalidImportFormat");
+                                        return result;
                                     }
 
                                     string sourceIdentifier = fieldHeaders[i];
