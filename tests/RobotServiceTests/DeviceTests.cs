@@ -53,6 +53,22 @@ namespace Draviza.Piro.RobotService.Tests
         }
 
         [Fact]
+        public void AMessageWhoseMiddleBlockIsLost_StillMissesABlock()
+        {
+            RobotRequest request = new RobotRequest { ActionType = ActionType.Job, TransportNumber = 7, DeviceObjectId = Mainboard.Id,
+                ParameterId = (int)Job.MoveToPosition, DeviceDataType = DeviceDataType.Tp_int32 };
+            request.SetParameterValueList(Enumerable.Range(-20, 40).Cast<object>());
+            BlockTransfer sent = new BlockTransfer(TransportProtocolMarshaller.Marshal(request));
+            BlockTransfer received = new BlockTransfer();
+
+            received.AddBlock(sent.GetNextBlock());
+            sent.GetNextBlock();
+            received.AddBlock(sent.GetNextBlock());
+
+            Assert.True(received.IsBlockMissing);
+        }
+
+        [Fact]
         public void RobotCommandCallsReachTheDeviceAndItsAnswersComeBack()
         {
             Assert.True(_robot.IsConnected);
