@@ -1,5 +1,7 @@
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using Draviza.Piro.AppController.StatusEvents;
 using Draviza.Piro.Domain;
 using Draviza.Piro.Domain.ExecutedEvents;
@@ -7,6 +9,7 @@ using Draviza.Piro.Domain.Tests;
 using Draviza.Piro.Domain.TransportCommands;
 using Draviza.Piro.RobotService.DeviceService;
 using Draviza.Piro.RobotService.PathFinder;
+using Draviza.Piro.RobotService.RobotAPI;
 using Draviza.Piro.RobotService.RobotExecution;
 using Draviza.Piro.RobotService.RobotExecution.Interfaces;
 using Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows.Jobs;
@@ -108,6 +111,25 @@ namespace Draviza.Piro.RobotService.Tests
             Assert.False(RobotApi.IsUVLampOn());
             // The start position and nine steps on the timer.
             Assert.True(Simulator.ExecutedJobs.Count(job => job == Job.MoveToPosition) >= 10);
+        }
+
+        [Fact]
+        public void TheUvProgram_WhoseTimedMoveFails_EndsWithTheLampOff()
+        {
+            _project.Robot.UVProgramDuration = 0;
+            int moves = 0;
+            Simulator.JobStarting = job =>
+            {
+                if (job == Job.MoveToPosition && ++moves == 2)
+                    Simulator.NextJobError = DeviceErrorCode.XAxisPositionNotReached;
+            };
+
+            Handler.NotifyEvent(NotificationEvent.IsResumeUvProgram);
+
+            var stopwatch = Stopwatch.StartNew();
+            while ((moves < 2 || RobotApi.IsUVLampOn()) && stopwatch.ElapsedMilliseconds < 10000)
+                Thread.Sleep(20);
+            Assert.False(RobotApi.IsUVLampOn());
         }
 
         [Fact]
