@@ -64,6 +64,23 @@ namespace Draviza.Piro.AppController.Tests
         }
 
         [Fact]
+        public void SavedProjectKeepsTheCleanTipAndMultidispensingOptionsOfItsPlates()
+        {
+            PCRSetup project = CreateFullProject();
+            var plate = (FluidPlate)project.Robot.BasePlate.Plates[0];
+            plate.DisableCleanTip = false;
+            plate.CanAlterMultidispensingOption = true;
+            string file = Path.Combine(_folder, "Project.xml");
+
+            _projectService.SaveProject(project, file);
+            _applicationController.LoadProject(file);
+
+            var opened = (FluidPlate)_applicationController.GetCurrentProject().Robot.BasePlate.Plates[0];
+            Assert.False(opened.DisableCleanTip);
+            Assert.True(opened.CanAlterMultidispensingOption);
+        }
+
+        [Fact]
         public void ZippedProjectWhoseXmlWasChangedIsRefused()
         {
             string file = Path.Combine(_folder, "Project.piro");
