@@ -12,6 +12,7 @@ using Draviza.Piro.Domain.ExecutedEvents;
 using Draviza.Piro.Domain.FunctionalAreas;
 using Draviza.Piro.Domain.Services;
 using Draviza.Piro.Domain.Tests;
+using Draviza.Piro.Domain.TransportCommands;
 using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 
@@ -78,6 +79,27 @@ namespace Draviza.Piro.AppController.Tests
             var opened = (FluidPlate)_applicationController.GetCurrentProject().Robot.BasePlate.Plates[0];
             Assert.False(opened.DisableCleanTip);
             Assert.True(opened.CanAlterMultidispensingOption);
+        }
+
+        [Fact]
+        public void SavedProjectKeepsASkippedDispensionOfItsRunReport()
+        {
+            PCRSetup project = CreateFullProject();
+            var dispension = new DispenseFluidTCmd(project.FluidTransports[0])
+            {
+                SourceContent = project.FindFunctionalArea<SampleArea>().ContentList[0],
+                TargetContent = project.FindFunctionalArea<ReactionArea>().ContentList[0],
+                Volume = 5000
+            };
+            project.RegisterExecutionEvent(new RobotExecutionEvent(new SkipSampleDispensionInReactionWellTCmd(dispension.FluidTransport, dispension)));
+            string file = Path.Combine(_folder, "Project.xml");
+
+            _projectService.SaveProject(project, file);
+            _applicationController.LoadProject(file);
+
+            SkipSampleDispensionInReactionWellTCmd skip = _applicationController.GetCurrentProject().RobotExecutionEvents
+                .OfType<RobotExecutionEvent>().Select(e => e.TransportCommand).OfType<SkipSampleDispensionInReactionWellTCmd>().Single();
+            Assert.Equal(dispension.CommandData, skip.DispenseTCmd.CommandData);
         }
 
         [Fact]
