@@ -195,6 +195,29 @@ namespace Draviza.Piro.ViewModels.Tests
         }
 
         [Fact]
+        public void AnotherProtectedTemplate_OverwrittenWithItsPassword_KeepsNoPasswordOfTheOpenTemplate()
+        {
+            string path = Path.Combine(_folder, "Other.pirot");
+            var projectService = _container.GetExportedValue<IProjectService>();
+            _project.TemplatePassword = "secret";
+            projectService.SaveProject(_project, path);
+            var passwordView = new DialogView<EnterPasswordViewModel>();
+            _container.ComposeExportedValue<IEnterPasswordView>(passwordView);
+            _controller.NewProject();
+            _controller.GetCurrentProject().TemplatePassword = "mine";
+            _fileDialog.FileName = path;
+
+            passwordView.User = dialog =>
+            {
+                dialog.Password = "secret";
+                dialog.OkCommand.Execute(null);
+            };
+            _save.Execute("SaveTemplate");
+            Assert.False(projectService.LoadProject(path).IsPasswordProtected);
+            Assert.Empty(_errors);
+        }
+
+        [Fact]
         public void DeleteKeyAndButton_RemoveTheSelectedSamples_AndUndoBringsThemBack()
         {
             SampleArea samples = TestDeck.CreateArea<SampleArea>(_project, _plate, 0, 1);
