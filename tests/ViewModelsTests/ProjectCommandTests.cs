@@ -218,6 +218,24 @@ namespace Draviza.Piro.ViewModels.Tests
         }
 
         [Fact]
+        public void ATemplateTargetThatCannotBeRead_LeavesTheFileTheUserNamed()
+        {
+            // The name gets the template extension; the template of that name is held open elsewhere.
+            string named = Path.Combine(_folder, "Setup.txt");
+            File.WriteAllText(named, "notes");
+            string path = Path.Combine(_folder, "Setup.pirot");
+            _container.GetExportedValue<IProjectService>().SaveProject(_project, path);
+            _fileDialog.FileName = named;
+
+            using (new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                _save.Execute("SaveTemplate");
+            }
+            Assert.Equal("notes", File.ReadAllText(named));
+            Assert.Single(_warnings);
+        }
+
+        [Fact]
         public void DeleteKeyAndButton_RemoveTheSelectedSamples_AndUndoBringsThemBack()
         {
             SampleArea samples = TestDeck.CreateArea<SampleArea>(_project, _plate, 0, 1);
