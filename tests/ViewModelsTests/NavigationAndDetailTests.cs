@@ -212,6 +212,21 @@ namespace Draviza.Piro.ViewModels.Tests
         }
 
         [Fact]
+        public void NormalizationPane_ChangesTheTargetConcentrationTheUserEntered_UndoGivesItBack()
+        {
+            OpenSetup();
+            CUndoManager.GetInstance().Execute(new NormalizationDefinitionCreateFormCopyUCmd(_controller, _samples, P(8)));
+            var normalization = (NormalizationDefinition)_project.FindFunctionalArea<NormalizationArea>().PositionGroups.Single();
+            var pane = Show<DetailNormalizationViewModel>(normalization);
+            pane.NormalizationType = NormalizationType.TargetConcentration;
+            double target = normalization.TargetConcentration;
+            pane.TargetConcentration = target + 1;
+            Assert.Equal(target + 1, normalization.TargetConcentration);
+            Undo();
+            Assert.Equal(target, pane.TargetConcentration);
+        }
+
+        [Fact]
         public void StoragePane_ShowsTheStorageOfTheSelectedWell_AndRenamesIt_UndoGivesTheNameBack()
         {
             OpenSetup();
