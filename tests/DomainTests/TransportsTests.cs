@@ -97,5 +97,31 @@ namespace Draviza.Piro.Domain.Tests
             _mix.AddComponent(intoMix, 0);
             Assert.Equal(new FluidTransport[] { intoMix }, _project.FindFluidTransportsForContent(_reagent, FluidTransportDirection.Outgoing));
         }
+
+        [Fact]
+        public void AutoArrangedReactionThatRunsOutOfWells_GrowsOnOnePlate()
+        {
+            FluidPlate first;
+            PCRSetup project = TestDeck.CreateProjectWithPlate(out first, 1, 5);
+            FluidPlate second = TestDeck.CreateFluidPlate(1, 1);
+            project.Robot.BasePlate.AddPlate(second, project.Robot.BasePlate.Arrestors[2]);
+            SampleArea sampleArea = TestDeck.CreateArea<SampleArea>(project, first, 0, 1);
+            var samples = new SampleGroup { ContentArea = sampleArea };
+            sampleArea.AddPositionGroup(samples);
+            foreach (Position position in sampleArea.Positions)
+            {
+                samples.AddPosition(position, -1);
+            }
+
+            // The reaction area has one well on each plate, too few on either for both samples.
+            ReactionArea reactionArea = TestDeck.CreateArea<ReactionArea>(project, first, 2);
+            reactionArea.AddPosition(second.Positions[0]);
+            reactionArea.IsAutoArrange = true;
+            var reaction = (ReactionDefinition)TestDeck.CreateDefinition(reactionArea, new ReactionDefinition(), "Reaction 1");
+            TestDeck.AddComponent(reaction, new ReactionComponent(), samples);
+            reactionArea.RearrangePositions(null);
+
+            Assert.Equal(new[] { first.Positions[3], first.Positions[4] }, reaction.Positions);
+        }
     }
 }
