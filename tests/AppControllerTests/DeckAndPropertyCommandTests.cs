@@ -128,6 +128,21 @@ namespace Draviza.Piro.AppController.Tests
         }
 
         [Fact]
+        public void TipsSetState_OnATipSelectedTogetherWithItsRack_SetsEveryTipAndUndoes()
+        {
+            TipPlate rack = CreateTipPlate(2);
+            _basePlate.AddPlate(rack, _basePlate.GetReferencePoint(2));
+            List<Tip> tips = rack.Positions.Select(p => (Tip)p.Allocation).ToList();
+
+            _applicationController.AddSelectedItem(rack.Positions[0]);
+            _applicationController.AddSelectedItem(rack);
+            Execute(new TipsSetStateCommand(TipState.Unavailable, _applicationController));
+            Assert.All(tips, t => Assert.Equal(TipState.Unavailable, t.TipState));
+            Undo();
+            Assert.All(tips, t => Assert.Equal(TipState.Available, t.TipState));
+        }
+
+        [Fact]
         public void PropertyCommands_ReagentReservedGroupAndWell_UndoAndRedoTheDialogsEdit()
         {
             FluidPlate plate = TestDeck.CreateFluidPlate(1, 4);
