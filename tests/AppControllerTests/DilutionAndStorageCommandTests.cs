@@ -96,6 +96,16 @@ namespace Draviza.Piro.AppController.Tests
         }
 
         [Fact]
+        public void DilutionPositionsRemovedTogetherLastFirst_UndoPutsThemBack()
+        {
+            List<Position> targets = Row(2, 3);
+            var dilution = CreateDilution<DilutionArea>(new DilutionDefinition(_sampleGroup), targets);
+
+            Run(() => new DilutionDefinitionRemovePositionUCmd(_applicationController, dilution, new[] { targets[2], targets[1] }),
+                () => Assert.Equal(new[] { targets[0] }, dilution.Positions));
+        }
+
+        [Fact]
         public void StorageSampleSourceChangedFromTheGui_VolumeUpdated_ComponentAndContentsRemoved_EachUndone()
         {
             List<Position> targets = Row(6, 3);
