@@ -122,6 +122,20 @@ namespace Draviza.Piro.AppController.Tests
         }
 
         [Fact]
+        public void ReactionPositionsAddedWithOneAlreadyInTheReaction_UndoTakesBackOnlyTheNewOne()
+        {
+            Position b1 = At(1, 0), b2 = At(1, 1), b3 = At(1, 2);
+            var create = new ReactionCreateStickyCommand(_applicationController, new[] { b1, b2 });
+            _undoManager.Execute(create);
+            ReactionDefinition reaction = create.CreatedReaction;
+
+            _undoManager.Execute(new ReactionAddPositionsCommand(new[] { b2, b3 }, reaction, _applicationController));
+            Assert.Equal(new[] { b1, b2, b3 }, reaction.Positions);
+            _undoManager.Undo();
+            Assert.Equal(new[] { b1, b2 }, reaction.Positions);
+        }
+
+        [Fact]
         public void Reaction_CreateOnSelectedPositionsAddChangeRemove_EachStepUndoes()
         {
             SampleGroup group = CreateSampleGroup(At(0, 0), At(0, 1));
