@@ -200,7 +200,7 @@ namespace Draviza.Piro.Presentation.Tests
             {
                 folder = Path.GetDirectoryName(folder);
             }
-            return Path.Combine(folder, "010_DravizaPiroPresentation", "src");
+            return Path.Combine(folder, "DravizaPiroPresentation", "src");
         }
     }
 }
