@@ -56,9 +56,7 @@ namespace Draviza.BioRadExportFilter
                     @"pack://application:,,,/BioRadExportFilter;component/Icons/BioRad_16x16.png",
                     UriKind.RelativeOrAbsolute);
 
-                string path = uriSource.AbsolutePath;
-
-                return path;
+                return uriSource.AbsolutePath;
             }
         }
 

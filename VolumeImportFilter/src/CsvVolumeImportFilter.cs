@@ -112,8 +112,7 @@ namespace VolumeImportFilter
         {
             get
             {
-                string imageSource = new Uri("pack://application:,,,/StandardImportFilters;component/TextImportFilter/Icons/csv_icon.png", UriKind.RelativeOrAbsolute).AbsolutePath;
-                return imageSource;
+                return new Uri("pack://application:,,,/StandardImportFilters;component/TextImportFilter/Icons/csv_icon.png", UriKind.RelativeOrAbsolute).AbsolutePath;
             }
         }
 

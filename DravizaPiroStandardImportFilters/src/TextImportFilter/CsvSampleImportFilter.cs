@@ -108,8 +108,7 @@ namespace Draviza.Piro.StandardImportFilters.TextImportFilter
             get
             {
                 // PIRO-1653 Making a solution relative path in order to run unit tests
-                string imageSource = new Uri("pack://application:,,,/StandardImportFilters;component/TextImportFilter/Icons/csv_icon.png", UriKind.RelativeOrAbsolute).AbsolutePath;
-                return imageSource;
+                return new Uri("pack://application:,,,/StandardImportFilters;component/TextImportFilter/Icons/csv_icon.png", UriKind.RelativeOrAbsolute).AbsolutePath;
             }
         }
 

@@ -22,9 +22,7 @@ namespace Draviza.BioRadExportFilter.ViewModel.ApplicationCommands
         /// </summary>
         protected override RocheCyclerExportWriter GetExportWriter()
         {
-            var exportWriter = new Writer.BioRadExportWriter(_viewModel.ExportFilename, _viewModel.SelectedEncoding);
-
-            return exportWriter;
+            return new Writer.BioRadExportWriter(_viewModel.ExportFilename, _viewModel.SelectedEncoding);
         }
 
         /// <summary>
