@@ -107,7 +107,7 @@ namespace Draviza.Piro.StandardImportFilters.TextImportFilter
         {
             get
             {
-                // PIRO-1653 Making a solution relative path in order to run unit tests
+                // Making a solution relative path in order to run unit tests
                 return new Uri("pack://application:,,,/StandardImportFilters;component/TextImportFilter/Icons/csv_icon.png", UriKind.RelativeOrAbsolute).AbsolutePath;
             }
         }
