@@ -132,9 +132,8 @@ namespace Draviza.BioRadExportFilter
                         if (reactionDefinition.HasMix)
                         {
                             var mixComponent = reactionDefinition.MixComponent;
-                            // The mix component is cast straight to FluidTransport; a source that
-                            // is not Content gives an empty mix name.
-                            Content mix = ((FluidTransport) mixComponent).Source as Content;
+                            // A source that is not Content gives an empty mix name.
+                            Content mix = mixComponent.Source as Content;
                             if (mix != null)
                             {
                                 reactionExport.Mix = mix.DisplayName;
