@@ -502,9 +502,9 @@ namespace Draviza.Piro.StandardImportFilters.TextImportFilter.ViewModel
                 RaisePropertyChanged("SelectedEncoding");
                 // The filename is reset and set back so the setter rereads the file, the headers
                 // and the preview with the new encoding.
-                var temp = ImportFilename;
+                var importFilename = ImportFilename;
                 ImportFilename = "";
-                ImportFilename = temp;
+                ImportFilename = importFilename;
             }
         }
 
@@ -628,11 +628,11 @@ namespace Draviza.Piro.StandardImportFilters.TextImportFilter.ViewModel
                 {
                     // Column 0 marks a group that is read by name from the shared column rather
                     // than from a column of its own.
-                    SampleGroupInsertItemViewModel simgh = new SampleGroupInsertItemViewModel(0, sampleGroupName, _applicationController, this);
-                    _sampleGroupInsertViewModels.Add(simgh);
+                    SampleGroupInsertItemViewModel sampleGroupInsertItem = new SampleGroupInsertItemViewModel(0, sampleGroupName, _applicationController, this);
+                    _sampleGroupInsertViewModels.Add(sampleGroupInsertItem);
                     if (insertCheckedItemSampleGroupNames.Contains(sampleGroupName))
                     {
-                        simgh.InsertChecked = true;
+                        sampleGroupInsertItem.InsertChecked = true;
                     }
                 }
 
@@ -644,8 +644,8 @@ namespace Draviza.Piro.StandardImportFilters.TextImportFilter.ViewModel
             {
                 foreach (var csvColumnHeader in _csvColumnHeaders)
                 {
-                    SampleGroupInsertItemViewModel simgh = new SampleGroupInsertItemViewModel(csvColumnHeader.ColumnId, csvColumnHeader.ColumnName, _applicationController, this);
-                    _sampleGroupInsertViewModels.Add(simgh);
+                    SampleGroupInsertItemViewModel sampleGroupInsertItem = new SampleGroupInsertItemViewModel(csvColumnHeader.ColumnId, csvColumnHeader.ColumnName, _applicationController, this);
+                    _sampleGroupInsertViewModels.Add(sampleGroupInsertItem);
                 }
             }
         }
