@@ -140,13 +140,13 @@ namespace Draviza.Piro.StandardImportFilters.Common.ViewModel
                     if (5 > values.Length) return new List<string>().AsReadOnly();
 
                     // Found sample groups to import.
-                    string sSamp = values[4];
+                    string sampleGroupsText = values[4];
                     // Marker values are matched case-insensitively, but the group names kept below
                     // keep their original case; "A,a" gives two keys.
-                    var scmd = sSamp.ToUpper().Split(',');
-                    if (scmd.Contains("G_EMPTY")) continue;
-                    if (scmd.Contains("G_INVALID")) continue;
-                    string[] splitted = sSamp.Split(',');
+                    var upperCaseSampleGroups = sampleGroupsText.ToUpper().Split(',');
+                    if (upperCaseSampleGroups.Contains("G_EMPTY")) continue;
+                    if (upperCaseSampleGroups.Contains("G_INVALID")) continue;
+                    string[] splitted = sampleGroupsText.Split(',');
 
                     foreach (string splits in splitted)
                     {
@@ -578,8 +578,8 @@ namespace Draviza.Piro.StandardImportFilters.Common.ViewModel
                 List<SampleGroupColumnItemViewModel> sampleGroupToColumnMap = new List<SampleGroupColumnItemViewModel>();
                 foreach (SampleGroup sampleGroup in ExistingSampleGroups)
                 {
-                    SampleGroupColumnItemViewModel sgct = new SampleGroupColumnItemViewModel(sampleGroup, _applicationController);
-                    sampleGroupToColumnMap.Add(sgct);
+                    SampleGroupColumnItemViewModel sampleGroupColumnItem = new SampleGroupColumnItemViewModel(sampleGroup, _applicationController);
+                    sampleGroupToColumnMap.Add(sampleGroupColumnItem);
                 }
                 return sampleGroupToColumnMap.AsReadOnly();
             }
