@@ -51,13 +51,13 @@ namespace VolumeImportFilter.UndoableCommands
                 if (content as Mix != null)
                 {
                     // Mix aktualisieren => VolumePerReaction setzen
-                    Mix updateMix = ((Mix)content).Clone() as Mix;
+                    Mix originalMix = ((Mix)content).Clone() as Mix;
 
                     (content as Mix).VolumeDetection = MixVolumeDetection.Calculated;
 
                     (content as Mix).VolumePerReaction = 15000;
                     MixUpdateCommand mixUpdateCmd =
-                        new MixUpdateCommand(updateMix, content as Mix, _applicationController);
+                        new MixUpdateCommand(originalMix, content as Mix, _applicationController);
                     mixUpdateCmd.ShouldNotify = false;
 
                     mixUpdateCmd.Execute();
@@ -72,11 +72,11 @@ namespace VolumeImportFilter.UndoableCommands
                     _undoableCommandCollection.AddCommand(addPositionCmd);
                     content = (position.Allocation as Well).Content;
 
-                    Mix updateMix = ((Mix)content).Clone() as Mix;
+                    Mix originalMix = ((Mix)content).Clone() as Mix;
                     (content as Mix).VolumeDetection = MixVolumeDetection.Calculated;
                     (content as Mix).VolumePerReaction = 15000;
                     MixUpdateCommand mixUpdateCmd =
-                        new MixUpdateCommand(updateMix, content as Mix, _applicationController);
+                        new MixUpdateCommand(originalMix, content as Mix, _applicationController);
                     mixUpdateCmd.ShouldNotify = false;
 
                     mixUpdateCmd.Execute();
@@ -103,9 +103,9 @@ namespace VolumeImportFilter.UndoableCommands
                         else if (oldFluidTransports[0] as MixComponent != null)
                         {
                             // Falls SourceContent aktualisieren
-                            MixComponent updateComponent = (oldFluidTransports[0] as MixComponent).Clone() as MixComponent;
+                            MixComponent originalComponent = (oldFluidTransports[0] as MixComponent).Clone() as MixComponent;
                             (oldFluidTransports[0] as MixComponent).Volume = contentVolPair.VolumeNanoLiter;
-                            var mixCompUpdateCmd = new MixComponentUpdateCommand(updateComponent, oldFluidTransports[0] as MixComponent, _applicationController);
+                            var mixCompUpdateCmd = new MixComponentUpdateCommand(originalComponent, oldFluidTransports[0] as MixComponent, _applicationController);
                             mixCompUpdateCmd.ShouldNotify = false;
 
                             mixCompUpdateCmd.Execute();
@@ -129,11 +129,11 @@ namespace VolumeImportFilter.UndoableCommands
 
                             // A new component is created empty and then filled through an update
                             // command, so undo can restore the empty state.
-                            MixComponent update = createdComponent.Clone() as MixComponent;
+                            MixComponent originalComponent = createdComponent.Clone() as MixComponent;
                             createdComponent.Source = contentVolPair.Content as ITransportSource;
                             createdComponent.Volume = contentVolPair.VolumeNanoLiter;
                             createdComponent.DisplayName = contentVolPair.Content.DisplayName;
-                            var mixCompUpCmd = new MixComponentUpdateCommand(update, createdComponent, _applicationController);
+                            var mixCompUpCmd = new MixComponentUpdateCommand(originalComponent, createdComponent, _applicationController);
                             mixCompUpCmd.ShouldNotify = false;
 
                             mixCompUpCmd.Execute();
@@ -172,8 +172,8 @@ namespace VolumeImportFilter.UndoableCommands
             // matches is taken.
             if (transport.Target as Mix != null)
             {
-                Mix copiedMix = (transport.Target as Mix);
-                MixComponent mixComponent = copiedMix.Components.Where(c => c.Source == transport.Source).FirstOrDefault();
+                Mix targetMix = (transport.Target as Mix);
+                MixComponent mixComponent = targetMix.Components.Where(c => c.Source == transport.Source).FirstOrDefault();
                 if (mixComponent != null)
                 {
                     var mixCompRemoveCmd = new MixComponentRemoveCommand(_applicationController, mixComponent, this);
