@@ -56,8 +56,8 @@ namespace Draviza.Piro.StandardExportFilters.RotorGeneExportFilter
         {
             get
             {
-                ModuleTextsCache _moduleTexts = new ModuleTextsCache("Piro", "RotoGeneExportViewModel");
-                return _moduleTexts.GetText("RotoGeneExport", "RotoGene export");
+                ModuleTextsCache moduleTexts = new ModuleTextsCache("Piro", "RotoGeneExportViewModel");
+                return moduleTexts.GetText("RotoGeneExport", "RotoGene export");
             }
         }
         /// <summary>

@@ -67,8 +67,8 @@ namespace Draviza.Piro.StandardExportFilters.RotorGeneExportFilter.ViewModel.App
                 && !String.IsNullOrEmpty(_viewModel.ExportFilename)
                 && File.Exists(_viewModel.ExportFilename))
             {
-                ModuleTextsCache _moduleTexts = new ModuleTextsCache("Piro", "ExportReactionsAppCmd");
-                string msg = _moduleTexts.GetText("OverwriteFile", "'${FILE}' already exists. Do you want to replace the existing file?");
+                ModuleTextsCache moduleTexts = new ModuleTextsCache("Piro", "ExportReactionsAppCmd");
+                string msg = moduleTexts.GetText("OverwriteFile", "'${FILE}' already exists. Do you want to replace the existing file?");
                 msg = msg.Replace("${FILE}", this._viewModel.ExportFilename);
 
                 MessageBoxResult res = MessageBox.Show(msg,
@@ -105,9 +105,9 @@ namespace Draviza.Piro.StandardExportFilters.RotorGeneExportFilter.ViewModel.App
             }
             catch (IOException)
             {
-                ModuleTextsCache _moduleTexts = new ModuleTextsCache("Piro", "ExportReactionsAppCmd");
+                ModuleTextsCache moduleTexts = new ModuleTextsCache("Piro", "ExportReactionsAppCmd");
                 this._applicationController.ShowWarningMessageDialog(
-                    _moduleTexts.GetText("DiskFullMessage", "Unable to save at the given target. Please make sure you have the propper permissions and the disk is not full."),false);
+                    moduleTexts.GetText("DiskFullMessage", "Unable to save at the given target. Please make sure you have the propper permissions and the disk is not full."),false);
             }
         }
 
