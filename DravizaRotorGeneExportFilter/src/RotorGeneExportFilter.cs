@@ -167,11 +167,11 @@ namespace Draviza.Piro.StandardExportFilters.RotorGeneExportFilter
             {
                 // The cast gives null for any other writer type, so reading PlateToExport then
                 // fails and surfaces as a ReactionExportFilterException.
-                RotorGeneExportWriter rfExportWriter = this._reactionExportWriter as RotorGeneExportWriter;
+                RotorGeneExportWriter rotorGeneExportWriter = this._reactionExportWriter as RotorGeneExportWriter;
                 List<ReactionExport> reactionExportList = new List<ReactionExport>();
                 // One entry per plate position, including positions outside the reaction area, so
                 // the writer receives the full plate layout.
-                foreach (Position p in rfExportWriter.PlateToExport.Positions)
+                foreach (Position p in rotorGeneExportWriter.PlateToExport.Positions)
                 {
                     ReactionDefinition rd = null;
                     ReactionContent rc = null;
