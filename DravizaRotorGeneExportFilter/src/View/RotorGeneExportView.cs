@@ -14,7 +14,7 @@ namespace Draviza.Piro.StandardExportFilters.RotorGeneExportFilter.View
             InitializeComponent();
         }
 
-        #region IModalDialogView members
+        #region IRotorGeneExportView members
 
         /// <summary>
         /// Blocks until the dialog closes, then passes on WPF's result.

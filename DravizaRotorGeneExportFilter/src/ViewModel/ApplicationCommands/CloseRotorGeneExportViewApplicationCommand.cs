@@ -12,7 +12,7 @@ namespace Draviza.Piro.StandardExportFilters.RotorGeneExportFilter.ViewModel.App
     {
         private RotorGeneExportViewModel _viewModel = null;
         /// <summary>
-        /// Closes the export view.
+        /// Creates the command for the export dialog's view model.
         /// </summary>
         /// <param name="appCtrl"></param>
         /// <param name="viewModel"></param>

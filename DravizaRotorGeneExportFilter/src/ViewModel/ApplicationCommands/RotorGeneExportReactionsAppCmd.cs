@@ -20,7 +20,7 @@ namespace Draviza.Piro.StandardExportFilters.RotorGeneExportFilter.ViewModel.App
         private bool _inProgress = false;
 
         /// <summary>
-        /// Exports the reactions.
+        /// Creates the command for the export dialog's view model.
         /// </summary>
         /// <param name="appCtrl"></param>
         /// <param name="viewModel"></param>
@@ -33,7 +33,7 @@ namespace Draviza.Piro.StandardExportFilters.RotorGeneExportFilter.ViewModel.App
         /// <summary>
         /// Export the definitions.
         /// </summary>
-        /// <param name="parameter">null</param>
+        /// <param name="parameter">The plate to export.</param>
         public override void Execute(object parameter)
         {
             // Any parameter other than a FluidPlate throws here, before the try block, so no error
@@ -112,7 +112,7 @@ namespace Draviza.Piro.StandardExportFilters.RotorGeneExportFilter.ViewModel.App
         }
 
         /// <summary>
-        /// Export the reactions.
+        /// Whether the reactions can be exported.
         /// </summary>
         /// <param name="parameter">null</param>
         /// <returns></returns>

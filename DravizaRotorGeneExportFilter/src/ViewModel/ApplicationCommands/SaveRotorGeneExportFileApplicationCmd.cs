@@ -10,14 +10,14 @@ using Microsoft.Win32;
 namespace Draviza.Piro.StandardExportFilters.RotorGeneExportFilter.ViewModel.ApplicationCommands
 {
     /// <summary>
-    /// Save a rotor gene export file.
+    /// Lets the user choose the rotor gene export file.
     /// </summary>
     public class SaveRotorGeneExportFileApplicationCmd : ApplicationCommandBase
     {
         private RotorGeneExportViewModel _viewModel = null;
 
         /// <summary>
-        /// Saves the file.
+        /// Creates the command for the export dialog's view model.
         /// </summary>
         /// <param name="appCtrl"></param>
         /// <param name="viewModel"></param>
