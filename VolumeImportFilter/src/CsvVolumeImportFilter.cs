@@ -408,7 +408,7 @@ namespace VolumeImportFilter
 
                         // Percentages in a row must sum to 100, within a tolerance for
                         // floating-point error.
-                        if (!IsVolumeAbsolute && Math.Abs(percentageSum - 100.0) > 1e-9)
+                        if (!IsVolumeAbsolute && Math.Abs(percentageSum - 100.0) > DoubleHelpers.Epsilon)
                             result.AddErrorToken("invalidRowPercentage");
 
                         lineNr++;
