@@ -135,9 +135,9 @@ namespace Draviza.Piro.Domain
 				{
 					// The order is mixes, then diluents, then reagents. Callers see the sources in
 					// that order.
-					foreach (Mix сomponent in _mixArea.ContentList)
+					foreach (Mix component in _mixArea.ContentList)
 					{
-						reactionSources.Add(сomponent);
+						reactionSources.Add(component);
 					}
 				}
 
