@@ -261,14 +261,14 @@ namespace Draviza.Piro.RobotService.Communication
                 }
                 if (_dataType == DeviceDataType.Tp_string)
                 {
-                    String strEmpty = "";
+                    String stringData = "";
                     for (int i2 = 0; i2 < tempBytes.Length; i2++)
                     {
                         if (tempBytes[i2] == 0)
                             break;
-                        strEmpty = strEmpty + (char)tempBytes[i2];
+                        stringData = stringData + (char)tempBytes[i2];
                     }
-                    _parameterValues.Add(strEmpty);
+                    _parameterValues.Add(stringData);
                     continue;
                 }
                 if (_dataType == DeviceDataType.Tp_ustring)
@@ -276,8 +276,8 @@ namespace Draviza.Piro.RobotService.Communication
                     String uStringData = "";
                     for (int i2 = 0; i2 < tempBytes.Length; i2 += 2)
                     {
-                        char readById = BitConverter.ToChar(tempBytes, i2);
-                        uStringData = uStringData + (readById);
+                        char readChar = BitConverter.ToChar(tempBytes, i2);
+                        uStringData = uStringData + (readChar);
                     }
                     _parameterValues.Add(uStringData);
                     continue;
