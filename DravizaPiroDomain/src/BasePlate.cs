@@ -701,7 +701,7 @@ namespace Draviza.Piro.Domain
 			foreach (var basePlatePlate in Plates)
 			{
 				// Create new instances
-				basePlateClone._plates.Add(basePlatePlate.Clone() as Plate);
+				basePlateClone._plates.Add(basePlatePlate.Clone());
 			}
 
 			return basePlateClone;

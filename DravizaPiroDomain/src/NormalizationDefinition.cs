@@ -297,7 +297,7 @@ namespace Draviza.Piro.Domain
 
             // Recalculation runs before Source and Target are assigned, so it needs only the
             // aggregates themselves.
-            this.RecalculateFluidAmounts(_sampleComponent as FluidTransportAggregate, _diluentComponent as FluidTransportAggregate);
+            this.RecalculateFluidAmounts(_sampleComponent, _diluentComponent);
             _sampleComponent.Source = SampleGroup;
             _sampleComponent.Target = this;
             _sampleComponent.DisplayName = this.DisplayName;

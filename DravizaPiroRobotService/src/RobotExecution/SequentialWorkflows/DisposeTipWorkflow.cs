@@ -230,7 +230,7 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
                     HandleDefaultStopWorkflow();
                     break;
 
-                case (int) DisposeTipNotificationEvent.DisposeTipEnum.IsDisposeTip:
+                case DisposeTipNotificationEvent.DisposeTipEnum.IsDisposeTip:
 
                     if (CurrentState != State.MovingToTarget)
                     {

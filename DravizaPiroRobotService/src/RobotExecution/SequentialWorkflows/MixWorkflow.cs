@@ -792,9 +792,9 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
             {
             }
 
-            public static readonly MixState LevelSensing = new MixState((int)MixEnum.LevelSensing, "LevelSensing");
-            public static readonly MixState MovingToTargetForLevelSensing = new MixState((int)MixEnum.MovingToTargetForLevelSensing, "MovingToTargetForLevelSensing");
-            public static readonly MixState DisposingAndFetchingTip = new MixState((int)MixEnum.DisposingAndFetchingTip, "DisposingAndFetchingTip");
+            public static readonly MixState LevelSensing = new MixState(MixEnum.LevelSensing, "LevelSensing");
+            public static readonly MixState MovingToTargetForLevelSensing = new MixState(MixEnum.MovingToTargetForLevelSensing, "MovingToTargetForLevelSensing");
+            public static readonly MixState DisposingAndFetchingTip = new MixState(MixEnum.DisposingAndFetchingTip, "DisposingAndFetchingTip");
 
             public class MixEnum : Enum
             {
@@ -815,9 +815,9 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
             }
 
             // ReSharper disable once InconsistentNaming
-            public static readonly MixNotificationEvent IsLevelSensing = new MixNotificationEvent((int)MixEnum.IsLevelSensing, "IsLevelSensing");
-            public static readonly MixNotificationEvent IsMoveToTargetForLevelSensing = new MixNotificationEvent((int)MixEnum.IsMoveToTargetForLevelSensing, "IsMoveToTargetForLevelSensing");
-            public static readonly MixNotificationEvent IsDisposeAndFetchBeforeLevelSensing = new MixNotificationEvent((int)MixEnum.IsDisposeAndFetchBeforeLevelSensing, "IsDisposeAndFetchBeforeLevelSensing");
+            public static readonly MixNotificationEvent IsLevelSensing = new MixNotificationEvent(MixEnum.IsLevelSensing, "IsLevelSensing");
+            public static readonly MixNotificationEvent IsMoveToTargetForLevelSensing = new MixNotificationEvent(MixEnum.IsMoveToTargetForLevelSensing, "IsMoveToTargetForLevelSensing");
+            public static readonly MixNotificationEvent IsDisposeAndFetchBeforeLevelSensing = new MixNotificationEvent(MixEnum.IsDisposeAndFetchBeforeLevelSensing, "IsDisposeAndFetchBeforeLevelSensing");
 
             public class MixEnum : Enum
             {

@@ -397,7 +397,7 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
                     if ((PreviousState == UnknownVolumeFluidTransportState.Aspirating && _isAspirated) ||
                         (PreviousState == State.Dispensing && !_isDispensed))
                     {
-                        var sourceWell = (transportCommandUnknownVolume as PerformUnknownVolumeFluidTransportTCmd).SourceWell;
+                        var sourceWell = transportCommandUnknownVolume.SourceWell;
                         DispenseFluidBackIntoSourceWell(sourceWell);
                     }
                     HandleDefaultStopWorkflow();
