@@ -285,7 +285,7 @@ namespace Draviza.Piro.Domain
             }
             set
             {
-                _volumePerReaction = DomainHelpers.SetValueInRange(value, 0, 100000000, _volumePerReaction);
+                _volumePerReaction = DomainHelpers.SetValueInRange(value, 0, Project.MaxVolumeInput, _volumePerReaction);
                 // With a single non-diluent component, that component carries the whole
                 // per-reaction volume.
                 if (Components.Count == 1 && !(HasDiluent()) && VolumeDetection != MixVolumeDetection.Predefined)
@@ -316,7 +316,7 @@ namespace Draviza.Piro.Domain
             }
             set
             {
-                _countMixingAtEnd = DomainHelpers.SetValueInRange(value, 0, 100, _countMixingAtEnd);
+                _countMixingAtEnd = DomainHelpers.SetValueInRange(value, 0, Project.MaxMixCount, _countMixingAtEnd);
             }
         }
 

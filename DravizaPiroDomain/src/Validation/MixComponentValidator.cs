@@ -81,7 +81,7 @@ namespace Draviza.Piro.Domain.Validation
             if (!isVolumeCorrect || volume < 0)
                 return new ValidationMessage(Notification.MixComponent_InvalidVolume, NotificationType.Error, _component, "Volume");
 
-            if (volume > 100000000)
+            if (volume > Project.MaxVolumeInput)
                 return new ValidationMessage(Notification.MaxInputVolumeExceeded, NotificationType.Error, _component, "Volume");
 
             return null;

@@ -254,7 +254,7 @@ namespace Draviza.Piro.Domain.Validation
 
             // Accepted range is 0 to 100 inclusive. For example, 101 gives MaxMixCountExceeded and
             // -1 gives Mix_InvalidMixAtEnd.
-            if (countMixAtEnd > 100)
+            if (countMixAtEnd > Project.MaxMixCount)
                 return new ValidationMessage(Notification.MaxMixCountExceeded, NotificationType.Error, _mix, "CountMixAtEnd");
             return null;
         }
@@ -305,7 +305,7 @@ namespace Draviza.Piro.Domain.Validation
                 return new ValidationMessage(Notification.Mix_InvalidVolumePerReaction, NotificationType.Error, _mix, "VolumePerReaction");
 
             // Volumes from 1 to 100000000 inclusive pass the range checks.
-            if (volume > 100000000)
+            if (volume > Project.MaxVolumeInput)
                 return new ValidationMessage(Notification.MaxInputVolumeExceeded, NotificationType.Error, _mix, "VolumePerReaction");
 
             // When there are several components, no diluent and the volume is not predefined, the

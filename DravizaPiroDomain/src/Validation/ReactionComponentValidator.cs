@@ -138,7 +138,7 @@ namespace Draviza.Piro.Domain.Validation
 				else
 				{
 					// Above 100000000, this returns at once and skips the mix check.
-					if (_iVolume > 100000000)
+					if (_iVolume > Project.MaxVolumeInput)
 					{
 						return new ValidationMessage(Notification.MaxInputVolumeExceeded,
 												NotificationType.Error,
@@ -175,7 +175,7 @@ namespace Draviza.Piro.Domain.Validation
 			}
 			// A value that fails to parse leaves 0 here. A value above 100 replaces the
 			// invalid-input message.
-			if (_countMixAtAspirationVolume > 100)
+			if (_countMixAtAspirationVolume > Project.MaxMixCount)
 			{
 				return new ValidationMessage(Notification.MaxMixCountExceeded,
 										NotificationType.Error,
@@ -203,7 +203,7 @@ namespace Draviza.Piro.Domain.Validation
 												   NotificationType.Error, _component, "CountMixAtDispension");
 			}
 			// Same rule as for aspiration, with a maximum of 100 mixes.
-			if (_countMixAtDispensionVolume > 100)
+			if (_countMixAtDispensionVolume > Project.MaxMixCount)
 			{
 				return new ValidationMessage(Notification.MaxMixCountExceeded,
 										NotificationType.Error, _component, "CountMixAtDispension");

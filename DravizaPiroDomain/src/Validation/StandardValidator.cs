@@ -111,7 +111,7 @@ namespace Draviza.Piro.Domain.Validation
                     else
                     {
                         int amount = Convert.ToInt32(value);
-                        if (amount > 100000000)
+                        if (amount > Project.MaxVolumeInput)
                         {
                             message = new ValidationMessage(
                                 Notification.MaxInputVolumeExceeded, NotificationType.Error, _standard,
@@ -133,7 +133,7 @@ namespace Draviza.Piro.Domain.Validation
                     {
                         // Mixing counts above 100 are rejected even though the integer check
                         // allows up to int.MaxValue.
-                        if (Convert.ToInt32(value) > 100)
+                        if (Convert.ToInt32(value) > Project.MaxMixCount)
                         {
                             message = new ValidationMessage(
                                 Notification.MaxMixCountExceeded, NotificationType.Error, _standard,
