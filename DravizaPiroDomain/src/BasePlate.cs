@@ -644,8 +644,7 @@ namespace Draviza.Piro.Domain
 			{
 				if (plate.DisplayCoordinate == parts[0])
 				{
-					var position = plate.FindPositionByDisplayCoordinate(parts[1]);
-					return position;
+					return plate.FindPositionByDisplayCoordinate(parts[1]);
 				}
 			}
 
@@ -674,8 +673,7 @@ namespace Draviza.Piro.Domain
 			{
 				if (plate.DisplayCoordinate == parts[0])
 				{
-					var position = plate.FindPositionByDisplayCoordinate(parts[1]);
-					return position;
+					return plate.FindPositionByDisplayCoordinate(parts[1]);
 				}
 			}
 

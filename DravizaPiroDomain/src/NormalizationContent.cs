@@ -48,8 +48,7 @@ namespace Draviza.Piro.Domain
                 double workVolume = 0;
 
                 this.SumVolumesRecursive(directChildren, ref workVolume, fluidPercentageMultiplier);
-                int result = (int)workVolume;
-                return result;
+                return (int)workVolume;
             }
         }
 

@@ -31,8 +31,7 @@ namespace Draviza.Piro.Domain
         #region Clone Function Region
         public override TransportCommandBase Clone()
         {
-            ParkTCmd cmd = new ParkTCmd(FluidTransport);
-            return cmd;
+            return new ParkTCmd(FluidTransport);
         }
         #endregion
 

@@ -202,8 +202,7 @@ namespace Draviza.Piro.Domain
 	    {
             // Throws NullReferenceException if the argument or any position's DisplayCoordinate is
             // null, because ToLower is called on both.
-            var position = Positions.Where(pos => pos.DisplayCoordinate.ToLower() == displaCoordinate.ToLower()).FirstOrDefault();
-	        return position;
+            return Positions.Where(pos => pos.DisplayCoordinate.ToLower() == displaCoordinate.ToLower()).FirstOrDefault();
 	    }
 
 		/// <summary>

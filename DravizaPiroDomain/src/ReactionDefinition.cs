@@ -520,8 +520,7 @@ namespace Draviza.Piro.Domain
         {
             get
             {
-                int count = ContentList.Where(content => ((ReactionContent)content).SampleContent != null).Count();
-                return count;
+                return ContentList.Where(content => ((ReactionContent)content).SampleContent != null).Count();
             }
         }
 

@@ -31,8 +31,7 @@ namespace Draviza.Piro.Domain.FunctionalAreas
         /// </summary>
         public override object Clone()
         {
-            StorageArea result = new StorageArea();
-            return result;
+            return new StorageArea();
         }
 
         public override void CopyTo(FunctionalArea target)

@@ -287,8 +287,7 @@ namespace Draviza.Piro.Domain.FunctionalAreas
         {
             get
             {
-                bool returnValue = _components.Where(component => component.IsSample).FirstOrDefault() != null;
-                return returnValue;
+                return _components.Where(component => component.IsSample).FirstOrDefault() != null;
             }
         }
 
@@ -299,8 +298,7 @@ namespace Draviza.Piro.Domain.FunctionalAreas
         {
             get
             {
-                bool returnValue = _components.Where(component => component.Source is Mix).FirstOrDefault() != null;
-                return returnValue;
+                return _components.Where(component => component.Source is Mix).FirstOrDefault() != null;
             }
         }
 

@@ -42,8 +42,7 @@ namespace Draviza.Piro.Domain.TransportCommands
         public override TransportCommandBase Clone()
         {
             // The clone shares the same transport instance rather than copying it.
-            var cmd = new SpecialCommandResetReactionContentTCmd(this.FluidTransport as FluidTransportCommandBase);
-            return cmd;
+            return new SpecialCommandResetReactionContentTCmd(this.FluidTransport as FluidTransportCommandBase);
         }
         #endregion
     }
