@@ -404,13 +404,13 @@ namespace Draviza.Piro.Domain
                 _positions.Clear();
             }
 
-            bool samesPlate = false;
+            bool plateChanged = false;
             Plate currentPlate = null;
             Position targetPosition = null;
             Position lastPosition = null;
             do
             {
-                samesPlate = false;
+                plateChanged = false;
                 foreach (Content c in samples)
                 {
                     if ((!(c is DilutionContent)) || (c as DilutionContent).Sample != null)
@@ -452,7 +452,7 @@ namespace Draviza.Piro.Domain
                                 targetPosition = lastPosition;
                                 currentPlate = pos.Plate;
                                 lastPosition = pos;
-                                samesPlate = true;
+                                plateChanged = true;
                                 break;
                             }
 
@@ -465,13 +465,13 @@ namespace Draviza.Piro.Domain
                             reactionContent.SampleContent = c;
                             lastPosition = pos;
                         }
-                        if (samesPlate)
+                        if (plateChanged)
                         {
                             break;
                         }
                     }
                 }
-            } while (samesPlate);
+            } while (plateChanged);
 
             return true;
         }
