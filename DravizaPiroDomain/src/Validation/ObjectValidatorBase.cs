@@ -146,20 +146,20 @@ namespace Draviza.Piro.Domain.Validation
                 {
                     // Alternative wells add their capacity below, so this starts as the primary
                     // well's capacity and may grow.
-                    int volumeToCompare1 = well.TotalCapacity; //old well capacity
+                    int totalCapacity = well.TotalCapacity; //old well capacity
                     int usedCapacity = well.Content.TotalOutgoingVolume; //to compare content volume with usedCapacity
-                    int volumeToCompare3 = well.Content.TotalNecessaryVolume; //Already accounted dead volume: necessary volume includes dead volume an predispensing
+                    int necessaryVolume = well.Content.TotalNecessaryVolume; //Already accounted dead volume: necessary volume includes dead volume an predispensing
 
                     //in case of alternative wells I also have to include the capacity of the alternative wells
                     if (well.Content.HasAlternativeWells)
                     {
-                        volumeToCompare1 += well.Content.AlternativeWells.Select(w => w.TotalCapacity).Sum();
+                        totalCapacity += well.Content.AlternativeWells.Select(w => w.TotalCapacity).Sum();
                     }
 
                     // The first check compares the necessary volume, which already includes dead
                     // volume, against raw capacity. For example, capacity 100 + 50 alternative =
                     // 150 and necessary 160 gives an error.
-                    if (volumeToCompare1 < volumeToCompare3)
+                    if (totalCapacity < necessaryVolume)
                     {
                         return new ValidationMessage(Notification.TotalNecessaryContentGreaterThanWell, NotificationType.Error, well.Content);
                     }
@@ -167,7 +167,7 @@ namespace Draviza.Piro.Domain.Validation
                     {
                         // When nothing is drawn and nothing is needed, the comparisons below are
                         // skipped entirely.
-                        if (usedCapacity == 0 && volumeToCompare3 == 0)
+                        if (usedCapacity == 0 && necessaryVolume == 0)
                             return null;
 
                         // Outgoing volume must fit in the capacity minus the dead volume of all
@@ -175,8 +175,8 @@ namespace Draviza.Piro.Domain.Validation
                         // It must also not exceed the necessary volume minus the primary dead
                         // volume. This line reads AlternativeWells without the HasAlternativeWells
                         // guard used above.
-                        if (usedCapacity > (volumeToCompare1 - well.DeadVolume - well.Content.AlternativeWells.Select(w => w.DeadVolume).Sum())
-                            || ((usedCapacity > (volumeToCompare3 - well.DeadVolume)) && usedCapacity > 0))
+                        if (usedCapacity > (totalCapacity - well.DeadVolume - well.Content.AlternativeWells.Select(w => w.DeadVolume).Sum())
+                            || ((usedCapacity > (necessaryVolume - well.DeadVolume)) && usedCapacity > 0))
                         {
                             return new ValidationMessage(Notification.UsedVolumeGreaterThanExistingVolume, NotificationType.Error, well.Content);
                         }
