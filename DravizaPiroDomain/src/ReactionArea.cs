@@ -237,10 +237,10 @@ namespace Draviza.Piro.Domain
 			{
 				// The loop does not stop at the first failure, so every definition still gets a
 				// chance to arrange.
-				bool success2 = reactionDefinition.RearrangePositions(targetPos);
+				bool definitionArranged = reactionDefinition.RearrangePositions(targetPos);
 
 				// Remember if RearrangePositions failed for any reaction definition.
-				if (success2 == false)
+				if (definitionArranged == false)
 				{
 					success = false;
 				}
