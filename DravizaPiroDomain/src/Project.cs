@@ -748,7 +748,7 @@ namespace Draviza.Piro.Domain
       {
          // A transport that is both incoming and outgoing for the group (source and target equal)
          // is collected once because of the set. The order of the returned list is not defined.
-         var hopefullyUniqueFluidTransportList = new HashSet<FluidTransport>();
+         var uniqueFluidTransports = new HashSet<FluidTransport>();
 
          if ((direction == FluidTransportDirection.Incoming) || (direction == FluidTransportDirection.Both))
          {
@@ -756,7 +756,7 @@ namespace Draviza.Piro.Domain
             {
                ReadOnlyCollection<FluidTransport> addedTransports = FindFluidTransportsForTarget(group as ITransportTarget);
                foreach (FluidTransport ft in addedTransports)
-                  hopefullyUniqueFluidTransportList.Add(ft);
+                  uniqueFluidTransports.Add(ft);
             }
          }
          if ((direction == FluidTransportDirection.Outgoing) || (direction == FluidTransportDirection.Both))
@@ -765,10 +765,10 @@ namespace Draviza.Piro.Domain
             {
                ReadOnlyCollection<FluidTransport> addedTransports = FindFluidTransportsForSource(group as ITransportSource);
                foreach (FluidTransport ft in addedTransports)
-                  hopefullyUniqueFluidTransportList.Add(ft);
+                  uniqueFluidTransports.Add(ft);
             }
          }
-         return hopefullyUniqueFluidTransportList.ToList().AsReadOnly();
+         return uniqueFluidTransports.ToList().AsReadOnly();
       }
 
       /// <summary>
