@@ -56,7 +56,7 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
     private int _stepY = 47500;
     private int _stepZ = 12000;
     private DateTime _nextActionTime;
-    private int _shouldIncreaseYAxis = 1;
+    private int _movesSinceYIncrease = 1;
     private int _loopCounter = 1;
     private int _interval;
     private bool _isDisposed;
@@ -163,10 +163,10 @@ namespace Draviza.Piro.RobotService.RobotExecution.SequentialWorkflows
 
       // Y advances on every second move: the counter starts at 1, so the first move raises Y and
       // then every other one does.
-      _shouldIncreaseYAxis++;
-      if (_shouldIncreaseYAxis >= 2)
+      _movesSinceYIncrease++;
+      if (_movesSinceYIncrease >= 2)
       {
-        _shouldIncreaseYAxis = 0;
+        _movesSinceYIncrease = 0;
         _yMoveTo += _stepY;
       }
 
