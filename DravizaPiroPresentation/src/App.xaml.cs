@@ -347,8 +347,9 @@ namespace Draviza.Piro.Presentation
 		/// <summary>
 		/// Checks if current project hasn't been saved. If so, shows a dialog with options.
 		/// </summary>
-		/// <returns>True if there is no project or if it was just saved. False if user
-		/// doesn't want to save it. Null if user cancelled the operation</returns>
+		/// <returns>True if there are no unsaved changes, if user doesn't want to save them
+		/// or if they were just saved. False if user chose to save and the save failed. Null if user
+		/// cancelled the operation</returns>
 		private Boolean? CheckSaveProject(AppController.Interfaces.IApplicationController applicationController)
 		{
 			if (!applicationController.HasChanged)
