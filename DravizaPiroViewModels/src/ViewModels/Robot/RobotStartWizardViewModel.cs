@@ -145,7 +145,7 @@ namespace Draviza.Piro.ViewModels.ViewModels.Robot
             //Adding the checks about the pump expiration dates
             try
             {
-                bool woem = _robotApi.IsConnected;
+                bool isConnected = _robotApi.IsConnected;
                 if (_robotApi.IsConnected && _applicationController.IsCheckPumpExpirationDatesEnabled)
                 {
                     // The return value is not used. The call sits inside the try, so a failure
