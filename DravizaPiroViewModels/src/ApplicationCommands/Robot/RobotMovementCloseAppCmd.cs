@@ -13,10 +13,10 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands.Robot
 
         public RobotMovementCloseAppCmd(IApplicationController appCtrl) : base(appCtrl) { }
 
-        public RobotMovementCloseAppCmd(IApplicationController applicationController, RobotMovementViewModel rswvm)
+        public RobotMovementCloseAppCmd(IApplicationController applicationController, RobotMovementViewModel robotMovementViewModel)
             : base(applicationController)
         {
-            _robotMovementViewModel = rswvm;
+            _robotMovementViewModel = robotMovementViewModel;
         }
 
         public override void Execute(object parameter)
