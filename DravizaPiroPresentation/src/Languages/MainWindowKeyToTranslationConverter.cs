@@ -31,7 +31,7 @@ namespace Draviza.Piro.Presentation.Languages
                 description = str[1];
                 description = description.Replace("_", " ");
             }
-            var tt = (string)((ModuleTexts)_moduleTexts).GetText(key, description);
+            var tt = ((ModuleTexts)_moduleTexts).GetText(key, description);
             return tt;
         }
 

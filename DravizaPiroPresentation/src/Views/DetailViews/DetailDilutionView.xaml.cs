@@ -68,7 +68,7 @@ namespace Draviza.Piro.Presentation.Views.DetailViews
 					// keeps selection changes made while the undo manager is acting from being
 					// recorded again.
 					SwitchTabCommand switchTabCommand = new SwitchTabCommand(
-						tabItemRemoved as TabItem, tabItemAdded as TabItem, tbcNormalisation);
+						tabItemRemoved, tabItemAdded, tbcNormalisation);
 					CUndoManager.GetInstance().Execute(switchTabCommand);
 				}
 			}

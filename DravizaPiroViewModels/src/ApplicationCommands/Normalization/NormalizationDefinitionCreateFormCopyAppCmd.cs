@@ -211,7 +211,7 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands.Normalization
                 ReadOnlyCollection<ModelBase> sources;
                 if (parameter is IEnumerable<Position>)
                 {
-                    sources = _transportValidationService.GetValidSourcesForTarget(parameter is IEnumerable<ModelBase> ? (parameter as IEnumerable<ModelBase>).First() as ModelBase : null, _applicationController.SelectedItems);
+                    sources = _transportValidationService.GetValidSourcesForTarget(parameter is IEnumerable<ModelBase> ? (parameter as IEnumerable<ModelBase>).First() : null, _applicationController.SelectedItems);
                 }
                 else
                 {

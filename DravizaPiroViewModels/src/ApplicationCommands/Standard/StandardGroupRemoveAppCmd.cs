@@ -48,7 +48,7 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands.Standard
 
                 StandardGroup item = parameter as StandardGroup;
                 // The delete command is built only to ask CanDelete; it is never executed here.
-                var command = DeleteItemFactory.GetDeleteCommandForItem((StandardGroup)item, new List<StandardGroup>() { item });
+                var command = DeleteItemFactory.GetDeleteCommandForItem(item, new List<StandardGroup>() { item });
                 
                 if (!command.CanDelete())
                 {
