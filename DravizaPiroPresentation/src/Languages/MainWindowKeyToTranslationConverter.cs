@@ -31,8 +31,7 @@ namespace Draviza.Piro.Presentation.Languages
                 description = str[1];
                 description = description.Replace("_", " ");
             }
-            var tt = ((ModuleTexts)_moduleTexts).GetText(key, description);
-            return tt;
+            return ((ModuleTexts)_moduleTexts).GetText(key, description);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -27,8 +27,7 @@ namespace Draviza.Piro.Presentation.Languages
             string valueStr = value as string;
             if (valueStr != "Tips"&& valueStr != "Waste" && valueStr != "Project" && valueStr != "Plates" && valueStr != "Transports" && valueStr != "Samples" && valueStr != "Dilutions" && valueStr != "Normalizations" &&  valueStr != "Mixes" && valueStr != "Reagents" && valueStr != "Diluents" && valueStr != "Reactions" && valueStr != "Transports" && valueStr != "Standards" && valueStr != "Reserved")
             {
-                string texto = _moduleTexts.GetText(valueStr, valueStr);
-                return texto;
+                return _moduleTexts.GetText(valueStr, valueStr);
             }
             else
             {

@@ -48,8 +48,7 @@ namespace Draviza.Piro.Presentation.Views
                 {
                     var width2 = (double)values[0];
                     var newWidth = width2 - offset - 10;
-                    var newWidth2 = newWidth < 50 ? 50 : newWidth;
-                    return newWidth2;
+                    return newWidth < 50 ? 50 : newWidth;
                 }
             }
 
