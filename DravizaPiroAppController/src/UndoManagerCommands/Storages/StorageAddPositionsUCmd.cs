@@ -17,7 +17,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Storages
         protected List<Position> Positions;
         protected IApplicationController AppCtrl;
         protected StorageDefinition ExistingDefinition;
-        private List<Position> AddedPositions = new List<Position>();
+        private List<Position> _addedPositions = new List<Position>();
 
         protected SelectAndDeselectItemCommand SelectCommand;
         protected FunctionalAreaAddPositionsCommand AddPositionsFunctionalAreaCommand;
@@ -60,7 +60,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Storages
                 AddPositionsPositionsToFunctionalAreaCommand.Execute();
             }
 
-            AddedPositions.Clear();
+            _addedPositions.Clear();
             foreach (Position p in Positions)
             {
                 // The Contains check stops duplicate entries when a position is already in the
@@ -68,7 +68,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Storages
                 if (!(ExistingDefinition.Positions.Contains(p)))
                 {
                     ExistingDefinition.AddPosition(p);
-                    AddedPositions.Add(p);
+                    _addedPositions.Add(p);
                 }
             }
 
@@ -96,7 +96,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Storages
         {
             ContentArea area = ContentArea;
 
-            foreach (Position p in AddedPositions)
+            foreach (Position p in _addedPositions)
             {
                 if (ExistingDefinition.Positions.Contains(p))
                 {
