@@ -285,10 +285,10 @@ namespace Draviza.Piro.AppController.Services.ProjectService {
                     foreach ( var component in mixContent.Components )
                     {
                          XmlNode componentNode = GetXmlNode(doc, "Component");
-                         // The source is cast through object to ModelBase to reach its ObjectId,
+                         // The source is cast to ModelBase to reach its ObjectId,
                          // so each component source must derive from ModelBase at run time or the
                          // cast throws.
-                         componentNode.Attributes.Append(GetXmlAttribute(doc, "refSourceId", ((ModelBase)(object)component.Source).ObjectId));
+                         componentNode.Attributes.Append(GetXmlAttribute(doc, "refSourceId", ((ModelBase)component.Source).ObjectId));
                          // These two values are fixed for every component written here, whatever
                          // area the source actually lies in.
                          componentNode.Attributes.Append(GetXmlAttribute(doc, "content", "Mix"));

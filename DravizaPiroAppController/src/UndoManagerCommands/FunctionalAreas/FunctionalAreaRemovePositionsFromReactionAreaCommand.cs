@@ -29,7 +29,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.FunctionalAreas
             foreach (var selectedItem in selectedItems)
             {
                 var currentContent = selectedItem as ReactionContent;
-                Position position = ((Well)currentContent.Well).Position;
+                Position position = currentContent.Well.Position;
                 _selectedPositions.Add(position);
             }
         }

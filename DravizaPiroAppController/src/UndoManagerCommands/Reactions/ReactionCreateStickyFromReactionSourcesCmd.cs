@@ -154,7 +154,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Reactions
             }
 
             // The new reaction becomes selected; undo does not reverse this selection change.
-            var selCmd = new SelectAndDeselectItemCommand(_applicationController, _createdReaction, false, (object)this);
+            var selCmd = new SelectAndDeselectItemCommand(_applicationController, _createdReaction, false, this);
             selCmd.ShouldNotify = this.ShouldNotify;
             selCmd.Execute();
         }
@@ -207,7 +207,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Reactions
                     DataChangedHint.ReactionAdded, _createdReaction.GetList(), null, this, false);
             }
 
-            var selCmd = new SelectAndDeselectItemCommand(_applicationController, _createdReaction, false, (object)this);
+            var selCmd = new SelectAndDeselectItemCommand(_applicationController, _createdReaction, false, this);
             selCmd.ShouldNotify = this.ShouldNotify;
             selCmd.Execute();
         }

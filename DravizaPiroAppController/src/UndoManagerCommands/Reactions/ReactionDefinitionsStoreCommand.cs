@@ -228,7 +228,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Reactions
                     ((positionInfo.Position.Allocation as Well).Content as ReactionContent).SampleContent = storedContentInfo.SampleContent;
 
                     // Re-connect new content-connection (content-well)
-                    storedContentInfo.Content.Well = (Well)(object)positionInfo.Position.Allocation;
+                    storedContentInfo.Content.Well = (Well)positionInfo.Position.Allocation;
                 }
             }
 
