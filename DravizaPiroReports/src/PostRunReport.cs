@@ -633,13 +633,12 @@ namespace Draviza.Piro.Reports
 		private string ConvertBoolToOnOff(bool value)
 		{
 			const bool PARAM_TRUE = true;
-			bool check = value;
-			if (check == false)
+			if (value == false)
 			{
 				return _moduleTexts.GetText("OffLbl", "Off");
 			}
 			
-			if (check == PARAM_TRUE)
+			if (value == PARAM_TRUE)
 			{
 				return _moduleTexts.GetText("OnLbl", "On");
 			}

@@ -411,9 +411,7 @@ namespace Draviza.Piro.Reports
 		{
 			Content parentContent = alternativeWell.AlternativeWellParentContent;
 
-			string content = _moduleTexts.GetText("AlternativeContentOf", "Alternative content of") + " " + parentContent.DisplayName;
-
-			return content;
+			return _moduleTexts.GetText("AlternativeContentOf", "Alternative content of") + " " + parentContent.DisplayName;
 		}
 
 		/// <summary>

@@ -92,8 +92,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Dilutions
 
         protected virtual ContentArea FindFunctionalArea()
         {
-            DilutionArea dilutionArea = _applicationController.GetCurrentProject().FindFunctionalArea<DilutionArea>();
-            return dilutionArea;
+            return _applicationController.GetCurrentProject().FindFunctionalArea<DilutionArea>();
         }
 
         #region CUndoableCommand Members

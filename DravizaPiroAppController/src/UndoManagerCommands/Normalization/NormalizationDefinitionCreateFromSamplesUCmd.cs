@@ -35,8 +35,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Normalization
         /// </summary>
         protected override ContentArea FindFunctionalArea()
         {
-            NormalizationArea normaArea = _applicationController.GetCurrentProject().FindFunctionalArea<NormalizationArea>();
-            return normaArea;
+            return _applicationController.GetCurrentProject().FindFunctionalArea<NormalizationArea>();
         }
     }
 }

@@ -85,8 +85,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.Reactions {
 
         private ReactionArea TheReactionArea {
             get {
-                var reactionArea = _appController.GetCurrentProject().FindFunctionalArea<ReactionArea>();
-                return reactionArea;
+                return _appController.GetCurrentProject().FindFunctionalArea<ReactionArea>();
             }
         }
 

@@ -36,8 +36,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService.XMLNodes
         {
             get
             {
-                SkipSampleDispensionInReactionWellTCmd cmd = new SkipSampleDispensionInReactionWellTCmd(FluidTransportElement.FluidTransport, base.TransportCommand as DispenseFluidTCmd);
-                return cmd;
+                return new SkipSampleDispensionInReactionWellTCmd(FluidTransportElement.FluidTransport, base.TransportCommand as DispenseFluidTCmd);
             }
             set
             {
