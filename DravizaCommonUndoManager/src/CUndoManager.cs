@@ -14,12 +14,12 @@ namespace Draviza.Common.UndoManager
         {
             private void TrimInternalList()
             {
-                int IntegerTemp = m_nSize;
+                int limit = m_nSize;
                 // Trims down to one below the limit, leaving room for the push that follows. With
                 // a limit of 100 and 100 items, one is dropped and the push brings the count back
                 // to 100. A limit of zero or less still lets one item in after the stack is
                 // emptied.
-                while (m_arlStack.Count > 0 && m_arlStack.Count >= IntegerTemp)
+                while (m_arlStack.Count > 0 && m_arlStack.Count >= limit)
                 {
                     CUndoableCommand oCmd = (CUndoableCommand)m_arlStack[0];
                     oCmd.Cleanup();
