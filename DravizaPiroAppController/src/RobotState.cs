@@ -24,7 +24,7 @@ namespace Draviza.Piro.AppController
         HwSet,
         SetupModeHw,
         SetupModeSw,
-        // The names the first commit gives the same state: one value each.
+        // Other names of the states above, each equal to the state it stands for.
         NotStarted = Unplanned,
         Inactive = Unplanned,
         Ready = Unplanned,
