@@ -646,20 +646,9 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
                                      "Unable to save the project at the given target. " +
                                      "Please make sure you have the propper permissions " +
                                      "and the disk is not full."), false);
-            if (result == null)
+            if (result != null)
             {
-                return;
-            }
-            if (File.Exists(result.FileName))
-            {
-                try
-                {
-                    File.Delete(result.FileName);
-                }
-                catch (Exception ex)
-                {
-                    _applicationController.ShowErrorMessageDialog(ex.Message, ex);
-                }
+                DeletePartlyWrittenFile(result.FileName);
             }
         }
 
