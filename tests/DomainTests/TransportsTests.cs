@@ -85,9 +85,14 @@ namespace Draviza.Piro.Domain.Tests
             Assert.Equal(4, sorted.Count);
             Assert.True(sorted.IndexOf(intoMix) < sorted.IndexOf(mixIntoReaction));
 
+            Assert.True(_storage.HasSource(_samples));
+            Assert.False(_storage.HasSource(_mix));
+
             _reaction.RemoveComponent(mixIntoReaction);
             _mix.RemoveComponent(intoMix);
-            _storage.RemoveComponent(sampleIntoStorage);
+            _storage.RemoveAllComponents();
+            Assert.Empty(_storage.Components);
+            Assert.Null(sampleIntoStorage.Definition);
 
             Assert.Equal(new FluidTransport[] { sampleIntoReaction }, _project.FluidTransports);
             Assert.Empty(_project.FindFluidTransportsForPosition(_mix.Well.Position, FluidTransportDirection.Both));

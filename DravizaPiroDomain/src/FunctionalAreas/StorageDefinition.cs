@@ -218,16 +218,14 @@ namespace Draviza.Piro.Domain.FunctionalAreas
         /// </summary>
         public virtual void RemoveAllComponents()
         {
-            // Works on a copy of _components because RemoveComponent changes the list; every
-            // element is cast to ReactionComponent, so a component of any other type throws
-            // InvalidCastException.
+            // Works on a copy of _components because RemoveComponent changes the list.
             var elements = new List<StorageComponent>(_components);
-            foreach (ReactionComponent reactionComponent in elements)
+            foreach (StorageComponent component in elements)
             {
-                RemoveComponent(reactionComponent);
-                reactionComponent.Definition = null;
+                RemoveComponent(component);
+                component.Definition = null;
                 if (ContentArea != null)
-                    ContentArea.Project.UnregisterModelFromValidationMessages(reactionComponent);
+                    ContentArea.Project.UnregisterModelFromValidationMessages(component);
             }
 
             if (ContentArea != null && !IsClone)
@@ -435,9 +433,7 @@ namespace Draviza.Piro.Domain.FunctionalAreas
         /// <returns>True if this source has the specified transport source.</returns>
         public bool HasSource(ITransportSource source)
         {
-            // Every component is cast to ReactionComponent, so a component that is not a
-            // ReactionComponent throws InvalidCastException.
-            foreach(ReactionComponent component in Components)
+            foreach(StorageComponent component in Components)
             {
                 if (component.Source == source)
                 {
