@@ -1133,9 +1133,9 @@ namespace Draviza.Piro.Domain
                   List<ValidationMessage> allMessagesForCurrentModel = _validationMessageDict[model].ToList();
                   foreach (ValidationMessage msg in allMessagesForCurrentModel)
                   {
-                     // A message on the own object is removed only when its field, token and type
-                     // all differ from the kept message. A match on any one of them keeps it.
-                     if ((msg.Field != message.Field) && (msg.NotificationToken != message.NotificationToken) && (msg.NotificationType != message.NotificationType))
+                     // A message on the own object is removed when its field, token or type differs
+                     // from the kept message.
+                     if ((msg.Field != message.Field) || (msg.NotificationToken != message.NotificationToken) || (msg.NotificationType != message.NotificationType))
                         _validationMessageDict[model].Remove(msg);
                   }
                }

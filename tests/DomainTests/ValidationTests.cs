@@ -48,6 +48,11 @@ namespace Draviza.Piro.Domain.Tests
             Assert.All(project.FindValidationMessages(second), m => Assert.Equal(NotificationType.Error, m.NotificationType));
             Assert.True(project.HasErrors);
 
+            // Keeping the name message drops the id message, though both are errors.
+            ValidationMessage nameMessage = project.FindValidationMessages(second).Single(m => m.NotificationToken == Notification.NameNotUnique);
+            project.UnregisterAllValidationMessagesExcept(nameMessage);
+            Assert.Equal(new[] { nameMessage }, project.FindValidationMessages(second));
+
             second.Id = "S2";
             Assert.Null(validator.Validate(second));
             Assert.Empty(project.FindValidationMessages(second));
