@@ -146,6 +146,10 @@ namespace Draviza.Piro.AppController.Tests
             BasePlate basePlate = project.Robot.BasePlate;
             FluidPlate plate = AddPlate(basePlate, "Plate A", 0);
             FluidPlate second = AddPlate(basePlate, "Plate B", 2);
+            var wasteHole = new WasteHole(plate.Boundaries) { DisplayName = "Waste hole", Guid = Guid.NewGuid() };
+            wasteHole.CreateArrestor(0, 0, ArrestorType.ReferencePoint);
+            wasteHole.CreatePosition(63500, 42500, new WasteBox(60000));
+            basePlate.AddPlate(wasteHole, basePlate.Arrestors[4]);
 
             project.IsMultidispensing = true;
             project.ShouldForceTipChange = true;

@@ -414,6 +414,9 @@ namespace Draviza.Piro.AppController.Services.ProjectService
                             }
                         }
                         break;
+                    case "WasteHole":
+                        allocationToCreate = new WasteBox(diameter);
+                        break;
                 }
                 // Diameter, length and top edge height are applied after the type-specific
                 // allocation is built, so they override any values those constructors set.
