@@ -237,6 +237,16 @@ namespace Draviza.Piro.AppController.Tests
             Assert.Same(plate.Positions[0], sample.Well.Position);
             Assert.Same(samples, plate.Positions[0].FunctionalArea);
             Assert.Equal(new ModelBase[] { plate }, _applicationController.SelectedItems);
+
+            // A plate whose wells have other ids: the contents go by row and column, and back.
+            FluidPlate otherIds = TestDeck.CreateFluidPlate(2, 2);
+            foreach (Position position in otherIds.Positions)
+                position.InternalId += 100;
+            Execute(new ReplaceFluidPlateUndoableCmd(_applicationController, plate, otherIds));
+            newPlate = (FluidPlate)_basePlate.GetPlateOnArrestor(_basePlate.GetReferencePoint(0));
+            Assert.Same(sample, ((Well)newPlate.Positions[0].Allocation).Content);
+            Undo();
+            Assert.Same(sample, ((Well)plate.Positions[0].Allocation).Content);
         }
 
         private void Execute(CUndoableCommand command)

@@ -56,14 +56,14 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.BasePlateUndoableComman
             {
                 //looking for preferably the same wellid
                 Position newPosition = null;
-                // Regular plates are matched by internal well id. Non-regular plates are matched
-                // by row and column instead.
+                // Regular plates are matched by internal well id, then by row and column where no
+                // well has that id. Non-regular plates are matched by row and column.
                 if(_newPlate.Regularity != RegularityType.Asymetrical)
                 {
                     newPosition = _newPlate.GetPositionForInternalId(oldPosition.InternalId);
                 }
                 // if it's not possible to find a well with the same wellId, then look for a well in the nearest row and column
-                else
+                if (newPosition == null)
                 {
                     int column = _plateToReplace.GetColumnOf(oldPosition);
                     int row = _plateToReplace.GetRowOf(oldPosition);
@@ -152,7 +152,7 @@ namespace Draviza.Piro.AppController.UndoManagerCommands.BasePlateUndoableComman
                     newPosition = _plateToReplace.GetPositionForInternalId(oldPosition.InternalId);
                 }
                 // if it's not possible to find a well with the same wellId, then look for a well in the nearest row and column
-                else
+                if (newPosition == null)
                 {
                     int column = _newPlate.GetColumnOf(oldPosition);
                     int row = _newPlate.GetRowOf(oldPosition);
