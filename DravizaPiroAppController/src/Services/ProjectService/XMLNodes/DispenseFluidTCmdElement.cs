@@ -47,7 +47,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService.XMLNodes
             dispTcmd.Volume = int.Parse(element.Attributes["volume"].Value);
 
             // The viscosity attribute takes priority. Without it, isViscous must be present, and a
-            // true value maps to NotSpecified while false keeps the default.
+            // true value maps to Viscous while false keeps the default.
             if (element.Attributes["viscosity"] != null)
             {
 				dispTcmd.Viscosity = (Viscosity)Enum.Parse(typeof(Viscosity), element.Attributes["viscosity"].Value);

@@ -72,7 +72,7 @@ namespace Draviza.Piro.AppController.Services.ProjectService.XMLNodes
             _mixingVolume = int.Parse(node.Attributes["mixingVolume"].Value);
             _countMixing = int.Parse(node.Attributes["countMixing"].Value);
             // A file without the "viscosity" attribute must carry "isViscous"; true maps to
-            // Unknow, and false leaves the enum's default value.
+            // Viscous, and false leaves the enum's default value.
             if (node.Attributes["viscosity"] != null)
                 _viscosity = (Viscosity)Enum.Parse(typeof(Viscosity), node.Attributes["viscosity"].Value);
             else if (bool.Parse(node.Attributes["isViscous"].Value))
