@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
+using System.IO;
 using System.Linq;
 using Draviza.Piro.AppController.Tests;
 using Draviza.Piro.RobotService;
@@ -50,6 +51,11 @@ namespace Draviza.Piro.RobotService.Tests
                 new object[] { decoded.ActionType, decoded.Label, decoded.TransportNumber, decoded.ParameterId, decoded.DeviceDataType });
             Assert.IsType<Mainboard>(decoded.RequestObject);
             Assert.Equal(request.ParameterValues, decoded.ParameterValues);
+
+            // A byte changed on the way no longer matches the checksum.
+            byte[] corrupted = TransportProtocolMarshaller.Marshal(request);
+            corrupted[corrupted.Length - 1] ^= 1;
+            Assert.Throws<InvalidDataException>(() => new TransportProtocolUnmarshaller(corrupted, _robot.DeviceService).UnmarshalRequest());
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Draviza.Common.Utils;
 using Draviza.Piro.RobotService.DeviceObjects;
@@ -113,6 +114,7 @@ namespace Draviza.Piro.RobotService.Communication
                 ProcessBody();
 
             //befor calculate bytechecksum, we need to set the checksum value =0 
+            byte checksumReceived = _protocolBytes[2];
             _protocolBytes[2] = 0;
 
             byte checksumCalculated = 0x00;
@@ -122,6 +124,8 @@ namespace Draviza.Piro.RobotService.Communication
             }
             checksumCalculated = (byte)~checksumCalculated;
             checksumCalculated = checksumCalculated.SetBit(7, true);
+            if (checksumCalculated != checksumReceived)
+                throw new InvalidDataException("The checksum of the received message does not match its bytes.");
         }
 
         private void ProcessBody()
