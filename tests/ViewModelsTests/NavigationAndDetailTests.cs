@@ -236,8 +236,13 @@ namespace Draviza.Piro.ViewModels.Tests
 
             pane.Name = "Freezer";
             Assert.Equal("Freezer", _storage.DisplayName);
+            var shown = new List<string>();
+            pane.PropertyChanged += (sender, e) => shown.Add(pane.Name);
             Undo();
             Assert.Equal("Storage 1", pane.Name);
+            // Each time the pane is told to read again during the undo, it reads the undone name.
+            Assert.NotEmpty(shown);
+            Assert.All(shown, name => Assert.Equal("Storage 1", name));
         }
 
         [Fact]

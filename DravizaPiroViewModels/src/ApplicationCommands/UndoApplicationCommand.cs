@@ -30,9 +30,9 @@ namespace Draviza.Piro.ViewModels.ApplicationCommands
             this.CheckCanExecute(parameter);
             try
             {
-                // The data-changed notification is sent before the undo runs.
-                this._applicationController.NotifyDataChanged(DataChangedEvents.AfterDataModelChanged, DataChangedHint.DataModelChanged, null, null, this, false);
+                // The data-changed notification is sent after the undo has run.
                 this._applicationController.ExecuteUndo();
+                this._applicationController.NotifyDataChanged(DataChangedEvents.AfterDataModelChanged, DataChangedHint.DataModelChanged, null, null, this, false);
             }
             catch (Exception ex)
             {
