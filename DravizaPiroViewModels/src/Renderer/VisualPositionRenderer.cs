@@ -170,8 +170,7 @@ namespace Draviza.Piro.ViewModels.Renderer
                 return;
 
             // When the position no longer has an area, or is told to draw without one, any area
-            // drawn earlier is removed and the cached bounds are cleared, so later passes return
-            // at the early exit above.
+            // drawn earlier is removed and the cached bounds are cleared, and nothing is drawn.
             if (functionalArea == null || SetPositionHasNoFunctionalArea)
             {
                 if (_areaX != null)
@@ -183,8 +182,8 @@ namespace Draviza.Piro.ViewModels.Renderer
                     var renderTarget = Renderer.RenderTarget as VisualRenderTarget;
                     renderTarget.RemoveVisual(_functionalAreaVisual);
                     _functionalAreaVisual = null;
-                    return;
                 }
+                return;
             }
 
             // In a post-run report only reaction areas stay visible, with a gradient fill; every
