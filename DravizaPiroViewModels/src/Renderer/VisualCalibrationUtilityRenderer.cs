@@ -126,14 +126,14 @@ namespace Draviza.Piro.ViewModels.Renderer {
             using (DrawingContext drawingContext = _visual.RenderOpen()) {
                 // Targets to free floating arrestors 13 and 14:
                 drawingContext.DrawEllipse(Brushes.Black, new Pen(Brushes.Black, 1d),
-                                           new Point(_basePlate.Arrestors[12].Coordinates.X,
-                                           _basePlate.Arrestors[13].Coordinates.Y), 10000, 10000);
+                                           new Point(_basePlate.Arrestors[12].Coordinates.X / Renderer.ScalingFactor,
+                                           _basePlate.Arrestors[13].Coordinates.Y / Renderer.ScalingFactor), 10000, 10000);
 
                 // The smaller white ellipse (radius 1000) inside the black one (radius 10000)
                 // leaves a ring with a visible centre point.
                 drawingContext.DrawEllipse(Brushes.White, new Pen(Brushes.White, 1d),
-                                           new Point(_basePlate.Arrestors[12].Coordinates.X,
-                                           _basePlate.Arrestors[13].Coordinates.Y), 1000, 1000);
+                                           new Point(_basePlate.Arrestors[12].Coordinates.X / Renderer.ScalingFactor,
+                                           _basePlate.Arrestors[13].Coordinates.Y / Renderer.ScalingFactor), 1000, 1000);
             }
 
             // Fool rectangle visual to think there is a plate present:
